@@ -1,0 +1,311 @@
+using System;
+using System.Text;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Communication
+{
+    public class Multicast
+    {
+        private Socket _listener_socket;
+        private Socket _tx_socket;
+        private IPEndPoint ipep;
+        private IPAddress mcastAddress;
+        private bool NewData;
+        private byte[] b = new byte[1024];
+        private bool NoError = true;
+        private IPAddress _localIPAddr;
+        public bool testMembership;
+
+        
+        public void End()
+        {
+            try
+            {
+                if (_listener_socket != null)
+                {
+                    // Leaves the group before closing; any failure is swallowed, so sockets after
+                    // the failing step may stay open.
+                    _listener_socket.SetSocketOption(SocketOptionLevel.IP,
+                    SocketOptionName.DropMembership, new MulticastOption(mcastAddress,_localIPAddr));
+                    _listener_socket.Shutdown(SocketShutdown.Both);
+                    _listener_socket.Close();
+                    _listener_socket = null;
+                }
+                if (_tx_socket != null)
+                {
+                    _tx_socket.Shutdown(SocketShutdown.Both);
+                    _tx_socket.Close();
+                    _tx_socket = null;
+                }
+            }catch (Exception ) 
+            {
+
+            }
+
+
+        }
+        public bool DropMembership()
+        {
+            try
+            {
+                if (_listener_socket != null)
+                {
+                    _listener_socket.SetSocketOption(SocketOptionLevel.IP,
+        SocketOptionName.DropMembership, new MulticastOption(mcastAddress, _localIPAddr));
+                }
+                testMembership = false;
+                // Reports success even when there is no listener socket and the option was not
+                // applied; only an exception from the socket call makes this return false.
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            
+        }
+        public bool AddMembership()
+        {
+            try
+            {
+                if (_listener_socket != null)
+                {
+                    _listener_socket.SetSocketOption(SocketOptionLevel.IP,
+                    SocketOptionName.AddMembership, new MulticastOption(mcastAddress, _localIPAddr));
+                }
+                testMembership = true;
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+        }
+        /// <summary>
+        /// Returns false and fills exception with the error text on failure; sockets made before
+        /// the failure stay assigned.
+        /// </summary>
+        public bool Init(string mcastAddressString, int mcastPort, int ttl, ref string exception, IPAddress localIPAddr)
+        {
+
+            try
+            {
+                NoError = true;
+
+                _listener_socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+
+                ipep = new IPEndPoint(localIPAddr, mcastPort);
+
+
+                // The listener binds to the local interface address and port, and group membership
+                // is then joined on that same interface.
+                _listener_socket.Bind(ipep);
+
+                _listener_socket.SetSocketOption(
+                          SocketOptionLevel.IP,
+                          SocketOptionName.PacketInformation, true);
+
+                _listener_socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+
+                
+                mcastAddress = IPAddress.Parse(mcastAddressString);
+                
+
+                _listener_socket.SetSocketOption(SocketOptionLevel.IP,                        
+                    SocketOptionName.AddMembership, new MulticastOption(mcastAddress, localIPAddr));
+
+
+
+
+                _tx_socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+
+
+                _tx_socket.SetSocketOption(SocketOptionLevel.IP,
+                    SocketOptionName.AddMembership, new MulticastOption(mcastAddress, localIPAddr));
+
+                // ttl is the hop limit for outgoing multicast packets; with 1 they stay on the
+                // local subnet.
+                _tx_socket.SetSocketOption(SocketOptionLevel.IP,
+                    SocketOptionName.MulticastTimeToLive, ttl);
+                IPEndPoint ip = new IPEndPoint(mcastAddress, mcastPort);
+                
+                // Connecting fixes the group endpoint as the send target, so Transmit can use Send
+                // without giving an address.
+                _tx_socket.Connect(ip);
+                _localIPAddr = localIPAddr;
+                
+                
+                testMembership = true;
+            
+                return true;
+            }
+            catch (Exception e)
+            {
+                exception = e.ToString();
+                return false;
+            }
+
+        }
+        public bool Transmit(byte[] b)
+        {
+            try
+            {
+                // Returns false when Send returns 0 or throws; a null _tx_socket before Init also
+                // ends here as false.
+                if (_tx_socket.Send(b) > 0)
+                {
+                    return true;
+                }
+                return false;
+            }catch (Exception e)
+            {
+                string s = e.Message;
+           return false;
+            }
+        }
+
+        private void CloseClientSocket()
+        {
+            try
+            {
+                _listener_socket.Shutdown(SocketShutdown.Send);
+                _listener_socket.Close();
+
+                _listener_socket = null;
+            }
+            catch (Exception e)
+            {
+                string s = e.Message;
+            }
+        }
+
+       
+        private void ProcessReceiveMessageFromAsync(SocketAsyncEventArgs e)
+        {
+            if ((e.BytesTransferred > 0) && (e.SocketError == SocketError.Success))
+            {
+
+                NewData = true;
+
+            }
+            else
+            {
+                // A zero-byte read or any socket error stops the wait loop in ReceiveAsync and
+                // makes it return false.
+                NoError = false;
+            }
+
+
+
+        }
+
+        private void ReceiveMessageFromAsync_Completed(object sender, SocketAsyncEventArgs e)
+        {
+            ProcessReceiveMessageFromAsync(e);
+        }
+
+
+
+
+        public bool ReceiveAsync(ref string data, ref string ipAddress)
+        {
+            try
+            {
+
+                // A new event-args object and handler are made on every call, and each one reads
+                // into the shared buffer b.
+                SocketAsyncEventArgs recvArgs = new SocketAsyncEventArgs();
+                recvArgs.RemoteEndPoint = ipep;
+                recvArgs.SocketFlags = SocketFlags.None;
+                recvArgs.AcceptSocket = _listener_socket;
+                recvArgs.SetBuffer(b, 0, b.Length);
+                recvArgs.Completed += new EventHandler<SocketAsyncEventArgs>(ReceiveMessageFromAsync_Completed);
+                // This yields the address family name of the bound local endpoint, not the
+                // sender's address.
+                ipAddress = recvArgs.RemoteEndPoint.AddressFamily.ToString();
+
+                if (!_listener_socket.ReceiveMessageFromAsync(recvArgs))
+                {
+                    ProcessReceiveMessageFromAsync(recvArgs);
+                }
+
+                // Spins on the calling thread until the completion handler sets NewData or
+                // NoError; nothing else ends the loop, so it never times out.
+                do
+                {
+                } while (!NewData && NoError);
+
+                if (NoError)
+                {
+                    // Decodes the whole 1024-byte buffer regardless of the received length, so a
+                    // 10-byte message is followed by leftover or zero bytes.
+                    data = Encoding.ASCII.GetString(b);
+                    NewData = false;
+
+                    return true;
+                }
+                else
+                {
+                    data = "Error";
+                    NewData = false;
+             
+               return false;
+                }
+              
+
+            }
+            catch (Exception e)
+            {
+                data = e.ToString();
+                NewData = false;
+                return false;
+            }
+        }
+        
+       
+
+
+        public bool Receive(ref string data, ref string ipAddress)
+        {
+            try
+            {
+
+                // A local buffer, separate from the field b used by ReceiveAsync.
+                Byte[] b = new Byte[1024];
+                EndPoint remote = ipep;
+                SocketFlags flags = SocketFlags.None;
+                IPPacketInformation properties;
+
+                // Needs the PacketInformation option set in Init, otherwise ReceiveMessageFrom
+                // does not supply the packet information.
+                int bytes = _listener_socket.ReceiveMessageFrom(b, 0, b.Length, ref flags, ref remote, out properties);
+
+                if (bytes > 0)
+                {
+                    ipAddress = ((IPEndPoint)remote).Address.ToString();
+                    data = Encoding.ASCII.GetString(b);
+                    return true;
+                }
+                else
+                    data = "Received 0 bytes";
+
+
+
+                return false;
+            }
+            catch (Exception e)
+            {
+                data = e.ToString();
+                // Any receive failure closes both sockets, so Init must be called again before the
+                // next Transmit or Receive.
+                End();
+                return false;
+            }
+        }
+
+    }
+
+ 
+}
