@@ -292,7 +292,7 @@ internal partial class Module1
     /// method exits with 0. Unrelated processes whose names contain this name also count.
     /// </summary>
     [System.STAThread]
-    internal static int main(string[] args)
+    internal static int Main(string[] args)
     {
         int num2;
         string processName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;

@@ -13,7 +13,7 @@ namespace StanPatDevices
     /// Tracks attached devices through static collections, watches plug-in events, and converts
     /// custom scenarios between XML and CSV.
     /// </summary>
-    public class StanPatDevicesClass : IDisposable
+    public partial class StanPatDevicesClass : IDisposable
     {
         #region Variables
         private static ManagementEventWatcher SPEvent;

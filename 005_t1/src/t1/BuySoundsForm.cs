@@ -91,7 +91,7 @@ namespace t1
                 Collection<StanPatDevice.Group> AvilableGroup = new XmlSerializer(typeof(Collection<StanPatDevice.Group>)).Deserialize(stream) as Collection<StanPatDevice.Group>;
                 stream.Close();
                 StanPatDevice.StethoscopeLibrary tmpAvilablelibrary = new StanPatDevice.StethoscopeLibrary();
-                tmpAvilablelibrary.Name = userSettings.name;
+                tmpAvilablelibrary.Name = userSettings.Name;
                 tmpAvilablelibrary.groups = AvilableGroup;
                 availableLibrary.Add(tmpAvilablelibrary);
             }

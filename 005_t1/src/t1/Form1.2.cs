@@ -14,12 +14,9 @@ namespace t1
     using System.Xml.Serialization;
     using Encryption;
     using Microsoft.Win32;
-    using PresentationUIControl;
     using SimpleWifi;
     using StanPatDevice;
     using StanPatDevices;
-    using StanPatUIControl;
-    using StanPatUIControl.Classes;
 
     /// <summary>
     /// Main form of the application.

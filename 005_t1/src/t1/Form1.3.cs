@@ -6,7 +6,6 @@ using System.Data;
 using System.Drawing;
 using System.IO.Packaging;
 using log4net;
-using log4net.Appender;
 using System.IO;
 using System.Management;
 using System.Threading;
@@ -17,13 +16,7 @@ using System.Security;
 using StanPatDevice;
 using StanPatDevices;
 using Communication;
-using Syncfusion.Windows.Forms;
 using Syncfusion.Windows.Forms.Tools;
-using Syncfusion.Windows.Forms.Grid.Grouping;
-using Syncfusion.Utility;
-using Syncfusion.Windows.Forms.Grid;
-using Syncfusion.Grid.Grouping;
-using Syncfusion.Windows.Tools.Controls;
 using Encryption;
 
 namespace t1

@@ -12,22 +12,12 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Management;
 using System.Security.Principal;
-using Syncfusion.Windows.Forms;
-using Syncfusion.GridHelperClasses;
-using Syncfusion.Windows.Forms.Grid.Grouping;
-using Log4NetLib;
 using StanPatDevice;
 using StanPatDevices;
 using GroupSetUI;
-using StanPatPath;
-using SimScopeScenario;
-using SimDeviceUIControl;
-using SiteIdentityUIControl;
 using SimpleWifi;
-using SimpleWifi.Win32;
 using SimpleWifi.Win32.Interop;
 using Encryption;
-using RegistrationClientClass;
 using System.Windows.Threading;
 
 namespace t1

@@ -5,14 +5,12 @@ using System.Windows.Forms;
 using Encryption;
 
 
-using Syncfusion.Windows.Forms.Grid;
 using System.Xml.Serialization;
 using System.Drawing;
 using StanPatDevice;
 using Syncfusion.Windows.Forms.Tools;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Syncfusion.Windows.Forms;
 using SimSuitUIControl;
 
 namespace t1
