@@ -110,7 +110,7 @@ namespace t1
 				// Without the refresh, GetSection could return the copy cached before the save.
 				ConfigurationManager.RefreshSection("AppUserConfig");
 
-				return (StanPatAppUserConfigSection)(ConfigurationManager.GetSection("AppUserConfig"));
+				return (StanPatAppUserConfigSection)(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal).GetSection("AppUserConfig"));
 			}
 			catch (Exception)
 			{
@@ -581,7 +581,7 @@ namespace t1
 			}
 			// The copy is detached from the runtime configuration, so it can be changed and passed
 			// to UpdateAppUserConfigSection.
-			AppUserConfigSection = new StanPatAppUserConfigSection((StanPatAppUserConfigSection)ConfigurationManager.GetSection("AppUserConfig"));
+			AppUserConfigSection = new StanPatAppUserConfigSection((StanPatAppUserConfigSection)configuration.GetSection("AppUserConfig"));
 
 			//read all sections in config file
 			var userConfigSections = new Collection<StanPatUserConfigSection>();
@@ -589,7 +589,7 @@ namespace t1
 			{
 				for (int x = 0; x < configuration.Sections.Count; x++)
 				{
-					string baseName = configuration.Sections[x].SectionInformation.Name;
+					string baseName = configuration.Sections.Keys[x];
 					// "AppUserConfig" does not start with "UserConfig", so the app section is
 					// never treated as a profile.
 					if (baseName.StartsWith("UserConfig"))
@@ -655,7 +655,7 @@ namespace t1
 				var configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
 				for (int x = 0; x < configuration.Sections.Count; x++)
 				{
-					fullName = configuration.Sections[x].SectionInformation.Name;
+					fullName = configuration.Sections.Keys[x];
 					if (fullName.StartsWith("UserConfig"))
 					{
 						var stanPatUserConfigSection = (StanPatUserConfigSection)configuration.Sections[fullName];
@@ -686,7 +686,7 @@ namespace t1
 
 				// Returns the instance reloaded from disk, not the argument, or null on any
 				// failure.
-				return (StanPatUserConfigSection)(ConfigurationManager.GetSection(fullName));
+				return (StanPatUserConfigSection)(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal).GetSection(fullName));
 			}
 			catch (Exception)
 			{
@@ -710,7 +710,7 @@ namespace t1
 
 				for (int x = 0; x < configuration.Sections.Count; x++)
 				{
-					fullName = configuration.Sections[x].SectionInformation.Name;
+					fullName = configuration.Sections.Keys[x];
 					if (fullName.StartsWith("UserConfig"))
 					{
 						var stanPatUserConfigSection = (StanPatUserConfigSection)configuration.Sections[fullName];

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Management;
+using System.Windows.Forms;
+using StanPatDevice;
+
+namespace StanPatDevices
+{
+    public partial class StanPatDevicesClass
+    {
+        /// <summary>
+        /// Lists every device attached over USB: its composite USB device, the serial port and
+        /// the SD card drive it brings, each opened and asked for its information, then watches
+        /// for devices plugged in or out. A failure, such as no WMI, is reported in the debug text.
+        /// </summary>
+        public static void FindStanPatDevices()
+        {
+            try
+            {
+                foreach (string compositeID in QueryDeviceIDs("SELECT * FROM Win32_PnPEntity WHERE DeviceID LIKE '%VID_04D8&PID_0057\\\\%'"))
+                {
+                    AddUSBDevice(compositeID);
+                }
+            }
+            catch (Exception e)
+            {
+                t1.Form1.AppendText($"FindStanPatDevices() throws exception: {e.Message}\r");
+            }
+
+            try
+            {
+                MonitorDeviceChanges();
+            }
+            catch (Exception e)
+            {
+                t1.Form1.AppendText($"MonitorDeviceChanges() throws exception: {e.Message}\r");
+            }
+        }
+
+        private static List<string> QueryDeviceIDs(string query)
+        {
+            List<string> ids = new List<string>();
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+            {
+                foreach (ManagementBaseObject entity in searcher.Get())
+                {
+                    ids.Add(entity.GetPropertyValue("DeviceID").ToString());
+                }
+            }
+            return ids;
+        }
+
+        /// <summary>
+        /// Makes a device in USB mode for a composite USB device not yet in Device, with the serial
+        /// port and SD card drive of the same device, opens it and queues the request for its
+        /// information; the device is listed when that request ends. Null when it is already known
+        /// or has no serial port.
+        /// </summary>
+        public static StanPatDeviceClass AddUSBDevice(string compositeID)
+        {
+            foreach (StanPatDeviceClass known in Device)
+            {
+                if (known.DeviceIDCompositeDevice == compositeID)
+                {
+                    return null;
+                }
+            }
+
+            // The device's interfaces share the serial number, the last part of its composite ID.
+            string serial = compositeID.Substring(compositeID.LastIndexOf('\\') + 1);
+            string portName = null;
+            string portID = null;
+            using (ManagementObjectSearcher ports = new ManagementObjectSearcher("SELECT * FROM Win32_SerialPort WHERE PNPDeviceID LIKE '%VID_04D8&PID_0057%'"))
+            {
+                foreach (ManagementBaseObject port in ports.Get())
+                {
+                    if (portName == null || port.GetPropertyValue("PNPDeviceID").ToString().Contains(serial))
+                    {
+                        portName = port.GetPropertyValue("DeviceID").ToString();
+                        portID = port.GetPropertyValue("PNPDeviceID").ToString();
+                    }
+                }
+            }
+            if (portName == null)
+            {
+                return null;
+            }
+
+            StanPatDeviceClass spd = new StanPatDeviceClass();
+            spd.ControlMode = 1;
+            spd.DeviceIDCompositeDevice = compositeID;
+            spd.PortName = portName;
+            spd.DeviceIDSerialPort = portID;
+            spd.UserAppDataPath = Application.UserAppDataPath + "\\";
+            spd.CacheFiles = t1.StanPatUserConfigSection.AppUserConfigSection.cacheFiles;
+            FindSDCard(spd, serial);
+
+            spd.OpenSerialPort();
+            Device.Add(spd);
+            spd.RequestQueue.Enqueue(new SimScopeRequest(
+                new StanPatDeviceClass.SendFirstCommandDelegate(spd.GetStanPatInfo),
+                new StanPatDeviceClass.SendNextCommandDelegate(spd.StanPatInfoNextRequest),
+                new StanPatDeviceClass.FinalizeJobDelegate(FinishGetStanPatInfo),
+                1));
+            return spd;
+        }
+
+        /// <summary>
+        /// Sets DevicePath to the drive of the device's SD card ("DISK&VEN_MICROCHP&PROD_MASS_STORAGE")
+        /// and Mounted when the card is shown.
+        /// </summary>
+        private static void FindSDCard(StanPatDeviceClass spd, string serial)
+        {
+            using (ManagementObjectSearcher disks = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive WHERE PNPDeviceID LIKE '%DISK&VEN_MICROCHP&PROD_MASS_STORAGE%'"))
+            {
+                foreach (ManagementObject disk in disks.Get())
+                {
+                    spd.DeviceIDHdd = disk.GetPropertyValue("PNPDeviceID").ToString();
+                    foreach (ManagementObject partition in disk.GetRelated("Win32_DiskPartition"))
+                    {
+                        foreach (ManagementObject logicalDisk in partition.GetRelated("Win32_LogicalDisk"))
+                        {
+                            spd.DevicePath = logicalDisk.GetPropertyValue("DeviceID").ToString() + "\\";
+                            spd.Mounted = true;
+                        }
+                    }
+                    if (spd.DeviceIDHdd.Contains(serial))
+                    {
+                        return;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Ends the information request of a USB device: a device that answered is loaded from its
+        /// SD card and listed in the device combo box.
+        /// </summary>
+        public static void FinishGetStanPatInfo(StanPatDeviceClass spd)
+        {
+            if (spd.ProcedureStatus < 0)
+            {
+                t1.Form1.AppendText($"{DateTime.Now.TimeOfDay} : {spd.PortName} did not answer ({spd.ProcedureStatus})\r");
+                return;
+            }
+            if (spd.DevicePath != null)
+            {
+                LoadStanPatConfiguration(spd);
+            }
+            t1.Form1.AddTocbxSelectedStanPat(spd);
+        }
+
+        public static void LoadStanPatConfiguration(StanPatDeviceClass spd)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

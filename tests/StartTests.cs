@@ -1,0 +1,24 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using t1;
+using Xunit;
+
+namespace t1.Tests
+{
+    [Collection("Program")]
+    public class StartTests
+    {
+        [Fact]
+        public void MainWindowLoadsDefaultProfileAndFindsNoUSBDevice()
+        {
+            Form1 form = TestProgram.Start();
+
+            Assert.Same(form, Form1.form1);
+            Assert.Equal("SimScope", Form1.UserSettings.Name);
+            Assert.True(File.Exists(Path.Combine(Form1.UserSettings.sourceFilesPath, "SimScope.xml")));
+            Assert.Contains("Start finding USB devices", form.rtbDebug.Text);
+            Assert.NotNull(Form1.SessionDataLog);
+        }
+    }
+}
