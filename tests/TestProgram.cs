@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
@@ -31,6 +33,44 @@ namespace t1.Tests
                 WaitFor(() => form.rtbDebug.Text.Contains("End finding USB devices"));
             }
             return form;
+        }
+
+        /// <summary>
+        /// Runs action on this thread while a timer answers every message box it shows with its
+        /// default button; gives the texts of those message boxes.
+        /// </summary>
+        public static List<string> AnswerMessageBoxes(Action action)
+        {
+            List<string> texts = new List<string>();
+            Timer timer = new Timer();
+            timer.Interval = 100;
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (open.GetType().Name == "MessageBoxForm")
+                    {
+                        texts.Add(string.Join(" ", open.Controls.Cast<Control>().Select(c => c.Text)) + " " + MessageBoxText(open));
+                        open.Close();
+                    }
+                }
+            };
+            timer.Start();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                timer.Stop();
+            }
+            return texts;
+        }
+
+        private static string MessageBoxText(Form box)
+        {
+            System.Reflection.FieldInfo field = box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            return field == null ? "" : (string)field.GetValue(box);
         }
 
         /// <summary>

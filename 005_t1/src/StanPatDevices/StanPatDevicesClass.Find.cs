@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Management;
 using System.Windows.Forms;
+using System.Xml.Serialization;
 using StanPatDevice;
 
 namespace StanPatDevices
@@ -151,9 +153,59 @@ namespace StanPatDevices
             t1.Form1.AddTocbxSelectedStanPat(spd);
         }
 
+        /// <summary>
+        /// Reads the device folder into the device: SimScope.xml is the "SimScope" stethoscope with
+        /// its selection from Sel.xml, each library of Dev.xml a stethoscope with its selection from
+        /// SelDev.xml (a missing selection is empty), Sites.xml their site names, and DevID.xml,
+        /// cue.xml and the custom scenarios in Scenarios.
+        /// </summary>
         public static void LoadStanPatConfiguration(StanPatDeviceClass spd)
         {
-            throw new NotImplementedException();
+            try
+            {
+                Collection<SiteSound> sites = Read<Collection<SiteSound>>(spd, "Sites.xml") ?? new Collection<SiteSound>();
+                Collection<Group> simScope = Read<Collection<Group>>(spd, "SimScope.xml");
+                if (simScope != null)
+                {
+                    StanPatSelection selection = Read<StanPatSelection>(spd, "Sel.xml") ?? new StanPatSelection();
+                    spd.Stethoscopes.Add(new Stethoscope("SimScope", simScope, selection, sites));
+                }
+                Collection<StethoscopeLibrary> libraries = Read<Collection<StethoscopeLibrary>>(spd, "Dev.xml") ?? new Collection<StethoscopeLibrary>();
+                Collection<StethoscopeSelection> selections = Read<Collection<StethoscopeSelection>>(spd, "SelDev.xml") ?? new Collection<StethoscopeSelection>();
+                foreach (StethoscopeLibrary library in libraries)
+                {
+                    StanPatSelection selection = new StanPatSelection();
+                    foreach (StethoscopeSelection stethoscopeSelection in selections)
+                    {
+                        if (stethoscopeSelection.Name == library.Name)
+                        {
+                            selection = stethoscopeSelection.stanPatSelection;
+                        }
+                    }
+                    spd.Stethoscopes.Add(new Stethoscope(library.Name, library.groups, selection, sites));
+                }
+                spd.devIDs = Read<Collection<DeviceID>>(spd, "DevID.xml") ?? new Collection<DeviceID>();
+                spd.cueSounds = Read<Collection<CueSound>>(spd, "cue.xml") ?? new Collection<CueSound>();
+                string scenarios = Path.Combine(spd.DevicePath, "Scenarios");
+                spd.CustomScenarios = Directory.Exists(scenarios) ? Directory.GetFiles(scenarios, "*.xml") : new string[0];
+            }
+            catch (Exception e)
+            {
+                t1.Form1.AppendText($"LoadStanPatConfiguration() throws exception: {e.Message}\r");
+            }
+        }
+
+        private static T Read<T>(StanPatDeviceClass spd, string file) where T : class
+        {
+            string path = Path.Combine(spd.DevicePath, file);
+            if (!File.Exists(path))
+            {
+                return null;
+            }
+            using (FileStream stream = new FileStream(path, FileMode.Open))
+            {
+                return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
+            }
         }
     }
 }

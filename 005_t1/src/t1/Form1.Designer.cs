@@ -65,6 +65,7 @@ namespace t1
 			this.pictureBox1 = new System.Windows.Forms.PictureBox();
 			this.pictureBox2 = new System.Windows.Forms.PictureBox();
 			this.rtbDebug = new System.Windows.Forms.RichTextBox();
+			this.tmrVBat = new System.Windows.Forms.Timer(this.components);
 			this.toolStrip1.SuspendLayout();
 			this.statusStrip1.SuspendLayout();
 			this.gbScenarios.SuspendLayout();
@@ -370,6 +371,8 @@ namespace t1
 			this.rtbDebug.ReadOnly = true;
 			this.rtbDebug.TabIndex = 3;
 			this.rtbDebug.Text = "";
+			this.tmrVBat.Interval = 5000;
+			this.tmrVBat.Tick += new System.EventHandler(this.tmrVBat_Tick);
 			// 
 			// Form1
 			// 
@@ -450,5 +453,6 @@ namespace t1
 		internal System.Windows.Forms.PictureBox pictureBox1;
 		internal System.Windows.Forms.PictureBox pictureBox2;
 		internal System.Windows.Forms.RichTextBox rtbDebug;
+		internal System.Windows.Forms.Timer tmrVBat;
 	}
 }

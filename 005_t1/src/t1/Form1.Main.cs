@@ -74,6 +74,19 @@ namespace t1
 			Thread thd = new Thread(USBDevicesThreadProc);
 			thd.IsBackground = true;
 			thd.Start(null);
+
+			// Wi-Fi devices: the access point box, then multicast on the access point chosen.
+			tmrMulticastTimeOut = new System.Timers.Timer(60000);
+			tmrMulticastTimeOut.AutoReset = false;
+			tmrMulticastTimeOut.Elapsed += MulticastTimeOut;
+			wifi = new Wifi();
+			wifi.ConnectionStatusChanged += wifi_ConnectionStatusChanged;
+			Populate_cbSimSuit(StanPatUserConfigSection.AppUserConfigSection.wiFiAutoConnect);
+			Thread multicastThread = new Thread(MulticastThreadProc);
+			multicastThread.IsBackground = true;
+			multicastThread.Start();
+			tmrVBatEnabled = 1;
+			tmrVBat.Start();
 		}
 
 		/// <summary>
@@ -224,6 +237,7 @@ namespace t1
 					f.cbxSelectedStanPat.Items.Add(spd);
 				}
 				f.cbxSelectedStanPat.ToolTipText = spd.BuildToolTip();
+				AddDevicePanel(f, spd);
 				spd.Listed = true;
 				AppendText(string.Format("{0} : Listed {1}\r\n", DateTime.Now.TimeOfDay, spd.ComboBoxName));
 			});
@@ -234,6 +248,7 @@ namespace t1
 			OnForm(f =>
 			{
 				f.cbxSelectedStanPat.Items.Remove(spd);
+				RemoveDevicePanel(f, spd);
 				spd.Listed = false;
 				if (StanPatDevicesClass.SelectedStanPat == spd)
 				{
@@ -252,11 +267,6 @@ namespace t1
 				spd.ComboBoxName = DeviceComboBoxName(spd, spd.RAMConfig.SerialNumber);
 				f.cbxSelectedStanPat.ComboBox.Invalidate();
 			});
-		}
-
-		private void cbxSelectedStanPat_SelectedIndexChanged(object sender, EventArgs e)
-		{
-			StanPatDevicesClass.SelectedStanPat = cbxSelectedStanPat.SelectedItem as StanPatDeviceClass;
 		}
 	}
 }
