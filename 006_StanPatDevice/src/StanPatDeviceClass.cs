@@ -1384,7 +1384,7 @@ namespace StanPatDevice
                         }
                         if (this.WiFiSendData(data + "\r"))
                         {
-                            if (this.WiFiIAsyncResult == null)
+                            if (this.WiFiIAsyncResult == null || this.WiFiIAsyncResult.IsCompleted)
                             {
                                 if (data.StartsWith("rf "))
                                 {
