@@ -50,7 +50,7 @@ namespace t1.Tests
                 {
                     if (open.GetType().Name == "MessageBoxForm")
                     {
-                        texts.Add(string.Join(" ", open.Controls.Cast<Control>().Select(c => c.Text)) + " " + MessageBoxText(open));
+                        texts.Add(MessageBoxText(open));
                         open.Close();
                     }
                 }

@@ -71,9 +71,11 @@ namespace t1
 
 			Text = string.Format("SimScope - {0}", UserSettings.Name);
 
+			// Started once the window and all its controls are made: on Mono a worker that
+			// reaches the controls while they are still being made can break their handle table.
 			Thread thd = new Thread(USBDevicesThreadProc);
 			thd.IsBackground = true;
-			thd.Start(null);
+			BeginInvoke(new Action(() => thd.Start(null)));
 
 			// Wi-Fi devices: the access point box, then multicast on the access point chosen.
 			tmrMulticastTimeOut = new System.Timers.Timer(60000);

@@ -1,0 +1,113 @@
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using GroupSetUI;
+using StanPatDevice;
+using StanPatDevices;
+using Xunit;
+
+namespace t1.Tests
+{
+    [Collection("Program")]
+    public class DeviceTests
+    {
+        /// <summary>
+        /// A device folder with a "Heart" group of two sets, "Normal" selected, two voice prompts
+        /// and one custom scenario.
+        /// </summary>
+        public static string MakeDeviceFolder(bool withSelection)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "t1-device-" + System.Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(Path.Combine(dir, "Scenarios"));
+            Group heart = new Group("Heart");
+            Set normal = new Set("Normal");
+            normal.Sites.Add(new SiteSound("Aortic", "Normal Aortic.wav", "NORMA1.wev", 1, "101"));
+            heart.Sets.Add(normal);
+            heart.Sets.Add(new Set("Murmur"));
+            Write(dir, "SimScope.xml", new Collection<Group> { heart });
+            StanPatSelection selection = new StanPatSelection();
+            selection.GroupSets.Add(new GroupSet("Heart", normal));
+            if (withSelection)
+            {
+                Write(dir, "Sel.xml", selection);
+            }
+            Write(dir, "cue.xml", new Collection<CueSound> { new CueSound("Mode 1.wav", "MODE1.wav"), new CueSound("Mode 2.wav", "MODE2.wav") });
+            Write(dir, Path.Combine("Scenarios", "Exam.xml"), new Collection<StethoscopeSelection>());
+            return dir;
+        }
+
+        public static void Write<T>(string dir, string file, T value)
+        {
+            using (FileStream stream = new FileStream(Path.Combine(dir, file), FileMode.Create))
+            {
+                new XmlSerializer(typeof(T)).Serialize(stream, value);
+            }
+        }
+
+        private static StanPatDeviceClass ListDevice(string dir)
+        {
+            StanPatDeviceClass spd = new StanPatDeviceClass();
+            spd.DevicePath = dir;
+            spd.PortName = "COM9";
+            StanPatDevicesClass.LoadStanPatConfiguration(spd);
+            Form1.AddTocbxSelectedStanPat(spd);
+            return spd;
+        }
+
+        [Fact]
+        public void SelectingADeviceShowsItsLibraryPromptsScenariosAndSelection()
+        {
+            Form1 form = TestProgram.Start();
+            StanPatDeviceClass spd = ListDevice(MakeDeviceFolder(true));
+
+            form.cbxSelectedStanPat.SelectedItem = spd;
+
+            Assert.Same(spd, StanPatDevicesClass.SelectedStanPat);
+            TreeNode simScope = form.treeView1.Nodes.Cast<TreeNode>().Single();
+            Assert.Equal("SimScope", simScope.Text);
+            Assert.Equal(new[] { "Normal", "Murmur" }, simScope.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal(new[] { "MODE1.wav", "MODE2.wav" }, form.lbVoicePrompts.Items.Cast<CueSound>().Select(c => c.FileName));
+            Assert.Equal(new object[] { "Exam" }, form.lbScenarios.Items.Cast<object>());
+            GroupSetUIControl panel = (GroupSetUIControl)form.pnlScenarioSounds.Controls.Find("GroupSetUIControl", true).Single();
+            Assert.Equal("SimScope", panel.Parent.Parent.Text);
+            Assert.Equal("Normal", panel.GroupSet.SoundSet.Name);
+            Assert.Same(spd.simDeviceUI, form.pnlDeviceOnLine.Controls.Find("SimDeviceUI", false).Single(c => c == spd.simDeviceUI));
+        }
+
+        [Fact]
+        public void ADeviceFolderWithoutSelectionLoadsWithAnEmptySelection()
+        {
+            StanPatDeviceClass spd = new StanPatDeviceClass();
+            spd.DevicePath = MakeDeviceFolder(false);
+
+            StanPatDevicesClass.LoadStanPatConfiguration(spd);
+
+            Stethoscope simScope = spd.Stethoscopes.Single();
+            Assert.Empty(simScope.Selection.GroupSets);
+            Assert.Equal(2, simScope.Groups[0].Sets.Count);
+            Assert.Single(spd.CustomScenarios);
+        }
+
+        [Fact]
+        public void DeviceNameIsSavedWithItsAddressAndAnEmptyNameIsRefused()
+        {
+            TestProgram.Start();
+            StanPatUserConfigSection.DeleteSimScopesSN("1234567");
+            SimScopeIPForm form = new SimScopeIPForm("127.0.0.1", "1234567");
+            form.Show();
+
+            var refused = TestProgram.AnswerMessageBoxes(() => form.btnOK.PerformClick());
+            Assert.True(refused.Count == 1, string.Join(" | ", refused));
+            Assert.False(StanPatUserConfigSection.SNExist("1234567"));
+
+            form.txtName.Text = "Bench";
+            form.btnOK.PerformClick();
+            Assert.Equal(DialogResult.OK, form.DialogResult);
+            Assert.Equal("Bench", StanPatUserConfigSection.GetName("1234567"));
+            Assert.True(StanPatUserConfigSection.IPAddressExist("127.0.0.1"));
+            form.Dispose();
+        }
+    }
+}
