@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+namespace t1.Tests
+{
+    [CollectionDefinition("Program", DisableParallelization = true)]
+    public class ProgramCollection
+    {
+    }
+
+    /// <summary>
+    /// Starts the main window once, as Module1.Main does, in a folder of its own, and waits until
+    /// the search for USB devices has ended.
+    /// </summary>
+    public static class TestProgram
+    {
+        private static Form1 form;
+
+        public static Form1 Start()
+        {
+            if (form == null)
+            {
+                string dir = Path.Combine(Path.GetTempPath(), "t1-tests-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(dir);
+                Environment.CurrentDirectory = dir;
+                form = new Form1();
+                form.Show();
+                WaitFor(() => form.rtbDebug.Text.Contains("End finding USB devices"));
+            }
+            return form;
+        }
+
+        /// <summary>
+        /// Runs action on this thread while a timer answers every message box it shows with its
+        /// default button; gives the texts of those message boxes.
+        /// </summary>
+        public static List<string> AnswerMessageBoxes(Action action)
+        {
+            List<string> texts = new List<string>();
+            Timer timer = new Timer();
+            timer.Interval = 100;
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (open.GetType().Name == "MessageBoxForm")
+                    {
+                        texts.Add(MessageBoxText(open));
+                        open.Close();
+                    }
+                }
+            };
+            timer.Start();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                timer.Stop();
+            }
+            return texts;
+        }
+
+        private static string MessageBoxText(Form box)
+        {
+            System.Reflection.FieldInfo field = box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            return field == null ? "" : (string)field.GetValue(box);
+        }
+
+        /// <summary>
+        /// Pumps the window's messages until condition holds, for at most 20 seconds.
+        /// </summary>
+        public static void WaitFor(Func<bool> condition)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "timed out");
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+    }
+}
