@@ -77,6 +77,41 @@ namespace t1.Tests
         }
 
         [Fact]
+        public void AStatusLineFromANewAddressListsTheDeviceUnderItsRegisteredName()
+        {
+            Form1 form = TestProgram.Start();
+            string card = MakeDeviceFolder(true);
+            DeviceStandIn.Device device = new DeviceStandIn.Device(card, 0, "SIMSCP", "1907777");
+            device.Start();
+            try
+            {
+                StanPatUserConfigSection.DeleteSimScopesSN("1907777");
+                StanPatUserConfigSection.SaveSimScopesData(new Collection<SimScope> { new SimScope { Name = "Ward 3", SerialNumber = "1907777", IPAddress = "127.0.0.1" } });
+                StanPatUserConfigSection.AppUserConfigSection.simScopePort = device.Port;
+
+                Form1.MulticastStatusLine("#10", "127.0.0.1");
+                TestProgram.WaitFor(() => form.cbxSelectedStanPat.Items.OfType<StanPatDeviceClass>().Any(d => d.Name == "Ward 3"));
+
+                StanPatDeviceClass spd = StanPatDevicesClass.WiFiDevices.Single(d => d.Name == "Ward 3");
+                Assert.True(spd.Listed);
+                Assert.Contains("Ward 3", spd.ComboBoxName);
+                Assert.True(File.Exists(Path.Combine(spd.DevicePath, "cue.xml")));
+                Assert.Equal("Normal", spd.Stethoscopes.Single().Selection.GroupSets.Single().SoundSet.Name);
+                Assert.Equal("#10", StanPatDeviceClass.LastStatus["127.0.0.1"].data);
+
+                Form1.MulticastStatusLine("#11", "127.0.0.1");
+                Assert.Single(StanPatDevicesClass.WiFiDevices, d => d.IPAddress == "127.0.0.1");
+                Form1.RemoveFromcbxSelectedStanPat(spd);
+                StanPatDevicesClass.WiFiDevices.Remove(spd);
+                spd.CloseWiFiConnection();
+            }
+            finally
+            {
+                device.Stop();
+            }
+        }
+
+        [Fact]
         public void ADeviceFolderWithoutSelectionLoadsWithAnEmptySelection()
         {
             StanPatDeviceClass spd = new StanPatDeviceClass();
