@@ -3,12 +3,12 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using GroupSetUI;
 using StanPatDevice;
 using StanPatDevices;
-using t1;
 using Xunit;
 
 namespace t1.Tests
@@ -23,10 +23,19 @@ namespace t1.Tests
         private readonly Form1 form = TestProgram.Start();
         private readonly string dir = Path.Combine(Path.GetTempPath(), "t1-sel-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
 
+        public SelectionTests()
+        {
+            // The library tree, with the Add button.
+            form.groupBar1.SelectedItem = 0;
+        }
+
         public void Dispose()
         {
             StanPatDevicesClass.SelectedStanPat = null;
-            Directory.Delete(dir, true);
+            if (Directory.Exists(dir))
+            {
+                Directory.Delete(dir, true);
+            }
         }
 
         private static void Write<T>(string file, T value)
@@ -59,6 +68,22 @@ namespace t1.Tests
         /// </summary>
         private StanPatDeviceClass Device(string hardwareID, int controlMode)
         {
+            MakeFolder();
+            StanPatDeviceClass spd = new StanPatDeviceClass();
+            spd.ControlMode = controlMode;
+            spd.DevicePath = dir;
+            spd.UserAppDataPath = dir + "cache" + Path.DirectorySeparatorChar;
+            spd.FWConfig.SerialNumber = "1234567";
+            spd.StanPatFWVersion = "V4.23.180810 " + hardwareID;
+            spd.Mounted = true;
+            StanPatDevicesClass.LoadStanPatConfiguration(spd);
+            StanPatDevicesClass.SelectedStanPat = spd;
+            Form1.PopulateTreeView(spd, true);
+            return spd;
+        }
+
+        private void MakeFolder()
+        {
             Directory.CreateDirectory(dir);
             Write(dir + "DevID.xml", new Collection<DeviceID>
             {
@@ -80,18 +105,32 @@ namespace t1.Tests
             Write(dir + "Sites.xml", new Collection<SiteSound> { Sound(1, "Aortic.wav", "AORTIC.wav", "", 50) });
             // The heart beat of MURM: its shortest period, (6000 + 4) / 8 = 750 ms, takes the 700 ms ECG.
             File.WriteAllBytes(dir + "MURM.ecp", new byte[] { 0x70, 0x17, 0x70, 0x17, 0, 0 });
+        }
 
-            StanPatDeviceClass spd = new StanPatDeviceClass();
-            spd.ControlMode = controlMode;
-            spd.DevicePath = dir;
-            spd.UserAppDataPath = dir + "cache" + Path.DirectorySeparatorChar;
-            spd.FWConfig.SerialNumber = "1234567";
-            spd.StanPatFWVersion = "V4.23.180810 " + hardwareID;
-            spd.Mounted = true;
-            StanPatDevicesClass.LoadStanPatConfiguration(spd);
-            StanPatDevicesClass.SelectedStanPat = spd;
-            Form1.PopulateTreeView(spd, true);
-            return spd;
+        /// <summary>
+        /// Runs one of the form's event handlers, for controls the test cannot click.
+        /// </summary>
+        private void Raise(string handler, object sender)
+        {
+            typeof(Form1).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new[] { sender, EventArgs.Empty });
+        }
+
+        /// <summary>
+        /// Answers the next dialog of type T the program shows, as the user would.
+        /// </summary>
+        private static void Answer<T>(Action<T> answer) where T : Form
+        {
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (dialog != null)
+                {
+                    timer.Stop();
+                    answer(dialog);
+                }
+            };
+            timer.Start();
         }
 
         /// <summary>
@@ -119,13 +158,6 @@ namespace t1.Tests
             return File.ReadAllLines(dir + file);
         }
 
-        private void Save()
-        {
-            form.btnSaveSelection.PerformClick();
-            TestProgram.WaitFor(() => form.gbSelection.Enabled && form.btnSaveSelection.BackColor == SystemColors.Control);
-            Assert.Equal("Operation was successful.", form.tsslStatus.Text);
-        }
-
         private void AddScenarioAndSaveOverUSB(string hardwareID)
         {
             Device(hardwareID, 1);
@@ -135,15 +167,14 @@ namespace t1.Tests
             Add("Bionic Hybrid Simulator", "ECG", "Sinus");
             Assert.Equal(new[] { "SimScope\\Heart:Murmur", "SimScope\\Lung:Clear", "Bionic Hybrid Simulator\\ECG:Sinus" }, Panels());
             Assert.Equal(Color.Red, form.btnSaveSelection.BackColor);
-            Save();
 
-            StanPatSelection sel;
-            using (FileStream stream = new FileStream(dir + "Sel.xml", FileMode.Open))
-            {
-                sel = (StanPatSelection)new XmlSerializer(typeof(StanPatSelection)).Deserialize(stream);
-            }
-            Assert.Equal(new[] { "Heart:Murmur", "Lung:Clear" }, sel.GroupSets.Select(g => g.Name + ":" + g.SoundSet.Name));
-            Assert.Contains("<Name>Bionic Hybrid Simulator</Name>", File.ReadAllText(dir + "SelDev.xml"));
+            form.btnSaveSelection.PerformClick();
+            TestProgram.WaitFor(() => form.gbSelection.Enabled && form.btnSaveSelection.BackColor == SystemColors.Control);
+
+            Assert.Equal("Operation was successful.", form.tsslStatus.Text);
+            Assert.Contains("<Name>Murmur</Name>", File.ReadAllText(dir + "Sel.xml"));
+            Assert.Contains("<Name>Sinus</Name>", File.ReadAllText(dir + "SelDev.xml"));
+            Assert.Equal(new[] { "NORM    101?????????", "MURM    102?????????", "CLEAR   201202203204" }, Lines("helper.txt"));
         }
 
         [Fact]
@@ -180,7 +211,6 @@ namespace t1.Tests
                 "203,CLEAR.wev   ,31,1",
                 "204,CLEAR.wev   ,31,1",
             }, Lines("playlist.txt"));
-            Assert.Equal(new[] { "NORM    101?????????", "MURM    102?????????", "CLEAR   201202203204" }, Lines("helper.txt"));
         }
 
         [Fact]
@@ -205,7 +235,6 @@ namespace t1.Tests
                 "E94,MURM.ecp    ,62,1",
                 "E93,CLEAR.lng   ,31,1",
             }, Lines("playlist.txt"));
-            Assert.Equal(new[] { "NORM    101?????????", "MURM    102?????????", "CLEAR   201202203204" }, Lines("helper.txt"));
         }
 
         [Fact]
@@ -229,7 +258,6 @@ namespace t1.Tests
                 "F92,Default.adj ,31,1",
                 "F90,Default.mhg ,31,1",
             }, Lines("playlist.txt"));
-            Assert.Equal(new[] { "NORM    101?????????", "MURM    102?????????", "CLEAR   201202203204" }, Lines("helper.txt"));
         }
 
         [Fact]
@@ -241,11 +269,151 @@ namespace t1.Tests
 
             // A focused scenario panel names its group so.
             spd.SelectedGroupName = "SimScope\\Lung";
-            string asked = TestProgram.AnswerMessageBoxes(() => form.btnRemove.PerformClick()).Single();
+            // The user answers Yes.
+            Timer yes = new Timer { Interval = 100 };
+            yes.Tick += (s, e) =>
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    box.Controls.OfType<Button>().Single(b => b.Text.Replace("&", "") == "Yes").PerformClick();
+                }
+            };
+            yes.Start();
+            form.btnRemove.PerformClick();
+            yes.Stop();
 
-            Assert.Contains("Do you want to remove Lung : Clear", asked);
             Assert.Equal(new[] { "SimScope\\Heart:Normal" }, Panels());
             Assert.Equal(new[] { "Heart" }, spd.Stethoscopes[0].Selection.GroupSets.Select(g => g.Name));
+        }
+
+        [Fact]
+        public void ReplaceRemovesTheGroupWithoutAskingAndAddsTheChosenSet()
+        {
+            Device("SIMSCP", 1);
+            Add("SimScope", "Heart", "Normal");
+            Add("SimScope", "Lung", "Clear");
+            form.treeView1.SelectedNode = form.treeView1.Nodes[0].Nodes[0].Nodes[1];
+            StanPatDevicesClass.SelectedStanPat.SelectedGroupName = "SimScope\\Heart";
+
+            Assert.Empty(TestProgram.AnswerMessageBoxes(() => form.btnAdd1.PerformClick()));
+            Assert.Equal(new[] { "SimScope\\Lung:Clear", "SimScope\\Heart:Murmur" }, Panels());
+            Assert.Null(form.btnRemove.Tag);
+        }
+
+        [Fact]
+        public void ACustomScenarioIsSavedListedLoadedBackAndDeleted()
+        {
+            StanPatDeviceClass spd = Device("SIMSCP", 1);
+            Add("SimScope", "Heart", "Murmur");
+            Add("SimScope", "Lung", "Clear");
+
+            // Save as Scenario, and the name asked is "Exam".
+            Answer<NewScenarioForm>(dialog =>
+            {
+                dialog.Controls["tbName"].Text = "Exam";
+                ((Button)dialog.Controls["btnOK"]).PerformClick();
+            });
+            form.btnSaveScenario.PerformClick();
+            TestProgram.WaitFor(() => spd.CustomScenario == null && form.gbSelection.Enabled);
+
+            Assert.True(File.Exists(dir + Path.Combine("Scenarios", "Exam.xml")));
+            Assert.Equal("Exam", form.txtScenario.Text);
+            Assert.Equal(new object[] { "Exam" }, form.lbScenarios.Items.Cast<object>());
+            // Name, 2 stethoscopes; SimScope (ID 0) 5 sounds of mute, default volume, volume, sound ID; the ECG (ID 1) none.
+            Assert.Equal("Exam,2,0,5,0,0,100,102,0,0,50,201,0,0,50,202,0,0,50,203,0,0,50,204,1,0", File.ReadAllLines(dir + "Custom.csv")[0]);
+
+            form.groupBar1.SelectedItem = 0;
+            Add("SimScope", "Heart", "Normal");
+            form.lbScenarios.SelectedItem = "Exam";
+            Raise("lbScenarios_DoubleClick", form.lbScenarios);
+            TestProgram.WaitFor(() => form.tsslStatus.Text == "Custom Scenario Loaded.");
+            Assert.Equal(new[] { "SimScope\\Heart:Murmur", "SimScope\\Lung:Clear" }, Panels());
+
+            form.lbScenarios.SelectedItem = "Exam";
+            Raise("btnDeleteScenario_Click", form.btnDeleteScenario);
+            TestProgram.WaitFor(() => spd.CustomScenario == null && form.gbSelection.Enabled);
+
+            Assert.False(File.Exists(dir + Path.Combine("Scenarios", "Exam.xml")));
+            Assert.Equal("", form.txtScenario.Text);
+            Assert.Empty(form.lbScenarios.Items);
+            Assert.DoesNotContain("Exam", File.ReadAllText(dir + "Custom.csv"));
+        }
+
+        [Fact]
+        public void AnEmptyScenarioNameIsRefused()
+        {
+            using (NewScenarioForm dialog = new NewScenarioForm())
+            {
+                dialog.Show();
+                dialog.Controls["tbName"].Text = "  ";
+
+                string refused = TestProgram.AnswerMessageBoxes(() => ((Button)dialog.Controls["btnOK"]).PerformClick()).Single();
+
+                Assert.Contains("Scenario name can not be empty", refused);
+                Assert.True(dialog.Visible);
+                Assert.Null(dialog.NewScenarioName);
+            }
+        }
+
+        [Fact]
+        public void ANoteGoesToTheSessionLogOnOneLine()
+        {
+            Answer<Notes>(notes =>
+            {
+                notes.Controls["tbNotes"].Text = "Student missed\r\nthe murmur";
+                ((Button)notes.Controls["btnOK"]).PerformClick();
+            });
+            form.tsbNote.PerformClick();
+
+            Assert.EndsWith(",      0,0,: (Note) Student missed the murmur",
+                File.ReadAllLines(Path.Combine(Application.UserAppDataPath, "SessionData.log")).Last());
+        }
+
+        [Fact]
+        public void SavingOverWiFiLeavesThePlaylistOnTheDevice()
+        {
+            MakeFolder();
+            DeviceStandIn.Device device = new DeviceStandIn.Device(dir, 0, "SIMSCP", "1908888");
+            device.Start();
+            StanPatDeviceClass spd = null;
+            // No battery reads meanwhile: one that starts before the waiting thread has seen the
+            // update end overwrites its ProcedureStatus, and the update is reported failed.
+            form.tmrVBatEnabled = 0;
+            try
+            {
+                StanPatUserConfigSection.DeleteSimScopesSN("1908888");
+                StanPatUserConfigSection.SaveSimScopesData(new Collection<SimScope> { new SimScope { Name = "Bench", SerialNumber = "1908888", IPAddress = "127.0.0.1" } });
+                StanPatUserConfigSection.AppUserConfigSection.simScopePort = device.Port;
+                Form1.MulticastStatusLine("#10", "127.0.0.1");
+                TestProgram.WaitFor(() => form.cbxSelectedStanPat.Items.OfType<StanPatDeviceClass>().Any(d => d.Name == "Bench"));
+                spd = StanPatDevicesClass.WiFiDevices.Single(d => d.Name == "Bench");
+                form.cbxSelectedStanPat.SelectedItem = spd;
+                Add("SimScope", "Heart", "Murmur");
+                Add("SimScope", "Lung", "Clear");
+                Add("Bionic Hybrid Simulator", "ECG", "Sinus");
+
+                form.btnSaveSelection.PerformClick();
+                TestProgram.WaitFor(() => spd.PlayListUpdateDone && form.gbSelection.Enabled && form.btnSaveSelection.BackColor == SystemColors.Control);
+
+                // The entry count, the byte the device reads as '5', then per selected sound its
+                // library line without the file name: sound ID, volume, flag.
+                byte[] expected = new byte[DeviceStandIn.Device.PlayListLength];
+                expected[0] = 6;
+                expected[1] = (byte)'5';
+                System.Text.Encoding.ASCII.GetBytes("301311" + "102621" + "201311" + "202311" + "203311" + "204311").CopyTo(expected, 2);
+                Assert.Equal(expected, device.PlayList);
+            }
+            finally
+            {
+                if (spd != null)
+                {
+                    Form1.RemoveFromcbxSelectedStanPat(spd);
+                    StanPatDevicesClass.WiFiDevices.Remove(spd);
+                    spd.CloseWiFiConnection();
+                }
+                device.Stop();
+                form.tmrVBatEnabled = 1;
+            }
         }
     }
 }

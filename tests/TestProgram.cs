@@ -9,8 +9,19 @@ using Xunit;
 namespace t1.Tests
 {
     [CollectionDefinition("Program", DisableParallelization = true)]
-    public class ProgramCollection
+    public class ProgramCollection : ICollectionFixture<ProgramCollection.Window>
     {
+        /// <summary>
+        /// Closes the main window after the last test, while the X display is still there: Mono
+        /// otherwise disposes its controls in finalizers at exit and fails on their back buffers.
+        /// </summary>
+        public class Window : IDisposable
+        {
+            public void Dispose()
+            {
+                TestProgram.Stop();
+            }
+        }
     }
 
     /// <summary>
@@ -33,6 +44,16 @@ namespace t1.Tests
                 WaitFor(() => form.rtbDebug.Text.Contains("End finding USB devices"));
             }
             return form;
+        }
+
+        public static void Stop()
+        {
+            if (form != null)
+            {
+                form.Close();
+                form.Dispose();
+                form = null;
+            }
         }
 
         /// <summary>
