@@ -9,8 +9,21 @@ using Xunit;
 namespace t1.Tests
 {
     [CollectionDefinition("Program", DisableParallelization = true)]
-    public class ProgramCollection
+    public class ProgramCollection : ICollectionFixture<ProgramWindow>
     {
+    }
+
+    /// <summary>
+    /// Closes the main window after the collection's tests, as quitting the program does. Mono
+    /// finalizes the controls still open when the process ends, after the display is gone, and a
+    /// progress bar that was painted then crashes the runner.
+    /// </summary>
+    public class ProgramWindow : IDisposable
+    {
+        public void Dispose()
+        {
+            TestProgram.Close();
+        }
     }
 
     /// <summary>
@@ -33,6 +46,15 @@ namespace t1.Tests
                 WaitFor(() => form.rtbDebug.Text.Contains("End finding USB devices"));
             }
             return form;
+        }
+
+        public static void Close()
+        {
+            if (form != null)
+            {
+                form.Close();
+                form = null;
+            }
         }
 
         /// <summary>

@@ -23,6 +23,8 @@ namespace t1
 			this.tsbHome = new System.Windows.Forms.ToolStripButton();
 			this.tsbELearning = new System.Windows.Forms.ToolStripButton();
 			this.tsbWiFiConfig = new System.Windows.Forms.ToolStripButton();
+			this.tsbInitialize = new System.Windows.Forms.ToolStripButton();
+			this.tsbUpdateFiles = new System.Windows.Forms.ToolStripButton();
 			this.tsbRestoreFiles = new System.Windows.Forms.ToolStripButton();
 			this.tsbLogFiles = new System.Windows.Forms.ToolStripButton();
 			this.tsbNote = new System.Windows.Forms.ToolStripButton();
@@ -86,6 +88,8 @@ namespace t1
 			this.tsbHome,
 			this.tsbELearning,
 			this.tsbWiFiConfig,
+			this.tsbInitialize,
+			this.tsbUpdateFiles,
 			this.tsbRestoreFiles,
 			this.tsbLogFiles,
 			this.tsbNote,
@@ -103,6 +107,12 @@ namespace t1
 			this.tsbWiFiConfig.Name = "tsbWiFiConfig";
 			this.tsbWiFiConfig.Text = "Wi-Fi Configuration";
 			this.tsbWiFiConfig.Click += new System.EventHandler(this.tsbWiFiConfig_Click);
+			this.tsbInitialize.Name = "tsbInitialize";
+			this.tsbInitialize.Text = "Initialize";
+			this.tsbInitialize.Click += new System.EventHandler(this.tsbInitialize_Click);
+			this.tsbUpdateFiles.Name = "tsbUpdateFiles";
+			this.tsbUpdateFiles.Text = "Update Files";
+			this.tsbUpdateFiles.Click += new System.EventHandler(this.tsbUpdateFiles_Click);
 			this.tsbRestoreFiles.Name = "tsbRestoreFiles";
 			this.tsbRestoreFiles.Text = "Restore Files";
 			this.tsbRestoreFiles.Click += new System.EventHandler(this.tsbRestoreFiles_Click);
@@ -411,6 +421,8 @@ namespace t1
 		internal System.Windows.Forms.ToolStripButton tsbHome;
 		internal System.Windows.Forms.ToolStripButton tsbELearning;
 		internal System.Windows.Forms.ToolStripButton tsbWiFiConfig;
+		internal System.Windows.Forms.ToolStripButton tsbInitialize;
+		internal System.Windows.Forms.ToolStripButton tsbUpdateFiles;
 		internal System.Windows.Forms.ToolStripButton tsbRestoreFiles;
 		internal System.Windows.Forms.ToolStripButton tsbLogFiles;
 		internal System.Windows.Forms.ToolStripButton tsbNote;
