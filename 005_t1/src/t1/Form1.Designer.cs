@@ -27,6 +27,8 @@ namespace t1
 			this.tsbLogFiles = new System.Windows.Forms.ToolStripButton();
 			this.tsbNote = new System.Windows.Forms.ToolStripButton();
 			this.tsbTest = new System.Windows.Forms.ToolStripButton();
+			this.tsbSitesManagement = new System.Windows.Forms.ToolStripButton();
+			this.tsbSoundSetsManagement = new System.Windows.Forms.ToolStripButton();
 			this.tslDevice = new System.Windows.Forms.ToolStripLabel();
 			this.cbxSelectedStanPat = new System.Windows.Forms.ToolStripComboBox();
 			this.statusStrip1 = new System.Windows.Forms.StatusStrip();
@@ -89,6 +91,8 @@ namespace t1
 			this.tsbLogFiles,
 			this.tsbNote,
 			this.tsbTest,
+			this.tsbSitesManagement,
+			this.tsbSoundSetsManagement,
 			this.tslDevice,
 			this.cbxSelectedStanPat});
 			this.toolStrip1.Name = "toolStrip1";
@@ -114,6 +118,12 @@ namespace t1
 			this.tsbTest.Name = "tsbTest";
 			this.tsbTest.Text = "Test";
 			this.tsbTest.Click += new System.EventHandler(this.tsbTest_Click);
+			this.tsbSitesManagement.Name = "tsbSitesManagement";
+			this.tsbSitesManagement.Text = "Sites Management";
+			this.tsbSitesManagement.Click += new System.EventHandler(this.tsbSitesManagement_Click);
+			this.tsbSoundSetsManagement.Name = "tsbSoundSetsManagement";
+			this.tsbSoundSetsManagement.Text = "Sounds Management";
+			this.tsbSoundSetsManagement.Click += new System.EventHandler(this.tsbSoundSetsManagement_Click);
 			this.tslDevice.Name = "tslDevice";
 			this.tslDevice.Text = "Device:";
 			// 
@@ -412,6 +422,8 @@ namespace t1
 		internal System.Windows.Forms.ToolStripButton tsbLogFiles;
 		internal System.Windows.Forms.ToolStripButton tsbNote;
 		internal System.Windows.Forms.ToolStripButton tsbTest;
+		internal System.Windows.Forms.ToolStripButton tsbSitesManagement;
+		internal System.Windows.Forms.ToolStripButton tsbSoundSetsManagement;
 		internal System.Windows.Forms.ToolStripLabel tslDevice;
 		internal System.Windows.Forms.ToolStripComboBox cbxSelectedStanPat;
 		internal System.Windows.Forms.StatusStrip statusStrip1;

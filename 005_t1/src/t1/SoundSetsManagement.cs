@@ -504,6 +504,72 @@ namespace t1
 			InitializeComponent();
 		}
 
+		/// <summary>
+		/// Loads the site names from Sites.xml and, for each profile, the groups of its
+		/// SimScope.xml into a cbDevice item. _library holds every sound of every profile (the
+		/// same objects as in the groups), so SoundForm can check a new or edited sound against
+		/// all of them. The selected profile is shown first.
+		/// </summary>
+		public SoundSetsManagement(Collection<StanPatUserConfigSection> userSettingsCollection)
+		{
+			bool bRslt = false;
+			try
+			{
+				InitializeComponent();
+
+				FileStream sitesStream = new FileStream(Path.Combine(StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath, "Sites.xml"), FileMode.Open);
+				System.Xml.Serialization.XmlSerializer xs = new System.Xml.Serialization.XmlSerializer(typeof(Collection<SiteSound>));
+				_sitesNameSound = (Collection<SiteSound>)xs.Deserialize(sitesStream);
+				sitesStream.Close();
+
+				_library = new Collection<SiteSound>();
+				xs = new System.Xml.Serialization.XmlSerializer(typeof(Collection<Group>));
+				int selectedIndex = -1;
+
+				foreach (StanPatUserConfigSection userSettings in userSettingsCollection)
+				{
+					CBObject device = new CBObject();
+					device.name = userSettings.Name;
+					device.userSettings = userSettings;
+
+					FileStream groupsStream = new FileStream(Path.Combine(userSettings.sourceFilesPath, "SimScope.xml"), FileMode.Open);
+					device.groups = (Collection<Group>)xs.Deserialize(groupsStream);
+					groupsStream.Close();
+
+					foreach (Group group in device.groups)
+						foreach (Set set in group.Sets)
+							foreach (SiteSound site in set.Sites)
+								_library.Add(site);
+
+					// The first selected profile is the current one, as in Form1_Load.
+					if (selectedIndex < 0 && userSettings.selected)
+						selectedIndex = cbDevice.Items.Count;
+
+					cbDevice.Items.Add(device);
+				}
+
+				if (selectedIndex < 0)
+					selectedIndex = 0;
+				cbDevice.DisplayMember = "name";
+
+				// Selecting the item loads its groups into the tree (cbDevice_SelectedIndexChanged);
+				// selecting the root then lists them in the grid. Both are done once the controls
+				// exist, so the selection events are raised.
+				Load += delegate
+				{
+					cbDevice.SelectedIndex = selectedIndex;
+					tvSounds.SelectedNode = tvSounds.Nodes[0];
+				};
+
+				bRslt = true;
+			}
+			finally
+			{
+				if (!bRslt)
+					Dispose(true);
+			}
+		}
+
 		#endregion
 
 		#region Designer

@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using StanPatDevice;
+using Xunit;
+
+namespace t1.Tests
+{
+    /// <summary>
+    /// The sites and sound sets dialogs, driven as a user would: a timer fills each dialog as it
+    /// opens and clicks its buttons; message boxes are read and closed the same way.
+    /// </summary>
+    [Collection("Program")]
+    public class LibraryTests : IDisposable
+    {
+        private readonly string oldSitesPath;
+        private readonly string sitesDir;
+        private readonly List<string> messages = new List<string>();
+        private readonly List<Exception> errors = new List<Exception>();
+        private readonly System.Threading.Timer watchdog;
+
+        public LibraryTests()
+        {
+            TestProgram.Start();
+            // Sites.xml is kept in a folder of its own, named by an absolute path as installed.
+            oldSitesPath = StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath;
+            sitesDir = Path.Combine(Environment.CurrentDirectory, "Sites");
+            Directory.CreateDirectory(sitesDir);
+            StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath = sitesDir;
+            Write(Path.Combine(sitesDir, "Sites.xml"), new Collection<SiteSound>
+            {
+                new SiteSound("Aortic", "aortic.wav", "AORTIC.wev", 1, ""),
+                new SiteSound("Right Lung", "rlung.wav", "RLUNG.wev", 19, ""),
+            });
+            foreach (StanPatUserConfigSection userSettings in Form1.UserSettingsCollection)
+            {
+                Directory.CreateDirectory(userSettings.sourceFilesPath);
+                Write(Path.Combine(userSettings.sourceFilesPath, "SimScope.xml"), new Collection<Group>());
+            }
+            // A dialog left open by a failed step is closed, so the test fails instead of hanging.
+            // A thread timer: deep in nested dialogs Mono's form timers stop ticking.
+            watchdog = new System.Threading.Timer(state =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is Form1)).ToList())
+                    f.BeginInvoke((Action)(() => { errors.Add(new TimeoutException(f.Text + " left open")); f.Close(); }));
+            }, null, 10000, 1000);
+        }
+
+        public void Dispose()
+        {
+            watchdog.Dispose();
+            StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath = oldSitesPath;
+        }
+
+        [Fact]
+        public void SiteAddedInSitesManagementIsSavedToSitesXml()
+        {
+            OnDialog<SitesManagement>(sites =>
+            {
+                OnDialog<SiteForm>(site => FillSite(site, "Mitral", "4", "MITRAL"));
+                Click(sites, "btnAdd");
+                Click(sites, "btnOK");
+            });
+            Form1.form1.tsbSitesManagement.PerformClick();
+
+            Assert.Empty(errors);
+            SiteSound saved = Read<Collection<SiteSound>>(Path.Combine(sitesDir, "Sites.xml")).Single(s => s.Site.Name == "Mitral");
+            Assert.Equal(4, saved.Site.SiteID);
+            Assert.Equal("mitral.wav", saved.LongFileName);
+            Assert.Equal("MITRAL.wev", saved.FileName);
+            Assert.Equal(60, saved.DefaultVolume);
+        }
+
+        [Fact]
+        public void SiteFormRefusesDuplicateSiteID()
+        {
+            SitesManagement sites = new SitesManagement(Form1.UserSettingsCollection);
+            sites.Show();
+            OnDialog<SiteForm>(site =>
+            {
+                OnMessageBox();
+                FillSite(site, "Mitral", "19", "MITRAL");
+                Assert.True(site.Visible);
+                // The same site with a free ID passes.
+                FillSite(site, "Mitral", "4", "MITRAL");
+            });
+            Click(sites, "btnAdd");
+            string added = Find<TreeView>(sites, "tvSounds").Nodes[2].Text;
+            Click(sites, "btnCancel");
+
+            Assert.Empty(errors);
+            Assert.Equal(new[] { "Duplicate 'Site ID'" }, messages);
+            Assert.Equal("Mitral", added);
+        }
+
+        [Fact]
+        public void GroupSetAndSoundAddedInSoundSetsManagementAreSavedToSimScopeXml()
+        {
+            string sourceFilesPath = Form1.UserSettings.sourceFilesPath;
+            OnDialog<SoundSetsManagement>(sounds =>
+            {
+                TreeView tree = Find<TreeView>(sounds, "tvSounds");
+                OnDialog<TextForm>(text => { Find<TextBox>(text, "tbNew").Text = "Heart"; Click(text, "btnOK"); });
+                Click(sounds, "btnAdd");
+                tree.SelectedNode = tree.Nodes[0].Nodes["Heart"];
+                OnDialog<TextForm>(text => { Find<TextBox>(text, "tbNew").Text = "Normal"; Click(text, "btnOK"); });
+                Click(sounds, "btnAdd");
+                tree.SelectedNode = tree.Nodes[0].Nodes["Heart"].Nodes["Normal"];
+                OnDialog<SoundForm>(sound => FillSound(sound, "Aortic", "1AB", Path.Combine(sourceFilesPath, "s1s2.wav"), "S1S2"));
+                Click(sounds, "btnAdd");
+                Click(sounds, "btnOK");
+            });
+            Form1.form1.tsbSoundSetsManagement.PerformClick();
+
+            Assert.Empty(errors);
+            Group group = Read<Collection<Group>>(Path.Combine(sourceFilesPath, "SimScope.xml")).Single();
+            Assert.Equal("Heart", group.Name);
+            Assert.Equal("Normal", group.Sets.Single().Name);
+            SiteSound saved = group.Sets.Single().Sites.Single();
+            Assert.Equal("Aortic", saved.Site.Name);
+            Assert.Equal(1, saved.Site.SiteID);
+            Assert.Equal("1AB", saved.SoundID);
+            Assert.Equal("s1s2.wav", saved.LongFileName);
+            Assert.Equal("S1S2.wev", saved.FileName);
+        }
+
+        [Fact]
+        public void SoundFormRefusesShortNameNotEndingInR0ForSite19()
+        {
+            Collection<SiteSound> sites = Read<Collection<SiteSound>>(Path.Combine(sitesDir, "Sites.xml"));
+            SoundForm sound = new SoundForm(sites, new Collection<Group>(), new SiteSound(), false, sitesDir, new Set("Normal"), new Collection<SiteSound>());
+            sound.Show();
+            OnMessageBox();
+            FillSound(sound, "Right Lung", "2AB", Path.Combine(sitesDir, "rl.wav"), "RL01L0");
+
+            Assert.Empty(errors);
+            Assert.Equal(new[] { "Short File Name must end with R0" }, messages);
+            Assert.NotEqual(DialogResult.OK, sound.DialogResult);
+            FillSound(sound, "Right Lung", "2AB", Path.Combine(sitesDir, "rl.wav"), "RL01R0");
+            Assert.Equal(DialogResult.OK, sound.DialogResult);
+        }
+
+        [Fact]
+        public void SoundFormEditingASoundDoesNotFindItselfDuplicate()
+        {
+            Collection<SiteSound> sites = Read<Collection<SiteSound>>(Path.Combine(sitesDir, "Sites.xml"));
+            SiteSound old = new SiteSound("Aortic", "s1s2.wav", "S1S2.wev", 1, "1AB") { DefaultVolume = 40 };
+            Collection<SiteSound> library = new Collection<SiteSound> { new SiteSound("Aortic", "s3.wav", "S3.wev", 1, "1AC"), old };
+            SoundForm sound = new SoundForm(sites, new Collection<Group>(), old, true, sitesDir, new Set("Normal"), library);
+            sound.Show();
+            Click(sound, "btnOK");
+
+            Assert.Empty(errors);
+            Assert.Equal(DialogResult.OK, sound.DialogResult);
+            Assert.Equal("Aortic", sound.NewSite.Site.Name);
+            Assert.Equal("1AB", sound.NewSite.SoundID);
+            Assert.Equal("s1s2.wav", sound.NewSite.LongFileName);
+            Assert.Equal(40, sound.NewSite.DefaultVolume);
+            Assert.NotSame(old.Site, sound.NewSite.Site);
+        }
+
+        private void FillSite(SiteForm site, string name, string siteID, string shortName)
+        {
+            Find<TextBox>(site, "tbName").Text = name;
+            Find<TextBox>(site, "tbSiteID").Text = siteID;
+            Find<TextBox>(site, "tbLongFileName").Text = Path.Combine(sitesDir, name.ToLower() + ".wav");
+            Find<TextBox>(site, "tbShortFileName").Text = shortName;
+            Find<TextBox>(site, "tbDefaultVolume").Text = "60";
+            Click(site, "btnOK");
+        }
+
+        private static void FillSound(SoundForm sound, string siteName, string soundID, string sourceFile, string shortName)
+        {
+            ComboBox cbName = Find<ComboBox>(sound, "cbName");
+            cbName.SelectedItem = cbName.Items.Cast<SiteC>().Single(s => s.Name == siteName);
+            Find<TextBox>(sound, "tbSoundID").Text = soundID;
+            Find<TextBox>(sound, "tbLongFileName").Text = sourceFile;
+            Find<TextBox>(sound, "tbShortFileName").Text = shortName;
+            Find<TextBox>(sound, "tbDefaultVolume").Text = "50";
+            Click(sound, "btnOK");
+        }
+
+        /// <summary>
+        /// Runs act on the dialog of type T once it is shown (from inside its modal loop).
+        /// </summary>
+        private void OnDialog<T>(Action<T> act) where T : Form
+        {
+            OnForm(f => f is T, f => act((T)f));
+        }
+
+        /// <summary>
+        /// Records the text of the next message box (Mono shows it as a form) and presses its button.
+        /// </summary>
+        private void OnMessageBox()
+        {
+            OnForm(f => f.GetType().Name == "MessageBoxForm", f =>
+            {
+                messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+                f.DialogResult = DialogResult.OK;
+            });
+        }
+
+        private void OnForm(Func<Form, bool> match, Action<Form> act)
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f));
+                if (form == null)
+                    return;
+                timer.Dispose();
+                try
+                {
+                    act(form);
+                }
+                catch (Exception ex)
+                {
+                    errors.Add(ex);
+                    form.Close();
+                }
+            };
+            timer.Start();
+        }
+
+        private static void Click(Form form, string button)
+        {
+            Find<Button>(form, button).PerformClick();
+        }
+
+        private static T Find<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true).Single();
+        }
+
+        private static void Write<T>(string path, T data)
+        {
+            using (FileStream fs = new FileStream(path, FileMode.Create))
+                new XmlSerializer(typeof(T)).Serialize(fs, data);
+        }
+
+        private static T Read<T>(string path)
+        {
+            using (FileStream fs = new FileStream(path, FileMode.Open))
+                return (T)new XmlSerializer(typeof(T)).Deserialize(fs);
+        }
+    }
+}
