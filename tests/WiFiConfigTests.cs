@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using StanPatDevice;
@@ -90,14 +91,26 @@ namespace t1.Tests
             dialog.txtEAPPassword.Text = "pw";
             dialog.btnStoreEAP.PerformClick();
 
-            // The device's request thread, as it runs the queue: the read queued on opening, then the store.
-            spd.RequestProcessingThreadProc(null);
-            spd.RequestProcessingThreadProc(null);
+            List<string> messages = new List<string>();
+            StanPatDeviceClass.SendMessageDelegate previous = StanPatDeviceClass.SendMessage;
+            StanPatDeviceClass.SendMessage = messages.Add;
+            try
+            {
+                // The device's request thread, as it runs the queue (one request a pass, then it
+                // ends, the connection being down): the read queued on opening, then the store.
+                spd.RequestProcessingThreadProc(null);
+                spd.RequestProcessingThreadProc(null);
+            }
+            finally
+            {
+                StanPatDeviceClass.SendMessage = previous;
+            }
 
-            TestProgram.WaitFor(() => form.rtbDebug.Text.Contains("Cannot save EAP user and Password when control is over Wi-Fi"));
+            Assert.Contains("Cannot save EAP user and Password when control is over Wi-Fi\r", messages);
+            Assert.Contains("Failed Request: 1\r", messages);
             Assert.Equal(-12, spd.ProcedureStatus);
             Assert.Null(spd.LastSentCommand);
-            Assert.Contains("refused", dialog.lblStatus.Text);
+            Assert.StartsWith("Storing the EAP user and password: the device refused", dialog.lblStatus.Text);
         }
     }
 }

@@ -190,7 +190,6 @@ namespace t1
 				File.WriteAllText(ConfigFilePath, text.ToString());
 				spd.SDCardSSID = txtSSID.Text;
 				spd.SDCardPSK = txtPSK.Text;
-				Form1.AppendText(string.Format("{0} : {1} saved in {2}\r\n", DateTime.Now.TimeOfDay, ConfigFileName, spd.DevicePath));
 				SetStatus(string.Format("{0} saved.", ConfigFileName));
 			}
 			catch (Exception ex)
