@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net.Sockets;
 using StanPatDevice;
 using StanPatDevices;
 using t1;
@@ -84,33 +83,49 @@ namespace t1.Tests
         [Fact]
         public void StoringEAPUserPasswordOverWiFiIsRefusedByDevice()
         {
-            spd.ControlMode = 0;
-            spd.tcpClient = new TcpClient();
-            Open("SSID=ClinicNet");
-            dialog.txtEAPUser.Text = "nurse";
-            dialog.txtEAPPassword.Text = "pw";
-            dialog.btnStoreEAP.PerformClick();
-
+            string card = Path.Combine(devicePath, "card");
+            Directory.CreateDirectory(card);
+            File.WriteAllLines(Path.Combine(card, "WiFi.cfg"), new[] { "SSID=ClinicNet" });
+            DeviceStandIn.Device device = new DeviceStandIn.Device(card, 0);
+            StringWriter commands = new StringWriter();
+            device.Log = TextWriter.Synchronized(commands);
+            device.Start();
             List<string> messages = new List<string>();
             StanPatDeviceClass.SendMessageDelegate previous = StanPatDeviceClass.SendMessage;
-            StanPatDeviceClass.SendMessage = messages.Add;
+            StanPatDeviceClass.SendMessage = msg => { lock (messages) messages.Add(msg); };
             try
             {
-                // The device's request thread, as it runs the queue (one request a pass, then it
-                // ends, the connection being down): the read queued on opening, then the store.
-                spd.RequestProcessingThreadProc(null);
-                spd.RequestProcessingThreadProc(null);
+                // Connected over Wi-Fi as the program connects: the files of the card are read into
+                // DevicePath, WiFi.cfg among them.
+                spd.ControlMode = 0;
+                spd.IPAddress = "127.0.0.1";
+                spd.IPPortNumber = device.Port;
+                spd.UserAppDataPath = devicePath;
+                Assert.True(spd.OpenWiFiConnection());
+                TestProgram.WaitFor(() => spd.connectCallbackExecuted && spd.LastSentCommand == null);
+                Assert.True(spd.WiFiReady);
+
+                dialog = new WiFiConfigForm(form);
+                dialog.Show();
+                Assert.Equal("ClinicNet", dialog.txtSSID.Text);
+                dialog.txtEAPUser.Text = "nurse";
+                dialog.txtEAPPassword.Text = "pw";
+                dialog.btnStoreEAP.PerformClick();
+
+                TestProgram.WaitFor(() => dialog.lblStatus.Text.StartsWith("Storing the EAP user and password: the device refused"));
+                lock (messages)
+                {
+                    Assert.Contains("Cannot save EAP user and Password when control is over Wi-Fi\r", messages);
+                }
+                Assert.DoesNotContain("wf", commands.ToString());
             }
             finally
             {
                 StanPatDeviceClass.SendMessage = previous;
+                spd.CloseWiFiConnection();
+                spd.RequestProcessingThread?.Join(2000);
+                device.Stop();
             }
-
-            Assert.Contains("Cannot save EAP user and Password when control is over Wi-Fi\r", messages);
-            Assert.Contains("Failed Request: 1\r", messages);
-            Assert.Equal(-12, spd.ProcedureStatus);
-            Assert.Null(spd.LastSentCommand);
-            Assert.StartsWith("Storing the EAP user and password: the device refused", dialog.lblStatus.Text);
         }
     }
 }
