@@ -92,9 +92,10 @@ namespace t1
 						 delegate (StanPatDeviceClass device)
 						 {
 							 Form1.ReadEAPUserPasswordOperationResult(device);
+							 int status = device.ProcedureStatus;
 							 OnDialog(() =>
 							 {
-								 if (device.ProcedureStatus == 0)
+								 if (status == 0)
 								 {
 									 txtEAPUser.Text = device.EAP_User;
 									 txtEAPPassword.Text = device.EAP_Password;
@@ -102,7 +103,7 @@ namespace t1
 								 }
 								 else
 								 {
-									 SetStatus(string.Format("Reading the Wi-Fi settings kept in the device failed ({0}).", device.ProcedureStatus));
+									 SetStatus(string.Format("Reading the Wi-Fi settings kept in the device failed ({0}).", status));
 								 }
 								 ShowDeviceValues();
 							 });
@@ -206,14 +207,15 @@ namespace t1
 							 new StanPatDeviceClass.SendNextCommandDelegate(spd.TestWiFiConfigurationNextRequest),
 							 delegate (StanPatDeviceClass device)
 							 {
-								 if (device.ProcedureStatus == 0)
+								 int status = device.ProcedureStatus;
+								 if (status == 0)
 								 {
-									 byte[] ip = device.NetworkParameters.IPAddress;
+									 byte[] ip = (byte[])device.NetworkParameters.IPAddress.Clone();
 									 OnDialog(() => SetStatus(string.Format("Wi-Fi test passed: the device joined the network as {0}.{1}.{2}.{3}.", ip[0], ip[1], ip[2], ip[3])));
 								 }
 								 else
 								 {
-									 OnDialog(() => SetStatus(string.Format("Wi-Fi test failed ({0}). See the messages in the main window.", device.ProcedureStatus)));
+									 OnDialog(() => SetStatus(string.Format("Wi-Fi test failed ({0}). See the messages in the main window.", status)));
 								 }
 							 },
 							 "Testing the Wi-Fi settings ...",
