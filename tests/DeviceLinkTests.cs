@@ -29,12 +29,13 @@ namespace t1.Tests
             // Port 0: the stand-in binds a free port.
             _device = new DeviceStandIn.Device(_card, 0, "SIMSCP", "1901234", "V4.23.180810");
             _device.Start();
-            StanPatDeviceClass.SendSPMessage = msg => { };
-            StanPatDeviceClass.SendMessage = msg => { };
-            StanPatDeviceClass.SendUpdateStatus = msg => { };
-            StanPatDeviceClass.SendUpdateDeviceStatus = (spd, msg) => { };
-            StanPatDeviceClass.SendUpdateBatteryVoltage = msg => { };
-            StanPatDeviceClass.SendUpdateDeviceBatteryVoltage = (spd, msg) => { };
+            // Wired as Form1's Load wires them.
+            StanPatDeviceClass.SendSPMessage = Form1.AppendText;
+            StanPatDeviceClass.SendMessage = Form1.AppendText;
+            StanPatDeviceClass.SendUpdateStatus = Form1.UpdateStatus;
+            StanPatDeviceClass.SendUpdateDeviceStatus = Form1.UpdateDeviceStatus;
+            StanPatDeviceClass.SendUpdateBatteryVoltage = Form1.UpdateStatus;
+            StanPatDeviceClass.SendUpdateDeviceBatteryVoltage = Form1.UpdateDeviceBatteryVoltage;
         }
 
         public void Dispose()
