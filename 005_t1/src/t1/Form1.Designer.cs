@@ -120,10 +120,10 @@ namespace t1
 			this.tsbTest.Text = "Test";
 			this.tsbTest.Click += new System.EventHandler(this.tsbTest_Click);
 			this.tsbSitesManagement.Name = "tsbSitesManagement";
-			this.tsbSitesManagement.Text = "Sites Management";
+			this.tsbSitesManagement.Text = "Sites";
 			this.tsbSitesManagement.Click += new System.EventHandler(this.tsbSitesManagement_Click);
 			this.tsbSoundSetsManagement.Name = "tsbSoundSetsManagement";
-			this.tsbSoundSetsManagement.Text = "Sounds Management";
+			this.tsbSoundSetsManagement.Text = "Sound Sets";
 			this.tsbSoundSetsManagement.Click += new System.EventHandler(this.tsbSoundSetsManagement_Click);
 			this.tslDevice.Name = "tslDevice";
 			this.tslDevice.Text = "Device:";
