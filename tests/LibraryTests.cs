@@ -77,6 +77,18 @@ namespace t1.Tests
         }
 
         [Fact]
+        public void SitesSavedWithNoSitesFolderKeepTheirFileNames()
+        {
+            StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath = "";
+            File.Copy(Path.Combine(sitesDir, "Sites.xml"), "Sites.xml", true);
+            OnDialog<SitesManagement>(sites => Click(sites, "btnOK"));
+            Form1.form1.tsbSitesManagement.PerformClick();
+
+            Assert.Empty(errors);
+            Assert.Equal(new[] { "aortic.wav", "rlung.wav" }, Read<Collection<SiteSound>>("Sites.xml").Select(s => s.LongFileName));
+        }
+
+        [Fact]
         public void SiteFormRefusesDuplicateSiteID()
         {
             SitesManagement sites = new SitesManagement(Form1.UserSettingsCollection);

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.ObjectModel;
+using System.IO;
 using System.Windows.Forms;
+using System.Xml.Serialization;
+using StanPatDevice;
 using StanPatDevices;
 
 namespace t1
@@ -14,6 +18,7 @@ namespace t1
 		{
 			try
 			{
+				CreateLibraryFiles();
 				using (SitesManagement sitesManagement = new SitesManagement(UserSettingsCollection))
 				{
 					sitesManagement.ShowDialog();
@@ -31,6 +36,7 @@ namespace t1
 		{
 			try
 			{
+				CreateLibraryFiles();
 				using (SoundSetsManagement soundSetsManagement = new SoundSetsManagement(UserSettingsCollection))
 				{
 					soundSetsManagement.ShowDialog();
@@ -42,6 +48,34 @@ namespace t1
 				return;
 			}
 			ShowLibraryAgain();
+		}
+
+		/// <summary>
+		/// The files the dialogs read, made empty where they are missing: Sites.xml and the
+		/// SimScope.xml of each profile's source files.
+		/// </summary>
+		private static void CreateLibraryFiles()
+		{
+			string sites = Path.Combine(StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath, "Sites.xml");
+			if (!File.Exists(sites))
+			{
+				using (FileStream stream = new FileStream(sites, FileMode.Create))
+				{
+					new XmlSerializer(typeof(Collection<SiteSound>)).Serialize(stream, new Collection<SiteSound>());
+				}
+			}
+			foreach (StanPatUserConfigSection userSettings in UserSettingsCollection)
+			{
+				string groups = Path.Combine(userSettings.sourceFilesPath, "SimScope.xml");
+				if (!File.Exists(groups))
+				{
+					Directory.CreateDirectory(userSettings.sourceFilesPath);
+					using (FileStream stream = new FileStream(groups, FileMode.Create))
+					{
+						new XmlSerializer(typeof(Collection<Group>)).Serialize(stream, new Collection<Group>());
+					}
+				}
+			}
 		}
 
 		/// <summary>
