@@ -115,7 +115,8 @@ namespace t1
 			this.tsbInitialize.Text = "Initialize";
 			this.tsbInitialize.Click += new System.EventHandler(this.tsbInitialize_Click);
 			this.tsbUpdateFiles.Name = "tsbUpdateFiles";
-			this.tsbUpdateFiles.Text = "Update Files";
+			this.tsbUpdateFiles.Text = "Update";
+			this.tsbUpdateFiles.ToolTipText = "Update the device's files from a package";
 			this.tsbUpdateFiles.Click += new System.EventHandler(this.tsbUpdateFiles_Click);
 			this.tsbRestoreFiles.Name = "tsbRestoreFiles";
 			this.tsbRestoreFiles.Text = "Restore Files";
@@ -142,7 +143,7 @@ namespace t1
 			// 
 			this.cbxSelectedStanPat.Name = "cbxSelectedStanPat";
 			this.cbxSelectedStanPat.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-			this.cbxSelectedStanPat.Size = new System.Drawing.Size(320, 25);
+			this.cbxSelectedStanPat.Size = new System.Drawing.Size(260, 25);
 			this.cbxSelectedStanPat.ComboBox.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
 			this.cbxSelectedStanPat.ComboBox.ItemHeight = 20;
 			this.cbxSelectedStanPat.ComboBox.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.cbxSelectedStanPat_DrawItem);
