@@ -9,18 +9,20 @@ using Xunit;
 namespace t1.Tests
 {
     [CollectionDefinition("Program", DisableParallelization = true)]
-    public class ProgramCollection : ICollectionFixture<ProgramCollection.Window>
+    public class ProgramCollection : ICollectionFixture<ProgramWindow>
     {
-        /// <summary>
-        /// Closes the main window after the last test, while the X display is still there: Mono
-        /// otherwise disposes its controls in finalizers at exit and fails on their back buffers.
-        /// </summary>
-        public class Window : IDisposable
+    }
+
+    /// <summary>
+    /// Closes the main window after the collection's tests, as quitting the program does. Mono
+    /// finalizes the controls still open when the process ends, after the display is gone, and a
+    /// progress bar that was painted then crashes the runner.
+    /// </summary>
+    public class ProgramWindow : IDisposable
+    {
+        public void Dispose()
         {
-            public void Dispose()
-            {
-                TestProgram.Stop();
-            }
+            TestProgram.Close();
         }
     }
 
@@ -46,12 +48,11 @@ namespace t1.Tests
             return form;
         }
 
-        public static void Stop()
+        public static void Close()
         {
             if (form != null)
             {
                 form.Close();
-                form.Dispose();
                 form = null;
             }
         }

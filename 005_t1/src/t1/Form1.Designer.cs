@@ -23,10 +23,14 @@ namespace t1
 			this.tsbHome = new System.Windows.Forms.ToolStripButton();
 			this.tsbELearning = new System.Windows.Forms.ToolStripButton();
 			this.tsbWiFiConfig = new System.Windows.Forms.ToolStripButton();
+			this.tsbInitialize = new System.Windows.Forms.ToolStripButton();
+			this.tsbUpdateFiles = new System.Windows.Forms.ToolStripButton();
 			this.tsbRestoreFiles = new System.Windows.Forms.ToolStripButton();
 			this.tsbLogFiles = new System.Windows.Forms.ToolStripButton();
 			this.tsbNote = new System.Windows.Forms.ToolStripButton();
 			this.tsbTest = new System.Windows.Forms.ToolStripButton();
+			this.tsbSitesManagement = new System.Windows.Forms.ToolStripButton();
+			this.tsbSoundSetsManagement = new System.Windows.Forms.ToolStripButton();
 			this.tslDevice = new System.Windows.Forms.ToolStripLabel();
 			this.cbxSelectedStanPat = new System.Windows.Forms.ToolStripComboBox();
 			this.statusStrip1 = new System.Windows.Forms.StatusStrip();
@@ -86,10 +90,14 @@ namespace t1
 			this.tsbHome,
 			this.tsbELearning,
 			this.tsbWiFiConfig,
+			this.tsbInitialize,
+			this.tsbUpdateFiles,
 			this.tsbRestoreFiles,
 			this.tsbLogFiles,
 			this.tsbNote,
 			this.tsbTest,
+			this.tsbSitesManagement,
+			this.tsbSoundSetsManagement,
 			this.tslDevice,
 			this.cbxSelectedStanPat});
 			this.toolStrip1.Name = "toolStrip1";
@@ -103,6 +111,13 @@ namespace t1
 			this.tsbWiFiConfig.Name = "tsbWiFiConfig";
 			this.tsbWiFiConfig.Text = "Wi-Fi Configuration";
 			this.tsbWiFiConfig.Click += new System.EventHandler(this.tsbWiFiConfig_Click);
+			this.tsbInitialize.Name = "tsbInitialize";
+			this.tsbInitialize.Text = "Initialize";
+			this.tsbInitialize.Click += new System.EventHandler(this.tsbInitialize_Click);
+			this.tsbUpdateFiles.Name = "tsbUpdateFiles";
+			this.tsbUpdateFiles.Text = "Update";
+			this.tsbUpdateFiles.ToolTipText = "Update the device's files from a package";
+			this.tsbUpdateFiles.Click += new System.EventHandler(this.tsbUpdateFiles_Click);
 			this.tsbRestoreFiles.Name = "tsbRestoreFiles";
 			this.tsbRestoreFiles.Text = "Restore Files";
 			this.tsbRestoreFiles.Click += new System.EventHandler(this.tsbRestoreFiles_Click);
@@ -115,6 +130,12 @@ namespace t1
 			this.tsbTest.Name = "tsbTest";
 			this.tsbTest.Text = "Test";
 			this.tsbTest.Click += new System.EventHandler(this.tsbTest_Click);
+			this.tsbSitesManagement.Name = "tsbSitesManagement";
+			this.tsbSitesManagement.Text = "Sites";
+			this.tsbSitesManagement.Click += new System.EventHandler(this.tsbSitesManagement_Click);
+			this.tsbSoundSetsManagement.Name = "tsbSoundSetsManagement";
+			this.tsbSoundSetsManagement.Text = "Sound Sets";
+			this.tsbSoundSetsManagement.Click += new System.EventHandler(this.tsbSoundSetsManagement_Click);
 			this.tslDevice.Name = "tslDevice";
 			this.tslDevice.Text = "Device:";
 			// 
@@ -122,7 +143,7 @@ namespace t1
 			// 
 			this.cbxSelectedStanPat.Name = "cbxSelectedStanPat";
 			this.cbxSelectedStanPat.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-			this.cbxSelectedStanPat.Size = new System.Drawing.Size(320, 25);
+			this.cbxSelectedStanPat.Size = new System.Drawing.Size(260, 25);
 			this.cbxSelectedStanPat.ComboBox.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
 			this.cbxSelectedStanPat.ComboBox.ItemHeight = 20;
 			this.cbxSelectedStanPat.ComboBox.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.cbxSelectedStanPat_DrawItem);
@@ -411,10 +432,14 @@ namespace t1
 		internal System.Windows.Forms.ToolStripButton tsbHome;
 		internal System.Windows.Forms.ToolStripButton tsbELearning;
 		internal System.Windows.Forms.ToolStripButton tsbWiFiConfig;
+		internal System.Windows.Forms.ToolStripButton tsbInitialize;
+		internal System.Windows.Forms.ToolStripButton tsbUpdateFiles;
 		internal System.Windows.Forms.ToolStripButton tsbRestoreFiles;
 		internal System.Windows.Forms.ToolStripButton tsbLogFiles;
 		internal System.Windows.Forms.ToolStripButton tsbNote;
 		internal System.Windows.Forms.ToolStripButton tsbTest;
+		internal System.Windows.Forms.ToolStripButton tsbSitesManagement;
+		internal System.Windows.Forms.ToolStripButton tsbSoundSetsManagement;
 		internal System.Windows.Forms.ToolStripLabel tslDevice;
 		internal System.Windows.Forms.ToolStripComboBox cbxSelectedStanPat;
 		internal System.Windows.Forms.StatusStrip statusStrip1;
