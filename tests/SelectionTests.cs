@@ -166,6 +166,8 @@ namespace t1.Tests
             Add("SimScope", "Lung", "Clear");
             Add("Bionic Hybrid Simulator", "ECG", "Sinus");
             Assert.Equal(new[] { "SimScope\\Heart:Murmur", "SimScope\\Lung:Clear", "Bionic Hybrid Simulator\\ECG:Sinus" }, Panels());
+            Control lung = form.pnlScenarioSounds.Controls.Find("GroupSetUIControl", true)[1];
+            Assert.True(lung.Parent.Parent.ClientSize.Height >= lung.Parent.Top + lung.Bottom, "the SimScope box shows its second panel");
             Assert.Equal(Color.Red, form.btnSaveSelection.BackColor);
 
             form.btnSaveSelection.PerformClick();

@@ -347,12 +347,13 @@ namespace t1
 				gbStethoscope.Name = stethoscope.Name;
 				gbStethoscope.Text = stethoscope.Name;
 				gbStethoscope.AutoSize = true;
+				gbStethoscope.AutoSizeMode = AutoSizeMode.GrowAndShrink;
 				gbStethoscope.Dock = DockStyle.Top;
 				FlowLayoutPanel flpGroupSets = new FlowLayoutPanel();
 				flpGroupSets.FlowDirection = FlowDirection.TopDown;
 				flpGroupSets.WrapContents = false;
 				flpGroupSets.AutoSize = true;
-				flpGroupSets.Dock = DockStyle.Fill;
+				flpGroupSets.Dock = DockStyle.Top;
 				foreach (GroupSet groupSet in stethoscope.Selection.GroupSets)
 				{
 					GroupSetUIControl groupSetUI = new GroupSetUIControl(spd, groupSet);
