@@ -66,7 +66,6 @@ namespace t1
 			{
 				groupSets.Add(groupSet);
 			}
-			spd.SelectedGroupName = node.Parent.FullPath;
 
 			ShowSelection(this, spd);
 		}
