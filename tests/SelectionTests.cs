@@ -378,9 +378,6 @@ namespace t1.Tests
             DeviceStandIn.Device device = new DeviceStandIn.Device(dir, 0, "SIMSCP", "1908888");
             device.Start();
             StanPatDeviceClass spd = null;
-            // No battery reads meanwhile: one that starts before the waiting thread has seen the
-            // update end overwrites its ProcedureStatus, and the update is reported failed.
-            form.tmrVBatEnabled = 0;
             try
             {
                 StanPatUserConfigSection.DeleteSimScopesSN("1908888");
@@ -414,7 +411,6 @@ namespace t1.Tests
                     spd.CloseWiFiConnection();
                 }
                 device.Stop();
-                form.tmrVBatEnabled = 1;
             }
         }
     }

@@ -175,6 +175,9 @@ namespace t1
 				f.gbScenarios.Enabled = !lockForm;
 				f.gbSelection.Enabled = !lockForm;
 				f.UseWaitCursor = lockForm;
+				// No status reads while a device operation runs: they would set the device's
+				// ProcedureStatus that the operation is judged by.
+				f.tmrVBatEnabled = lockForm ? 0 : 1;
 			});
 		}
 
