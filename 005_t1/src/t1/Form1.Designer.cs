@@ -352,6 +352,8 @@ namespace t1
 			this.gbDevices.Text = "Devices On Line";
 			this.pnlDeviceOnLine.AutoScroll = true;
 			this.pnlDeviceOnLine.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.pnlDeviceOnLine.Location = new System.Drawing.Point(3, 18);
+			this.pnlDeviceOnLine.Size = new System.Drawing.Size(374, 239);
 			this.pnlDeviceOnLine.Name = "pnlDeviceOnLine";
 			this.pnlDeviceOnLine.Layout += new System.Windows.Forms.LayoutEventHandler(this.pnlDeviceOnLine_Layout);
 			this.gbWiFi.Controls.Add(this.cbSimSuit);
