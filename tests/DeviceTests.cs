@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using System.Xml.Serialization;
 using GroupSetUI;
 using StanPatDevice;
 using StanPatDevices;
@@ -26,24 +25,16 @@ namespace t1.Tests
             normal.Sites.Add(new SiteSound("Aortic", "Normal Aortic.wav", "NORMA1.wev", 1, "101"));
             heart.Sets.Add(normal);
             heart.Sets.Add(new Set("Murmur"));
-            Write(dir, "SimScope.xml", new Collection<Group> { heart });
+            Form1.WriteXml(Path.Combine(dir, "SimScope.xml"), new Collection<Group> { heart });
             StanPatSelection selection = new StanPatSelection();
             selection.GroupSets.Add(new GroupSet("Heart", normal));
             if (withSelection)
             {
-                Write(dir, "Sel.xml", selection);
+                Form1.WriteXml(Path.Combine(dir, "Sel.xml"), selection);
             }
-            Write(dir, "cue.xml", new Collection<CueSound> { new CueSound("Mode 1.wav", "MODE1.wav"), new CueSound("Mode 2.wav", "MODE2.wav") });
-            Write(dir, Path.Combine("Scenarios", "Exam.xml"), new Collection<StethoscopeSelection>());
+            Form1.WriteXml(Path.Combine(dir, "cue.xml"), new Collection<CueSound> { new CueSound("Mode 1.wav", "MODE1.wav"), new CueSound("Mode 2.wav", "MODE2.wav") });
+            Form1.WriteXml(Path.Combine(dir, "Scenarios", "Exam.xml"), new Collection<StethoscopeSelection>());
             return dir;
-        }
-
-        public static void Write<T>(string dir, string file, T value)
-        {
-            using (FileStream stream = new FileStream(Path.Combine(dir, file), FileMode.Create))
-            {
-                new XmlSerializer(typeof(T)).Serialize(stream, value);
-            }
         }
 
         private static StanPatDeviceClass ListDevice(string dir)

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Serialization;
 using StanPatDevice;
 using Xunit;
 
@@ -32,7 +31,7 @@ namespace t1.Tests
             sitesDir = Path.Combine(Environment.CurrentDirectory, "Sites");
             Directory.CreateDirectory(sitesDir);
             StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath = sitesDir;
-            Write(Path.Combine(sitesDir, "Sites.xml"), new Collection<SiteSound>
+            Form1.WriteXml(Path.Combine(sitesDir, "Sites.xml"), new Collection<SiteSound>
             {
                 new SiteSound("Aortic", "aortic.wav", "AORTIC.wev", 1, ""),
                 new SiteSound("Right Lung", "rlung.wav", "RLUNG.wev", 19, ""),
@@ -40,7 +39,7 @@ namespace t1.Tests
             foreach (StanPatUserConfigSection userSettings in Form1.UserSettingsCollection)
             {
                 Directory.CreateDirectory(userSettings.sourceFilesPath);
-                Write(Path.Combine(userSettings.sourceFilesPath, "SimScope.xml"), new Collection<Group>());
+                Form1.WriteXml(Path.Combine(userSettings.sourceFilesPath, "SimScope.xml"), new Collection<Group>());
             }
             // A dialog left open by a failed step is closed, so the test fails instead of hanging.
             // A thread timer: deep in nested dialogs Mono's form timers stop ticking.
@@ -69,7 +68,7 @@ namespace t1.Tests
             Form1.form1.tsbSitesManagement.PerformClick();
 
             Assert.Empty(errors);
-            SiteSound saved = Read<Collection<SiteSound>>(Path.Combine(sitesDir, "Sites.xml")).Single(s => s.Site.Name == "Mitral");
+            SiteSound saved = Form1.ReadXml<Collection<SiteSound>>(Path.Combine(sitesDir, "Sites.xml")).Single(s => s.Site.Name == "Mitral");
             Assert.Equal(4, saved.Site.SiteID);
             Assert.Equal("mitral.wav", saved.LongFileName);
             Assert.Equal("MITRAL.wev", saved.FileName);
@@ -85,7 +84,7 @@ namespace t1.Tests
             Form1.form1.tsbSitesManagement.PerformClick();
 
             Assert.Empty(errors);
-            Assert.Equal(new[] { "aortic.wav", "rlung.wav" }, Read<Collection<SiteSound>>("Sites.xml").Select(s => s.LongFileName));
+            Assert.Equal(new[] { "aortic.wav", "rlung.wav" }, Form1.ReadXml<Collection<SiteSound>>("Sites.xml").Select(s => s.LongFileName));
         }
 
         [Fact]
@@ -130,7 +129,7 @@ namespace t1.Tests
             Form1.form1.tsbSoundSetsManagement.PerformClick();
 
             Assert.Empty(errors);
-            Group group = Read<Collection<Group>>(Path.Combine(sourceFilesPath, "SimScope.xml")).Single();
+            Group group = Form1.ReadXml<Collection<Group>>(Path.Combine(sourceFilesPath, "SimScope.xml")).Single();
             Assert.Equal("Heart", group.Name);
             Assert.Equal("Normal", group.Sets.Single().Name);
             SiteSound saved = group.Sets.Single().Sites.Single();
@@ -144,7 +143,7 @@ namespace t1.Tests
         [Fact]
         public void SoundFormRefusesShortNameNotEndingInR0ForSite19()
         {
-            Collection<SiteSound> sites = Read<Collection<SiteSound>>(Path.Combine(sitesDir, "Sites.xml"));
+            Collection<SiteSound> sites = Form1.ReadXml<Collection<SiteSound>>(Path.Combine(sitesDir, "Sites.xml"));
             SoundForm sound = new SoundForm(sites, new Collection<Group>(), new SiteSound(), false, sitesDir, new Set("Normal"), new Collection<SiteSound>());
             sound.Show();
             OnMessageBox();
@@ -160,7 +159,7 @@ namespace t1.Tests
         [Fact]
         public void SoundFormEditingASoundDoesNotFindItselfDuplicate()
         {
-            Collection<SiteSound> sites = Read<Collection<SiteSound>>(Path.Combine(sitesDir, "Sites.xml"));
+            Collection<SiteSound> sites = Form1.ReadXml<Collection<SiteSound>>(Path.Combine(sitesDir, "Sites.xml"));
             SiteSound old = new SiteSound("Aortic", "s1s2.wav", "S1S2.wev", 1, "1AB") { DefaultVolume = 40 };
             Collection<SiteSound> library = new Collection<SiteSound> { new SiteSound("Aortic", "s3.wav", "S3.wev", 1, "1AC"), old };
             SoundForm sound = new SoundForm(sites, new Collection<Group>(), old, true, sitesDir, new Set("Normal"), library);
@@ -247,18 +246,6 @@ namespace t1.Tests
         private static T Find<T>(Form form, string name) where T : Control
         {
             return (T)form.Controls.Find(name, true).Single();
-        }
-
-        private static void Write<T>(string path, T data)
-        {
-            using (FileStream fs = new FileStream(path, FileMode.Create))
-                new XmlSerializer(typeof(T)).Serialize(fs, data);
-        }
-
-        private static T Read<T>(string path)
-        {
-            using (FileStream fs = new FileStream(path, FileMode.Open))
-                return (T)new XmlSerializer(typeof(T)).Deserialize(fs);
         }
     }
 }

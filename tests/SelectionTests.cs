@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Serialization;
 using GroupSetUI;
 using StanPatDevice;
 using StanPatDevices;
@@ -35,14 +34,6 @@ namespace t1.Tests
             if (Directory.Exists(dir))
             {
                 Directory.Delete(dir, true);
-            }
-        }
-
-        private static void Write<T>(string file, T value)
-        {
-            using (FileStream stream = new FileStream(file, FileMode.Create))
-            {
-                new XmlSerializer(typeof(T)).Serialize(stream, value);
             }
         }
 
@@ -85,12 +76,12 @@ namespace t1.Tests
         private void MakeFolder()
         {
             Directory.CreateDirectory(dir);
-            Write(dir + "DevID.xml", new Collection<DeviceID>
+            Form1.WriteXml(dir + "DevID.xml", new Collection<DeviceID>
             {
                 new DeviceID { Name = "SimScope", ID = "0" },
                 new DeviceID { Name = "Bionic Hybrid Simulator", ID = "1" },
             });
-            Write(dir + "SimScope.xml", new Collection<Group>
+            Form1.WriteXml(dir + "SimScope.xml", new Collection<Group>
             {
                 Group("Heart",
                     Set("Normal", Sound(1, "Normal.wav", "NORM.wev", "101", 50)),
@@ -101,8 +92,8 @@ namespace t1.Tests
             });
             StethoscopeLibrary ecg = new StethoscopeLibrary { Name = "Bionic Hybrid Simulator" };
             ecg.groups.Add(Group("ECG", Set("Sinus", Sound(95, "Sinus.700.ecg", "SINUS.ecg", "301", 50))));
-            Write(dir + "Dev.xml", new Collection<StethoscopeLibrary> { ecg });
-            Write(dir + "Sites.xml", new Collection<SiteSound> { Sound(1, "Aortic.wav", "AORTIC.wav", "", 50) });
+            Form1.WriteXml(dir + "Dev.xml", new Collection<StethoscopeLibrary> { ecg });
+            Form1.WriteXml(dir + "Sites.xml", new Collection<SiteSound> { Sound(1, "Aortic.wav", "AORTIC.wav", "", 50) });
             // The heart beat of MURM: its shortest period, (6000 + 4) / 8 = 750 ms, takes the 700 ms ECG.
             File.WriteAllBytes(dir + "MURM.ecp", new byte[] { 0x70, 0x17, 0x70, 0x17, 0, 0 });
         }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using System.Xml.Serialization;
 using Encryption;
 using StanPatDevice;
 using StanPatDevices;
@@ -68,12 +67,6 @@ namespace t1.Tests
         static Group Heart(string fileName) =>
             new Group("Heart", new Collection<Set> { new Set("Normal", new Collection<SiteSound> { new SiteSound("Aortic", "normal.wav", fileName, 1, "101") }) });
 
-        static T Read<T>(string file)
-        {
-            using (FileStream stream = new FileStream(file, FileMode.Open))
-                return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
-        }
-
         static int[] PublicKeyOf(int[] privateKey)
         {
             int[] publicKey = new int[4];
@@ -126,7 +119,7 @@ namespace t1.Tests
         {
             Form1 form = Form1.form1;
             Wave(SourceFiles(Form1.UserSettings.Name), "normal.wav");
-            DeviceTests.Write(SourceFiles(Form1.UserSettings.Name), "SimScope.xml", new Collection<Group> { Heart("NORMA1.wev") });
+            Form1.WriteXml(Path.Combine(SourceFiles(Form1.UserSettings.Name), "SimScope.xml"), new Collection<Group> { Heart("NORMA1.wev") });
             SelectDevice("SIMSCP");
             int[] oldKey = (int[])spd.FWConfig.PrivateKey.Clone();
 
@@ -144,7 +137,7 @@ namespace t1.Tests
             foreach (string name in new[] { "NORMA1.wev", "SimScope.xml", "Sel.xml", "SelDev.xml", "cue.xml", "DevID.xml", "1907777.zip" })
                 Assert.True(File.Exists(Path.Combine(spd.DevicePath, name)), name);
             Assert.True(File.Exists(Path.Combine(dir, "backup", "1907777.zip")));
-            Assert.Equal("0", Read<Collection<DeviceID>>(Path.Combine(spd.DevicePath, "DevID.xml")).Single(d => d.Name == "SimScope").ID);
+            Assert.Equal("0", Form1.ReadXml<Collection<DeviceID>>(Path.Combine(spd.DevicePath, "DevID.xml")).Single(d => d.Name == "SimScope").ID);
 
             // The files carry the new private key the device was given, and decipher with it.
             int[] privateKey = new int[4], publicKey = new int[4];
@@ -229,7 +222,7 @@ namespace t1.Tests
                 new Set("High", new Collection<SiteSound> { new SiteSound("Arm", "korot.ecg", "KOROT.ecg", 90, "202") }),
             });
             string list = Path.Combine(dir, "list.xml");
-            DeviceTests.Write(dir, "list.xml", new Collection<StethoscopeLibrary>
+            Form1.WriteXml(Path.Combine(dir, "list.xml"), new Collection<StethoscopeLibrary>
             {
                 new StethoscopeLibrary { Name = "SimScope", groups = new Collection<Group> { Heart("NORMA1.wev") } },
                 new StethoscopeLibrary { Name = "Blood Pressure Simulator", groups = new Collection<Group> { pressure } },
@@ -249,17 +242,17 @@ namespace t1.Tests
 
             Assert.Equal(new[] { "1907777.zip", "Dev.xml", "Dev.zip", "DevID.xml", "KOROT.ecg", "NORMA1.wev", "Sel.xml", "SelDev.xml", "SimScope.xml", "cue.xml", "notes.txt" },
                 Directory.GetFiles(card).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
-            Assert.Equal("Heart", Read<Collection<Group>>(Path.Combine(card, "SimScope.xml")).Single().Name);
-            Assert.Equal("Blood Pressure Simulator", Read<Collection<StethoscopeLibrary>>(Path.Combine(card, "Dev.xml")).Single().Name);
+            Assert.Equal("Heart", Form1.ReadXml<Collection<Group>>(Path.Combine(card, "SimScope.xml")).Single().Name);
+            Assert.Equal("Blood Pressure Simulator", Form1.ReadXml<Collection<StethoscopeLibrary>>(Path.Combine(card, "Dev.xml")).Single().Name);
             Assert.Equal(new[] { "SimScope:0", "Blood Pressure Simulator:F" },
-                Read<Collection<DeviceID>>(Path.Combine(card, "DevID.xml")).Select(d => d.Name + ":" + d.ID));
+                Form1.ReadXml<Collection<DeviceID>>(Path.Combine(card, "DevID.xml")).Select(d => d.Name + ":" + d.ID));
         }
 
         [Fact]
         public void ASoundWithABadHeaderFailsAndTheReportIsShown()
         {
             Wave(SourceFiles(Form1.UserSettings.Name), "normal.wav", badHeader: true);
-            DeviceTests.Write(SourceFiles(Form1.UserSettings.Name), "SimScope.xml", new Collection<Group> { Heart("NORMA1.wev") });
+            Form1.WriteXml(Path.Combine(SourceFiles(Form1.UserSettings.Name), "SimScope.xml"), new Collection<Group> { Heart("NORMA1.wev") });
             StanPatUserConfigSection.AppUserConfigSection.fileDestination = 0;
             int[] key = XTEAEncryption.GenerateDebugKey();
             bool result = true;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Management;
 using System.Windows.Forms;
-using System.Xml.Serialization;
 using StanPatDevice;
 
 namespace StanPatDevices
@@ -198,14 +197,7 @@ namespace StanPatDevices
         private static T Read<T>(StanPatDeviceClass spd, string file) where T : class
         {
             string path = Path.Combine(spd.DevicePath, file);
-            if (!File.Exists(path))
-            {
-                return null;
-            }
-            using (FileStream stream = new FileStream(path, FileMode.Open))
-            {
-                return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
-            }
+            return File.Exists(path) ? t1.Form1.ReadXml<T>(path) : null;
         }
     }
 }

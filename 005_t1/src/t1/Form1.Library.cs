@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows.Forms;
-using System.Xml.Serialization;
 using StanPatDevice;
 using StanPatDevices;
 
@@ -59,10 +58,7 @@ namespace t1
 			string sites = Path.Combine(StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath, "Sites.xml");
 			if (!File.Exists(sites))
 			{
-				using (FileStream stream = new FileStream(sites, FileMode.Create))
-				{
-					new XmlSerializer(typeof(Collection<SiteSound>)).Serialize(stream, new Collection<SiteSound>());
-				}
+				WriteXml(sites, new Collection<SiteSound>());
 			}
 			foreach (StanPatUserConfigSection userSettings in UserSettingsCollection)
 			{
@@ -70,10 +66,7 @@ namespace t1
 				if (!File.Exists(groups))
 				{
 					Directory.CreateDirectory(userSettings.sourceFilesPath);
-					using (FileStream stream = new FileStream(groups, FileMode.Create))
-					{
-						new XmlSerializer(typeof(Collection<Group>)).Serialize(stream, new Collection<Group>());
-					}
+					WriteXml(groups, new Collection<Group>());
 				}
 			}
 		}

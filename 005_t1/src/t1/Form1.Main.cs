@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Serialization;
 using Communication;
 using log4net;
 using log4net.Appender;
@@ -109,6 +110,25 @@ namespace t1
 			appender.ActivateOptions();
 			BasicConfigurator.Configure(appender);
 			SessionDataLog = LogManager.GetLogger(typeof(Form1));
+		}
+
+		/// <summary>
+		/// Reads and writes the XML files of the library and the devices.
+		/// </summary>
+		internal static T ReadXml<T>(string file)
+		{
+			using (FileStream stream = new FileStream(file, FileMode.Open))
+			{
+				return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
+			}
+		}
+
+		internal static void WriteXml<T>(string file, T value)
+		{
+			using (FileStream stream = new FileStream(file, FileMode.Create))
+			{
+				new XmlSerializer(typeof(T)).Serialize(stream, value);
+			}
 		}
 
 		private void Form1_FormClosing(object sender, FormClosingEventArgs e)

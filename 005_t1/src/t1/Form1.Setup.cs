@@ -7,7 +7,6 @@ using System.IO.Packaging;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using System.Xml.Serialization;
 using Encryption;
 using StanPatDevice;
 using StanPatDevices;
@@ -536,22 +535,6 @@ namespace t1
 				}
 			}
 			return deviceIDs;
-		}
-
-		private static T ReadXml<T>(string file)
-		{
-			using (FileStream stream = new FileStream(file, FileMode.Open))
-			{
-				return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
-			}
-		}
-
-		private static void WriteXml<T>(string file, T value)
-		{
-			using (FileStream stream = new FileStream(file, FileMode.Create))
-			{
-				new XmlSerializer(typeof(T)).Serialize(stream, value);
-			}
 		}
 	}
 }
