@@ -60,31 +60,8 @@ namespace t1.Tests
         // thread and runs GetStanPatInfo until the device is ready.
         private StanPatDeviceClass Connect()
         {
-            _spd = new StanPatDeviceClass();
-            _spd.ControlMode = 0;
-            _spd.IPAddress = "127.0.0.1";
-            _spd.IPPortNumber = _device.Port;
-            _spd.UserAppDataPath = Path.Combine(_folder, "app") + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(_spd.UserAppDataPath);
-            Assert.True(_spd.OpenWiFiConnection());
-            StanPatDeviceClass spd = _spd;
-            Assert.True(Wait(() => spd.connectCallbackExecuted));
-            // The last reply's handler ends the job, then clears LastSentCommand; a command sent
-            // in between would be refused, so the next job waits for the link to be idle.
-            Assert.True(Wait(() => spd.LastSentCommand == null));
+            _spd = TestProgram.Connect(_device, Path.Combine(_folder, "app"));
             return _spd;
-        }
-
-        private static bool Wait(Func<bool> condition)
-        {
-            DateTime end = DateTime.Now.AddSeconds(15);
-            while (!condition())
-            {
-                if (DateTime.Now > end)
-                    return false;
-                Thread.Sleep(20);
-            }
-            return true;
         }
 
         private static void Run(StanPatDeviceClass spd, StanPatDeviceClass.SendFirstCommandDelegate first,

@@ -81,14 +81,7 @@ namespace t1.Tests
             Directory.CreateDirectory(card);
             device = new DeviceStandIn.Device(card, 0, hardwareID, "1901234");
             device.Start();
-            spd = new StanPatDeviceClass();
-            spd.ControlMode = 0;
-            spd.IPAddress = "127.0.0.1";
-            spd.IPPortNumber = device.Port;
-            spd.UserAppDataPath = Path.Combine(dir, "app") + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(spd.UserAppDataPath);
-            Assert.True(spd.OpenWiFiConnection());
-            TestProgram.WaitFor(() => spd.connectCallbackExecuted && spd.LastSentCommand == null);
+            spd = TestProgram.Connect(device, Path.Combine(dir, "app"));
             Assert.True(spd.WiFiReady);
             Form1.AddTocbxSelectedStanPat(spd);
             Form1.form1.cbxSelectedStanPat.SelectedItem = spd;

@@ -96,6 +96,25 @@ namespace t1.Tests
         }
 
         /// <summary>
+        /// A device in Wi-Fi mode on the device stand-in, connected as the program connects it
+        /// (OpenWiFiConnection, whose ConnectCallback reads its information), once the link is
+        /// idle: the last reply's handler ends the job before it clears LastSentCommand, and a
+        /// command sent in between would be refused.
+        /// </summary>
+        public static StanPatDevice.StanPatDeviceClass Connect(DeviceStandIn.Device device, string appDataPath)
+        {
+            StanPatDevice.StanPatDeviceClass spd = new StanPatDevice.StanPatDeviceClass();
+            spd.ControlMode = 0;
+            spd.IPAddress = "127.0.0.1";
+            spd.IPPortNumber = device.Port;
+            spd.UserAppDataPath = appDataPath + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(spd.UserAppDataPath);
+            Assert.True(spd.OpenWiFiConnection());
+            WaitFor(() => spd.connectCallbackExecuted && spd.LastSentCommand == null);
+            return spd;
+        }
+
+        /// <summary>
         /// Pumps the window's messages until condition holds, for at most 20 seconds.
         /// </summary>
         public static void WaitFor(Func<bool> condition)
