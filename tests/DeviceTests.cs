@@ -14,12 +14,12 @@ namespace t1.Tests
     {
         /// <summary>
         /// A device folder with a "Heart" group of two sets, "Normal" selected, two voice prompts
-        /// and one custom scenario.
+        /// and one custom scenario in Custom.csv, as a device's card keeps it.
         /// </summary>
         public static string MakeDeviceFolder(bool withSelection)
         {
             string dir = Path.Combine(Path.GetTempPath(), "t1-device-" + System.Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(Path.Combine(dir, "Scenarios"));
+            Directory.CreateDirectory(dir);
             Group heart = new Group("Heart");
             Set normal = new Set("Normal");
             normal.Sites.Add(new SiteSound("Aortic", "Normal Aortic.wav", "NORMA1.wev", 1, "101"));
@@ -33,7 +33,7 @@ namespace t1.Tests
                 Form1.WriteXml(Path.Combine(dir, "Sel.xml"), selection);
             }
             Form1.WriteXml(Path.Combine(dir, "cue.xml"), new Collection<CueSound> { new CueSound("Mode 1.wav", "MODE1.wav"), new CueSound("Mode 2.wav", "MODE2.wav") });
-            Form1.WriteXml(Path.Combine(dir, "Scenarios", "Exam.xml"), new Collection<StethoscopeSelection>());
+            File.WriteAllText(Path.Combine(dir, "Custom.csv"), "Exam,1,0,1,0,50,50,101\r\n");
             return dir;
         }
 
@@ -68,7 +68,7 @@ namespace t1.Tests
         }
 
         [Fact]
-        public void AStatusLineFromANewAddressListsTheDeviceUnderItsRegisteredName()
+        public void AStatusLineFromANewAddressListsTheDeviceUnderItsRegisteredNameWithItsBatteryAndScenarios()
         {
             Form1 form = TestProgram.Start();
             string card = MakeDeviceFolder(true);
@@ -80,7 +80,8 @@ namespace t1.Tests
                 StanPatUserConfigSection.SaveSimScopesData(new Collection<SimScope> { new SimScope { Name = "Ward 3", SerialNumber = "1907777", IPAddress = "127.0.0.1" } });
                 StanPatUserConfigSection.AppUserConfigSection.simScopePort = device.Port;
 
-                Form1.MulticastStatusLine("#10", "127.0.0.1");
+                // A SimScope, nothing playing, its battery at 0x05DC = 1500 mV.
+                Form1.MulticastStatusLine("#10000000  0DC0501F            00", "127.0.0.1");
                 TestProgram.WaitFor(() => form.cbxSelectedStanPat.Items.OfType<StanPatDeviceClass>().Any(d => d.Name == "Ward 3"));
 
                 StanPatDeviceClass spd = StanPatDevicesClass.WiFiDevices.Single(d => d.Name == "Ward 3");
@@ -88,7 +89,16 @@ namespace t1.Tests
                 Assert.Contains("Ward 3", spd.ComboBoxName);
                 Assert.True(File.Exists(Path.Combine(spd.DevicePath, "cue.xml")));
                 Assert.Equal("Normal", spd.Stethoscopes.Single().Selection.GroupSets.Single().SoundSet.Name);
-                Assert.Equal("#10", StanPatDeviceClass.LastStatus["127.0.0.1"].data);
+                Assert.Equal("Exam", Path.GetFileNameWithoutExtension(spd.CustomScenarios.Single()));
+                // The battery timer's status read shows the battery on the device's panel.
+                ToolStripItem battery = ((StatusStrip)((Control)spd.simDeviceUI).Controls.Find("statusStrip1", true).Single()).Items["lblVbat"];
+                TestProgram.WaitFor(() => battery.Text == "Battery Voltage: 1.50 V");
+
+                // A voice prompt chosen and played reaches the device.
+                form.cbxSelectedStanPat.SelectedItem = spd;
+                form.lbVoicePrompts.SelectedIndex = 1;
+                form.btnPlay.PerformClick();
+                TestProgram.WaitFor(() => device.LastPrompt == "MODE2.wav   ,31,0");
 
                 Form1.MulticastStatusLine("#11", "127.0.0.1");
                 Assert.Single(StanPatDevicesClass.WiFiDevices, d => d.IPAddress == "127.0.0.1");

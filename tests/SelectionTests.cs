@@ -335,17 +335,18 @@ namespace t1.Tests
         [Fact]
         public void AnEmptyScenarioNameIsRefused()
         {
-            using (NewScenarioForm dialog = new NewScenarioForm())
+            Device("SIMSCP", 0);
+            Answer<NewScenarioForm>(dialog =>
             {
-                dialog.Show();
                 dialog.Controls["tbName"].Text = "  ";
+                ((Button)dialog.Controls["btnOK"]).PerformClick();
+            });
 
-                string refused = TestProgram.AnswerMessageBoxes(() => ((Button)dialog.Controls["btnOK"]).PerformClick()).Single();
+            string refused = TestProgram.AnswerMessageBoxes(() => form.btnSaveScenario.PerformClick()).Single();
 
-                Assert.Contains("Scenario name can not be empty", refused);
-                Assert.True(dialog.Visible);
-                Assert.Null(dialog.NewScenarioName);
-            }
+            Assert.Equal("Scenario name is empty", refused);
+            Assert.Equal("Operation failed.", form.tsslStatus.Text);
+            Assert.False(File.Exists(dir + Path.Combine("Scenarios", ".xml")));
         }
 
         [Fact]
@@ -381,16 +382,24 @@ namespace t1.Tests
                 Add("SimScope", "Heart", "Murmur");
                 Add("SimScope", "Lung", "Clear");
                 Add("Bionic Hybrid Simulator", "ECG", "Sinus");
+                // The first lung site at 100, the second muted; by verification, locked.
+                Control[] sites = form.pnlScenarioSounds.Controls.Find("SiteUIControl", true);
+                sites[1].Controls.OfType<TrackBar>().Single().Value = 100;
+                sites[2].Controls.OfType<CheckBox>().Single().Checked = true;
+                form.rbSoundID.Checked = true;
+                form.cbLockSiteVerification.Checked = true;
 
                 form.btnSaveSelection.PerformClick();
                 TestProgram.WaitFor(() => spd.PlayListUpdateDone && form.gbSelection.Enabled && form.btnSaveSelection.BackColor == SystemColors.Control);
+                form.rbSiteID.Checked = true;
+                form.cbLockSiteVerification.Checked = false;
 
-                // The entry count, the byte the device reads as '5', then per selected sound its
-                // library line without the file name: sound ID, volume, flag.
+                // The entry count, the byte the device reads as '5', then the play mode, each
+                // selected sound (sound ID, volume, flag) and the site verification line.
                 byte[] expected = new byte[DeviceStandIn.Device.PlayListLength];
-                expected[0] = 6;
+                expected[0] = 8;
                 expected[1] = (byte)'5';
-                System.Text.Encoding.ASCII.GetBytes("301311" + "102621" + "201311" + "202311" + "203311" + "204311").CopyTo(expected, 2);
+                System.Text.Encoding.ASCII.GetBytes("PLM020" + "102621" + "201621" + "202631" + "203311" + "204311" + "301311" + "901312").CopyTo(expected, 2);
                 Assert.Equal(expected, device.PlayList);
             }
             finally

@@ -185,6 +185,7 @@ namespace StanPatDevices
                 }
                 spd.devIDs = Read<Collection<DeviceID>>(spd, "DevID.xml") ?? new Collection<DeviceID>();
                 spd.cueSounds = Read<Collection<CueSound>>(spd, "cue.xml") ?? new Collection<CueSound>();
+                CustomScenariosCSVtoXML(spd);
                 string scenarios = Path.Combine(spd.DevicePath, "Scenarios");
                 spd.CustomScenarios = Directory.Exists(scenarios) ? Directory.GetFiles(scenarios, "*.xml") : new string[0];
             }

@@ -217,6 +217,7 @@ namespace t1
 		{
 			if (spd.ProcedureStatus != -2 && spd.ParseStatus(true))
 			{
+				spd.ParseAndUpdateStatus();
 				OnForm(f =>
 				{
 					SimDeviceUI panel = spd.simDeviceUI as SimDeviceUI;
@@ -313,14 +314,7 @@ namespace t1
 					}
 				}
 
-				f.lbScenarios.Items.Clear();
-				if (spd.CustomScenarios != null)
-				{
-					foreach (string scenario in spd.CustomScenarios)
-					{
-						f.lbScenarios.Items.Add(Path.GetFileNameWithoutExtension(scenario));
-					}
-				}
+				UpdateCustomScenario(f.txtScenario.Text);
 
 				if (showSelection)
 				{

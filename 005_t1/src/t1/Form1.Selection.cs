@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -147,7 +148,7 @@ namespace t1
 				return;
 			}
 
-			if (!string.IsNullOrEmpty(spd.CustomScenario))
+			if (spd.CustomScenario != null)
 			{
 				if (spd.ControlMode == 1)
 				{
@@ -224,18 +225,22 @@ namespace t1
 		}
 
 		/// <summary>
-		/// Fills CurrentPlayList from the playlist.txt just written in the device folder: byte 0
-		/// the number of entries, then one 6-byte entry for each selected sound, in the order of
-		/// its line in the playlist. An entry is that line without its file name, which the
-		/// device already has on its card under the sound ID: the sound ID (3 characters), the
-		/// volume (2 digits, 63 = mute) and the flag (1 character). False when there is no
-		/// playlist or more entries than fit in the 397 bytes.
+		/// Fills CurrentPlayList with what the save that just wrote playlist.txt chose: byte 0 the
+		/// number of entries, then 6-byte entries of a code (3 characters), a volume (2 digits,
+		/// 63 = mute) and a flag (1 character). The first entry is the play mode of playlist.txt
+		/// ("PLM", the mode, "0"); then each selected sound with the volume or mute the selection
+		/// holds (its sound ID, which the device has on its card, and "1"); then the site
+		/// verification lines of playlist.txt ("9" and the site ID, the flag 2 when locked). This
+		/// layout is the program's own choice. False when there is no playlist or the entries do
+		/// not fit in the 397 bytes.
 		/// </summary>
 		public static bool CreateWiFiPlaylist(StanPatDeviceClass spd)
 		{
 			try
 			{
-				HashSet<string> soundIDs = new HashSet<string>();
+				string[] lines = File.ReadAllLines(Path.Combine(spd.DevicePath, "playlist.txt"));
+				List<string> entries = new List<string>();
+				entries.Add(string.Format("PLM{0:00}0", int.Parse(lines[0].Substring("PlayMode=".Length))));
 				foreach (Stethoscope stethoscope in spd.Stethoscopes)
 				{
 					if (stethoscope.Selection == null)
@@ -246,35 +251,18 @@ namespace t1
 					{
 						foreach (SiteSound siteSound in groupSet.SoundSet.Sites)
 						{
-							soundIDs.Add(siteSound.SoundID);
+							entries.Add(string.Format("{0}{1:00}1", siteSound.SoundID, siteSound.Mute ? 63 : ((siteSound.Volume * 62) + 50) / 100));
 						}
 					}
 				}
-
-				// Lines read "<ID>,<file name padded to 12>,<volume 00-63>,<flag>". The site
-				// lines of the selection come before the library lines; should a site code equal
-				// a sound ID, the later library line is the one kept.
-				List<string> entries = new List<string>();
-				foreach (string line in File.ReadAllLines(Path.Combine(spd.DevicePath, "playlist.txt")))
+				// The site verification lines read "9<site ID>,<file name>,<volume>,<flag>".
+				foreach (string line in lines)
 				{
 					string[] fields = line.Split(',');
-					if (fields.Length < 4 || !soundIDs.Contains(fields[0]))
+					if (fields.Length == 4 && spd.Stethoscopes.Any(s => s.SitesNameSound.Any(site => fields[0] == string.Format("9{0:00}", site.Site.SiteID) && fields[1].Trim() == site.FileName)))
 					{
-						continue;
+						entries.Add(fields[0] + fields[2] + fields[3]);
 					}
-					string entry = fields[0] + fields[2].Trim() + fields[3].Trim();
-					if (entry.Length != 6)
-					{
-						continue;
-					}
-					entries.RemoveAll(x => x.StartsWith(fields[0], StringComparison.Ordinal));
-					entries.Add(entry);
-				}
-
-				if (1 + entries.Count * 6 > 397)
-				{
-					AppendText(string.Format("{0} : The Wi-Fi playlist holds at most 66 sounds, the selection has {1}\r\n", DateTime.Now.TimeOfDay, entries.Count));
-					return false;
 				}
 
 				// TXWiFiSelection shortens the array when it sends the playlist.

@@ -5,8 +5,7 @@ using System.Windows.Forms;
 namespace t1
 {
 	/// <summary>
-	/// Asks the name of a new custom scenario. OK with an empty name is refused and the dialog
-	/// stays open; otherwise the name is in NewScenarioName.
+	/// Asks the name of a new custom scenario; after OK the name is in NewScenarioName.
 	/// </summary>
 	public class NewScenarioForm : Form
 	{
@@ -71,12 +70,8 @@ namespace t1
 
 		private void btnOK_Click(object sender, EventArgs e)
 		{
-			// The name becomes the scenario's file name, Scenarios\<name>.xml.
-			if (this.tbName.Text.Trim() == "")
-			{
-				MessageBox.Show("Scenario name can not be empty", "SimScope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-				return;
-			}
+			// The name becomes the scenario's file name, Scenarios\<name>.xml; the save refuses
+			// an empty one.
 			this.NewScenarioName = this.tbName.Text.Trim();
 			this.DialogResult = DialogResult.OK;
 			this.Close();
