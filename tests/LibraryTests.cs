@@ -80,11 +80,16 @@ namespace t1.Tests
         {
             StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath = "";
             File.Copy(Path.Combine(sitesDir, "Sites.xml"), "Sites.xml", true);
-            OnDialog<SitesManagement>(sites => Click(sites, "btnOK"));
+            OnDialog<SitesManagement>(sites =>
+            {
+                OnDialog<SiteForm>(site => FillSite(site, "Mitral", "4", "MITRAL"));
+                Click(sites, "btnAdd");
+                Click(sites, "btnOK");
+            });
             Form1.form1.tsbSitesManagement.PerformClick();
 
             Assert.Empty(errors);
-            Assert.Equal(new[] { "aortic.wav", "rlung.wav" }, Form1.ReadXml<Collection<SiteSound>>("Sites.xml").Select(s => s.LongFileName));
+            Assert.Equal(new[] { "aortic.wav", "rlung.wav", Path.Combine(sitesDir, "mitral.wav") }, Form1.ReadXml<Collection<SiteSound>>("Sites.xml").Select(s => s.LongFileName));
         }
 
         [Fact]

@@ -20,5 +20,19 @@ namespace t1.Tests
             Assert.Contains("Start finding USB devices", form.rtbDebug.Text);
             Assert.NotNull(Form1.SessionDataLog);
         }
+
+        [Fact]
+        public void SavedSettingsAreReadAgainFromThePerUserFile()
+        {
+            TestProgram.Start();
+            StanPatAppUserConfigSection old = new StanPatAppUserConfigSection(StanPatUserConfigSection.AppUserConfigSection);
+            Guid guid = Guid.NewGuid();
+
+            Form1.SaveAP("Lab", guid);
+            StanPatUserConfigSection.GetUserConfigSections();
+
+            Assert.Equal(guid, StanPatUserConfigSection.AppUserConfigSection.lastInterfaceGuid);
+            StanPatUserConfigSection.AppUserConfigSection = old;
+        }
     }
 }

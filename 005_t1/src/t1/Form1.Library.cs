@@ -17,7 +17,6 @@ namespace t1
 		{
 			try
 			{
-				CreateLibraryFiles();
 				using (SitesManagement sitesManagement = new SitesManagement(UserSettingsCollection))
 				{
 					sitesManagement.ShowDialog();
@@ -35,7 +34,6 @@ namespace t1
 		{
 			try
 			{
-				CreateLibraryFiles();
 				using (SoundSetsManagement soundSetsManagement = new SoundSetsManagement(UserSettingsCollection))
 				{
 					soundSetsManagement.ShowDialog();

@@ -60,6 +60,7 @@ namespace t1
 				UserSettings = UserSettingsCollection[0];
 			}
 			CreateDefaultFoldersAndFiles();
+			CreateLibraryFiles();
 
 			StartSessionDataLog();
 

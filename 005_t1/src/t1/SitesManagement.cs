@@ -107,7 +107,7 @@ namespace t1
             {
                 foreach (SiteSound site in this._sitesNameSound)
                 {
-                    if (site.LongFileName.StartsWith(StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath + Path.DirectorySeparatorChar) == true)
+                    if (StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath != "" && site.LongFileName.StartsWith(StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath + Path.DirectorySeparatorChar) == true)
                         site.LongFileName = site.LongFileName.Substring(StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath.Length + 1);
                 }
 

@@ -92,23 +92,16 @@ namespace t1
 		{
 			try
 			{
-				// MachineToLocalUser lets the section be declared in the per-user file. ForceSave
-				// writes it even when no value has changed since it was loaded.
-				appUserConfigSection.SectionInformation.AllowExeDefinition = ConfigurationAllowExeDefinition.MachineToLocalUser;
-				appUserConfigSection.SectionInformation.ForceSave = true;
 				var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
 
-				// Sections.Add throws if the name already exists, so any earlier section is
-				// removed first.
-				if (config.Sections["AppUserConfig"] != null)
+				// The section GetUserConfigSections made takes the values in place: on Mono,
+				// Sections.Add throws after Sections.Remove of the same name.
+				var section = (StanPatAppUserConfigSection)config.Sections["AppUserConfig"];
+				foreach (ConfigurationProperty property in section.Properties)
 				{
-					config.Sections.Remove("AppUserConfig");
+					section[property] = appUserConfigSection[property];
 				}
-				config.Sections.Add("AppUserConfig", appUserConfigSection);
 				config.Save(ConfigurationSaveMode.Full);
-
-				// Without the refresh, GetSection could return the copy cached before the save.
-				ConfigurationManager.RefreshSection("AppUserConfig");
 
 				return (StanPatAppUserConfigSection)(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal).GetSection("AppUserConfig"));
 			}
@@ -644,12 +637,13 @@ namespace t1
 		{
 			try
 			{
-				// Saves a profile. An existing section with the same Name is replaced under its
-				// old section name. Otherwise a new section name is created.
+				// Saves a profile. An existing section with the same Name takes its values in place
+				// (on Mono, Sections.Add throws after Sections.Remove of the same name). Otherwise a
+				// new section name is created.
 				userConfigSection.SectionInformation.AllowExeDefinition = ConfigurationAllowExeDefinition.MachineToLocalUser;
 				userConfigSection.SectionInformation.ForceSave = true;
 
-				// Remove any existing sections with the same name as the current configuration.
+				// Find any existing section with the same name as the current configuration.
 				string fullName = null;
 				bool found = false;
 				var configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
@@ -659,10 +653,10 @@ namespace t1
 					if (fullName.StartsWith("UserConfig"))
 					{
 						var stanPatUserConfigSection = (StanPatUserConfigSection)configuration.Sections[fullName];
-						// Only the first section with a matching Name is replaced.
+						// Only the first section with a matching Name is changed.
 						if (stanPatUserConfigSection.Name == userConfigSection.Name)
 						{
-							configuration.Sections.Remove(fullName);
+							stanPatUserConfigSection.deviceID = userConfigSection.deviceID;
 							found = true;
 							break;
 						}
@@ -676,13 +670,9 @@ namespace t1
 					// For example, "UserConfig" plus a tick count gives a name such as
 					// "UserConfig638000000000000000".
 					fullName = "UserConfig" + now.Ticks;
+					configuration.Sections.Add(fullName, userConfigSection);
 				}
-
-				// Add the new section.
-				configuration.Sections.Add(fullName, userConfigSection);
 				configuration.Save(ConfigurationSaveMode.Full);
-
-				ConfigurationManager.RefreshSection(fullName);
 
 				// Returns the instance reloaded from disk, not the argument, or null on any
 				// failure.
