@@ -117,6 +117,23 @@ namespace t1.Tests
         }
 
         [Fact]
+        public void ACardShownAfterAListedUSBDeviceWasFoundIsJoinedToTheDeviceOfItsSerialNumber()
+        {
+            StanPatDeviceClass spd = new StanPatDeviceClass();
+            spd.DeviceIDCompositeDevice = "USB\\VID_04D8&PID_0057\\1907777";
+            spd.Listed = true;
+            string card = MakeDeviceFolder(true);
+
+            StanPatDevicesClass.JoinSDCard(spd, "USBSTOR\\DISK&VEN_MICROCHP&PROD_MASS_STORAGE&REV_0001\\1908888&0", card);
+            Assert.Null(spd.DevicePath);
+            StanPatDevicesClass.JoinSDCard(spd, "USBSTOR\\DISK&VEN_MICROCHP&PROD_MASS_STORAGE&REV_0001\\1907777&0", card);
+
+            Assert.Equal(card, spd.DevicePath);
+            Assert.True(spd.Mounted);
+            Assert.Equal("SimScope", spd.Stethoscopes.Single().Name);
+        }
+
+        [Fact]
         public void DeviceNameIsSavedWithItsAddressAndAnEmptyNameIsRefused()
         {
             TestProgram.Start();

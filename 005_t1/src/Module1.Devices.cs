@@ -28,8 +28,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// WMI event handler for drives: a device whose SD card drive appears is mounted, one whose
-    /// drive goes away is not.
+    /// WMI event handler for drives: when a drive appears each device is joined to its SD card
+    /// drive (FindSDCard), and a device whose drive appears is mounted, one whose drive goes away
+    /// is not.
     /// </summary>
     internal static void HandleSDMountEvent(object sender, System.Management.EventArrivedEventArgs e)
     {
@@ -41,6 +42,10 @@ internal partial class Module1
         string drive = ((System.Management.ManagementBaseObject)e.NewEvent.GetPropertyValue("TargetInstance")).GetPropertyValue("DeviceID").ToString() + "\\";
         foreach (StanPatDevice.StanPatDeviceClass spd in StanPatDevices.StanPatDevicesClass.Device)
         {
+            if (className == "__InstanceCreationEvent")
+            {
+                StanPatDevices.StanPatDevicesClass.FindSDCard(spd);
+            }
             if (spd.DevicePath == drive)
             {
                 spd.Mounted = className == "__InstanceCreationEvent";

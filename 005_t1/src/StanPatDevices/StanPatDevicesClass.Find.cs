@@ -95,7 +95,7 @@ namespace StanPatDevices
             spd.DeviceIDSerialPort = portID;
             spd.UserAppDataPath = Application.UserAppDataPath + "\\";
             spd.CacheFiles = t1.StanPatUserConfigSection.AppUserConfigSection.cacheFiles;
-            FindSDCard(spd, serial);
+            FindSDCard(spd);
 
             spd.OpenSerialPort();
             Device.Add(spd);
@@ -108,29 +108,44 @@ namespace StanPatDevices
         }
 
         /// <summary>
-        /// Sets DevicePath to the drive of the device's SD card ("DISK&VEN_MICROCHP&PROD_MASS_STORAGE")
-        /// and Mounted when the card is shown.
+        /// Joins the device to the drive of its SD card ("DISK&VEN_MICROCHP&PROD_MASS_STORAGE") when
+        /// the card is shown.
         /// </summary>
-        private static void FindSDCard(StanPatDeviceClass spd, string serial)
+        internal static void FindSDCard(StanPatDeviceClass spd)
         {
             using (ManagementObjectSearcher disks = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive WHERE PNPDeviceID LIKE '%DISK&VEN_MICROCHP&PROD_MASS_STORAGE%'"))
             {
                 foreach (ManagementObject disk in disks.Get())
                 {
-                    spd.DeviceIDHdd = disk.GetPropertyValue("PNPDeviceID").ToString();
                     foreach (ManagementObject partition in disk.GetRelated("Win32_DiskPartition"))
                     {
                         foreach (ManagementObject logicalDisk in partition.GetRelated("Win32_LogicalDisk"))
                         {
-                            spd.DevicePath = logicalDisk.GetPropertyValue("DeviceID").ToString() + "\\";
-                            spd.Mounted = true;
+                            JoinSDCard(spd, disk.GetPropertyValue("PNPDeviceID").ToString(), logicalDisk.GetPropertyValue("DeviceID").ToString() + "\\");
                         }
                     }
-                    if (spd.DeviceIDHdd.Contains(serial))
-                    {
-                        return;
-                    }
                 }
+            }
+        }
+
+        /// <summary>
+        /// A drive whose disk ID holds the device's serial number (the last part of its composite
+        /// ID) is the device's SD card: it sets DeviceIDHdd, DevicePath and Mounted, and a listed
+        /// device that had no DevicePath is loaded from it (an unlisted one is loaded when listed).
+        /// </summary>
+        internal static void JoinSDCard(StanPatDeviceClass spd, string diskID, string drive)
+        {
+            if (!diskID.Contains(spd.DeviceIDCompositeDevice.Substring(spd.DeviceIDCompositeDevice.LastIndexOf('\\') + 1)))
+            {
+                return;
+            }
+            bool load = spd.DevicePath == null && spd.Listed;
+            spd.DeviceIDHdd = diskID;
+            spd.DevicePath = drive;
+            spd.Mounted = true;
+            if (load)
+            {
+                LoadStanPatConfiguration(spd);
             }
         }
 
