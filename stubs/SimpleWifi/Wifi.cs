@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Threading;
 using SimpleWifi.Win32.Interop;
 
 namespace SimpleWifi
@@ -31,6 +32,13 @@ namespace SimpleWifi
                 .Where(ni => ni.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)
                 .Select(ni => new AccessPoint(ni))
                 .ToList();
+        }
+    }
+
+    public class AuthRequest
+    {
+        public AuthRequest(AccessPoint accessPoint)
+        {
         }
     }
 
@@ -66,6 +74,13 @@ namespace SimpleWifi
         public TimeSpan GetIPUptime()
         {
             return DateTime.Now - seen;
+        }
+
+        // The stand-in joins no network: it calls back, on another thread, with whether the
+        // adapter is up.
+        public void ConnectAsync(AuthRequest request, bool overwriteProfile = false, Action<bool> onConnectComplete = null)
+        {
+            ThreadPool.QueueUserWorkItem(state => onConnectComplete?.Invoke(IsConnected));
         }
 
         public override string ToString()

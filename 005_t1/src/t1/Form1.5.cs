@@ -56,8 +56,8 @@ namespace t1
 
                                 // Create thread to handle open wifiSettings Form.
                                 Thread thd = new System.Threading.Thread(WaitSDCardMountOpenWiFiThreadProc);
-                                // The thread proc opens a form, and Windows Forms dialogs need a
-                                // single-threaded apartment.
+                                // The thread proc waits for the card, then opens the dialog on
+                                // the window's thread.
                                 thd.SetApartmentState(ApartmentState.STA);
                                 thd.Start();
                         }
@@ -486,6 +486,7 @@ namespace t1
                                                 currentAccessPoint.InterfaceName != form1.selectedAccessPoint.InterfaceName)
                                         {
                                                 form1.multicast.End();
+                                                form1.selectedAccessPoint.ConnectAsync(new AuthRequest(form1.selectedAccessPoint), false, OnConnectedComplete);
                                         }
                                 }
                         }
