@@ -27,7 +27,7 @@ namespace t1.Tests
             File.WriteAllText(Path.Combine(_card, "SimScope.xml"), "<?xml version=\"1.0\"?>\r\n<ArrayOfGroup />\r\n");
             File.WriteAllText(Path.Combine(_card, "Custom.csv"), "Scenario 1,1,2\r\n");
             // Port 0: the stand-in binds a free port.
-            _device = new DeviceStandIn.Device(_card, 0, "SIMSCP", "1901234", "V4.23.180810");
+            _device = new DeviceStandIn.Device(_card, 0, "SIMSCP", "1901234");
             _device.Start();
             // Wired as Form1's Load wires them.
             StanPatDeviceClass.SendSPMessage = Form1.AppendText;

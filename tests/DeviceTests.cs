@@ -53,18 +53,18 @@ namespace t1.Tests
             Form1 form = TestProgram.Start();
             StanPatDeviceClass spd = ListDevice(MakeDeviceFolder(true));
 
-            form.cbxSelectedStanPat.SelectedItem = spd;
+            form.Get<ToolStripComboBox>("cbxSelectedStanPat").SelectedItem = spd;
 
             Assert.Same(spd, StanPatDevicesClass.SelectedStanPat);
-            TreeNode simScope = form.treeView1.Nodes.Cast<TreeNode>().Single();
+            TreeNode simScope = form.Get<TreeView>("treeView1").Nodes.Cast<TreeNode>().Single();
             Assert.Equal("SimScope", simScope.Text);
             Assert.Equal(new[] { "Normal", "Murmur" }, simScope.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
-            Assert.Equal(new[] { "MODE1.wav", "MODE2.wav" }, form.lbVoicePrompts.Items.Cast<CueSound>().Select(c => c.FileName));
-            Assert.Equal(new object[] { "Exam" }, form.lbScenarios.Items.Cast<object>());
-            GroupSetUIControl panel = (GroupSetUIControl)form.pnlScenarioSounds.Controls.Find("GroupSetUIControl", true).Single();
+            Assert.Equal(new[] { "MODE1.wav", "MODE2.wav" }, form.Get<ListBox>("lbVoicePrompts").Items.Cast<CueSound>().Select(c => c.FileName));
+            Assert.Equal(new object[] { "Exam" }, form.Get<ListBox>("lbScenarios").Items.Cast<object>());
+            GroupSetUIControl panel = (GroupSetUIControl)form.Get<Panel>("pnlScenarioSounds").Controls.Find("GroupSetUIControl", true).Single();
             Assert.Equal("SimScope", panel.Parent.Parent.Text);
             Assert.Equal("Normal", panel.GroupSet.SoundSet.Name);
-            Assert.Same(spd.simDeviceUI, form.pnlDeviceOnLine.Controls.Find("SimDeviceUI", false).Single(c => c == spd.simDeviceUI));
+            Assert.Same(spd.simDeviceUI, form.Get<Panel>("pnlDeviceOnLine").Controls.Find("SimDeviceUI", false).Single(c => c == spd.simDeviceUI));
         }
 
         [Fact]
@@ -82,7 +82,7 @@ namespace t1.Tests
 
                 // A SimScope, nothing playing, its battery at 0x05DC = 1500 mV.
                 Form1.MulticastStatusLine("#10000000  0DC0501F            00", "127.0.0.1");
-                TestProgram.WaitFor(() => form.cbxSelectedStanPat.Items.OfType<StanPatDeviceClass>().Any(d => d.Name == "Ward 3"));
+                TestProgram.WaitFor(() => form.Get<ToolStripComboBox>("cbxSelectedStanPat").Items.OfType<StanPatDeviceClass>().Any(d => d.Name == "Ward 3"));
 
                 StanPatDeviceClass spd = StanPatDevicesClass.WiFiDevices.Single(d => d.Name == "Ward 3");
                 Assert.True(spd.Listed);
@@ -95,9 +95,9 @@ namespace t1.Tests
                 TestProgram.WaitFor(() => battery.Text == "Battery Voltage: 1.50 V");
 
                 // A voice prompt chosen and played reaches the device.
-                form.cbxSelectedStanPat.SelectedItem = spd;
-                form.lbVoicePrompts.SelectedIndex = 1;
-                form.btnPlay.PerformClick();
+                form.Get<ToolStripComboBox>("cbxSelectedStanPat").SelectedItem = spd;
+                form.Get<ListBox>("lbVoicePrompts").SelectedIndex = 1;
+                form.Get<Button>("btnPlay").PerformClick();
                 TestProgram.WaitFor(() => device.LastPrompt == "MODE2.wav   ,31,0");
 
                 Form1.MulticastStatusLine("#11", "127.0.0.1");
@@ -151,12 +151,12 @@ namespace t1.Tests
             SimScopeIPForm form = new SimScopeIPForm("127.0.0.1", "1234567");
             form.Show();
 
-            var refused = TestProgram.AnswerMessageBoxes(() => form.btnOK.PerformClick());
+            var refused = TestProgram.AnswerMessageBoxes(() => form.Get<Button>("btnOK").PerformClick());
             Assert.True(refused.Count == 1, string.Join(" | ", refused));
             Assert.False(StanPatUserConfigSection.SNExist("1234567"));
 
-            form.txtName.Text = "Bench";
-            form.btnOK.PerformClick();
+            form.Get<TextBox>("txtName").Text = "Bench";
+            form.Get<Button>("btnOK").PerformClick();
             Assert.Equal(DialogResult.OK, form.DialogResult);
             Assert.Equal("Bench", StanPatUserConfigSection.GetName("1234567"));
             Assert.True(StanPatUserConfigSection.IPAddressExist("127.0.0.1"));

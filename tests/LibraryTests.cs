@@ -65,7 +65,7 @@ namespace t1.Tests
                 Click(sites, "btnAdd");
                 Click(sites, "btnOK");
             });
-            Form1.form1.tsbSitesManagement.PerformClick();
+            Form1.form1.Get<ToolStripButton>("tsbSitesManagement").PerformClick();
 
             Assert.Empty(errors);
             SiteSound saved = Form1.ReadXml<Collection<SiteSound>>(Path.Combine(sitesDir, "Sites.xml")).Single(s => s.Site.Name == "Mitral");
@@ -86,7 +86,7 @@ namespace t1.Tests
                 Click(sites, "btnAdd");
                 Click(sites, "btnOK");
             });
-            Form1.form1.tsbSitesManagement.PerformClick();
+            Form1.form1.Get<ToolStripButton>("tsbSitesManagement").PerformClick();
 
             Assert.Empty(errors);
             Assert.Equal(new[] { "aortic.wav", "rlung.wav", Path.Combine(sitesDir, "mitral.wav") }, Form1.ReadXml<Collection<SiteSound>>("Sites.xml").Select(s => s.LongFileName));
@@ -131,7 +131,7 @@ namespace t1.Tests
                 Click(sounds, "btnAdd");
                 Click(sounds, "btnOK");
             });
-            Form1.form1.tsbSoundSetsManagement.PerformClick();
+            Form1.form1.Get<ToolStripButton>("tsbSoundSetsManagement").PerformClick();
 
             Assert.Empty(errors);
             Group group = Form1.ReadXml<Collection<Group>>(Path.Combine(sourceFilesPath, "SimScope.xml")).Single();

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using GroupSetUI;
 using StanPatDevice;
 using StanPatDevices;
+using Syncfusion.Windows.Forms.Tools;
 using Xunit;
 
 namespace t1.Tests
@@ -25,7 +26,7 @@ namespace t1.Tests
         public SelectionTests()
         {
             // The library tree, with the Add button.
-            form.groupBar1.SelectedItem = 0;
+            form.Get<GroupBar>("groupBar1").SelectedItem = 0;
         }
 
         public void Dispose()
@@ -129,17 +130,17 @@ namespace t1.Tests
         /// </summary>
         private void Add(string stethoscope, string group, string set)
         {
-            TreeNode node = form.treeView1.Nodes.Cast<TreeNode>().Single(n => n.Text == stethoscope)
+            TreeNode node = form.Get<TreeView>("treeView1").Nodes.Cast<TreeNode>().Single(n => n.Text == stethoscope)
                 .Nodes.Cast<TreeNode>().Single(n => n.Text == group)
                 .Nodes.Cast<TreeNode>().Single(n => n.Text == set);
-            form.treeView1.SelectedNode = node;
+            form.Get<TreeView>("treeView1").SelectedNode = node;
             StanPatDevicesClass.SelectedStanPat.SelectedGroupName = node.Parent.FullPath;
-            form.btnAdd.PerformClick();
+            form.Get<Button>("btnAdd").PerformClick();
         }
 
         private string[] Panels()
         {
-            return form.pnlScenarioSounds.Controls.Find("GroupSetUIControl", true)
+            return form.Get<Panel>("pnlScenarioSounds").Controls.Find("GroupSetUIControl", true)
                 .Select(c => c.Parent.Parent.Text + "\\" + ((GroupSetUIControl)c).GroupSet.Name + ":" + ((GroupSetUIControl)c).GroupSet.SoundSet.Name)
                 .ToArray();
         }
@@ -157,14 +158,14 @@ namespace t1.Tests
             Add("SimScope", "Lung", "Clear");
             Add("Bionic Hybrid Simulator", "ECG", "Sinus");
             Assert.Equal(new[] { "SimScope\\Heart:Murmur", "SimScope\\Lung:Clear", "Bionic Hybrid Simulator\\ECG:Sinus" }, Panels());
-            Control lung = form.pnlScenarioSounds.Controls.Find("GroupSetUIControl", true)[1];
+            Control lung = form.Get<Panel>("pnlScenarioSounds").Controls.Find("GroupSetUIControl", true)[1];
             Assert.True(lung.Parent.Parent.ClientSize.Height >= lung.Parent.Top + lung.Bottom, "the SimScope box shows its second panel");
-            Assert.Equal(Color.Red, form.btnSaveSelection.BackColor);
+            Assert.Equal(Color.Red, form.Get<Button>("btnSaveSelection").BackColor);
 
-            form.btnSaveSelection.PerformClick();
-            TestProgram.WaitFor(() => form.gbSelection.Enabled && form.btnSaveSelection.BackColor == SystemColors.Control);
+            form.Get<Button>("btnSaveSelection").PerformClick();
+            TestProgram.WaitFor(() => form.Get<GroupBox>("gbSelection").Enabled && form.Get<Button>("btnSaveSelection").BackColor == SystemColors.Control);
 
-            Assert.Equal("Operation was successful.", form.tsslStatus.Text);
+            Assert.Equal("Operation was successful.", form.Get<ToolStripStatusLabel>("tsslStatus").Text);
             Assert.Contains("<Name>Murmur</Name>", File.ReadAllText(dir + "Sel.xml"));
             Assert.Contains("<Name>Sinus</Name>", File.ReadAllText(dir + "SelDev.xml"));
             Assert.Equal(new[] { "NORM    101?????????", "MURM    102?????????", "CLEAR   201202203204" }, Lines("helper.txt"));
@@ -174,16 +175,16 @@ namespace t1.Tests
         public void AddReplacesTheGroupsSetAndSaveWritesTheSimScopePlaylist()
         {
             // By verification, with the site verification locked.
-            form.rbSoundID.Checked = true;
-            form.cbLockSiteVerification.Checked = true;
+            form.Get<RadioButton>("rbSoundID").Checked = true;
+            form.Get<CheckBox>("cbLockSiteVerification").Checked = true;
             try
             {
                 AddScenarioAndSaveOverUSB("SIMSCP");
             }
             finally
             {
-                form.rbSiteID.Checked = true;
-                form.cbLockSiteVerification.Checked = false;
+                form.Get<RadioButton>("rbSiteID").Checked = true;
+                form.Get<CheckBox>("cbLockSiteVerification").Checked = false;
             }
 
             Assert.Equal(new[]
@@ -272,7 +273,7 @@ namespace t1.Tests
                 }
             };
             yes.Start();
-            form.btnRemove.PerformClick();
+            form.Get<Button>("btnRemove").PerformClick();
             yes.Stop();
 
             Assert.Equal(new[] { "SimScope\\Heart:Normal" }, Panels());
@@ -285,12 +286,12 @@ namespace t1.Tests
             Device("SIMSCP", 1);
             Add("SimScope", "Heart", "Normal");
             Add("SimScope", "Lung", "Clear");
-            form.treeView1.SelectedNode = form.treeView1.Nodes[0].Nodes[0].Nodes[1];
+            form.Get<TreeView>("treeView1").SelectedNode = form.Get<TreeView>("treeView1").Nodes[0].Nodes[0].Nodes[1];
             StanPatDevicesClass.SelectedStanPat.SelectedGroupName = "SimScope\\Heart";
 
-            Assert.Empty(TestProgram.AnswerMessageBoxes(() => form.btnAdd1.PerformClick()));
+            Assert.Empty(TestProgram.AnswerMessageBoxes(() => form.Get<Button>("btnAdd1").PerformClick()));
             Assert.Equal(new[] { "SimScope\\Lung:Clear", "SimScope\\Heart:Murmur" }, Panels());
-            Assert.Null(form.btnRemove.Tag);
+            Assert.Null(form.Get<Button>("btnRemove").Tag);
         }
 
         [Fact]
@@ -306,29 +307,29 @@ namespace t1.Tests
                 dialog.Controls["tbName"].Text = "Exam";
                 ((Button)dialog.Controls["btnOK"]).PerformClick();
             });
-            form.btnSaveScenario.PerformClick();
-            TestProgram.WaitFor(() => spd.CustomScenario == null && form.gbSelection.Enabled);
+            form.Get<Button>("btnSaveScenario").PerformClick();
+            TestProgram.WaitFor(() => spd.CustomScenario == null && form.Get<GroupBox>("gbSelection").Enabled);
 
             Assert.True(File.Exists(dir + Path.Combine("Scenarios", "Exam.xml")));
-            Assert.Equal("Exam", form.txtScenario.Text);
-            Assert.Equal(new object[] { "Exam" }, form.lbScenarios.Items.Cast<object>());
+            Assert.Equal("Exam", form.Get<TextBox>("txtScenario").Text);
+            Assert.Equal(new object[] { "Exam" }, form.Get<ListBox>("lbScenarios").Items.Cast<object>());
             // Name, 2 stethoscopes; SimScope (ID 0) 5 sounds of mute, default volume, volume, sound ID; the ECG (ID 1) none.
             Assert.Equal("Exam,2,0,5,0,0,100,102,0,0,50,201,0,0,50,202,0,0,50,203,0,0,50,204,1,0", File.ReadAllLines(dir + "Custom.csv")[0]);
 
-            form.groupBar1.SelectedItem = 0;
+            form.Get<GroupBar>("groupBar1").SelectedItem = 0;
             Add("SimScope", "Heart", "Normal");
-            form.lbScenarios.SelectedItem = "Exam";
-            Raise("lbScenarios_DoubleClick", form.lbScenarios);
-            TestProgram.WaitFor(() => form.tsslStatus.Text == "Custom Scenario Loaded.");
+            form.Get<ListBox>("lbScenarios").SelectedItem = "Exam";
+            Raise("lbScenarios_DoubleClick", form.Get<ListBox>("lbScenarios"));
+            TestProgram.WaitFor(() => form.Get<ToolStripStatusLabel>("tsslStatus").Text == "Custom Scenario Loaded.");
             Assert.Equal(new[] { "SimScope\\Heart:Murmur", "SimScope\\Lung:Clear" }, Panels());
 
-            form.lbScenarios.SelectedItem = "Exam";
-            Raise("btnDeleteScenario_Click", form.btnDeleteScenario);
-            TestProgram.WaitFor(() => spd.CustomScenario == null && form.gbSelection.Enabled);
+            form.Get<ListBox>("lbScenarios").SelectedItem = "Exam";
+            Raise("btnDeleteScenario_Click", form.Get<Button>("btnDeleteScenario"));
+            TestProgram.WaitFor(() => spd.CustomScenario == null && form.Get<GroupBox>("gbSelection").Enabled);
 
             Assert.False(File.Exists(dir + Path.Combine("Scenarios", "Exam.xml")));
-            Assert.Equal("", form.txtScenario.Text);
-            Assert.Empty(form.lbScenarios.Items);
+            Assert.Equal("", form.Get<TextBox>("txtScenario").Text);
+            Assert.Empty(form.Get<ListBox>("lbScenarios").Items);
             Assert.DoesNotContain("Exam", File.ReadAllText(dir + "Custom.csv"));
         }
 
@@ -342,10 +343,10 @@ namespace t1.Tests
                 ((Button)dialog.Controls["btnOK"]).PerformClick();
             });
 
-            string refused = TestProgram.AnswerMessageBoxes(() => form.btnSaveScenario.PerformClick()).Single();
+            string refused = TestProgram.AnswerMessageBoxes(() => form.Get<Button>("btnSaveScenario").PerformClick()).Single();
 
             Assert.Equal("Scenario name is empty", refused);
-            Assert.Equal("Operation failed.", form.tsslStatus.Text);
+            Assert.Equal("Operation failed.", form.Get<ToolStripStatusLabel>("tsslStatus").Text);
             Assert.False(File.Exists(dir + Path.Combine("Scenarios", ".xml")));
         }
 
@@ -357,7 +358,7 @@ namespace t1.Tests
                 notes.Controls["tbNotes"].Text = "Student missed\r\nthe murmur";
                 ((Button)notes.Controls["btnOK"]).PerformClick();
             });
-            form.tsbNote.PerformClick();
+            form.Get<ToolStripButton>("tsbNote").PerformClick();
 
             Assert.EndsWith(",      0,0,: (Note) Student missed the murmur",
                 File.ReadAllLines(Path.Combine(Application.UserAppDataPath, "SessionData.log")).Last());
@@ -376,23 +377,23 @@ namespace t1.Tests
                 StanPatUserConfigSection.SaveSimScopesData(new Collection<SimScope> { new SimScope { Name = "Bench", SerialNumber = "1908888", IPAddress = "127.0.0.1" } });
                 StanPatUserConfigSection.AppUserConfigSection.simScopePort = device.Port;
                 Form1.MulticastStatusLine("#10", "127.0.0.1");
-                TestProgram.WaitFor(() => form.cbxSelectedStanPat.Items.OfType<StanPatDeviceClass>().Any(d => d.Name == "Bench"));
+                TestProgram.WaitFor(() => form.Get<ToolStripComboBox>("cbxSelectedStanPat").Items.OfType<StanPatDeviceClass>().Any(d => d.Name == "Bench"));
                 spd = StanPatDevicesClass.WiFiDevices.Single(d => d.Name == "Bench");
-                form.cbxSelectedStanPat.SelectedItem = spd;
+                form.Get<ToolStripComboBox>("cbxSelectedStanPat").SelectedItem = spd;
                 Add("SimScope", "Heart", "Murmur");
                 Add("SimScope", "Lung", "Clear");
                 Add("Bionic Hybrid Simulator", "ECG", "Sinus");
                 // The first lung site at 100, the second muted; by verification, locked.
-                Control[] sites = form.pnlScenarioSounds.Controls.Find("SiteUIControl", true);
+                Control[] sites = form.Get<Panel>("pnlScenarioSounds").Controls.Find("SiteUIControl", true);
                 sites[1].Controls.OfType<TrackBar>().Single().Value = 100;
                 sites[2].Controls.OfType<CheckBox>().Single().Checked = true;
-                form.rbSoundID.Checked = true;
-                form.cbLockSiteVerification.Checked = true;
+                form.Get<RadioButton>("rbSoundID").Checked = true;
+                form.Get<CheckBox>("cbLockSiteVerification").Checked = true;
 
-                form.btnSaveSelection.PerformClick();
-                TestProgram.WaitFor(() => spd.PlayListUpdateDone && form.gbSelection.Enabled && form.btnSaveSelection.BackColor == SystemColors.Control);
-                form.rbSiteID.Checked = true;
-                form.cbLockSiteVerification.Checked = false;
+                form.Get<Button>("btnSaveSelection").PerformClick();
+                TestProgram.WaitFor(() => spd.PlayListUpdateDone && form.Get<GroupBox>("gbSelection").Enabled && form.Get<Button>("btnSaveSelection").BackColor == SystemColors.Control);
+                form.Get<RadioButton>("rbSiteID").Checked = true;
+                form.Get<CheckBox>("cbLockSiteVerification").Checked = false;
 
                 // The entry count, the byte the device reads as '5', then the play mode, each
                 // selected sound (sound ID, volume, flag) and the site verification line.

@@ -84,7 +84,7 @@ namespace t1.Tests
             spd = TestProgram.Connect(device, Path.Combine(dir, "app"));
             Assert.True(spd.WiFiReady);
             Form1.AddTocbxSelectedStanPat(spd);
-            Form1.form1.cbxSelectedStanPat.SelectedItem = spd;
+            Form1.form1.Get<ToolStripComboBox>("cbxSelectedStanPat").SelectedItem = spd;
             return spd;
         }
 
@@ -116,7 +116,7 @@ namespace t1.Tests
             SelectDevice("SIMSCP");
             int[] oldKey = (int[])spd.FWConfig.PrivateKey.Clone();
 
-            OnInitDialog(form.tsbInitialize, init =>
+            OnInitDialog(form.Get<ToolStripButton>("tsbInitialize"), init =>
             {
                 init.SerialNumber = "1907777";
                 init.VBat = 1.2f;
@@ -124,7 +124,7 @@ namespace t1.Tests
                 init.FileDestination = 2;
                 init.AcceptButton.PerformClick();
             });
-            TestProgram.WaitFor(() => spd.FWConfig.SerialNumber == "1907777" && form.toolStrip1.Enabled);
+            TestProgram.WaitFor(() => spd.FWConfig.SerialNumber == "1907777" && form.Get<ToolStrip>("toolStrip1").Enabled);
 
             Assert.Equal("1907777", device.SerialNumber);
             foreach (string name in new[] { "NORMA1.wev", "SimScope.xml", "Sel.xml", "SelDev.xml", "cue.xml", "DevID.xml", "1907777.zip" })
@@ -140,7 +140,7 @@ namespace t1.Tests
             string back = Path.Combine(dir, "back.wav");
             Assert.True(new XTEAEncryption(8, privateKey, publicKey).DecipherFile(Path.Combine(spd.DevicePath, "NORMA1.wev"), back));
             Assert.Equal(File.ReadAllBytes(Path.Combine(SourceFiles(Form1.UserSettings.Name), "normal.wav")), File.ReadAllBytes(back));
-            Assert.Equal("Heart", form.treeView1.Nodes[0].Nodes[0].Text);
+            Assert.Equal("Heart", form.Get<TreeView>("treeView1").Nodes[0].Nodes[0].Text);
         }
 
         [Fact]
@@ -152,13 +152,13 @@ namespace t1.Tests
             Assert.Equal(1000u, spd.FWConfig.ADCZeroPressure);
 
             uint zero = 0;
-            OnInitDialog(form.tsbInitialize, init =>
+            OnInitDialog(form.Get<ToolStripButton>("tsbInitialize"), init =>
             {
                 zero = init.ADCPressureZero;
                 init.ADCPressureZero = 868;
                 ((Button)init.Controls.Find("btnSaveADCPressureZero", true).Single()).PerformClick();
             });
-            TestProgram.WaitFor(() => spd.FWConfig.ADCZeroPressure != 1000 && form.toolStrip1.Enabled);
+            TestProgram.WaitFor(() => spd.FWConfig.ADCZeroPressure != 1000 && form.Get<ToolStrip>("toolStrip1").Enabled);
 
             Assert.Equal(858u, zero);
             Assert.Equal(0, spd.ProcedureStatus);

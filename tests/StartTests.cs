@@ -17,7 +17,7 @@ namespace t1.Tests
             Assert.Same(form, Form1.form1);
             Assert.Equal("SimScope", Form1.UserSettings.Name);
             Assert.True(File.Exists(Path.Combine(Form1.UserSettings.sourceFilesPath, "SimScope.xml")));
-            Assert.Contains("Start finding USB devices", form.rtbDebug.Text);
+            Assert.Contains("Start finding USB devices", form.Get<RichTextBox>("rtbDebug").Text);
             Assert.NotNull(Form1.SessionDataLog);
         }
 

@@ -43,7 +43,7 @@ namespace t1.Tests
                 Environment.CurrentDirectory = dir;
                 form = new Form1();
                 form.Show();
-                WaitFor(() => form.rtbDebug.Text.Contains("End finding USB devices"));
+                WaitFor(() => form.Get<RichTextBox>("rtbDebug").Text.Contains("End finding USB devices"));
             }
             return form;
         }
@@ -112,6 +112,20 @@ namespace t1.Tests
             Assert.True(spd.OpenWiFiConnection());
             WaitFor(() => spd.connectCallbackExecuted && spd.LastSentCommand == null);
             return spd;
+        }
+
+        /// <summary>
+        /// The control, or the tool strip item, of that name in the window.
+        /// </summary>
+        public static T Get<T>(this Control window, string name)
+        {
+            return (T)((object)window.Controls.Find(name, true).FirstOrDefault()
+                ?? Strips(window).SelectMany(s => s.Items.Find(name, true)).First());
+        }
+
+        private static IEnumerable<ToolStrip> Strips(Control control)
+        {
+            return control.Controls.OfType<ToolStrip>().Concat(control.Controls.Cast<Control>().SelectMany(Strips));
         }
 
         /// <summary>

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using StanPatDevice;
 using StanPatDevices;
-using t1;
+using Syncfusion.Windows.Forms.Tools;
 using Xunit;
 
 namespace t1.Tests
@@ -33,6 +35,20 @@ namespace t1.Tests
 
         private string CfgFile => Path.Combine(devicePath, "WiFi.cfg");
 
+        /// <summary>
+        /// The field beside the caption, or the button of that text, as the user finds them.
+        /// </summary>
+        private T Field<T>(string caption) where T : Control
+        {
+            List<Control> all = All(dialog).ToList();
+            return all.Skip(all.FindIndex(c => c.Text == caption)).OfType<T>().First();
+        }
+
+        private static IEnumerable<Control> All(Control control)
+        {
+            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
         private WiFiConfigForm Open(params string[] lines)
         {
             File.WriteAllLines(CfgFile, lines);
@@ -46,18 +62,18 @@ namespace t1.Tests
         {
             Open("# site network", "SSID=ClinicNet", "PSK=secret123", "Security=3", "Channel=6", "DHCP=1", "Mode=2");
 
-            Assert.Equal("ClinicNet", dialog.txtSSID.Text);
-            Assert.Equal("secret123", dialog.txtPSK.Text);
-            Assert.Equal(3, dialog.cbSecurity.SelectedIndex);
-            Assert.Equal("6", dialog.cbChannel.Text);
-            Assert.Equal(1, dialog.cbDHCP.SelectedIndex);
+            Assert.Equal("ClinicNet", Field<TextBox>("SSID").Text);
+            Assert.Equal("secret123", Field<TextBox>("PSK (pass phrase)").Text);
+            Assert.Equal(3, Field<ComboBoxAdv>("Security").SelectedIndex);
+            Assert.Equal(5, Field<ComboBoxAdv>("Channel").SelectedIndex);
+            Assert.Equal(1, Field<ComboBoxAdv>("DHCP").SelectedIndex);
             Assert.Equal("ClinicNet", spd.SDCardSSID);
             Assert.Equal("secret123", spd.SDCardPSK);
 
-            dialog.txtSSID.Text = "WardNet";
-            dialog.cbChannel.SelectedIndex = 10;
-            dialog.txtGateway.Text = "10.1.1.1";
-            dialog.btnSave.PerformClick();
+            Field<TextBox>("SSID").Text = "WardNet";
+            Field<ComboBoxAdv>("Channel").SelectedIndex = 10;
+            Field<TextBox>("Gateway").Text = "10.1.1.1";
+            Field<Button>("Save").PerformClick();
 
             Assert.Equal(new[] { "# site network", "SSID=WardNet", "PSK=secret123", "Security=3", "Channel=11", "DHCP=1", "Mode=2", "Gateway=10.1.1.1" },
                          File.ReadAllLines(CfgFile));
@@ -69,14 +85,14 @@ namespace t1.Tests
         {
             Open("SSID=ClinicNet", "Security=WPA2", "Channel=auto", "DHCP=7");
 
-            Assert.Equal(-1, dialog.cbSecurity.SelectedIndex);
-            Assert.Null(dialog.cbSecurity.Tag);
-            Assert.Equal(-1, dialog.cbChannel.SelectedIndex);
-            Assert.Null(dialog.cbChannel.Tag);
-            Assert.Equal(-1, dialog.cbDHCP.SelectedIndex);
-            Assert.Null(dialog.cbDHCP.Tag);
+            Assert.Equal(-1, Field<ComboBoxAdv>("Security").SelectedIndex);
+            Assert.Null(Field<ComboBoxAdv>("Security").Tag);
+            Assert.Equal(-1, Field<ComboBoxAdv>("Channel").SelectedIndex);
+            Assert.Null(Field<ComboBoxAdv>("Channel").Tag);
+            Assert.Equal(-1, Field<ComboBoxAdv>("DHCP").SelectedIndex);
+            Assert.Null(Field<ComboBoxAdv>("DHCP").Tag);
 
-            Assert.True(dialog.SaveWiFiConfig());
+            Field<Button>("Save").PerformClick();
             Assert.Equal(new[] { "SSID=ClinicNet", "Security=WPA2", "Channel=auto", "DHCP=7" }, File.ReadAllLines(CfgFile));
         }
 
@@ -90,9 +106,6 @@ namespace t1.Tests
             StringWriter commands = new StringWriter();
             device.Log = TextWriter.Synchronized(commands);
             device.Start();
-            List<string> messages = new List<string>();
-            StanPatDeviceClass.SendMessageDelegate previous = StanPatDeviceClass.SendMessage;
-            StanPatDeviceClass.SendMessage = msg => { lock (messages) messages.Add(msg); };
             try
             {
                 // Connected over Wi-Fi as the program connects: the files of the card are read into
@@ -107,21 +120,17 @@ namespace t1.Tests
 
                 dialog = new WiFiConfigForm(form);
                 dialog.Show();
-                Assert.Equal("ClinicNet", dialog.txtSSID.Text);
-                dialog.txtEAPUser.Text = "nurse";
-                dialog.txtEAPPassword.Text = "pw";
-                dialog.btnStoreEAP.PerformClick();
+                Assert.Equal("ClinicNet", Field<TextBox>("SSID").Text);
+                Field<TextBox>("EAP user").Text = "nurse";
+                Field<TextBox>("EAP password").Text = "pw";
+                Field<Button>("Store in device").PerformClick();
 
-                TestProgram.WaitFor(() => dialog.lblStatus.Text.StartsWith("Storing the EAP user and password: the device refused"));
-                lock (messages)
-                {
-                    Assert.Contains("Cannot save EAP user and Password when control is over Wi-Fi\r", messages);
-                }
+                // The device code's refusal is in the main window's debug text.
+                TestProgram.WaitFor(() => form.Get<RichTextBox>("rtbDebug").Text.Contains("Cannot save EAP user and Password when control is over Wi-Fi"));
                 Assert.DoesNotContain("wf", commands.ToString());
             }
             finally
             {
-                StanPatDeviceClass.SendMessage = previous;
                 spd.CloseWiFiConnection();
                 spd.RequestProcessingThread?.Join(2000);
                 device.Stop();

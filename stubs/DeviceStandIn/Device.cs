@@ -17,10 +17,10 @@ namespace DeviceStandIn
         public const int PlayListLength = 397;
         private const ushort SignatureSimScope = 23125;
         private const ushort SignatureBloodPressure = 42325;
+        private const string Firmware = "V4.23.180810";
 
         private readonly string _sdCard;
         private readonly string _hardwareID;
-        private readonly string _firmware;
         private readonly object _sync = new object();
         private readonly List<TcpClient> _clients = new List<TcpClient>();
         // The configuration in the layout the program's SerializeStanPatConfiguration writes, the
@@ -33,12 +33,11 @@ namespace DeviceStandIn
 
         public TextWriter Log;
 
-        public Device(string sdCard, int port, string hardwareID = "SIMSCP", string serialNumber = "1234567", string firmware = "V4.23.180810")
+        public Device(string sdCard, int port, string hardwareID = "SIMSCP", string serialNumber = "1234567")
         {
             _sdCard = sdCard;
             _port = port;
             _hardwareID = hardwareID;
-            _firmware = firmware;
             ushort signature = hardwareID == "FFFFFF" ? SignatureBloodPressure : SignatureSimScope;
             BitConverter.GetBytes(signature).CopyTo(_flash, 0);
             byte[] serial = Encoding.ASCII.GetBytes(serialNumber.PadLeft(7, '0').Substring(0, 7));
@@ -199,7 +198,7 @@ namespace DeviceStandIn
                 if (text == "l" || text == "a" || text == "t" || text == "s")
                     return Line("OK");
                 if (text == "f")
-                    return Line(_firmware + " " + _hardwareID);
+                    return Line(Firmware + " " + _hardwareID);
                 if (text == "rc")
                     return Line(Hex(_flash, ConfigLength(_flash) + 1));
                 if (text == "Rc")

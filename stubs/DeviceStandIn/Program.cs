@@ -9,24 +9,17 @@ namespace DeviceStandIn
     public static class Program
     {
         private const string Usage =
-            "usage: mono DeviceStandIn.exe <sd-card-folder> [port (14046)] [--hardware-id SIMSCP|EEEEEE|FFFFFF]\n" +
-            "       [--serial 1234567] [--firmware V4.23.180810]";
+            "usage: mono DeviceStandIn.exe <sd-card-folder> [port (14046)] [--hardware-id SIMSCP|EEEEEE|FFFFFF]";
 
         public static int Main(string[] args)
         {
             string folder = null;
             int port = 14046;
             string hardwareID = "SIMSCP";
-            string serialNumber = "1234567";
-            string firmware = "V4.23.180810";
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--hardware-id" && i + 1 < args.Length)
                     hardwareID = args[++i];
-                else if (args[i] == "--serial" && i + 1 < args.Length)
-                    serialNumber = args[++i];
-                else if (args[i] == "--firmware" && i + 1 < args.Length)
-                    firmware = args[++i];
                 else if (folder == null && !args[i].StartsWith("--"))
                     folder = args[i];
                 else if (!int.TryParse(args[i], out port))
@@ -40,11 +33,11 @@ namespace DeviceStandIn
                 Console.Error.WriteLine(Usage);
                 return 2;
             }
-            Device device = new Device(Path.GetFullPath(folder), port, hardwareID, serialNumber, firmware);
+            Device device = new Device(Path.GetFullPath(folder), port, hardwareID);
             device.Log = Console.Out;
             device.Start();
-            Console.WriteLine("Device stand-in {0} {1}, serial number {2}, listening on 127.0.0.1:{3}, SD card {4}. Ctrl+C stops it.",
-                              firmware, hardwareID, device.SerialNumber, device.Port, Path.GetFullPath(folder));
+            Console.WriteLine("Device stand-in {0}, serial number {1}, listening on 127.0.0.1:{2}, SD card {3}. Ctrl+C stops it.",
+                              hardwareID, device.SerialNumber, device.Port, Path.GetFullPath(folder));
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }

@@ -18,14 +18,8 @@ namespace Syncfusion.Windows.Forms.Tools
             Height = textBox.Height;
             textBox.Click += (s, e) => DropDown(!listBox.Visible);
             listBox.Click += (s, e) => DropDown(false);
-            listBox.SelectedIndexChanged += (s, e) =>
-            {
-                textBox.Text = listBox.SelectedItem == null ? "" : listBox.GetItemText(listBox.SelectedItem);
-                SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
-            };
+            listBox.SelectedIndexChanged += (s, e) => textBox.Text = listBox.SelectedItem == null ? "" : listBox.GetItemText(listBox.SelectedItem);
         }
-
-        public event EventHandler SelectedIndexChanged;
 
         public ListBox.ObjectCollection Items => listBox.Items;
 
@@ -33,12 +27,6 @@ namespace Syncfusion.Windows.Forms.Tools
         {
             get { return listBox.SelectedIndex; }
             set { listBox.SelectedIndex = value; }
-        }
-
-        public override string Text
-        {
-            get { return textBox.Text; }
-            set { textBox.Text = value; }
         }
 
         private void DropDown(bool show)

@@ -3,36 +3,52 @@
 // selected item's client control filling the space below its header. Choosing a header selects
 // that item and raises GroupBarItemSelected.
 using System;
-using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Windows.Forms;
 
 namespace Syncfusion.Windows.Forms.Tools
 {
     public class GroupBarItem
     {
-        public string Text;
-        public Control Client;
+        public string Text { get; set; }
+        public Control Client { get; set; }
         internal Button Header;
+    }
+
+    // An item added shows its header and its client in the bar.
+    public class GroupBarItemCollection : Collection<GroupBarItem>
+    {
+        private readonly GroupBar bar;
+
+        internal GroupBarItemCollection(GroupBar bar)
+        {
+            this.bar = bar;
+        }
+
+        protected override void InsertItem(int index, GroupBarItem item)
+        {
+            base.InsertItem(index, item);
+            item.Header = new Button { Text = item.Text, Height = 26, FlatStyle = FlatStyle.Flat };
+            item.Header.Click += (s, e) => bar.SelectedItem = IndexOf(item);
+            bar.Controls.Add(item.Header);
+            bar.Controls.Add(item.Client);
+            bar.PerformLayout();
+        }
     }
 
     public class GroupBar : Control
     {
-        private readonly List<GroupBarItem> items = new List<GroupBarItem>();
+        private readonly GroupBarItemCollection items;
         private int selectedItem;
+
+        public GroupBar()
+        {
+            items = new GroupBarItemCollection(this);
+        }
 
         public event EventHandler GroupBarItemSelected;
 
-        public void AddItem(string text, Control client)
-        {
-            GroupBarItem item = new GroupBarItem { Text = text, Client = client };
-            item.Header = new Button { Text = text, Height = 26, FlatStyle = FlatStyle.Flat };
-            int index = items.Count;
-            item.Header.Click += (s, e) => SelectedItem = index;
-            items.Add(item);
-            Controls.Add(item.Header);
-            Controls.Add(client);
-            PerformLayout();
-        }
+        public GroupBarItemCollection GroupBarItems => items;
 
         public int SelectedItem
         {

@@ -133,7 +133,7 @@ namespace StanPatDevices
         /// ID) is the device's SD card: it sets DeviceIDHdd, DevicePath and Mounted, and a listed
         /// device that had no DevicePath is loaded from it (an unlisted one is loaded when listed).
         /// </summary>
-        internal static void JoinSDCard(StanPatDeviceClass spd, string diskID, string drive)
+        public static void JoinSDCard(StanPatDeviceClass spd, string diskID, string drive)
         {
             if (!diskID.Contains(spd.DeviceIDCompositeDevice.Substring(spd.DeviceIDCompositeDevice.LastIndexOf('\\') + 1)))
             {

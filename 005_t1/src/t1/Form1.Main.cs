@@ -71,8 +71,6 @@ namespace t1
 			StanPatDeviceClass.SendUpdateBatteryVoltage = UpdateStatus;
 			StanPatDeviceClass.SendUpdateDeviceBatteryVoltage = UpdateDeviceBatteryVoltage;
 
-			Text = string.Format("SimScope - {0}", UserSettings.Name);
-
 			// Started once the window and all its controls are made: on Mono a worker that
 			// reaches the controls while they are still being made can break their handle table.
 			Thread thd = new Thread(USBDevicesThreadProc);
@@ -116,7 +114,7 @@ namespace t1
 		/// <summary>
 		/// Reads and writes the XML files of the library and the devices.
 		/// </summary>
-		internal static T ReadXml<T>(string file)
+		public static T ReadXml<T>(string file)
 		{
 			using (FileStream stream = new FileStream(file, FileMode.Open))
 			{
@@ -124,7 +122,7 @@ namespace t1
 			}
 		}
 
-		internal static void WriteXml<T>(string file, T value)
+		public static void WriteXml<T>(string file, T value)
 		{
 			using (FileStream stream = new FileStream(file, FileMode.Create))
 			{

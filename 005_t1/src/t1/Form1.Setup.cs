@@ -29,12 +29,6 @@ namespace t1
 		{
 			StanPatDeviceClass spd = StanPatDevicesClass.SelectedStanPat;
 
-			if (spd == null)
-			{
-				MessageBox.Show("Please select a device.", "SimScope");
-				return;
-			}
-
 			try
 			{
 				// The two folders the dialog shows and the files are made in have no default in

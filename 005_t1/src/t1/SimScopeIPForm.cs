@@ -12,8 +12,8 @@ namespace t1
 	{
 		private readonly string _ip;
 		private readonly string _serialNumber;
-		internal TextBox txtName;
-		internal Button btnOK;
+		private TextBox txtName;
+		private Button btnOK;
 		private Button btnCancel;
 		private Label lblInfo;
 

@@ -34,27 +34,26 @@ namespace t1
 
 		private readonly StanPatDeviceClass spd;
 
-		internal TextBoxTouch txtSSID;
-		internal ComboBoxAdv cbSecurity;
-		internal TextBoxTouch txtPSK;
-		internal ComboBoxAdv cbChannel;
-		internal ComboBoxAdv cbDHCP;
-		internal TextBoxTouch txtIPAddress;
-		internal TextBoxTouch txtSubnetMask;
-		internal TextBoxTouch txtGateway;
-		internal TextBoxTouch txtPort;
-		internal Label lblDeviceSSID;
-		internal TextBoxTouch txtEAPUser;
-		internal TextBoxTouch txtEAPPassword;
-		internal ComboBoxAdv cbCertificateType;
-		internal CheckBox chkRunWiFiTest;
-		internal Button btnStoreEAP;
-		internal Button btnCertificate;
-		internal Button btnSave;
-		internal Button btnClose;
-		internal Label lblDevice;
-		internal Label lblFile;
-		internal Label lblStatus;
+		private TextBoxTouch txtSSID;
+		private ComboBoxAdv cbSecurity;
+		private TextBoxTouch txtPSK;
+		private ComboBoxAdv cbChannel;
+		private ComboBoxAdv cbDHCP;
+		private TextBoxTouch txtIPAddress;
+		private TextBoxTouch txtSubnetMask;
+		private TextBoxTouch txtGateway;
+		private TextBoxTouch txtPort;
+		private TextBoxTouch txtEAPUser;
+		private TextBoxTouch txtEAPPassword;
+		private ComboBoxAdv cbCertificateType;
+		private CheckBox chkRunWiFiTest;
+		private Button btnStoreEAP;
+		private Button btnCertificate;
+		private Button btnSave;
+		private Button btnClose;
+		private Label lblDevice;
+		private Label lblFile;
+		private Label lblStatus;
 		private GroupBox gbNetwork;
 		private GroupBox gbEAP;
 
@@ -84,32 +83,24 @@ namespace t1
 				lblDevice.Text += " - connected over Wi-Fi: the settings shown are the copy read from the device; connect it by USB to change them.";
 			}
 			ReadWiFiConfig();
-			ShowDeviceValues();
 
-			// The EAP user and password, and the SSID and PSK the device uses, are kept in the device.
-			QueueRequest(new StanPatDeviceClass.SendFirstCommandDelegate(spd.ReadEAPUserPassword),
-						 new StanPatDeviceClass.SendNextCommandDelegate(spd.ReadEAPUserPasswordNextRequest),
-						 delegate (StanPatDeviceClass device)
-						 {
-							 Form1.ReadEAPUserPasswordOperationResult(device);
-							 int status = device.ProcedureStatus;
-							 OnDialog(() =>
-							 {
-								 if (status == 0)
-								 {
-									 txtEAPUser.Text = device.EAP_User;
-									 txtEAPPassword.Text = device.EAP_Password;
-									 SetStatus("Wi-Fi settings read from the device.");
-								 }
-								 else
-								 {
-									 SetStatus(string.Format("Reading the Wi-Fi settings kept in the device failed ({0}).", status));
-								 }
-								 ShowDeviceValues();
-							 });
-						 },
-						 "Reading the Wi-Fi settings kept in the device ...",
-						 "Reading the Wi-Fi settings kept in the device");
+			// The EAP user and password are kept in the device.
+			spd.RequestQueue.Enqueue(new SimScopeRequest(
+				new StanPatDeviceClass.SendFirstCommandDelegate(spd.ReadEAPUserPassword),
+				new StanPatDeviceClass.SendNextCommandDelegate(spd.ReadEAPUserPasswordNextRequest),
+				delegate (StanPatDeviceClass device)
+				{
+					Form1.ReadEAPUserPasswordOperationResult(device);
+					if (device.ProcedureStatus == 0 && IsHandleCreated)
+					{
+						BeginInvoke(new Action(() =>
+						{
+							txtEAPUser.Text = device.EAP_User;
+							txtEAPPassword.Text = device.EAP_Password;
+						}));
+					}
+				},
+				1));
 		}
 
 		private string ConfigFilePath
@@ -121,7 +112,7 @@ namespace t1
 		/// Fills the fields from WiFi.cfg. A line whose value does not parse leaves its field as
 		/// Module1.cbGetValue / cbSelection leave it.
 		/// </summary>
-		internal void ReadWiFiConfig()
+		private void ReadWiFiConfig()
 		{
 			try
 			{
@@ -164,7 +155,7 @@ namespace t1
 		/// same name; the other lines are kept. A list with nothing chosen leaves its line as it is.
 		/// Then, when asked for, the device tests the settings.
 		/// </summary>
-		internal bool SaveWiFiConfig()
+		private bool SaveWiFiConfig()
 		{
 			try
 			{
@@ -198,28 +189,14 @@ namespace t1
 				SetStatus(string.Format("Saving {0} failed: {1}", ConfigFileName, ex.Message));
 				return false;
 			}
-			ShowDeviceValues();
-
 			spd.RunWiFiTest = chkRunWiFiTest.Checked;
 			if (spd.RunWiFiTest)
 			{
-				QueueRequest(new StanPatDeviceClass.SendFirstCommandDelegate(spd.TestWiFiConfiguration),
-							 new StanPatDeviceClass.SendNextCommandDelegate(spd.TestWiFiConfigurationNextRequest),
-							 delegate (StanPatDeviceClass device)
-							 {
-								 int status = device.ProcedureStatus;
-								 if (status == 0)
-								 {
-									 byte[] ip = (byte[])device.NetworkParameters.IPAddress.Clone();
-									 OnDialog(() => SetStatus(string.Format("Wi-Fi test passed: the device joined the network as {0}.{1}.{2}.{3}.", ip[0], ip[1], ip[2], ip[3])));
-								 }
-								 else
-								 {
-									 OnDialog(() => SetStatus(string.Format("Wi-Fi test failed ({0}). See the messages in the main window.", status)));
-								 }
-							 },
-							 "Testing the Wi-Fi settings ...",
-							 "Testing the Wi-Fi settings");
+				spd.RequestQueue.Enqueue(new SimScopeRequest(
+					new StanPatDeviceClass.SendFirstCommandDelegate(spd.TestWiFiConfiguration),
+					new StanPatDeviceClass.SendNextCommandDelegate(spd.TestWiFiConfigurationNextRequest),
+					null,
+					1));
 			}
 			return true;
 		}
@@ -248,109 +225,34 @@ namespace t1
 		/// <summary>
 		/// Asks the device to keep the EAP user and password of the fields.
 		/// </summary>
-		internal void StoreEAPUserPassword()
+		private void StoreEAPUserPassword()
 		{
 			spd.EAP_User = txtEAPUser.Text;
 			spd.EAP_Password = txtEAPPassword.Text;
-			QueueRequest(new StanPatDeviceClass.SendFirstCommandDelegate(spd.SetEAPUserPassword),
-						 new StanPatDeviceClass.SendNextCommandDelegate(spd.SetEAPUserPasswordNextRequest),
-						 ResultToStatus("EAP user and password stored in the device.", "Storing the EAP user and password"),
-						 "Storing the EAP user and password in the device ...",
-						 "Storing the EAP user and password");
+			spd.RequestQueue.Enqueue(new SimScopeRequest(
+				new StanPatDeviceClass.SendFirstCommandDelegate(spd.SetEAPUserPassword),
+				new StanPatDeviceClass.SendNextCommandDelegate(spd.SetEAPUserPasswordNextRequest),
+				null,
+				1));
 		}
 
 		/// <summary>
 		/// Sends a certificate file of the chosen type to the device; no file removes it.
 		/// </summary>
-		internal void SendCertificate(string file)
+		private void SendCertificate(string file)
 		{
 			spd.certificateFile = file;
 			spd.certificateType = (byte)Math.Max(cbCertificateType.SelectedIndex, 0);
-			QueueRequest(new StanPatDeviceClass.SendFirstCommandDelegate(spd.SetCertificate),
-						 new StanPatDeviceClass.SendNextCommandDelegate(spd.SetCertificateNextRequest),
-						 ResultToStatus("Certificate sent to the device.", "Sending the certificate"),
-						 "Sending the certificate to the device ...",
-						 "Sending the certificate");
-		}
-
-		/// <summary>
-		/// Queues a request of type 1. When the device code does not send the first command (it
-		/// refuses, e.g. over Wi-Fi) the queue drops the job without its finalizer, so that is
-		/// shown here.
-		/// </summary>
-		private void QueueRequest(StanPatDeviceClass.SendFirstCommandDelegate first, StanPatDeviceClass.SendNextCommandDelegate next,
-								  StanPatDeviceClass.FinalizeJobDelegate finalize, string waitText, string what)
-		{
-			SetStatus(waitText);
 			spd.RequestQueue.Enqueue(new SimScopeRequest(
-				delegate ()
-				{
-					bool sent = first();
-					if (!sent)
-					{
-						OnDialog(() => SetStatus(string.Format("{0}: the device refused the request. See the messages in the main window.", what)));
-					}
-					return sent;
-				},
-				next,
-				finalize,
+				new StanPatDeviceClass.SendFirstCommandDelegate(spd.SetCertificate),
+				new StanPatDeviceClass.SendNextCommandDelegate(spd.SetCertificateNextRequest),
+				null,
 				1));
-		}
-
-		private StanPatDeviceClass.FinalizeJobDelegate ResultToStatus(string doneText, string what)
-		{
-			return delegate (StanPatDeviceClass device)
-			{
-				int status = device.ProcedureStatus;
-				OnDialog(() => SetStatus(status == 0 ? doneText : string.Format("{0} failed ({1}).", what, status)));
-			};
-		}
-
-		/// <summary>
-		/// The SSID the device uses (read from it) beside the one in WiFi.cfg.
-		/// </summary>
-		private void ShowDeviceValues()
-		{
-			if (spd.realSSID == null)
-			{
-				lblDeviceSSID.Text = "SSID in use by the device: not read yet";
-			}
-			else
-			{
-				lblDeviceSSID.Text = string.Format("SSID in use by the device: {0}{1}", spd.realSSID,
-					spd.realSSID == spd.SDCardSSID && spd.realPSK == spd.SDCardPSK ? "" : "  (differs from WiFi.cfg)");
-			}
 		}
 
 		private void SetStatus(string text)
 		{
 			lblStatus.Text = text;
-		}
-
-		/// <summary>
-		/// Runs action on the dialog's thread, if the dialog is still open.
-		/// </summary>
-		private void OnDialog(Action action)
-		{
-			if (IsDisposed || !IsHandleCreated)
-			{
-				return;
-			}
-			if (InvokeRequired)
-			{
-				try
-				{
-					BeginInvoke(action);
-				}
-				catch (InvalidOperationException)
-				{
-					// The dialog is being closed.
-				}
-			}
-			else
-			{
-				action();
-			}
 		}
 
 		private void btnSave_Click(object sender, EventArgs e)
@@ -389,7 +291,6 @@ namespace t1
 			this.txtSubnetMask = new TextBoxTouch();
 			this.txtGateway = new TextBoxTouch();
 			this.txtPort = new TextBoxTouch();
-			this.lblDeviceSSID = new Label();
 			this.txtEAPUser = new TextBoxTouch();
 			this.txtEAPPassword = new TextBoxTouch();
 			this.cbCertificateType = new ComboBoxAdv();
@@ -436,9 +337,6 @@ namespace t1
 			AddRow(this.gbNetwork, "Subnet mask", this.txtSubnetMask, ref y);
 			AddRow(this.gbNetwork, "Gateway", this.txtGateway, ref y);
 			AddRow(this.gbNetwork, "TCP port", this.txtPort, ref y);
-			this.lblDeviceSSID.Location = new Point(10, y);
-			this.lblDeviceSSID.Size = new Size(410, 36);
-			this.gbNetwork.Controls.Add(this.lblDeviceSSID);
 
 			// Enterprise networks: kept in the device, not in WiFi.cfg.
 			this.gbEAP.Text = "Enterprise network (EAP)";
