@@ -56,8 +56,10 @@ namespace t1.Tests
             StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath = oldSitesPath;
         }
 
-        [Fact]
-        public void SiteAddedInSitesManagementIsSavedToSitesXml()
+        /// <summary>
+        /// Sites on the toolbar, Add a site "Mitral" (ID 4, MITRAL), then OK.
+        /// </summary>
+        private void AddMitralInSitesManagement()
         {
             OnDialog<SitesManagement>(sites =>
             {
@@ -66,6 +68,12 @@ namespace t1.Tests
                 Click(sites, "btnOK");
             });
             Form1.form1.Get<ToolStripButton>("tsbSitesManagement").PerformClick();
+        }
+
+        [Fact]
+        public void SiteAddedInSitesManagementIsSavedToSitesXml()
+        {
+            AddMitralInSitesManagement();
 
             Assert.Empty(errors);
             SiteSound saved = Form1.ReadXml<Collection<SiteSound>>(Path.Combine(sitesDir, "Sites.xml")).Single(s => s.Site.Name == "Mitral");
@@ -80,13 +88,7 @@ namespace t1.Tests
         {
             StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath = "";
             File.Copy(Path.Combine(sitesDir, "Sites.xml"), "Sites.xml", true);
-            OnDialog<SitesManagement>(sites =>
-            {
-                OnDialog<SiteForm>(site => FillSite(site, "Mitral", "4", "MITRAL"));
-                Click(sites, "btnAdd");
-                Click(sites, "btnOK");
-            });
-            Form1.form1.Get<ToolStripButton>("tsbSitesManagement").PerformClick();
+            AddMitralInSitesManagement();
 
             Assert.Empty(errors);
             Assert.Equal(new[] { "aortic.wav", "rlung.wav", Path.Combine(sitesDir, "mitral.wav") }, Form1.ReadXml<Collection<SiteSound>>("Sites.xml").Select(s => s.LongFileName));
