@@ -11,9 +11,9 @@ namespace Communication
         private Socket _tx_socket;
         private IPEndPoint ipep;
         private IPAddress mcastAddress;
-        private bool NewData;
+        private volatile bool NewData;
         private byte[] b = new byte[1024];
-        private bool NoError = true;
+        private volatile bool NoError = true;
         private IPAddress _localIPAddr;
         public bool testMembership;
 
@@ -24,10 +24,14 @@ namespace Communication
             {
                 if (_listener_socket != null)
                 {
-                    // Leaves the group before closing; any failure is swallowed, so sockets after
-                    // the failing step may stay open.
-                    _listener_socket.SetSocketOption(SocketOptionLevel.IP,
-                    SocketOptionName.DropMembership, new MulticastOption(mcastAddress,_localIPAddr));
+                    // Leaves the group, if still a member, before closing; any failure is swallowed,
+                    // so sockets after the failing step may stay open.
+                    if (testMembership)
+                    {
+                        _listener_socket.SetSocketOption(SocketOptionLevel.IP,
+                        SocketOptionName.DropMembership, new MulticastOption(mcastAddress,_localIPAddr));
+                        testMembership = false;
+                    }
                     _listener_socket.Shutdown(SocketShutdown.Both);
                     _listener_socket.Close();
                     _listener_socket = null;
@@ -85,19 +89,21 @@ namespace Communication
         }
         /// <summary>
         /// Returns false and fills exception with the error text on failure; sockets made before
-        /// the failure stay assigned.
+        /// the failure, or by an earlier call, are closed.
         /// </summary>
         public bool Init(string mcastAddressString, int mcastPort, int ttl, ref string exception, IPAddress localIPAddr)
         {
 
             try
             {
+                End();
                 NoError = true;
 
                 _listener_socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
                 ipep = new IPEndPoint(localIPAddr, mcastPort);
 
+                _listener_socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 
                 // The listener binds to the local interface address and port, and group membership
                 // is then joined on that same interface.
@@ -106,8 +112,6 @@ namespace Communication
                 _listener_socket.SetSocketOption(
                           SocketOptionLevel.IP,
                           SocketOptionName.PacketInformation, true);
-
-                _listener_socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 
                 
                 mcastAddress = IPAddress.Parse(mcastAddressString);
@@ -121,6 +125,7 @@ namespace Communication
 
                 _tx_socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
+                _tx_socket.Bind(new IPEndPoint(localIPAddr, 0));
 
                 _tx_socket.SetSocketOption(SocketOptionLevel.IP,
                     SocketOptionName.AddMembership, new MulticastOption(mcastAddress, localIPAddr));
@@ -144,6 +149,7 @@ namespace Communication
             catch (Exception e)
             {
                 exception = e.ToString();
+                End();
                 return false;
             }
 
@@ -214,17 +220,15 @@ namespace Communication
             try
             {
 
+                NoError = true;
                 // A new event-args object and handler are made on every call, and each one reads
                 // into the shared buffer b.
-                SocketAsyncEventArgs recvArgs = new SocketAsyncEventArgs();
+                using SocketAsyncEventArgs recvArgs = new SocketAsyncEventArgs();
                 recvArgs.RemoteEndPoint = ipep;
                 recvArgs.SocketFlags = SocketFlags.None;
                 recvArgs.AcceptSocket = _listener_socket;
                 recvArgs.SetBuffer(b, 0, b.Length);
                 recvArgs.Completed += new EventHandler<SocketAsyncEventArgs>(ReceiveMessageFromAsync_Completed);
-                // This yields the address family name of the bound local endpoint, not the
-                // sender's address.
-                ipAddress = recvArgs.RemoteEndPoint.AddressFamily.ToString();
 
                 if (!_listener_socket.ReceiveMessageFromAsync(recvArgs))
                 {
@@ -239,9 +243,9 @@ namespace Communication
 
                 if (NoError)
                 {
-                    // Decodes the whole 1024-byte buffer regardless of the received length, so a
-                    // 10-byte message is followed by leftover or zero bytes.
-                    data = Encoding.ASCII.GetString(b);
+                    // Decodes only the bytes received; RemoteEndPoint now holds the sender.
+                    data = Encoding.ASCII.GetString(b, 0, recvArgs.BytesTransferred);
+                    ipAddress = ((IPEndPoint)recvArgs.RemoteEndPoint).Address.ToString();
                     NewData = false;
 
                     return true;
@@ -285,7 +289,7 @@ namespace Communication
                 if (bytes > 0)
                 {
                     ipAddress = ((IPEndPoint)remote).Address.ToString();
-                    data = Encoding.ASCII.GetString(b);
+                    data = Encoding.ASCII.GetString(b, 0, bytes);
                     return true;
                 }
                 else
