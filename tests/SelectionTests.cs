@@ -295,6 +295,26 @@ namespace t1.Tests
         }
 
         [Fact]
+        public void ASitePlayingStopsWhenFocusLeavesItsGroupPanel()
+        {
+            StanPatDeviceClass spd = Device("SIMSCP", 1);
+            Add("SimScope", "Heart", "Normal");
+            Add("SimScope", "Lung", "Clear");
+            Control[] panels = form.Get<Panel>("pnlScenarioSounds").Controls.Find("GroupSetUIControl", true);
+            Button play = panels[0].Controls.Find("SiteUIControl", true)[0].Controls.OfType<Button>().Single();
+
+            // The user clicks the Heart panel, opens it, plays its site, then clicks the Lung panel.
+            panels[0].Controls.Find("gbGroupSet", true)[0].Focus();
+            ((CheckBox)panels[0].Controls.Find("cbChevron", true)[0]).Checked = true;
+            play.PerformClick();
+            Assert.Equal("Stop", play.Text);
+            panels[1].Controls.Find("gbGroupSet", true)[0].Focus();
+
+            Assert.Equal("Play", play.Text);
+            Assert.EndsWith(",63,0", spd.RequestQueue.Last().ParamFirstCommand);
+        }
+
+        [Fact]
         public void ACustomScenarioIsSavedListedLoadedBackAndDeleted()
         {
             StanPatDeviceClass spd = Device("SIMSCP", 1);

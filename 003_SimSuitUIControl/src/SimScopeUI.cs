@@ -62,6 +62,7 @@ namespace SimSuitUIControl
                             string statusResult = spd.Status.Substring(19, 12);
                             statusResult = statusResult.Substring(0, statusResult.IndexOf('.'));
                             tmpCS = spd.GetCondition(statusResult);
+                            tmpCS.SiteID = Convert.ToUInt16(siteID.Substring(1, 2));
                             tmpCS.DateTime = DateTime.Now;
                             // The site name from the condition wins; only when it is null is the
                             // name looked up from the site field. A site field whose first digit

@@ -21,7 +21,8 @@ namespace GroupSetUI
                 InitializeComponent();
                 //Load Chevron Images
                 Assembly curAssembly = Assembly.GetExecutingAssembly();
-                ImageList imageList = new ImageList();
+                components = new System.ComponentModel.Container();
+                ImageList imageList = new ImageList(components);
                 cbChevron.ImageList = imageList;
                 cbChevron.ImageList.ImageSize = new System.Drawing.Size(32, 32);
                 // Resource names must match the embedded names exactly. A missing resource makes
@@ -75,7 +76,7 @@ namespace GroupSetUI
 
 
                 //Add Tooltip
-                ToolTip tooltip1 = new ToolTip();
+                ToolTip tooltip1 = new ToolTip(components);
                 cbChevronToolTip = tooltip1;
                 cbChevronToolTip.AutoPopDelay = 5000;
                 cbChevronToolTip.InitialDelay = 1000;
@@ -147,7 +148,7 @@ namespace GroupSetUI
             // When focus leaves, any site control still enabled and playing is stopped. All
             // children are then disabled and greyed out.
             bool Injective = true;
-            foreach (Control ctrl in gbGroupSet.Controls)
+            foreach (Control ctrl in flpSites.Controls)
             {
                 // The type is matched by its full name string, so a subclass of SiteUIControl does
                 // not match.
@@ -156,6 +157,9 @@ namespace GroupSetUI
                     SiteUIControl siteControl = (SiteUIControl)ctrl;
                     if (siteControl.IsPlaying == Injective) { siteControl.StopPlaying(); }
                 }
+            }
+            foreach (Control ctrl in gbGroupSet.Controls)
+            {
                 ctrl.Enabled = false;
             }
             gbGroupSet.ForeColor = System.Drawing.SystemColors.ControlDark;

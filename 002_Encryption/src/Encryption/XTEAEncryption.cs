@@ -49,8 +49,6 @@ namespace Encryption
     public bool TheSame(string InputFileName1, string InputFileName2)
 		{
 			bool TheSame = true;
-			FileStream finp1;
-			FileStream finp2;
 			int value1;
 			int value2;
 
@@ -60,8 +58,8 @@ namespace Encryption
 		  }
 		  else
 		  {
-        finp1 = new FileStream(InputFileName1, FileMode.Open, FileAccess.Read, FileShare.Read);
-			  finp2 = new FileStream(InputFileName2, FileMode.Open, FileAccess.Read, FileShare.Read);
+        using FileStream finp1 = new FileStream(InputFileName1, FileMode.Open, FileAccess.Read, FileShare.Read);
+			  using FileStream finp2 = new FileStream(InputFileName2, FileMode.Open, FileAccess.Read, FileShare.Read);
 
 			  value1 = finp1.ReadByte();
 			  if (value1 != -1)
@@ -245,7 +243,7 @@ namespace Encryption
               // no need to encrypt we can just save it and rename the extension
               string outECGFile = Path.ChangeExtension(destinationFile.ToString(), fileType);
               outputReport.AppendLine(string.Format("Copy file:\r\n{0}\r\nTo:\r\n{1}\r\n", pair.SourceFile, outECGFile));
-              File.Copy(pair.SourceFile, outECGFile);
+              File.Copy(pair.SourceFile, outECGFile, true);
             }
             else if (fileType == ".ecp")
             {
@@ -393,10 +391,10 @@ namespace Encryption
 
 				string ecpFileName = Path.ChangeExtension(OutputFileName, ".ecp");
 
-				StreamWriter sw = new StreamWriter(plsFileName);
-				BinaryWriter bw = new BinaryWriter(File.Open(ecpFileName, FileMode.Create));
+				using StreamWriter sw = new StreamWriter(plsFileName);
+				using BinaryWriter bw = new BinaryWriter(File.Open(ecpFileName, FileMode.Create));
 
-				BinaryReader br = new BinaryReader(File.Open(fn, FileMode.Open));
+				using BinaryReader br = new BinaryReader(File.Open(fn, FileMode.Open));
 
 				br.ReadBytes(40); //read data file header
 
@@ -548,9 +546,9 @@ namespace Encryption
       for (int j = 0; j < cSeed.Length; j++)
       {
         if (j == 0)
-          stringBuilder.Append(strNumbers[cSeed[j] % (strNumbers.Length - 1)]);
+          stringBuilder.Append(strNumbers[cSeed[j] % strNumbers.Length]);
         else
-          stringBuilder.Append(strAllowedChars[cSeed[j] % (strAllowedChars.Length - 1)]);
+          stringBuilder.Append(strAllowedChars[cSeed[j] % strAllowedChars.Length]);
       }
 
       return stringBuilder.ToString();
