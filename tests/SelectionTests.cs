@@ -254,6 +254,38 @@ namespace t1.Tests
             }, Lines("playlist.txt"));
         }
 
+        private void AssertUnlocked()
+        {
+            Assert.True(form.Get<GroupBox>("gbSelection").Enabled && form.Get<ToolStrip>("toolStrip1").Enabled, "the form is unlocked");
+            Assert.False(form.Get<ToolStripProgressBar>("tspbProgress").Visible);
+        }
+
+        [Fact]
+        public void AUSBDeviceUnpluggedWhileItsSaveWaitsForTheCardLeavesTheFormUnlocked()
+        {
+            StanPatDeviceClass spd = Device("SIMSCP", 1);
+            spd.Mounted = false;
+            Add("SimScope", "Heart", "Normal");
+
+            form.Get<Button>("btnSaveSelection").PerformClick();
+            // As the USB deletion event does.
+            Form1.RemoveFromcbxSelectedStanPat(spd);
+            TestProgram.WaitFor(() => form.Get<ToolStripStatusLabel>("tsslStatus").Text.StartsWith("WaitSDCardMountSaveSelectionThreadProc throws exception"));
+
+            AssertUnlocked();
+        }
+
+        [Fact]
+        public void SavingToAWiFiDeviceThatIsNotListedLeavesTheFormUnlocked()
+        {
+            Device("SIMSCP", 0);
+            Add("SimScope", "Heart", "Normal");
+
+            form.Get<Button>("btnSaveSelection").PerformClick();
+
+            AssertUnlocked();
+        }
+
         [Fact]
         public void RemoveTakesOutTheFocusedGroupSetOnceConfirmed()
         {
@@ -331,6 +363,29 @@ namespace t1.Tests
             Assert.Equal("", form.Get<TextBox>("txtScenario").Text);
             Assert.Empty(form.Get<ListBox>("lbScenarios").Items);
             Assert.DoesNotContain("Exam", File.ReadAllText(dir + "Custom.csv"));
+        }
+
+        [Fact]
+        public void AScenarioRefusedOnAUSBDeviceLeavesTheSavedSelectionOnTheCard()
+        {
+            Device("SIMSCP", 1);
+            // The last save's selection, and the one before it.
+            File.WriteAllText(dir + "Sel.xml", "last");
+            File.WriteAllText(dir + "Sel.bck", "older");
+            Answer<NewScenarioForm>(dialog =>
+            {
+                dialog.Controls["tbName"].Text = "  ";
+                ((Button)dialog.Controls["btnOK"]).PerformClick();
+            });
+
+            var texts = TestProgram.AnswerMessageBoxes(() =>
+            {
+                form.Get<Button>("btnSaveScenario").PerformClick();
+                TestProgram.WaitFor(() => form.Get<GroupBox>("gbSelection").Enabled);
+            });
+
+            Assert.Equal(new[] { "Scenario name is empty", "Operation Failed." }, texts);
+            Assert.Equal("last", File.ReadAllText(dir + "Sel.xml"));
         }
 
         [Fact]

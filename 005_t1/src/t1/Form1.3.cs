@@ -41,22 +41,24 @@ namespace t1
                 } while (StanPatDevicesClass.SelectedStanPat.Mounted == false);
                 AppendText(StanPatDevicesClass.SelectedStanPat.DevicePath + " Was Mounted (WaitSDCardMountSaveSelectionThreadProc)\r\n");
 
-                if (SavePlaylist((StanPatConfigParameter)stanPatConfigParameter) == false) // Save Play List to StanPat device failed
+                bool saved = SavePlaylist((StanPatConfigParameter)stanPatConfigParameter);
+                if (saved == false) // Save Play List to StanPat device failed
                 {
                     file = Path.Combine(StanPatDevicesClass.SelectedStanPat.DevicePath, "Sel.xml");
                     backup = Path.ChangeExtension(file, "bck");
-                    // The backup is restored only when both the file and its .bck copy exist.
+                    // The backup is restored only after a selection save (a custom scenario save
+                    // writes neither file) and when both the file and its .bck copy exist.
                     // Otherwise the card is left as the failed save wrote it. The delete comes
                     // before the copy because File.Copy without overwrite throws if the target
                     // exists.
-                    if (File.Exists(file) && File.Exists(backup))
+                    if (stanPatConfigParameter != null && File.Exists(file) && File.Exists(backup))
                     {
                         File.Delete(file);
                         File.Copy(backup, file);
                     }
                     file = Path.Combine(StanPatDevicesClass.SelectedStanPat.DevicePath, "SelDev.xml");
                     backup = Path.ChangeExtension(file, "bck");
-                    if (File.Exists(file) && File.Exists(backup))
+                    if (stanPatConfigParameter != null && File.Exists(file) && File.Exists(backup))
                     {
                         File.Delete(file);
                         File.Copy(backup, file);
@@ -125,10 +127,14 @@ namespace t1
                 // Update Selection
                 foreach (Stethoscope selectionData in StanPatDevicesClass.SelectedStanPat.Stethoscopes)
                 {
-                    // After a save attempt the card-side selection mirrors the in-memory
-                    // selection. The button then turns red only if SelectionIdentical still
+                    // After a successful selection save the card-side selection mirrors the
+                    // in-memory selection; a failed save, or a custom scenario save, leaves it as
+                    // the card has it. The button then turns red only if SelectionIdentical still
                     // reports a difference.
-                    selectionData.SDCardSelection.Copy(selectionData.Selection);
+                    if (saved && stanPatConfigParameter != null)
+                    {
+                        selectionData.SDCardSelection.Copy(selectionData.Selection);
+                    }
                 }
 
                 if (StanPatDevicesClass.SelectedStanPat.SelectionIdentical())
@@ -142,6 +148,8 @@ namespace t1
             }
             catch (Exception exception)
             {
+                EnableProgressBar(false);
+                SetLockOnForm(false);
                 UpdateStatus(string.Format("WaitSDCardMountSaveSelectionThreadProc throws exception: {0}", exception.Message));
             }
         }
@@ -269,6 +277,8 @@ namespace t1
                         {
                             if (spdDestination.Listed == false)
                             {
+                                EnableProgressBar(false);
+                                SetLockOnForm(false);
                                 return;
                             }
                             // Byte 0 of the source holds an entry count, and each entry is 6
@@ -434,7 +444,6 @@ namespace t1
 
         public static void ZipOtherFile(string OutputFolder)
         {
-            Package zip;
             string otherFile = Path.Combine(OutputFolder, "Dev.xml");
             if (File.Exists(otherFile))
             {
@@ -444,7 +453,7 @@ namespace t1
                 }
                 // FileMode.CreateNew throws if Dev.zip exists, which is why any previous archive
                 // is deleted first.
-                zip = Package.Open(Path.Combine(OutputFolder, "Dev.zip"), FileMode.CreateNew, FileAccess.ReadWrite);
+                using Package zip = Package.Open(Path.Combine(OutputFolder, "Dev.zip"), FileMode.CreateNew, FileAccess.ReadWrite);
                 AddToZip(zip, otherFile);
                 zip.Close();
             }
@@ -541,7 +550,6 @@ namespace t1
             Stream stream = null;
             byte[] bytes = null;
             PackagePart part = null;
-            Package zfile = null;
             PackagePartCollection pl = null;
             Exception e = null;
 
@@ -553,7 +561,7 @@ namespace t1
                 } while (StanPatDevicesClass.SelectedStanPat.Mounted == false);
                 AppendText("Updating SimScope\r");
                 UpdateStatus("Updating SimScope\r");
-                zfile = Package.Open((string)fName, FileMode.Open, FileAccess.Read);
+                using Package zfile = Package.Open((string)fName, FileMode.Open, FileAccess.Read);
                 pl = zfile.GetParts();
                 PartCollections = pl.GetEnumerator();
                 while (PartCollections.MoveNext())
@@ -578,7 +586,13 @@ namespace t1
                     {
                         UpdateStatus(string.Format("Updating SimScope. Copy: {0}\r", file));
                         bytes = new byte[stream.Length];
-                        stream.Read(bytes, 0, (int)(stream.Length));
+                        // A Read may return fewer bytes than asked for, so it is repeated until the
+                        // part is read in full.
+                        int read = 0, count;
+                        while (read < bytes.Length && (count = stream.Read(bytes, read, bytes.Length - read)) > 0)
+                        {
+                            read += count;
+                        }
                         File.WriteAllBytes(targetPath, bytes);
                     }
                 }
@@ -642,7 +656,7 @@ namespace t1
             catch (Exception e1)
             {
                 e = e1;
-                // The exception path unlocks the form but leaves the progress bar enabled.
+                EnableProgressBar(false);
                 SetLockOnForm(false);
                 UpdateStatus(string.Format("WaitSDCardMountLoadCustomSelectionThreadProc throws exception: {0}", e.Message));
             }

@@ -63,7 +63,7 @@ namespace t1
                {
                   // DevicePath is joined without a separator, so it must already end with one.
                   // FileMode.Create overwrites any earlier file.
-                  FileStream fileStreamGroup = new FileStream(StanPatDevicesClass.SelectedStanPat.DevicePath + "SimScope.xml", FileMode.Create);
+                  using FileStream fileStreamGroup = new FileStream(StanPatDevicesClass.SelectedStanPat.DevicePath + "SimScope.xml", FileMode.Create);
                   XmlSerializer XmlStethoscopeGroup = new XmlSerializer(typeof(Collection<StanPatDevice.Group>));
                   XmlStethoscopeGroup.Serialize(fileStreamGroup, ((Stethoscope)StethoscopeSimSuit).Groups);
                   fileStreamGroup.Close();
@@ -71,7 +71,7 @@ namespace t1
                //02.05.2017   WiFiScope
                if (StethoscopeDevs.Count != 0)
                {
-                  FileStream fileStreamGroup = new FileStream(StanPatDevicesClass.SelectedStanPat.DevicePath + "Dev.xml", FileMode.Create);
+                  using FileStream fileStreamGroup = new FileStream(StanPatDevicesClass.SelectedStanPat.DevicePath + "Dev.xml", FileMode.Create);
                   XmlSerializer groupLibrarySerializer = new XmlSerializer(typeof(Collection<StethoscopeLibrary>));
                   groupLibrarySerializer.Serialize(fileStreamGroup, StethoscopeDevs);
                   fileStreamGroup.Close();
