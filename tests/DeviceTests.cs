@@ -1,6 +1,8 @@
 using System.Collections.ObjectModel;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using GroupSetUI;
 using StanPatDevice;
@@ -161,6 +163,23 @@ namespace t1.Tests
             Assert.Equal("Bench", StanPatUserConfigSection.GetName("1234567"));
             Assert.True(StanPatUserConfigSection.IPAddressExist("127.0.0.1"));
             form.Dispose();
+        }
+
+        [Fact]
+        public void EmptyScenarioAndVoicePromptListsDrawTheFocusOfNoItem()
+        {
+            Form1 form = TestProgram.Start();
+            foreach (string name in new[] { "lbScenarios", "lbVoicePrompts" })
+            {
+                ListBox list = form.Get<ListBox>(name);
+                list.Items.Clear();
+                // An empty owner-drawn list box with the focus is asked to draw item -1.
+                using (Graphics graphics = list.CreateGraphics())
+                {
+                    typeof(ListBox).GetMethod("OnDrawItem", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(list, new object[] { new DrawItemEventArgs(graphics, list.Font, list.ClientRectangle, -1, DrawItemState.Focus) });
+                }
+            }
         }
     }
 }

@@ -88,13 +88,8 @@ namespace t1
             }
             catch (System.Exception ex)
             {
-                // The exception message is used as the format string with "SimScope" as its
-                // argument. A message containing unbalanced braces makes AppendFormat throw from
-                // inside the catch block.
-                sb.AppendFormat(
-                    ex.Message,
-                    "SimScope"
-                );
+                // The exception message is added as it is; braces in it are not format items.
+                sb.Append(ex.Message);
 
                 return sb.ToString();
             }
@@ -163,7 +158,7 @@ namespace t1
             }
             catch (System.Exception ex)
             {
-                return string.Format(ex.Message, "SimScope");
+                return ex.Message;
             }
         }
 
@@ -179,9 +174,7 @@ namespace t1
                 StethoscopeLibrary library = new StethoscopeLibrary();
                 if (File.Exists(pathLibrary))
                 {
-                    // If Deserialize throws, Close is never reached and the stream stays open
-                    // until it is finalized.
-                    FileStream stream = new FileStream(pathLibrary, FileMode.Open);
+                    using FileStream stream = new FileStream(pathLibrary, FileMode.Open);
                     Collection<StethoscopeLibrary> deviceLibrary = (Collection<StethoscopeLibrary>)new XmlSerializer(typeof(Collection<StethoscopeLibrary>)).Deserialize(stream);
                     stream.Close();
                     return ValidateLibrary(deviceLibrary);
@@ -190,7 +183,7 @@ namespace t1
             }
             catch (System.Exception ex)
             {
-                return string.Format(ex.Message, "SimScope");
+                return ex.Message;
             }
         }
 
@@ -292,10 +285,7 @@ namespace t1
                 }
                 catch (System.Exception exc)
                 {
-                    sb.AppendFormat(
-                        exc.Message,
-                        "SimScope"
-                    );
+                    sb.Append(exc.Message);
                     return sb.ToString();
                 }
             }
@@ -319,7 +309,7 @@ namespace t1
             {
                 int periodMin = System.Int32.MaxValue;
 
-                BinaryReader fileStream = new BinaryReader(File.Open(fn, FileMode.Open));
+                using BinaryReader fileStream = new BinaryReader(File.Open(fn, FileMode.Open));
 
                 // Reads 16-bit samples until two bytes remain; a file of odd length never lands
                 // exactly on Length - 2, so ReadInt16 runs past the end and the catch returns -1.
@@ -374,9 +364,10 @@ namespace t1
 
         public static bool CreateSessionDataLogPlaylist(string path)
         {
+            FileStream fileStream = null;
             try
             {
-                FileStream fileStream = new FileStream(Path.Combine(path, "Sel.xml"), FileMode.Open);
+                fileStream = new FileStream(Path.Combine(path, "Sel.xml"), FileMode.Open);
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(StanPatDevice.StanPatSelection));
                 StanPatDevice.StanPatSelection stanPatSelection = (StanPatDevice.StanPatSelection)xmlSerializer.Deserialize(fileStream);
                 fileStream.Close();
@@ -416,6 +407,7 @@ namespace t1
             }
             catch (System.Exception ex)
             {
+                fileStream?.Close();
                 MessageBox.Show(string.Format("'CreateSessionDataLogPlaylist()' in 'Form1' throws exception: {0}", ex.Message), "SimScope");
                 return false;
             }
@@ -753,8 +745,7 @@ namespace t1
                 {
                         AppendText("Recoverying Files From zip file\r");
                         UpdateStatus("Recoverying Files From zip file\r");
-                        // The package is never closed here, so the zip file stays open after the
-                        // restore.
+                        // The package is closed in the finally block below.
                         p = Package.Open(sZip, FileMode.Open, FileAccess.Read);
                         pc = p.GetParts();
 
@@ -773,9 +764,9 @@ namespace t1
 
                                 otp = new byte[s.Length];
 
-                                // A single Read call is assumed to fill the whole buffer. The
-                                // (int) cast limits a part to 2 GB.
-                                s.Read(otp, 0, (int)s.Length);
+                                // A Read may return fewer bytes than asked, so the part is
+                                // copied until it ends.
+                                s.CopyTo(new MemoryStream(otp));
 
                                 File.WriteAllBytes(Path.Combine(StanPatDevices.StanPatDevicesClass.SelectedStanPat.DevicePath, fn), otp);
                             }
@@ -799,7 +790,8 @@ namespace t1
             finally
             {
                 // Runs on every exit path, including the early return when no zip is found, so the
-                // form is always unlocked again.
+                // package is closed and the form is always unlocked again.
+                p?.Close();
                 EnableProgressBar(false);
                 SetLockOnForm(false);
             }

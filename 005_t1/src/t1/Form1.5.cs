@@ -286,7 +286,7 @@ namespace t1
                                 e.DrawBackground();
 
                                 // select the font and brush to draw the text with
-                                Font font = new Font(FontFamily.GenericSansSerif, this.Font.Size, FontStyle.Regular);
+                                using Font font = new Font(FontFamily.GenericSansSerif, this.Font.Size, FontStyle.Regular);
 
                                 string cbxItemText;
                                 // The combo box holds both plain strings and devices. Devices are
@@ -324,6 +324,12 @@ namespace t1
 
                 private void lbScenarios_DrawItem(Object sender, DrawItemEventArgs e)
                 {
+                        // Index is -1 when there is no item to draw, e.g. an empty list.
+                        if (e.Index < 0)
+                        {
+                                return;
+                        }
+
                         if ((e.State & DrawItemState.Selected) != 0)
                         {
                                 // Highlight the selected item.
@@ -335,7 +341,8 @@ namespace t1
                                 // Other items get the default control background.
                                 var rectangle1 = e.Bounds;
                                Color c1 = Control.DefaultBackColor;
-                                e.Graphics.FillRectangle(new SolidBrush(c1), rectangle1);
+                                using SolidBrush brush = new SolidBrush(c1);
+                                e.Graphics.FillRectangle(brush, rectangle1);
                         }
 
                         // Draw the current item text
@@ -356,7 +363,7 @@ namespace t1
                         e.DrawFocusRectangle();
 
                         SizeF stringSize = new SizeF();
-                        Graphics graphics = lbScenarios.CreateGraphics();
+                        using Graphics graphics = lbScenarios.CreateGraphics();
                         stringSize = graphics.MeasureString(lbScenarios.Items[e.Index] as string, lbScenarios.Font);
                         int width = (int)stringSize.Width;
                         // HorizontalExtent only grows, so the horizontal scroll range always
@@ -592,6 +599,12 @@ namespace t1
                 {
                         string str;
 
+                        // Index is -1 when there is no item to draw, e.g. an empty list.
+                        if (e.Index < 0)
+                        {
+                                return;
+                        }
+
                         if ((e.State & DrawItemState.Selected) != 0)
                         {
                                 // Highlight the selected item.
@@ -603,7 +616,8 @@ namespace t1
                                 // Other items get the default control background.
                                 var rectangle1 = e.Bounds;
                                  Color c1 = Control.DefaultBackColor;
-                                e.Graphics.FillRectangle(new SolidBrush(c1), rectangle1);
+                                using SolidBrush brush = new SolidBrush(c1);
+                                e.Graphics.FillRectangle(brush, rectangle1);
                         }
 
                         // Items are CueSound objects, shown as LongFileName without its extension.
@@ -622,7 +636,7 @@ namespace t1
                         e.DrawFocusRectangle();
 
                         SizeF stringSize = new SizeF();
-                        Graphics graphics = lbVoicePrompts.CreateGraphics();
+                        using Graphics graphics = lbVoicePrompts.CreateGraphics();
                         stringSize = graphics.MeasureString(str, lbVoicePrompts.Font);
                         int width = (int)stringSize.Width;
                         // Widens the scroll range to the widest prompt name drawn so far; it never
@@ -801,6 +815,7 @@ namespace t1
                         }
                         catch (Exception exc)
                         {
+                                AppendText(String.Format("Populate_cbSimSuit failed due to exception: {0}\r", exc.Message));
                         }
                 }
 

@@ -39,7 +39,7 @@ namespace t1
 					
 					if (File.Exists(System.IO.Path.Combine(pathSel, "DevID.xml")))
 					{
-						FileStream readerX = new FileStream(System.IO.Path.Combine(pathSel, "DevID.xml"), FileMode.Open);
+						using FileStream readerX = new FileStream(System.IO.Path.Combine(pathSel, "DevID.xml"), FileMode.Open);
 						XmlSerializer xmlSerializerX = new XmlSerializer(typeof(Collection<DeviceID>));
 						deviceIDs = (Collection<DeviceID>)xmlSerializerX.Deserialize(readerX);
 						readerX.Close();
@@ -56,7 +56,7 @@ namespace t1
 
 					if (File.Exists(System.IO.Path.Combine(pathSel, "Sel.xml")))
 					{
-						FileStream reader = new FileStream(System.IO.Path.Combine(pathSel,"Sel.xml"), FileMode.Open);
+						using FileStream reader = new FileStream(System.IO.Path.Combine(pathSel,"Sel.xml"), FileMode.Open);
 						XmlSerializer xmlSerializer = new XmlSerializer(typeof(StanPatSelection));
 						StanPatSelection stanPatSelection = (StanPatSelection)xmlSerializer.Deserialize(reader);
 						reader.Close();
@@ -105,7 +105,7 @@ namespace t1
 
 					if (File.Exists(System.IO.Path.Combine(pathSel, "SelDev.xml")))
 					{
-						FileStream reader = new FileStream(System.IO.Path.Combine(pathSel, "SelDev.xml"), FileMode.Open);
+						using FileStream reader = new FileStream(System.IO.Path.Combine(pathSel, "SelDev.xml"), FileMode.Open);
 						XmlSerializer xmlSerializer = new XmlSerializer(typeof(Collection<StethoscopeSelection>));
 						stethoscopeSelections = (Collection<StethoscopeSelection>)xmlSerializer.Deserialize(reader);
 						reader.Close();
@@ -260,7 +260,7 @@ namespace t1
 
 				if (File.Exists(System.IO.Path.Combine(pathSites, "Sites.xml")))
 				{
-					FileStream readerX = new FileStream(System.IO.Path.Combine(pathSites, "Sites.xml"), FileMode.Open);
+					using FileStream readerX = new FileStream(System.IO.Path.Combine(pathSites, "Sites.xml"), FileMode.Open);
 					XmlSerializer xmlSerializerX = new XmlSerializer(typeof(Collection<SiteSound>));
 					siteSounds1s = (Collection<SiteSound>)xmlSerializerX.Deserialize(readerX);
 					readerX.Close();
@@ -702,7 +702,7 @@ namespace t1
 				// An exception ends the scan early. Its message is added after any problems
 				// already collected.
 				er = ex;
-				validationResultMsg.AppendFormat(er.Message, topic);
+				validationResultMsg.Append(er.Message);
 			}
 
 			return validationResultMsg.ToString();
