@@ -127,6 +127,20 @@ namespace t1.Tests
         }
 
         [Fact]
+        public void ACustomScenarioWithAnUnknownDeviceIDIsReportedAndNotWritten()
+        {
+            Form1 form = TestProgram.Start();
+            StanPatDeviceClass spd = new StanPatDeviceClass();
+            spd.DevicePath = MakeDeviceFolder(false);
+            File.WriteAllText(Path.Combine(spd.DevicePath, "Custom.csv"), "Exam,1,9,1,0,50,50,101\r\n");
+
+            StanPatDevicesClass.LoadStanPatConfiguration(spd);
+
+            Assert.Empty(spd.CustomScenarios);
+            Assert.Contains("Could not get device name from DevID.xml", form.Get<RichTextBox>("rtbDebug").Text);
+        }
+
+        [Fact]
         public void ACardShownAfterAListedUSBDeviceWasFoundIsJoinedToTheDeviceOfItsSerialNumber()
         {
             StanPatDeviceClass spd = new StanPatDeviceClass();

@@ -164,6 +164,19 @@ namespace t1.Tests
         }
 
         [Fact]
+        public void SoundFormReportsAnECGSourceFileItCannotRead()
+        {
+            Collection<SiteSound> sites = new Collection<SiteSound> { new SiteSound("ECG", "ecg.ecg", "ECG.ecg", 95, "") };
+            SoundForm sound = new SoundForm(sites, new Collection<Group>(), new SiteSound(), false, sitesDir, new Set("Sinus"), new Collection<SiteSound>());
+            sound.Show();
+            OnMessageBox();
+            FillSound(sound, "ECG", "3AB", Path.Combine(sitesDir, "sinus.700.ecg"), "SINUS1");
+
+            Assert.Empty(errors);
+            Assert.Contains("failed (-1) for file:", Assert.Single(messages));
+        }
+
+        [Fact]
         public void SoundFormEditingASoundDoesNotFindItselfDuplicate()
         {
             Collection<SiteSound> sites = Form1.ReadXml<Collection<SiteSound>>(Path.Combine(sitesDir, "Sites.xml"));

@@ -242,6 +242,24 @@ namespace t1.Tests
         }
 
         [Fact]
+        public void RemovingAGroupFromTheSelectedScenariosAsksForAScenario()
+        {
+            Directory.CreateDirectory(SourceFiles(Form1.UserSettings.Name));
+            Form1.WriteXml(Path.Combine(SourceFiles(Form1.UserSettings.Name), "SimScope.xml"), new Collection<Group>());
+            var selected = new Collection<StethoscopeLibrary> { new StethoscopeLibrary { Name = "SimScope", groups = new Collection<Group> { Heart("NORMA1.wev") } } };
+            BuySoundsForm form = new BuySoundsForm(new Collection<StanPatUserConfigSection> { Form1.UserSettings }, selected, null);
+            form.Show();
+            TreeView tree = form.Get<TreeView>("tvSelectedScenarios");
+            tree.SelectedNode = tree.Nodes[0].Nodes[0];
+
+            var texts = TestProgram.AnswerMessageBoxes(() => form.Get<Button>("btnRemove").PerformClick());
+
+            Assert.Equal(new[] { "Please select a Scenario in Selected Scenarios panel which you want to add to Selected Scenarios panel" }, texts);
+            Assert.Equal("Normal", tree.Nodes[0].Nodes[0].Nodes[0].Text);
+            form.Dispose();
+        }
+
+        [Fact]
         public void ASoundWithABadHeaderFailsAndTheReportIsShown()
         {
             Wave(SourceFiles(Form1.UserSettings.Name), "normal.wav", badHeader: true);

@@ -167,9 +167,7 @@ internal partial class Module1
         catch (System.Exception exception2)
         {
             exception = exception2;
-            // The message is used as a format string. Braces inside it would make AppendFormat
-            // throw outside this handler.
-            builder.AppendFormat(exception.Message, "SimScope");
+            builder.Append(exception.Message);
         }
         return builder.ToString();
     }
@@ -183,11 +181,11 @@ internal partial class Module1
     {
         int num;
         int num2 = 0;
-        // FileMode.Open throws at this point if the file is missing, and that happens before the
-        // try block. So a missing file raises an exception instead of returning -1.
-        System.IO.BinaryReader reader = new System.IO.BinaryReader(System.IO.File.Open(fn, System.IO.FileMode.Open));
+        // A file that is missing or locked fails inside the try block, so it returns -1.
+        System.IO.BinaryReader reader = null;
         try
         {
+            reader = new System.IO.BinaryReader(System.IO.File.Open(fn, System.IO.FileMode.Open));
             num = 0;
             while (reader.BaseStream.Position != reader.BaseStream.Length)
             {
@@ -316,10 +314,11 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Depth-first search of the control tree for a window handle. Reading Handle creates the
-    /// handle for any control that does not have one yet.
+    /// Depth-first search of the control tree for a window handle; the control found is given
+    /// back in fcntrl. Reading Handle creates the handle for any control that does not have one
+    /// yet.
     /// </summary>
-    internal static bool FoundHandleRecursive(System.Windows.Forms.Control control, System.IntPtr hnd, System.Windows.Forms.Control fcntrl)
+    internal static bool FoundHandleRecursive(System.Windows.Forms.Control control, System.IntPtr hnd, ref System.Windows.Forms.Control fcntrl)
     {
         foreach (System.Windows.Forms.Control control2 in control.Controls)
         {
@@ -329,9 +328,8 @@ internal partial class Module1
                 fcntrl = control2;
                 return true;
             }
-            if (control2.HasChildren && FoundHandleRecursive(control2, hnd, fcntrl))
+            if (control2.HasChildren && FoundHandleRecursive(control2, hnd, ref fcntrl))
             {
-                fcntrl = control2;
                 return true;
             }
         }
@@ -562,10 +560,9 @@ internal partial class Module1
     /// </summary>
     internal static void LoadCustomSelection(string file)
     {
-        System.IO.FileStream stream = new System.IO.FileStream(file, System.IO.FileMode.Open);
+        using System.IO.FileStream stream = new System.IO.FileStream(file, System.IO.FileMode.Open);
         System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(System.Collections.ObjectModel.Collection<StanPatDevice.StethoscopeSelection>));
-        // The stream is closed only on success. If Deserialize throws, the exception leaves this
-        // method.
+        // If Deserialize throws, the stream is closed and the exception leaves this method.
         System.Collections.ObjectModel.Collection<StanPatDevice.StethoscopeSelection> selection = (System.Collections.ObjectModel.Collection<StanPatDevice.StethoscopeSelection>)serializer.Deserialize(stream);
         stream.Close();
         foreach (StanPatDevice.StethoscopeSelection selection2 in selection)
@@ -790,12 +787,12 @@ internal partial class Module1
                     }
                 }
             }
-            // FileMode.Create truncates any older file. If serialization throws, the catch below
-            // reports the error and the stream is left for the finalizer.
-            System.IO.FileStream stream = new System.IO.FileStream(System.IO.Path.Combine(OutputFolder, "Sel.xml"), System.IO.FileMode.Create);
+            // FileMode.Create truncates any older file. If serialization throws, the stream is
+            // closed and the catch below reports the error.
+            using System.IO.FileStream stream = new System.IO.FileStream(System.IO.Path.Combine(OutputFolder, "Sel.xml"), System.IO.FileMode.Create);
             new System.Xml.Serialization.XmlSerializer(typeof(StanPatDevice.StanPatSelection)).Serialize(stream, graph);
             stream.Close();
-            System.IO.FileStream stream2 = new System.IO.FileStream(System.IO.Path.Combine(OutputFolder, "SelDev.xml"), System.IO.FileMode.Create);
+            using System.IO.FileStream stream2 = new System.IO.FileStream(System.IO.Path.Combine(OutputFolder, "SelDev.xml"), System.IO.FileMode.Create);
             new System.Xml.Serialization.XmlSerializer(typeof(System.Collections.ObjectModel.Collection<StanPatDevice.StethoscopeSelection>)).Serialize(stream2, collection);
             stream2.Close();
             return true;

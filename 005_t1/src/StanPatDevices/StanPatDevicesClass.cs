@@ -212,6 +212,10 @@ namespace StanPatDevices
             {
                 if (_writer != null)
                     _writer.Close();
+                if (f != null)
+                    f.Close();
+                if (f1 != null)
+                    f1.Close();
             }
 
             return (retval);
@@ -471,13 +475,21 @@ namespace StanPatDevices
                                     }
                                 }
 
+                                // A failed sound field leaves the fields after it unread, so
+                                // the next stethoscope is not parsed.
+                                if (err != "")
+                                    break;
+
                                 stethoscopeSelections.Add(stethoscopeSelection);
                             }
 
                             // err is never cleared inside a line, so any failure above keeps this
-                            // scenario file from being written.
+                            // scenario file from being written; the error is still reported.
                             if (err != "")
+                            {
+                                t1.Form1.AppendText($"{err}\r");
                                 continue;
+                            }
 
                             // The scenario name comes from the CSV. Full paths are compared so
                             // that a name such as "..\x" or a rooted path cannot write outside the
@@ -519,6 +531,8 @@ namespace StanPatDevices
             {
                 if (_reader != null)
                     _reader.Close();
+                if (f != null)
+                    f.Close();
             }
 
             return (retval);

@@ -86,8 +86,8 @@ namespace t1
         {
             foreach (StanPatUserConfigSection userSettings in userSettingsCollection)
             {
-                // The stream is closed by hand, so it stays open if Deserialize throws.
-                FileStream stream = new FileStream(Path.Combine(userSettings.sourceFilesPath, "SimScope.xml"), FileMode.Open);
+                // The stream is also closed when Deserialize throws.
+                using FileStream stream = new FileStream(Path.Combine(userSettings.sourceFilesPath, "SimScope.xml"), FileMode.Open);
                 Collection<StanPatDevice.Group> AvilableGroup = new XmlSerializer(typeof(Collection<StanPatDevice.Group>)).Deserialize(stream) as Collection<StanPatDevice.Group>;
                 stream.Close();
                 StanPatDevice.StethoscopeLibrary tmpAvilablelibrary = new StanPatDevice.StethoscopeLibrary();
@@ -188,14 +188,16 @@ namespace t1
             }
             while (done == false);
 
-            ToolTip toolTip1 = new ToolTip();
+            // The tooltips go in components, so they are disposed with the form.
+            components = new Container();
+            ToolTip toolTip1 = new ToolTip(components);
             toolTip1.AutoPopDelay = 5000;
             toolTip1.InitialDelay = 1000;
             toolTip1.ReshowDelay = 500;
             toolTip1.ShowAlways = true;
             toolTip1.SetToolTip(btnAdd, "Add Scenario To Selected Scenarios");
 
-            ToolTip toolTip2 = new ToolTip();
+            ToolTip toolTip2 = new ToolTip(components);
             toolTip2.AutoPopDelay = 5000;
             toolTip2.InitialDelay = 1000;
             toolTip2.ReshowDelay = 500;
@@ -483,9 +485,9 @@ namespace t1
             try
             {
 
-                // The selected node must not be a library root, because the handler reads
-                // Parent.Tag as a group and Parent.Parent.Tag as a library.
-                if ((tvSelectedScenarios.SelectedNode != null) && (tvSelectedScenarios.SelectedNode.Parent != null))
+                // The selected node must be a set, neither a library nor a group, because the
+                // handler reads Parent.Tag as a group and Parent.Parent.Tag as a library.
+                if ((tvSelectedScenarios.SelectedNode != null) && (tvSelectedScenarios.SelectedNode.Parent != null) && (tvSelectedScenarios.SelectedNode.Parent.Parent != null))
                 {
                     TreeNode newTreeNode = null;
                     StanPatDevice.Group newGroup = null;

@@ -675,8 +675,10 @@ namespace t1
 				configuration.Save(ConfigurationSaveMode.Full);
 
 				// Returns the instance reloaded from disk, not the argument, or null on any
-				// failure.
-				return (StanPatUserConfigSection)(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal).GetSection(fullName));
+				// failure. selected is not saved, so it is taken from the argument.
+				var savedSection = (StanPatUserConfigSection)(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal).GetSection(fullName));
+				savedSection.selected = userConfigSection.selected;
+				return savedSection;
 			}
 			catch (Exception)
 			{
@@ -820,7 +822,7 @@ namespace t1
 			string fileName = Path.Combine(Path.GetDirectoryName(configuration.FilePath), "SimScopesData.xml");
 			if (File.Exists(fileName))
 			{
-				FileStream fs = new FileStream(fileName, FileMode.Open);
+				using FileStream fs = new FileStream(fileName, FileMode.Open);
 				XmlSerializer xmlSerializer = new XmlSerializer(typeof(Collection<SimScope>));
 				Collection<SimScope> simScopes = (Collection<SimScope>)xmlSerializer.Deserialize(fs);
 				fs.Close();
