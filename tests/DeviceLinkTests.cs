@@ -114,6 +114,28 @@ namespace t1.Tests
         }
 
         [Fact]
+        public void ACommandWhoseWriteFailsTimesOutSoTheDeviceIsReadOnceItIsBack()
+        {
+            StanPatDeviceClass spd = Connect();
+            _device.Stop();
+            // Keep-alives, as the shut-down timer queues them, until one cannot be written and the
+            // request thread ends with the link.
+            TestProgram.WaitFor(() =>
+            {
+                if (spd.RequestQueue.IsEmpty)
+                    spd.RequestQueue.Enqueue(new SimScopeRequest(new StanPatDeviceClass.SendCommandDelegate(spd.SendCommand), "t"));
+                return !spd.RequestProcessingThread.IsAlive;
+            });
+            _device.Start();
+            Assert.True(spd.OpenWiFiConnection());
+            TestProgram.WaitFor(() => spd.connectCallbackExecuted);
+
+            Run(spd, spd.ReadBatteryVoltage, null);
+
+            Assert.StartsWith("#1", spd.LastReceivedResponse);
+        }
+
+        [Fact]
         public void WiFiUpdatePlayListLeavesThePlayListOnTheDevice()
         {
             StanPatDeviceClass spd = Connect();

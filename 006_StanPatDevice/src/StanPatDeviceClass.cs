@@ -299,7 +299,7 @@ namespace StanPatDevice
 
         public string GetSiteName(int siteID)
         {
-            FileStream fileStream = new FileStream(Path.Combine(this._devicePath, "Sites.xml"), FileMode.Open);
+            using FileStream fileStream = new FileStream(Path.Combine(this._devicePath, "Sites.xml"), FileMode.Open);
             Collection<SiteSound> collection = (Collection<SiteSound>)new XmlSerializer(typeof(Collection<SiteSound>)).Deserialize((Stream)fileStream);
             fileStream.Close();
             using (IEnumerator<SiteSound> enumerator = collection.GetEnumerator())
@@ -322,7 +322,7 @@ namespace StanPatDevice
             Collection<Group> collection1 = new Collection<Group>();
             if (File.Exists(Path.Combine(this._devicePath, "SimScope.xml")))
             {
-                FileStream fileStream = new FileStream(this._devicePath + "SimScope.xml", FileMode.Open);
+                using FileStream fileStream = new FileStream(this._devicePath + "SimScope.xml", FileMode.Open);
                 collection1 = (Collection<Group>)new XmlSerializer(collection1.GetType()).Deserialize((Stream)fileStream);
                 fileStream.Close();
                 using (IEnumerator<Group> enumerator1 = collection1.GetEnumerator())
@@ -355,7 +355,7 @@ namespace StanPatDevice
             }
             if (File.Exists(Path.Combine(this._devicePath, "Dev.xml")))
             {
-                FileStream fileStream = new FileStream(_devicePath + "Dev.xml", FileMode.Open);
+                using FileStream fileStream = new FileStream(_devicePath + "Dev.xml", FileMode.Open);
                 Collection<StethoscopeLibrary> collection2 = (Collection<StethoscopeLibrary>)new XmlSerializer(typeof(Collection<StethoscopeLibrary>)).Deserialize((Stream)fileStream);
                 fileStream.Close();
                 using (IEnumerator<StethoscopeLibrary> enumerator1 = collection2.GetEnumerator())
@@ -422,7 +422,7 @@ namespace StanPatDevice
             SimScopeRequest result = (SimScopeRequest)null;
             SimScopeRequest item = (SimScopeRequest)null;
             Exception exception = (Exception)null;
-            StanPatDeviceClass.ThreadCounter = StanPatDeviceClass.ThreadCounter + 1;
+            Interlocked.Increment(ref StanPatDeviceClass.ThreadCounter);
             try
             {
                 do
@@ -491,7 +491,7 @@ namespace StanPatDevice
                 exception = ex;
                 this.SendMessageNL(string.Format("RequestProcessingThreadProc() throws exception: {0}", (object)exception.Message));
             }
-            StanPatDeviceClass.ThreadCounter = StanPatDeviceClass.ThreadCounter - 1;
+            Interlocked.Decrement(ref StanPatDeviceClass.ThreadCounter);
         }
 
         public string BuildToolTip()
@@ -835,7 +835,7 @@ namespace StanPatDevice
                             }
                             while (index < num);
                         }
-                        UInt16 vBat = this._vBat;
+                        UInt16 vBat = this._percentVBat;
                         if ((int)num1 < (int)vBat)
                             this._percentVBat = num1;
                         else if ((int)num1 >= (int)vBat + 3)
@@ -1415,6 +1415,7 @@ namespace StanPatDevice
                             return true;
                         }
                         this.SendMessageNL(string.Format("Sending WiFiSendData('{0}') command failed", (object)data));
+                        this.StartTimeoutTimer();
                         return false;
                     }
                     this.SendMessageNL(string.Format("Command: '{1}' lost because last command: '{0}' haven't received response", (object)this.LastSentCommand, (object)data));
@@ -1424,6 +1425,9 @@ namespace StanPatDevice
                 {
                     exception = ex;
                     this.SendMessageNL(string.Format("Sending '{0}' command failed with: {1}", (object)data, (object)exception.Message));
+                    // Times out as a command with no reply, unless a reply to it was already handled.
+                    if (this.LastSentCommand == data)
+                        this.StartTimeoutTimer();
                     return false;
                 }
             }
@@ -1952,8 +1956,8 @@ namespace StanPatDevice
                             string fileName = filesToCheck[index3];
                             if (File.Exists(Path.Combine(spd._devicePath, fileName)))
                             {
-                                SHA256 shA256 = SHA256.Create();
-                                FileStream fileStream = new FileInfo(Path.Combine(spd._devicePath, fileName)).Open(FileMode.Open);
+                                using SHA256 shA256 = SHA256.Create();
+                                using FileStream fileStream = new FileInfo(Path.Combine(spd._devicePath, fileName)).Open(FileMode.Open);
                                 byte[] hash = shA256.ComputeHash((Stream)fileStream);
                                 fileStream.Close();
                                 int num4 = 0;
@@ -3277,7 +3281,12 @@ namespace StanPatDevice
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             if (disposing)
+            {
                 this.CloseSerialPort();
+                this.CloseWiFiConnection();
+                this._tmrTimeOut.Dispose();
+                this._tmrShutDown.Dispose();
+            }
         }
 
         public void Dispose()
