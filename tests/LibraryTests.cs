@@ -117,6 +117,21 @@ namespace t1.Tests
         }
 
         [Fact]
+        public void SiteFormRefusesAShortNameAnotherEcgSiteUses()
+        {
+            Collection<SiteSound> sites = new Collection<SiteSound> { new SiteSound("Arm", Path.Combine(sitesDir, "korot.ecg"), "KOROT.ecg", 90, "") };
+            SiteForm site = new SiteForm(sites, new SiteSound(), false, sitesDir, new Collection<Group>());
+            site.Show();
+            OnMessageBox();
+            FillSite(site, "Leg", "86", "KOROT", ".ecg");
+
+            Assert.Empty(errors);
+            Assert.Equal(new[] { "Duplicate 'SimScope File Name'" }, messages);
+            FillSite(site, "Leg", "86", "KOROT2", ".ecg");
+            Assert.Equal("KOROT2.ecg", site.NewSite.FileName);
+        }
+
+        [Fact]
         public void GroupSetAndSoundAddedInSoundSetsManagementAreSavedToSimScopeXml()
         {
             string sourceFilesPath = Form1.UserSettings.sourceFilesPath;
@@ -145,6 +160,24 @@ namespace t1.Tests
             Assert.Equal("1AB", saved.SoundID);
             Assert.Equal("s1s2.wav", saved.LongFileName);
             Assert.Equal("S1S2.wev", saved.FileName);
+        }
+
+        [Fact]
+        public void GroupsAddedBeforeSwitchingTheDeviceAreSavedToo()
+        {
+            string sourceFilesPath = Form1.UserSettings.sourceFilesPath;
+            OnDialog<SoundSetsManagement>(sounds =>
+            {
+                OnDialog<TextForm>(text => { Find<TextBox>(text, "tbNew").Text = "Heart"; Click(text, "btnOK"); });
+                Click(sounds, "btnAdd");
+                ComboBox device = Find<ComboBox>(sounds, "cbDevice");
+                device.SelectedIndex = (device.SelectedIndex + 1) % device.Items.Count;
+                Click(sounds, "btnOK");
+            });
+            Form1.form1.Get<ToolStripButton>("tsbSoundSetsManagement").PerformClick();
+
+            Assert.Empty(errors);
+            Assert.Equal("Heart", Form1.ReadXml<Collection<Group>>(Path.Combine(sourceFilesPath, "SimScope.xml")).Single().Name);
         }
 
         [Fact]
@@ -182,11 +215,27 @@ namespace t1.Tests
             Assert.NotSame(old.Site, sound.NewSite.Site);
         }
 
-        private void FillSite(SiteForm site, string name, string siteID, string shortName)
+        [Fact]
+        public void SoundFormRefusesASourceFileAnotherSoundUses()
+        {
+            Collection<SiteSound> sites = Form1.ReadXml<Collection<SiteSound>>(Path.Combine(sitesDir, "Sites.xml"));
+            Collection<SiteSound> library = new Collection<SiteSound> { new SiteSound("Aortic", "s1s2.wav", "S1S2.wev", 1, "1AB") };
+            SoundForm sound = new SoundForm(sites, new Collection<Group>(), new SiteSound(), false, sitesDir, new Set("Normal"), library);
+            sound.Show();
+            OnMessageBox();
+            FillSound(sound, "Aortic", "1AC", Path.Combine(sitesDir, "s1s2.wav"), "S1S2B");
+            sound.Close();
+
+            Assert.Empty(errors);
+            Assert.Equal(new[] { "Duplicate 'Source File'" }, messages);
+            Assert.NotEqual(DialogResult.OK, sound.DialogResult);
+        }
+
+        private void FillSite(SiteForm site, string name, string siteID, string shortName, string extension = ".wav")
         {
             Find<TextBox>(site, "tbName").Text = name;
             Find<TextBox>(site, "tbSiteID").Text = siteID;
-            Find<TextBox>(site, "tbLongFileName").Text = Path.Combine(sitesDir, name.ToLower() + ".wav");
+            Find<TextBox>(site, "tbLongFileName").Text = Path.Combine(sitesDir, name.ToLower() + extension);
             Find<TextBox>(site, "tbShortFileName").Text = shortName;
             Find<TextBox>(site, "tbDefaultVolume").Text = "60";
             Click(site, "btnOK");

@@ -169,6 +169,21 @@ namespace t1.Tests
         }
 
         [Fact]
+        public void EqualCalibrationPressuresStillFillTheSetUpDialog()
+        {
+            SelectDevice("FFFFFF");
+            spd.FWConfig.RangePressure = (ushort)spd.FWConfig.ZeroPressure;
+            StanPatInitForm init = null;
+
+            var texts = TestProgram.AnswerMessageBoxes(() => init = new StanPatInitForm(Form1.UserSettings, spd, Form1.UserSettingsCollection));
+
+            Assert.Empty(texts);
+            Assert.Equal(1000u, init.ADCPressureZero);
+            Assert.Equal(Path.Combine(dir, "backup"), init.BackupFolder);
+            init.Dispose();
+        }
+
+        [Fact]
         public void ASerialNumberThatIsNotSevenCharactersIsRefused()
         {
             StanPatInitForm init = new StanPatInitForm(Form1.UserSettings, new StanPatDeviceClass(), Form1.UserSettingsCollection);

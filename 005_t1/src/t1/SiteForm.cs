@@ -490,9 +490,10 @@ namespace t1
 				MessageBox.Show("'Source File' can not be empty", cProgramName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				return false;
 			}
-			// Prefix test on the raw text: a sibling folder whose name starts with the library
-			// folder name also passes.
-			if (!tbLongFileName.Text.StartsWith(openFileDialog.InitialDirectory))
+			// The folder name must end at a separator, so a sibling folder whose name starts with
+			// it does not pass; with no folder set (the default) any file passes.
+			string folder = openFileDialog.InitialDirectory;
+			if (!tbLongFileName.Text.StartsWith(folder == "" || folder.EndsWith(Path.DirectorySeparatorChar.ToString()) ? folder : folder + Path.DirectorySeparatorChar))
 			{
 				MessageBox.Show($"'Source File' must be in this folder: {openFileDialog.InitialDirectory}", cProgramName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				return false;
@@ -501,11 +502,13 @@ namespace t1
 
 			// check file name format and existence
 			ok = true;
+			// Compared with the file name the site gets below: the short name with .ecg or .ecp
+			// after a source file of that extension, else with .wev.
+			string extension = Path.GetExtension(NewSite.LongFileName);
+			string fileName = $"{tbShortFileName.Text}{(extension == ".ecg" || extension == ".ecp" ? extension : ".wev")}";
 			foreach (SiteSound sound in _allSounds)
 			{
-				// Compared with the .wev form only, so a short name already used by a .ecg or .ecp
-				// site is not reported here.
-				if (sound.FileName.ToLower() == $"{tbShortFileName.Text.ToLower()}.wev")
+				if (sound.FileName.ToLower() == fileName.ToLower())
 				{
 					if ((_edit == false))
 					{

@@ -53,7 +53,7 @@ namespace t1
 
                 // Load Sites.xml
                 StanPatUserConfigSection userSetting = UserSettingsCollection[0];
-                FileStream sitesStream = new FileStream(Path.Combine(StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath, "Sites.xml"), FileMode.Open);
+                using FileStream sitesStream = new FileStream(Path.Combine(StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath, "Sites.xml"), FileMode.Open);
                 var serializer = new XmlSerializer(typeof(Collection<SiteSound>));
                 this._sitesNameSound = (Collection<SiteSound>)serializer.Deserialize(sitesStream);
                 sitesStream.Close();
@@ -62,7 +62,7 @@ namespace t1
                 this._groups = new Collection<Group>();
                 foreach (var userSetting1 in this._userSettingsCollection)
                 {
-                    FileStream groupsStream = new FileStream(Path.Combine(userSetting1.sourceFilesPath, "SimScope.xml"), FileMode.Open);
+                    using FileStream groupsStream = new FileStream(Path.Combine(userSetting1.sourceFilesPath, "SimScope.xml"), FileMode.Open);
                     serializer = new XmlSerializer(typeof(Collection<Group>));
                     Collection<Group> temp = (Collection<Group>)serializer.Deserialize(groupsStream);
                     groupsStream.Close();
@@ -130,6 +130,10 @@ namespace t1
                 {
                     fs.Close();
                 }
+
+                // The sites stay with full paths in the dialog, as loaded, after they are saved.
+                foreach (SiteSound site in this._sitesNameSound)
+                    site.LongFileName = Path.Combine(StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath, site.LongFileName);
             }
 
             return bRslt;
@@ -323,8 +327,8 @@ namespace t1
         }
         private void btnOK_Click(object sender, EventArgs e)
         {
-            this.SaveChanges();
-            this.Close();
+            if (this.SaveChanges())
+                this.Close();
         }
         private void btnCancel_Click(object sender, EventArgs e)
         {

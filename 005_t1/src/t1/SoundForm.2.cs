@@ -240,13 +240,20 @@ namespace t1
 						}
 					}
 				}
+				if (!isUnique)
+				{
+                    MessageBox.Show("Duplicate 'Source File'",
+                        "SimScope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				}
 				// A path no longer than the folder itself means no file was chosen.
-				if (this.tbLongFileName.Text.Length == this.openFileDialog.InitialDirectory.Length)
+				else if (this.tbLongFileName.Text.Length == this.openFileDialog.InitialDirectory.Length)
 				{
                     MessageBox.Show("'Source File' can not be empty",
                         "SimScope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				}
-				else if (!this.tbLongFileName.Text.StartsWith(this.openFileDialog.InitialDirectory))
+				// The folder name must end at the separator, so a sibling folder whose name
+				// starts with it does not pass.
+				else if (!this.tbLongFileName.Text.StartsWith(this.openFileDialog.InitialDirectory + Path.DirectorySeparatorChar))
 				{
 					MessageBox.Show(String.Format("'Source File' must be in this folder: {0}", 
                         this.openFileDialog.InitialDirectory),

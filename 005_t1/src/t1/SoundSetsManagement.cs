@@ -55,28 +55,31 @@ namespace t1
 		{
 			bool bRet = true;
 
-			// FileMode.Create truncates any existing SimScope.xml before serialization starts, so
-			// a failure inside Serialize can leave a partly written file in place of the old one.
-			FileStream fs = new FileStream(Path.Combine(_userSettings.sourceFilesPath, "SimScope.xml"), FileMode.Create);
-			System.Xml.Serialization.XmlSerializer xs = new System.Xml.Serialization.XmlSerializer(typeof(Collection<Group>));
+			// Every device's groups are written to its own folder, so edits made before switching
+			// the device are saved too.
+			foreach (CBObject device in cbDevice.Items)
+			{
+				// FileMode.Create truncates any existing SimScope.xml before serialization starts, so
+				// a failure inside Serialize can leave a partly written file in place of the old one.
+				FileStream fs = new FileStream(Path.Combine(device.userSettings.sourceFilesPath, "SimScope.xml"), FileMode.Create);
+				System.Xml.Serialization.XmlSerializer xs = new System.Xml.Serialization.XmlSerializer(typeof(Collection<Group>));
 
-			try
-			{
-				// The whole group tree is written: each group with its sets and each set's sites.
-				// Only the list _groups points to at this moment is saved, which is the currently
-				// selected device's list.
-				xs.Serialize(fs, _groups);
-			}
-			catch (Exception ex)
-			{
-				MessageBox.Show(String.Format("'SaveChanges()' in 'SoundSetsManagement' throws exception: {0}", ex.Message), "SimScope");
-				bRet = false;
-			}
-			finally
-			{
-				// The stream is closed whether or not serialization succeeded, so the file is
-				// released before the error message is dismissed.
-				fs.Close();
+				try
+				{
+					// The whole group tree is written: each group with its sets and each set's sites.
+					xs.Serialize(fs, device.groups);
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show(String.Format("'SaveChanges()' in 'SoundSetsManagement' throws exception: {0}", ex.Message), "SimScope");
+					bRet = false;
+				}
+				finally
+				{
+					// The stream is closed whether or not serialization succeeded, so the file is
+					// released before the error message is dismissed.
+					fs.Close();
+				}
 			}
 
 			return bRet;
@@ -517,7 +520,7 @@ namespace t1
 			{
 				InitializeComponent();
 
-				FileStream sitesStream = new FileStream(Path.Combine(StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath, "Sites.xml"), FileMode.Open);
+				using FileStream sitesStream = new FileStream(Path.Combine(StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath, "Sites.xml"), FileMode.Open);
 				System.Xml.Serialization.XmlSerializer xs = new System.Xml.Serialization.XmlSerializer(typeof(Collection<SiteSound>));
 				_sitesNameSound = (Collection<SiteSound>)xs.Deserialize(sitesStream);
 				sitesStream.Close();
@@ -532,7 +535,7 @@ namespace t1
 					device.name = userSettings.Name;
 					device.userSettings = userSettings;
 
-					FileStream groupsStream = new FileStream(Path.Combine(userSettings.sourceFilesPath, "SimScope.xml"), FileMode.Open);
+					using FileStream groupsStream = new FileStream(Path.Combine(userSettings.sourceFilesPath, "SimScope.xml"), FileMode.Open);
 					device.groups = (Collection<Group>)xs.Deserialize(groupsStream);
 					groupsStream.Close();
 
@@ -903,9 +906,9 @@ namespace t1
 
 		private void btnOK_Click(object sender, EventArgs e)
 		{
-			// The dialog closes even if saving fails, after the error message has been shown.
-			SaveChanges();
-			Close();
+			// The dialog stays open when saving fails, after the error message has been shown.
+			if (SaveChanges())
+				Close();
 		}
 
 		private void btnRemove_Click(object sender, EventArgs e)
@@ -1174,9 +1177,9 @@ namespace t1
 
         private void cbDevice_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // Switching device replaces both the settings (and so the folder that SaveChanges
-            // writes to) and the group collection being edited. Any unsaved edits to the previous
-            // device's groups stay only in that device's collection object.
+            // Switching device replaces both the settings and the group collection being edited.
+            // Unsaved edits to the previous device's groups stay in that device's collection
+            // object, which SaveChanges writes with the others.
             _userSettings = new StanPatUserConfigSection(((CBObject)cbDevice.SelectedItem).userSettings);
             // The groups are taken by reference from the combo item, so every add, rename or
             // delete in this dialog changes that item's collection directly, before anything is

@@ -384,9 +384,9 @@ namespace t1
                         // subtracted from ADCZero. Example: ADCZero 1000, ADCRange 3000,
                         // ZeroPressure 20, RangePressure 300 gives 2000 * 20 / 280 = 142, so
                         // zero-pressure ADC is 858. The arithmetic is unsigned integer, so the
-                        // multiply runs before the divide to keep precision, and equal Range and
-                        // Zero pressures divide by zero, which lands in the catch below.
-                        tmp = ((uint)spd.FWConfig.ZeroPressure) * tmp2 / (uint)(spd.FWConfig.RangePressure - spd.FWConfig.ZeroPressure);
+                        // multiply runs before the divide to keep precision. Equal Range and Zero
+                        // pressures (an uncalibrated device) give no slope, so no offset.
+                        tmp = spd.FWConfig.RangePressure == spd.FWConfig.ZeroPressure ? 0 : ((uint)spd.FWConfig.ZeroPressure) * tmp2 / (uint)(spd.FWConfig.RangePressure - spd.FWConfig.ZeroPressure);
                         // Also unsigned, so a computed offset larger than ADCZeroPressure wraps
                         // around rather than yielding a negative reading.
                         ADCPressureZero = (uint)spd.FWConfig.ADCZeroPressure - tmp;
@@ -852,7 +852,7 @@ namespace t1
             // tbStepsToNeedleMin
             // 
             this.tbStepsToNeedleMin.Location = new System.Drawing.Point(145, 531);
-            this.tbStepsToNeedleMin.MaxLength = 3;
+            this.tbStepsToNeedleMin.MaxLength = 4;
             this.tbStepsToNeedleMin.Name = "tbStepsToNeedleMin";
             this.tbStepsToNeedleMin.Size = new System.Drawing.Size(112, 20);
             this.tbStepsToNeedleMin.TabIndex = 52;
@@ -870,7 +870,7 @@ namespace t1
             // tbStepsToNeedleMax
             // 
             this.tbStepsToNeedleMax.Location = new System.Drawing.Point(145, 570);
-            this.tbStepsToNeedleMax.MaxLength = 3;
+            this.tbStepsToNeedleMax.MaxLength = 4;
             this.tbStepsToNeedleMax.Name = "tbStepsToNeedleMax";
             this.tbStepsToNeedleMax.Size = new System.Drawing.Size(112, 20);
             this.tbStepsToNeedleMax.TabIndex = 54;
@@ -1209,7 +1209,7 @@ namespace t1
             {
                 // The file is read and closed before the editor opens, because the same path is
                 // recreated for writing once the edit is confirmed.
-                FileStream fs = new FileStream(ScenariosForUpload, FileMode.Open);
+                using FileStream fs = new FileStream(ScenariosForUpload, FileMode.Open);
                 XmlSerializer serializer = new XmlSerializer(typeof(Collection<StanPatDevice.StethoscopeLibrary>));
                 Collection<StanPatDevice.StethoscopeLibrary> tempList = (Collection<StanPatDevice.StethoscopeLibrary>)serializer.Deserialize(fs);
                 fs.Close();
