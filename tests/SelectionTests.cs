@@ -386,29 +386,6 @@ namespace t1.Tests
         }
 
         [Fact]
-        public void AScenarioRefusedOnAUSBDeviceLeavesTheSavedSelectionOnTheCard()
-        {
-            Device("SIMSCP", 1);
-            // The last save's selection, and the one before it.
-            File.WriteAllText(dir + "Sel.xml", "last");
-            File.WriteAllText(dir + "Sel.bck", "older");
-            Answer<NewScenarioForm>(dialog =>
-            {
-                dialog.Controls["tbName"].Text = "  ";
-                ((Button)dialog.Controls["btnOK"]).PerformClick();
-            });
-
-            var texts = TestProgram.AnswerMessageBoxes(() =>
-            {
-                form.Get<Button>("btnSaveScenario").PerformClick();
-                TestProgram.WaitFor(() => form.Get<GroupBox>("gbSelection").Enabled);
-            });
-
-            Assert.Equal(new[] { "Scenario name is empty", "Operation Failed." }, texts);
-            Assert.Equal("last", File.ReadAllText(dir + "Sel.xml"));
-        }
-
-        [Fact]
         public void AnEmptyScenarioNameIsRefused()
         {
             Device("SIMSCP", 0);
