@@ -1382,6 +1382,12 @@ namespace StanPatDevice
               };
                             StanPatDeviceClass.SendSPMessage(string.Format("{0} : {1} : Send command({3}): {2}\r", objArray));
                         }
+                        // The time-out runs from before the write, as on the serial port, so a
+                        // reply handled at once or a write that fails still ends the command.
+                        if (data.StartsWith("rh"))
+                            this.StartTimeoutTimer(20000);
+                        else
+                            this.StartTimeoutTimer();
                         if (this.WiFiSendData(data + "\r"))
                         {
                             if (this.WiFiIAsyncResult == null || this.WiFiIAsyncResult.IsCompleted)
@@ -1408,14 +1414,9 @@ namespace StanPatDevice
                                     this.WiFiBuffer = new byte[2048];
                                 this.WiFiIAsyncResult = this.tcpStream.BeginRead(this.WiFiBuffer, 0, this.WiFiBuffer.Length, new AsyncCallback(StanPatDeviceClass.WiFiReadCallBack), (object)this);
                             }
-                            if (data.StartsWith("rh"))
-                                this.StartTimeoutTimer(20000);
-                            else
-                                this.StartTimeoutTimer();
                             return true;
                         }
                         this.SendMessageNL(string.Format("Sending WiFiSendData('{0}') command failed", (object)data));
-                        this.StartTimeoutTimer();
                         return false;
                     }
                     this.SendMessageNL(string.Format("Command: '{1}' lost because last command: '{0}' haven't received response", (object)this.LastSentCommand, (object)data));
@@ -1425,9 +1426,6 @@ namespace StanPatDevice
                 {
                     exception = ex;
                     this.SendMessageNL(string.Format("Sending '{0}' command failed with: {1}", (object)data, (object)exception.Message));
-                    // Times out as a command with no reply, unless a reply to it was already handled.
-                    if (this.LastSentCommand == data)
-                        this.StartTimeoutTimer();
                     return false;
                 }
             }
