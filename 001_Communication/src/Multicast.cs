@@ -9,13 +9,13 @@ namespace Communication
     {
         private Socket _listener_socket;
         private Socket _tx_socket;
-        private IPEndPoint ipep;
+        private IPEndPoint localEndPoint;
         private IPAddress mcastAddress;
         private volatile bool NewData;
-        private byte[] b = new byte[1024];
+        private byte[] receiveBuffer = new byte[1024];
         private volatile bool NoError = true;
         private IPAddress _localIPAddr;
-        public bool testMembership;
+        public bool isGroupMember;
 
         
         public void End()
@@ -26,11 +26,11 @@ namespace Communication
                 {
                     // Leaves the group, if still a member, before closing; any failure is swallowed,
                     // so sockets after the failing step may stay open.
-                    if (testMembership)
+                    if (isGroupMember)
                     {
                         _listener_socket.SetSocketOption(SocketOptionLevel.IP,
                         SocketOptionName.DropMembership, new MulticastOption(mcastAddress,_localIPAddr));
-                        testMembership = false;
+                        isGroupMember = false;
                     }
                     _listener_socket.Shutdown(SocketShutdown.Both);
                     _listener_socket.Close();
@@ -58,7 +58,7 @@ namespace Communication
                     _listener_socket.SetSocketOption(SocketOptionLevel.IP,
         SocketOptionName.DropMembership, new MulticastOption(mcastAddress, _localIPAddr));
                 }
-                testMembership = false;
+                isGroupMember = false;
                 // Reports success even when there is no listener socket and the option was not
                 // applied; only an exception from the socket call makes this return false.
                 return true;
@@ -78,7 +78,7 @@ namespace Communication
                     _listener_socket.SetSocketOption(SocketOptionLevel.IP,
                     SocketOptionName.AddMembership, new MulticastOption(mcastAddress, _localIPAddr));
                 }
-                testMembership = true;
+                isGroupMember = true;
                 return true;
             }
             catch (Exception)
@@ -101,13 +101,13 @@ namespace Communication
 
                 _listener_socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
-                ipep = new IPEndPoint(localIPAddr, mcastPort);
+                localEndPoint = new IPEndPoint(localIPAddr, mcastPort);
 
                 _listener_socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 
                 // The listener binds to the local interface address and port, and group membership
                 // is then joined on that same interface.
-                _listener_socket.Bind(ipep);
+                _listener_socket.Bind(localEndPoint);
 
                 _listener_socket.SetSocketOption(
                           SocketOptionLevel.IP,
@@ -142,7 +142,7 @@ namespace Communication
                 _localIPAddr = localIPAddr;
                 
                 
-                testMembership = true;
+                isGroupMember = true;
             
                 return true;
             }
@@ -165,9 +165,8 @@ namespace Communication
                     return true;
                 }
                 return false;
-            }catch (Exception e)
+            }catch (Exception)
             {
-                string s = e.Message;
            return false;
             }
         }
@@ -181,9 +180,8 @@ namespace Communication
 
                 _listener_socket = null;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string s = e.Message;
             }
         }
 
@@ -222,13 +220,13 @@ namespace Communication
 
                 NoError = true;
                 // A new event-args object and handler are made on every call, and each one reads
-                // into the shared buffer b.
+                // into the shared buffer receiveBuffer.
                 using SocketAsyncEventArgs recvArgs = new SocketAsyncEventArgs();
-                recvArgs.RemoteEndPoint = ipep;
+                recvArgs.RemoteEndPoint = localEndPoint;
                 recvArgs.SocketFlags = SocketFlags.None;
                 recvArgs.AcceptSocket = _listener_socket;
-                recvArgs.SetBuffer(b, 0, b.Length);
-                recvArgs.Completed += new EventHandler<SocketAsyncEventArgs>(ReceiveMessageFromAsync_Completed);
+                recvArgs.SetBuffer(receiveBuffer, 0, receiveBuffer.Length);
+                recvArgs.Completed += ReceiveMessageFromAsync_Completed;
 
                 if (!_listener_socket.ReceiveMessageFromAsync(recvArgs))
                 {
@@ -244,7 +242,7 @@ namespace Communication
                 if (NoError)
                 {
                     // Decodes only the bytes received; RemoteEndPoint now holds the sender.
-                    data = Encoding.ASCII.GetString(b, 0, recvArgs.BytesTransferred);
+                    data = Encoding.ASCII.GetString(receiveBuffer, 0, recvArgs.BytesTransferred);
                     ipAddress = ((IPEndPoint)recvArgs.RemoteEndPoint).Address.ToString();
                     NewData = false;
 
@@ -276,9 +274,9 @@ namespace Communication
             try
             {
 
-                // A local buffer, separate from the field b used by ReceiveAsync.
+                // A local buffer, separate from the field receiveBuffer used by ReceiveAsync.
                 Byte[] b = new Byte[1024];
-                EndPoint remote = ipep;
+                EndPoint remote = localEndPoint;
                 SocketFlags flags = SocketFlags.None;
                 IPPacketInformation properties;
 
