@@ -41,7 +41,7 @@ namespace GroupSetUI
                 gbGroupSet.SuspendLayout();
                 SuspendLayout();
                 gbGroupSet.Text = GroupSet.Name;
-                bool Injective = false;
+                bool hasSite86To90 = false;
                 foreach (SiteSound soundsite in GroupSet.SoundSet.Sites)
                 {
                     // Site IDs 86 to 90 inclusive count as a match. If none are present and
@@ -49,11 +49,11 @@ namespace GroupSetUI
                     // the site list can never be expanded.
                     if (soundsite.Site.SiteID <= 90 && soundsite.Site.SiteID >= 86)
                     {
-                        Injective = true;
+                        hasSite86To90 = true;
                         break;
                     }
                 }
-                if (!Injective && StanPat.HasSelectedDevice("Bionic Hybrid Simulator"))
+                if (!hasSite86To90 && StanPat.HasSelectedDevice("Bionic Hybrid Simulator"))
                 {
                     cbChevron.Visible = false;
                 }
