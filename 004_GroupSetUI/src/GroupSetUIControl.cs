@@ -76,8 +76,7 @@ namespace GroupSetUI
 
 
                 //Add Tooltip
-                ToolTip tooltip1 = new ToolTip(components);
-                cbChevronToolTip = tooltip1;
+                cbChevronToolTip = new ToolTip(components);
                 cbChevronToolTip.AutoPopDelay = 5000;
                 cbChevronToolTip.InitialDelay = 1000;
                 cbChevronToolTip.ReshowDelay = 500;
@@ -147,15 +146,14 @@ namespace GroupSetUI
         {
             // When focus leaves, any site control still enabled and playing is stopped. All
             // children are then disabled and greyed out.
-            bool Injective = true;
             foreach (Control ctrl in flpSites.Controls)
             {
                 // The type is matched by its full name string, so a subclass of SiteUIControl does
                 // not match.
-                if (ctrl.Enabled == Injective && ctrl.GetType().ToString() == "SiteUI.SiteUIControl")
+                if (ctrl.Enabled && ctrl.GetType().ToString() == "SiteUI.SiteUIControl")
                 {
                     SiteUIControl siteControl = (SiteUIControl)ctrl;
-                    if (siteControl.IsPlaying == Injective) { siteControl.StopPlaying(); }
+                    if (siteControl.IsPlaying) { siteControl.StopPlaying(); }
                 }
             }
             foreach (Control ctrl in gbGroupSet.Controls)
@@ -198,7 +196,6 @@ namespace GroupSetUI
         {
             try
             {
-                Assembly curAssembly = Assembly.GetExecutingAssembly();
                 if (cbChevron.Checked)
                 {
                     flpSites.Visible = true;
