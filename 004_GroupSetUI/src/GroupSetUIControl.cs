@@ -83,7 +83,7 @@ namespace GroupSetUI
                 cbChevronToolTip.ShowAlways = true;
 
                 // Set up the ToolTip text for the chevron button.
-                cbChevronToolTip.SetToolTip(this.cbChevron, string.Format("{0}", "Open"));
+                cbChevronToolTip.SetToolTip(this.cbChevron, "Open");
                 // Layout was suspended before the site controls were added, so they are laid out
                 // once here.
                 flpSites.ResumeLayout(true);
@@ -200,13 +200,13 @@ namespace GroupSetUI
                 {
                     flpSites.Visible = true;
                     cbChevron.ImageIndex = 1;
-                    cbChevronToolTip.SetToolTip(this.cbChevron, string.Format("{0}", "Close"));
+                    cbChevronToolTip.SetToolTip(this.cbChevron, "Close");
                 }
                 else
                 {
                     flpSites.Visible = false;
                     cbChevron.ImageIndex = 0;
-                    cbChevronToolTip.SetToolTip(this.cbChevron, string.Format("{0}", "Open"));
+                    cbChevronToolTip.SetToolTip(this.cbChevron, "Open");
                 }
             }
             catch (Exception ex)
