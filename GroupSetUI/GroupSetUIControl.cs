@@ -41,7 +41,7 @@ namespace GroupSetUI
                 gbGroupSet.SuspendLayout();
                 SuspendLayout();
                 gbGroupSet.Text = GroupSet.Name;
-                bool Injective = false;
+                bool hasSite86To90 = false;
                 foreach (SiteSound soundsite in GroupSet.SoundSet.Sites)
                 {
                     // Site IDs 86 to 90 inclusive count as a match. If none are present and
@@ -49,11 +49,11 @@ namespace GroupSetUI
                     // the site list can never be expanded.
                     if (soundsite.Site.SiteID <= 90 && soundsite.Site.SiteID >= 86)
                     {
-                        Injective = true;
+                        hasSite86To90 = true;
                         break;
                     }
                 }
-                if (!Injective && StanPat.HasSelectedDevice("Bionic Hybrid Simulator"))
+                if (!hasSite86To90 && StanPat.HasSelectedDevice("Bionic Hybrid Simulator"))
                 {
                     cbChevron.Visible = false;
                 }
@@ -76,15 +76,14 @@ namespace GroupSetUI
 
 
                 //Add Tooltip
-                ToolTip tooltip1 = new ToolTip(components);
-                cbChevronToolTip = tooltip1;
+                cbChevronToolTip = new ToolTip(components);
                 cbChevronToolTip.AutoPopDelay = 5000;
                 cbChevronToolTip.InitialDelay = 1000;
                 cbChevronToolTip.ReshowDelay = 500;
                 cbChevronToolTip.ShowAlways = true;
 
                 // Set up the ToolTip text for the chevron button.
-                cbChevronToolTip.SetToolTip(this.cbChevron, string.Format("{0}", "Open"));
+                cbChevronToolTip.SetToolTip(this.cbChevron, "Open");
                 // Layout was suspended before the site controls were added, so they are laid out
                 // once here.
                 flpSites.ResumeLayout(true);
@@ -147,15 +146,14 @@ namespace GroupSetUI
         {
             // When focus leaves, any site control still enabled and playing is stopped. All
             // children are then disabled and greyed out.
-            bool Injective = true;
             foreach (Control ctrl in flpSites.Controls)
             {
                 // The type is matched by its full name string, so a subclass of SiteUIControl does
                 // not match.
-                if (ctrl.Enabled == Injective && ctrl.GetType().ToString() == "SiteUI.SiteUIControl")
+                if (ctrl.Enabled && ctrl.GetType().ToString() == "SiteUI.SiteUIControl")
                 {
                     SiteUIControl siteControl = (SiteUIControl)ctrl;
-                    if (siteControl.IsPlaying == Injective) { siteControl.StopPlaying(); }
+                    if (siteControl.IsPlaying) { siteControl.StopPlaying(); }
                 }
             }
             foreach (Control ctrl in gbGroupSet.Controls)
@@ -198,18 +196,17 @@ namespace GroupSetUI
         {
             try
             {
-                Assembly curAssembly = Assembly.GetExecutingAssembly();
                 if (cbChevron.Checked)
                 {
                     flpSites.Visible = true;
                     cbChevron.ImageIndex = 1;
-                    cbChevronToolTip.SetToolTip(this.cbChevron, string.Format("{0}", "Close"));
+                    cbChevronToolTip.SetToolTip(this.cbChevron, "Close");
                 }
                 else
                 {
                     flpSites.Visible = false;
                     cbChevron.ImageIndex = 0;
-                    cbChevronToolTip.SetToolTip(this.cbChevron, string.Format("{0}", "Open"));
+                    cbChevronToolTip.SetToolTip(this.cbChevron, "Open");
                 }
             }
             catch (Exception ex)
