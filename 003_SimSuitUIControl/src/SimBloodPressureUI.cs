@@ -63,9 +63,8 @@ namespace SimSuitUIControl
                         lblSystolicPressure.Text = $"Systolic Pressure Setting: {spd.SystolicPressure} mmHg";
                     }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var msg = e.Message;
             }
             // Always returns an empty ConditionSite, since this panel tracks no condition.
             return (tmpCS);

@@ -234,9 +234,8 @@ namespace SimSuitUIControl
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var msg = e.Message;
             }
             // Returns the default ConditionSite when the status is not listed, is not a scope
             // record or has an unknown version.

@@ -89,9 +89,8 @@ namespace SimSuitUIControl
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var msg = e.Message;
             }
             // Returns the last condition parsed: pulse in version 0, lung in version 1.
             return (tmpCS);
