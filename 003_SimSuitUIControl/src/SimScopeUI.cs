@@ -137,12 +137,12 @@ namespace SimSuitUIControl
                             string statusResult = spd.Status.Substring(19, 12);
                             statusResult = statusResult.Substring(0, statusResult.IndexOf('.'));
 
-                            uint SiteID = Convert.ToUInt16(siteID.Substring(1, 2));
+                            uint siteNumber = Convert.ToUInt16(siteID.Substring(1, 2));
                             char korotkoffPhase = ' ';
                             // At sites 19 and 20, a last key digit from 0 to 5 is read as the
                             // Korotkoff phase. It is replaced by '0', so one condition covers
                             // every phase. For example, "AB3" becomes "AB0" with phase '3'.
-                            if (SiteID == 19 || SiteID == 20)
+                            if (siteNumber == 19 || siteNumber == 20)
                             {
                                 char lastStatusChar = statusResult.Last();
                                 if (lastStatusChar >= '0' && lastStatusChar <= '5')
@@ -153,7 +153,7 @@ namespace SimSuitUIControl
                             }
                             
                             tmpCS = spd.GetCondition(statusResult);
-                            tmpCS.SiteID = SiteID;
+                            tmpCS.SiteID = siteNumber;
                             tmpCS.DateTime = DateTime.Now;
                             if (tmpCS.SiteName == null)
                             {
