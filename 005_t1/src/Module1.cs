@@ -55,35 +55,35 @@ internal partial class Module1
     {
         // The extension is stripped twice, so that both the real extension and the length part are
         // removed, leaving the base name.
-        string str = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetFileNameWithoutExtension(newsite.LongFileName));
-        string str2 = System.IO.Path.GetExtension(System.IO.Path.GetFileNameWithoutExtension(newsite.LongFileName));
-        string str3 = System.IO.Path.Combine(new string[] { t1.StanPatUserConfigSection.AppUserConfigSection.appDocumentsPath, "Devices", "Bionic Hybrid Simulator", "Source Files", newsite.LongFileName });
+        string baseName = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetFileNameWithoutExtension(newsite.LongFileName));
+        string lengthText = System.IO.Path.GetExtension(System.IO.Path.GetFileNameWithoutExtension(newsite.LongFileName));
+        string sourcePath = System.IO.Path.Combine(new string[] { t1.StanPatUserConfigSection.AppUserConfigSection.appDocumentsPath, "Devices", "Bionic Hybrid Simulator", "Source Files", newsite.LongFileName });
         // With no inner extension there is no length to compare, so the check stops before the
         // file is opened.
-        if (str2.Length == 0)
+        if (lengthText.Length == 0)
         {
-            return string.Format("Could not find Length in file: {0}", str3);
+            return string.Format("Could not find Length in file: {0}", sourcePath);
         }
         // Negative results come from GetMaxECGSegmentLength: -1 means the file could not be read
         // and -2 means the longest run was not a multiple of 4. Both are passed on inside the
         // message.
-        int maxECGSegmentLength = GetMaxECGSegmentLength(str3);
+        int maxECGSegmentLength = GetMaxECGSegmentLength(sourcePath);
         if (maxECGSegmentLength < 0)
         {
-            return string.Format("Trying to get length of the longest segment failed ({1}) for file: {0}", str3, maxECGSegmentLength);
+            return string.Format("Trying to get length of the longest segment failed ({1}) for file: {0}", sourcePath, maxECGSegmentLength);
         }
         // Drops the leading '.' so that only the digits are parsed.
-        str2 = str2.Substring(1);
+        lengthText = lengthText.Substring(1);
         int result = 0;
         // TryParse fails both on non-digits and on values above int.MaxValue, which is why one
         // message covers both cases.
-        if (!int.TryParse(str2, out result))
+        if (!int.TryParse(lengthText, out result))
         {
             return "Length is not a number or is too big";
         }
         if (result != maxECGSegmentLength)
         {
-            return string.Format("Length in file name ({0}) is not the same with length found by parsing the file ({1}) for file: {2}", result, maxECGSegmentLength, str3);
+            return string.Format("Length in file name ({0}) is not the same with length found by parsing the file ({1}) for file: {2}", result, maxECGSegmentLength, sourcePath);
         }
         // Every name in the set must match the new one except for its last character. For example,
         // "HRTA1" and "HRTA2" share "HRTA". A name of length 0 would make Substring throw here.
@@ -94,17 +94,17 @@ internal partial class Module1
         {
             if (string.Compare(newsite.LongFileName, sound.LongFileName) == 0)
             {
-                return string.Format("{0} already selected with this ECG condition", str3);
+                return string.Format("{0} already selected with this ECG condition", sourcePath);
             }
-            string str6 = System.IO.Path.GetFileNameWithoutExtension(sound.FileName);
-            if (string.Compare(fileNameWithoutExtension.Substring(0, fileNameWithoutExtension.Length - 1), str6.Substring(0, str6.Length - 1)) != 0)
+            string otherFileName = System.IO.Path.GetFileNameWithoutExtension(sound.FileName);
+            if (string.Compare(fileNameWithoutExtension.Substring(0, fileNameWithoutExtension.Length - 1), otherFileName.Substring(0, otherFileName.Length - 1)) != 0)
             {
-                return string.Format("First characters ({0}) of the new New File Name different than the first characters {1} of the File Name of the other files assoicated with this ECG condition", fileNameWithoutExtension.Substring(0, fileNameWithoutExtension.Length - 1), str6.Substring(0, str6.Length - 1));
+                return string.Format("First characters ({0}) of the new New File Name different than the first characters {1} of the File Name of the other files assoicated with this ECG condition", fileNameWithoutExtension.Substring(0, fileNameWithoutExtension.Length - 1), otherFileName.Substring(0, otherFileName.Length - 1));
             }
-            string str7 = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetFileNameWithoutExtension(sound.LongFileName));
-            if (string.Compare(str, str7) != 0)
+            string otherBaseName = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetFileNameWithoutExtension(sound.LongFileName));
+            if (string.Compare(baseName, otherBaseName) != 0)
             {
-                return string.Format("New Long File Name ({0}) different than Long File Name ({1}) of the other files assoicated with this ECG condition", str, str7);
+                return string.Format("New Long File Name ({0}) different than Long File Name ({1}) of the other files assoicated with this ECG condition", baseName, otherBaseName);
             }
         }
         return null;
@@ -132,7 +132,6 @@ internal partial class Module1
         StanPatDevice.Set set;
         string str = null;
         str2 = null;
-        System.Exception exception = null;
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
         try
         {
@@ -164,9 +163,8 @@ internal partial class Module1
                 }
             }
         }
-        catch (System.Exception exception2)
+        catch (System.Exception exception)
         {
-            exception = exception2;
             builder.Append(exception.Message);
         }
         return builder.ToString();
@@ -179,41 +177,41 @@ internal partial class Module1
     /// </summary>
     internal static int GetMaxECGSegmentLength(string fn)
     {
-        int num;
-        int num2 = 0;
+        int run;
+        int longestRun = 0;
         // A file that is missing or locked fails inside the try block, so it returns -1.
         System.IO.BinaryReader reader = null;
         try
         {
             reader = new System.IO.BinaryReader(System.IO.File.Open(fn, System.IO.FileMode.Open));
-            num = 0;
+            run = 0;
             while (reader.BaseStream.Position != reader.BaseStream.Length)
             {
-                byte num3 = reader.ReadByte();
-                if (num3 == 1)
+                byte value = reader.ReadByte();
+                if (value == 1)
                 {
                     continue;
                 }
-                if (num3 == 0xff)
+                if (value == 0xff)
                 {
-                    if (num > num2)
+                    if (run > longestRun)
                     {
-                        num2 = num;
+                        longestRun = run;
                         break;
                     }
                     continue;
                 }
-                if (num3 == 0)
+                if (value == 0)
                 {
-                    if (num > num2)
+                    if (run > longestRun)
                     {
-                        num2 = num;
+                        longestRun = run;
                     }
-                    num = 0;
+                    run = 0;
                 }
-                else if ((byte)(num3 + 0xf6) <= 0xf4)
+                else if ((byte)(value + 0xf6) <= 0xf4)
                 {
-                    num++;
+                    run++;
                 }
             }
             reader.Close();
@@ -228,9 +226,9 @@ internal partial class Module1
         }
         // The run must split into groups of 4. Each group is worth 10, so a run of 400 bytes gives
         // 1000, while a run of 402 returns -2. An empty file gives 0.
-        if ((num2 % 4) == 0)
+        if ((longestRun % 4) == 0)
         {
-            return ((num2 / 4) * 10);
+            return ((longestRun / 4) * 10);
         }
         return -2;
     }
@@ -249,8 +247,8 @@ internal partial class Module1
             {
                 System.TimeSpan timeOfDay = System.DateTime.Now.TimeOfDay;
                 t1.Form1.AppendText(string.Format("{0} : Creation Event\r", timeOfDay));
-                StanPatDevice.StanPatDeviceClass class2 = FindNewStanPatDevice();
-                if (class2 == null)
+                StanPatDevice.StanPatDeviceClass spd = FindNewStanPatDevice();
+                if (spd == null)
                 {
                     System.TimeSpan span2 = System.DateTime.Now.TimeOfDay;
                     t1.Form1.AppendText(string.Format("{1} : No {0} found after a Creation Event\r", "SimScope", span2));
@@ -261,21 +259,21 @@ internal partial class Module1
         {
             System.TimeSpan span3 = System.DateTime.Now.TimeOfDay;
             t1.Form1.AppendText(string.Format("{0} : Deletion Event for a StanPat\r", span3));
-            foreach (StanPatDevice.StanPatDeviceClass class3 in StanPatDevices.StanPatDevicesClass.Device)
+            foreach (StanPatDevice.StanPatDeviceClass spd in StanPatDevices.StanPatDevicesClass.Device)
             {
-                if (class3.DeviceIDCompositeDevice == ((System.Management.ManagementBaseObject)e.NewEvent.GetPropertyValue("TargetInstance")).GetPropertyValue("DeviceID").ToString())
+                if (spd.DeviceIDCompositeDevice == ((System.Management.ManagementBaseObject)e.NewEvent.GetPropertyValue("TargetInstance")).GetPropertyValue("DeviceID").ToString())
                 {
-                    class3.CloseSerialPort();
+                    spd.CloseSerialPort();
                     // Removing from the collection is allowed here only because the loop returns
                     // straight after; carrying on with the foreach would throw.
-                    StanPatDevices.StanPatDevicesClass.Device.Remove(class3);
+                    StanPatDevices.StanPatDevicesClass.Device.Remove(spd);
                     // Blocks the event thread in 100 ms steps until the device reports Listed.
                     // Only after that is it removed from the combo box.
-                    while (!class3.Listed)
+                    while (!spd.Listed)
                     {
                         System.Threading.Thread.Sleep(100);
                     }
-                    t1.Form1.RemoveFromcbxSelectedStanPat(class3);
+                    t1.Form1.RemoveFromcbxSelectedStanPat(spd);
                     return;
                 }
             }
@@ -292,16 +290,16 @@ internal partial class Module1
     [System.STAThread]
     internal static int Main(string[] args)
     {
-        int num2;
+        int i;
         string processName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
-        int num = 0;
+        int count = 0;
         System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcesses();
-        for (num2 = 0; num2 < processes.Length; num2++)
+        for (i = 0; i < processes.Length; i++)
         {
-            if (processes[num2].ProcessName.Contains(processName))
+            if (processes[i].ProcessName.Contains(processName))
             {
-                num++;
-                if (num > 1)
+                count++;
+                if (count > 1)
                 {
                     return 0;
                 }
@@ -320,15 +318,15 @@ internal partial class Module1
     /// </summary>
     internal static bool FoundHandleRecursive(System.Windows.Forms.Control control, System.IntPtr hnd, ref System.Windows.Forms.Control fcntrl)
     {
-        foreach (System.Windows.Forms.Control control2 in control.Controls)
+        foreach (System.Windows.Forms.Control child in control.Controls)
         {
-            System.IntPtr handle = control2.Handle;
+            System.IntPtr handle = child.Handle;
             if (handle == hnd)
             {
-                fcntrl = control2;
+                fcntrl = child;
                 return true;
             }
-            if (control2.HasChildren && FoundHandleRecursive(control2, hnd, ref fcntrl))
+            if (child.HasChildren && FoundHandleRecursive(child, hnd, ref fcntrl))
             {
                 return true;
             }
@@ -345,31 +343,29 @@ internal partial class Module1
     internal static System.Text.StringBuilder GetSiteID(StanPatDevice.StanPatSelection ss, string name, System.Collections.ObjectModel.Collection<StanPatDevice.DeviceID> devIDs, string hwID)
     {
         bool flag = true;
-        StanPatDevice.SiteSound sound;
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
-        string str = null;
+        string prefix = null;
         foreach (StanPatDevice.DeviceID d in devIDs)
         {
             if (d.Name == name)
             {
-                str = d.ID;
+                prefix = d.ID;
             }
         }
-        bool flag2 = false;
+        bool separatorNeeded = false;
         foreach (StanPatDevice.GroupSet set in ss.GroupSets)
         {
-            foreach (StanPatDevice.SiteSound sound2 in set.SoundSet.Sites)
+            foreach (StanPatDevice.SiteSound sound in set.SoundSet.Sites)
             {
-                sound = sound2;
                 // The separator is written before each entry, not after it. Entries that get
-                // skipped reset flag2 so that no empty line is left behind.
-                if (flag2)
+                // skipped reset separatorNeeded so that no empty line is left behind.
+                if (separatorNeeded)
                 {
                     builder.Append("\r\n");
                 }
-                string str2 = System.IO.Path.GetExtension(sound.LongFileName);
-                flag2 = true;
-                if ((str2 != ".ecg") && (str2 != ".ecp"))
+                string extension = System.IO.Path.GetExtension(sound.LongFileName);
+                separatorNeeded = true;
+                if ((extension != ".ecg") && (extension != ".ecp"))
                 {
                     // For this hardware ID only sites 1 and 5 are written, as fixed codes 94 and
                     // 93 with .ecp and .lng files. Every other non-ECG site is skipped.
@@ -385,19 +381,19 @@ internal partial class Module1
                         }
                         else
                         {
-                            flag2 = false;
+                            separatorNeeded = false;
                             continue;
                         }
                     }
                     else
                     {
-                        builder.AppendFormat("{2:0}{0:00},{1}", sound.Site.SiteID, sound.FileName, str);
+                        builder.AppendFormat("{2:0}{0:00},{1}", sound.Site.SiteID, sound.FileName, prefix);
                     }
                 }
                 else
                 {
                     // ECG files (.ecg or .ecp) keep their own extension on the short file name.
-                    builder.AppendFormat("{2:0}{0:00},{1}", sound.Site.SiteID, System.IO.Path.ChangeExtension(sound.FileName, str2), str);
+                    builder.AppendFormat("{2:0}{0:00},{1}", sound.Site.SiteID, System.IO.Path.ChangeExtension(sound.FileName, extension), prefix);
                 }
                 // Pads to a column width of 12 based on the short name length. Names of 12 or more
                 // characters get no padding.
@@ -405,18 +401,18 @@ internal partial class Module1
                 {
                     builder.Append(" ");
                 }
-                int num3 = 0;
+                int volumeCode = 0;
                 // Maps volume 0 to 100 onto 0 to 62 with rounding, and reserves 63 for mute. For
                 // example, volume 50 gives (50*62+50)/100 = 31 and volume 100 gives 62.
                 if (sound.Mute == flag)
                 {
-                    num3 = 0x3f;
+                    volumeCode = 0x3f;
                 }
                 else
                 {
-                    num3 = ((sound.Volume * 0x3e) + 50) / 100;
+                    volumeCode = ((sound.Volume * 0x3e) + 50) / 100;
                 }
-                builder.AppendFormat(",{0:00},1", num3);
+                builder.AppendFormat(",{0:00},1", volumeCode);
             }
         }
         // Strips a trailing separator in case one is left after the last entry.
@@ -434,37 +430,37 @@ internal partial class Module1
     internal static bool FindLungSounds(StanPatDevice.StanPatSelection selection)
     {
         bool flag = true;
-        bool heartSelected = false;
-        bool flag3 = false;
-        bool flag4 = false;
-        bool flag5 = false;
+        bool site5Found = false;
+        bool site6Found = false;
+        bool site7Found = false;
+        bool site8Found = false;
         foreach (StanPatDevice.GroupSet set in selection.GroupSets)
         {
             foreach (StanPatDevice.SiteSound sound in set.SoundSet.Sites)
             {
                 if (sound.Site.SiteID == 5)
                 {
-                    heartSelected = true;
+                    site5Found = true;
                 }
                 else if (sound.Site.SiteID == 6)
                 {
-                    flag3 = true;
+                    site6Found = true;
                 }
                 else if (sound.Site.SiteID == 7)
                 {
-                    flag4 = true;
+                    site7Found = true;
                 }
                 else if (sound.Site.SiteID == 8)
                 {
-                    flag5 = true;
+                    site8Found = true;
                 }
                 // The check runs after every sound, so the sites can appear in any order and
                 // across different group sets.
-                if (heartSelected != flag)
+                if (site5Found != flag)
                 {
                     continue;
                 }
-                if ((flag3 == flag) && (flag4 == flag) && (flag5 == flag))
+                if ((site6Found == flag) && (site7Found == flag) && (site8Found == flag))
                 {
                     return true;
                 }
@@ -479,10 +475,10 @@ internal partial class Module1
     internal static bool FindLungSounds(System.Collections.ObjectModel.Collection<StanPatDevice.StethoscopeSelection> other)
     {
         bool flag = true;
-        bool heartSelected = false;
-        bool flag3 = false;
-        bool flag4 = false;
-        bool flag5 = false;
+        bool site5Found = false;
+        bool site6Found = false;
+        bool site7Found = false;
+        bool site8Found = false;
         foreach (StanPatDevice.StethoscopeSelection selection in other)
         {
             foreach (StanPatDevice.GroupSet set in selection.stanPatSelection.GroupSets)
@@ -491,25 +487,25 @@ internal partial class Module1
                 {
                     if (sound.Site.SiteID == 5)
                     {
-                        heartSelected = true;
+                        site5Found = true;
                     }
                     else if (sound.Site.SiteID == 6)
                     {
-                        flag3 = true;
+                        site6Found = true;
                     }
                     else if (sound.Site.SiteID == 7)
                     {
-                        flag4 = true;
+                        site7Found = true;
                     }
                     else if (sound.Site.SiteID == 8)
                     {
-                        flag5 = true;
+                        site8Found = true;
                     }
-                    if (heartSelected != flag)
+                    if (site5Found != flag)
                     {
                         continue;
                     }
-                    if ((flag3 == flag) && (flag4 == flag) && (flag5 == flag))
+                    if ((site6Found == flag) && (site7Found == flag) && (site8Found == flag))
                     {
                         return true;
                     }
@@ -849,9 +845,9 @@ internal partial class Module1
         StanPatDevice.SiteSound item;
         StanPatDevice.SiteSound[] soundArray;
         int num4;
-        int num5 = 0;
+        int minPeriod = 0;
         int index = 0;
-        string str = null;
+        string heartFileName = null;
         System.Collections.Generic.List<StanPatDevice.SiteSound> list = new System.Collections.Generic.List<StanPatDevice.SiteSound>();
         foreach (StanPatDevice.StethoscopeSelection selection in other)
         {
@@ -882,25 +878,25 @@ internal partial class Module1
                     }
                     if (sound2.Site.SiteID == 1)
                     {
-                        num5 = sound2.MinPeriod;
-                        if (num5 == 0)
+                        minPeriod = sound2.MinPeriod;
+                        if (minPeriod == 0)
                         {
                             System.Windows.Forms.MessageBox.Show(string.Format(string.Format("Could not find minimum period for selected Heart Sound ({0})\r\n", System.IO.Path.GetFileName(sound2.LongFileName)), new object[0]), "SimScope");
                             return null;
                         }
-                        str = sound2.FileName;
+                        heartFileName = sound2.FileName;
                         // The minimum period has to lie between 100 and 10000 inclusive. If
                         // several site 1 sounds exist, the last one wins.
-                        if ((num5 < 100) || (num5 > 0x2710))
+                        if ((minPeriod < 100) || (minPeriod > 0x2710))
                         {
-                            System.Windows.Forms.MessageBox.Show(string.Format(string.Format("Invalid minimum period ({1}) for selected Heart Sound ({0})\r\n", System.IO.Path.GetFileName(sound2.LongFileName), num5), new object[0]), "SimScope");
+                            System.Windows.Forms.MessageBox.Show(string.Format(string.Format("Invalid minimum period ({1}) for selected Heart Sound ({0})\r\n", System.IO.Path.GetFileName(sound2.LongFileName), minPeriod), new object[0]), "SimScope");
                             return null;
                         }
                     }
                 }
             }
         }
-        if (num5 == 0)
+        if (minPeriod == 0)
         {
             System.Windows.Forms.MessageBox.Show(string.Format("Please select a Heart Scenario\r\n", new object[0]), "SimScope");
             return null;
@@ -936,17 +932,17 @@ internal partial class Module1
         {
             // An equal length does not qualify, so the ECG must be strictly shorter than the
             // minimum period.
-            if (num5 > soundArray[index].ECGFileLength)
+            if (minPeriod > soundArray[index].ECGFileLength)
             {
                 break;
             }
         }
         if (index == soundArray.Length)
         {
-            System.Windows.Forms.MessageBox.Show(string.Format("Could not find ECG file to work with the selected Heart sound ({0})", num5), "SimScope");
+            System.Windows.Forms.MessageBox.Show(string.Format("Could not find ECG file to work with the selected Heart sound ({0})", minPeriod), "SimScope");
             return null;
         }
-        t1.Form1.AppendText(string.Format("\nSelected ECG file: {0}\nWhich has a length of: {1}\nFor heart sound {3}\nWhich has a minimum period of: {2}\n", new object[] { soundArray[index].FileName, soundArray[index].ECGFileLength, num5, str }));
+        t1.Form1.AppendText(string.Format("\nSelected ECG file: {0}\nWhich has a length of: {1}\nFor heart sound {3}\nWhich has a minimum period of: {2}\n", new object[] { soundArray[index].FileName, soundArray[index].ECGFileLength, minPeriod, heartFileName }));
         return soundArray[index];
     }
 
@@ -983,7 +979,7 @@ internal partial class Module1
             if (line.StartsWith(name))
             {
                 txt.Text = line.Substring(line.IndexOf('=') + 1);
-                ((System.Windows.Forms.Control)txt).Tag = txt.Text;
+                txt.Tag = txt.Text;
                 return true;
             }
             return false;
@@ -1004,11 +1000,11 @@ internal partial class Module1
         {
             if (line.StartsWith(name))
             {
-                ((System.Windows.Forms.Control)cb).Tag = null;
+                cb.Tag = null;
                 int result = 0;
                 if (int.TryParse(line.Substring(line.IndexOf('=') + 1), out result))
                 {
-                    ((System.Windows.Forms.Control)cb).Tag = result;
+                    cb.Tag = result;
                 }
                 return true;
             }
@@ -1030,12 +1026,12 @@ internal partial class Module1
         {
             if (line.StartsWith(name))
             {
-                ((System.Windows.Forms.Control)cb).Tag = null;
+                cb.Tag = null;
                 int index = 0;
                 if (int.TryParse(line.Substring(line.IndexOf('=') + 1), out index))
                 {
                     ((Syncfusion.Windows.Forms.Tools.ComboBoxBaseDataBound)cb).SelectedIndex = index;
-                    ((System.Windows.Forms.Control)cb).Tag = index;
+                    cb.Tag = index;
                 }
                 return true;
             }
