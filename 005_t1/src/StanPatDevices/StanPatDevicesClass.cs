@@ -24,15 +24,14 @@ namespace StanPatDevices
         public static StanPatDeviceClass SelectedStanPat;
         #endregion
 
-        #region IDIosposable
+        #region IDisposable
 
         /// <summary>
         /// Stops both watchers, then disposes every device. Device is static, so this covers the
         /// shared collection, not only devices added through this instance.
         /// </summary>
-        private void cwt()
+        private void StopAndDisposeDevices()
         {
-            Exception lce = null;
             try
             {
 
@@ -44,8 +43,7 @@ namespace StanPatDevices
 
             catch (Exception e)
             {
-                lce = e;
-                throw lce;
+                throw e;
             }
 
             foreach (StanPatDeviceClass stanPatDevice in Device)
@@ -70,7 +68,6 @@ namespace StanPatDevices
         /// </summary>
         private static void MonitorDeviceChanges()
         {
-            ManagementException lce = null;
             try
             {
                 SPEvent = new ManagementEventWatcher(new WqlEventQuery("SELECT * FROM __InstanceOperationEvent WITHIN 1 WHERE TargetInstance ISA 'Win32_PnPEntity'"));
@@ -89,8 +86,6 @@ namespace StanPatDevices
                 {
                     if (!stanPatDevice.Mounted)
                     {
-                        Exception _exception = null;
-
                         try
                         {
 
@@ -99,9 +94,7 @@ namespace StanPatDevices
 
                         catch (Exception e)
                         {
-                            _exception = e;
-
-                            t1.Form1.AppendText($"Sending 'a' comand failed with: {_exception.Message}\r");
+                            t1.Form1.AppendText($"Sending 'a' comand failed with: {e.Message}\r");
                         }
                     }
                 }
@@ -109,9 +102,7 @@ namespace StanPatDevices
 
             catch (ManagementException e)
             {
-                lce = e;
-
-                t1.Form1.AppendText($"MonitorDeviceChanges() throws exception: {lce.Message}\r");
+                t1.Form1.AppendText($"MonitorDeviceChanges() throws exception: {e.Message}\r");
             }
         }
 
@@ -126,7 +117,6 @@ namespace StanPatDevices
         public static bool CustomScenariosXMLtoCSV()
         {
             bool retval = false;
-            Exception _exception = null;
             FileStream f = null;
             FileStream f1 = null;
             int pos = 0;
@@ -203,9 +193,7 @@ namespace StanPatDevices
 
             catch (Exception e)
             {
-                _exception = e;
-
-                t1.Form1.AppendText($"CustomScenariosXMLtoCSV() throws exception: {_exception.Message}\r");
+                t1.Form1.AppendText($"CustomScenariosXMLtoCSV() throws exception: {e.Message}\r");
             }
 
             finally
@@ -251,7 +239,7 @@ namespace StanPatDevices
                     }
                 }
 
-                var _Spread = "";
+                var line = "";
                 Collection<DeviceID> DeviceIDs = new Collection<DeviceID>();
 
                 if (File.Exists(Path.Combine(stanPatDevice.DevicePath, "DevID.xml")))
@@ -278,11 +266,11 @@ namespace StanPatDevices
                     // Each line reads name,stethoscopeCount, then per stethoscope id,soundCount,
                     // then per sound mute,defaultVolume,volume,soundID. This is the layout
                     // CustomScenariosXMLtoCSV writes.
-                    while ((_Spread = _reader.ReadLine()) != null)
+                    while ((line = _reader.ReadLine()) != null)
                     {
-                        t1.Form1.AppendText($"{_Spread}\r\n");
+                        t1.Form1.AppendText($"{line}\r\n");
                         string err = "";
-                        string[] words = _Spread.Split(',');
+                        string[] words = line.Split(',');
 
                         // Blank lines are skipped, including the empty last line that
                         // CustomScenariosXMLtoCSV leaves through WriteLine.
@@ -293,15 +281,15 @@ namespace StanPatDevices
                         }
 
                         string fileName = words[0];
-                        int j;
+                        int stethoscopeCount;
                         int i;
 
                         // A count of zero writes no file and reports nothing.
-                        if (!int.TryParse(words[1], out j))
+                        if (!int.TryParse(words[1], out stethoscopeCount))
                         {
                             err = $"Could not get number of devices [1] = {words[1]}\r\n";
                         }
-                        else if (j != 0)
+                        else if (stethoscopeCount != 0)
                         {
                             Collection<StethoscopeSelection> stethoscopeSelections = new Collection<StethoscopeSelection>();
 
@@ -310,7 +298,7 @@ namespace StanPatDevices
                             // throws and ends the whole import in the outer catch.
                             i = 1;
 
-                            for (int j1 = 0; j1 < j; j1++)  // loop through stethoscopes
+                            for (int j1 = 0; j1 < stethoscopeCount; j1++)  // loop through stethoscopes
                             {
                                 StethoscopeSelection stethoscopeSelection = new StethoscopeSelection();
                                 stethoscopeSelection.stanPatSelection = new StanPatSelection();
@@ -556,7 +544,7 @@ namespace StanPatDevices
         /// </summary>
         protected virtual void Dispose(bool IsDisposed)
         {
-            if (IsDisposed) this.cwt();
+            if (IsDisposed) this.StopAndDisposeDevices();
         }
 
         #region By design
