@@ -164,7 +164,7 @@ namespace t1
 
 							aSiteSound = siteSounds.ToArray();
 							SiteSound siteSoundX = null;
-							bool midx = false;
+							bool swapped = false;
 								
 							// Bubble sort into descending ECGFileLength, so index 0 holds the
 							// longest ECG. It repeats passes until a full pass makes no swap.
@@ -172,7 +172,7 @@ namespace t1
 							{
 								do
 								{
-									midx = false;
+									swapped = false;
 
 									for (int j = 0; j < aSiteSound.Length - 1; j++)
 									{
@@ -183,10 +183,10 @@ namespace t1
 											siteSoundX = aSiteSound[j];
 											aSiteSound[j] = aSiteSound[k];
 											aSiteSound[k] = siteSoundX;
-											midx = true;
+											swapped = true;
 										}
 									}
-								} while (midx == true);
+								} while (swapped == true);
 							}
 
 							i = 0;
@@ -211,12 +211,12 @@ namespace t1
 
 						foreach (StethoscopeSelection stethoscopeSelection in stethoscopeSelections)
 						{
-							StringBuilder idx = Module1.GetSiteID(stethoscopeSelection.stanPatSelection, stethoscopeSelection.Name, deviceIDs, hwID);
+							StringBuilder siteLines = Module1.GetSiteID(stethoscopeSelection.stanPatSelection, stethoscopeSelection.Name, deviceIDs, hwID);
 
-							if (idx.ToString().Length > 0)
+							if (siteLines.ToString().Length > 0)
 							{
 								// For this hardware, each device that has site entries gets the
-								// one chosen ECG line (E95) instead of its own site text. idx is
+								// one chosen ECG line (E95) instead of its own site text. siteLines is
 								// only used to decide whether that line is written.
 								if (hwID == "EEEEEE")
 								{
@@ -249,20 +249,20 @@ namespace t1
 								}
 								else
 								{
-									sbuilder.AppendLine(idx.ToString());
+									sbuilder.AppendLine(siteLines.ToString());
 								}
 							}
 						}
 					}
 				}
 
-				Collection<SiteSound> siteSounds1s = new Collection<SiteSound>();
+				Collection<SiteSound> sites = new Collection<SiteSound>();
 
 				if (File.Exists(System.IO.Path.Combine(pathSites, "Sites.xml")))
 				{
 					using FileStream readerX = new FileStream(System.IO.Path.Combine(pathSites, "Sites.xml"), FileMode.Open);
 					XmlSerializer xmlSerializerX = new XmlSerializer(typeof(Collection<SiteSound>));
-					siteSounds1s = (Collection<SiteSound>)xmlSerializerX.Deserialize(readerX);
+					sites = (Collection<SiteSound>)xmlSerializerX.Deserialize(readerX);
 					readerX.Close();
 				}
 
@@ -270,7 +270,7 @@ namespace t1
 				// separately. Each entry becomes "9" plus the two-digit site ID.
 				if ((hwID != "EEEEEE") && (hwID != "FFFFFF"))
 				{
-					foreach (SiteSound siteSound in siteSounds1s)
+					foreach (SiteSound siteSound in sites)
 					{
 						StringBuilder sitem = new StringBuilder();
 						sitem.Append($"9{siteSound.Site.SiteID:00},{siteSound.FileName}");
@@ -618,11 +618,9 @@ namespace t1
 			string topic = "SimScope";
 			string heartPath = null;
 
-			Exception er = null;
-
 			string heartFilePath = null;
 			string heartFileName = null;
-			string heartHeaderText = null;
+			string sourceFilePath = null;
 
 			try
 			{
@@ -640,13 +638,13 @@ namespace t1
 														"Source Files",
 														siteSound.LongFileName);
 
-								int res = GetMinPeriodHeartWAVFile(heartPath);
-								siteSound.MinPeriod = res;
+								int minPeriod = GetMinPeriodHeartWAVFile(heartPath);
+								siteSound.MinPeriod = minPeriod;
 
 								// Only a positive minimum period counts as measured. Any other
 								// value adds a message, and the sound is not cross-checked against
 								// the device library.
-								if (res > 0)
+								if (minPeriod > 0)
 								{
 									heartFilePath = ValidateSimScopeHeartSound(deviceLibrary, siteSound, set.Name);
 
@@ -666,15 +664,15 @@ namespace t1
 															"Devices",
 															topic + "_" + "Bionic Hybrid Simulator",
 															"Source Files");
-								heartHeaderText = Path.Combine(heartFilePath, siteSound.LongFileName);
+								sourceFilePath = Path.Combine(heartFilePath, siteSound.LongFileName);
 
 								// A "Phase 0" file must have matching files for Phase 1 through
 								// Phase 5. Each one that is missing is reported separately.
-								if (heartHeaderText.Contains("Phase 0"))
+								if (sourceFilePath.Contains("Phase 0"))
 								{
 									for (int i = 1; i < 6; i++)
 									{
-										heartFileName = heartHeaderText.Replace("Phase 0",
+										heartFileName = sourceFilePath.Replace("Phase 0",
 																				string.Format("Phase {0}", i));
 
 										if (!File.Exists(heartFileName))
@@ -701,8 +699,7 @@ namespace t1
 			{
 				// An exception ends the scan early. Its message is added after any problems
 				// already collected.
-				er = ex;
-				validationResultMsg.Append(er.Message);
+				validationResultMsg.Append(ex.Message);
 			}
 
 			return validationResultMsg.ToString();
