@@ -59,13 +59,13 @@ namespace t1
                                         // Source files are looked up under the fixed
                                         // SimScope_Bionic Hybrid Simulator device folder, not
                                         // under the library's own name.
-                                        int minPeriod2 = GetMinPeriodHeartWAVFile(fn);
+                                        int minPeriod = GetMinPeriodHeartWAVFile(fn);
 
                                         // A negative error code is stored in MinPeriod too, not
                                         // only in the message.
-                                        ss.MinPeriod = minPeriod2;
+                                        ss.MinPeriod = minPeriod;
 
-                                        if (minPeriod2 < 1)
+                                        if (minPeriod < 1)
                                             sb.AppendLine(string.Format("Could not calculate minimum period in file: {0}\r\n", fn));
 
                                     }
@@ -171,7 +171,6 @@ namespace t1
         {
             try
             {
-                StethoscopeLibrary library = new StethoscopeLibrary();
                 if (File.Exists(pathLibrary))
                 {
                     using FileStream stream = new FileStream(pathLibrary, FileMode.Open);
@@ -388,12 +387,12 @@ namespace t1
                 // The SimScope selection from Sel.xml is always added last, after the selections
                 // from SelDev.xml.
                 selection.Add(stethoscopeSelection);
-                Collection<DeviceID> serialNumber = new Collection<DeviceID>();
-                // DevID.xml has to exist because the open fails otherwise, but the serial numbers
+                Collection<DeviceID> deviceIDs = new Collection<DeviceID>();
+                // DevID.xml has to exist because the open fails otherwise, but the device IDs
                 // it holds are not used to build the playlist.
                 fileStream = new FileStream(Path.Combine(path, @"DevID.xml"), FileMode.Open);
                 xmlSerializer = new XmlSerializer(typeof(Collection<DeviceID>));
-                serialNumber = (Collection<DeviceID>)xmlSerializer.Deserialize(fileStream);
+                deviceIDs = (Collection<DeviceID>)xmlSerializer.Deserialize(fileStream);
                 fileStream.Close();
                 foreach (StethoscopeSelection steth in selection)
                 {
@@ -665,13 +664,12 @@ namespace t1
         /// </summary>
         public void CreateDefaultFoldersAndFiles()
         {
-            Exception _exc = null;
-            Collection<StanPatDevice.Group> LungSounds = null;
+            Collection<StanPatDevice.Group> emptyGroups = null;
 
             try
             {
                 FileStream fileStream;
-                XmlSerializer _seriailizer;
+                XmlSerializer serializer;
 
                 // The empty SimScope.xml is only written when the folder is newly created. An
                 // existing folder that lacks the file is left as it is.
@@ -679,20 +677,18 @@ namespace t1
                 {
                     Directory.CreateDirectory(Form1.UserSettings.sourceFilesPath);
 
-                    LungSounds = new Collection<StanPatDevice.Group>();
+                    emptyGroups = new Collection<StanPatDevice.Group>();
 
                     fileStream = new FileStream(Path.Combine(Form1.UserSettings.sourceFilesPath, "SimScope.xml"), FileMode.Create);
-                    _seriailizer = new XmlSerializer(typeof(Collection<StanPatDevice.Group>));
+                    serializer = new XmlSerializer(typeof(Collection<StanPatDevice.Group>));
 
-                    _seriailizer.Serialize(fileStream, LungSounds);
+                    serializer.Serialize(fileStream, emptyGroups);
                     fileStream.Close();
                 }
             }
             catch (System.Exception exc)
             {
-                _exc = exc;
-
-                MessageBox.Show(string.Format("CreateDefaultFoldersAndFiles throws exception: {0}", _exc.Message), "SimScope");
+                MessageBox.Show(string.Format("CreateDefaultFoldersAndFiles throws exception: {0}", exc.Message), "SimScope");
             }
         }
 
@@ -708,8 +704,7 @@ namespace t1
             PackagePartCollection pc = null;
             Stream s = null;
             string fn = null;
-            byte[] otp = null;
-            Exception ex = null;
+            byte[] content = null;
 
             try
             {
@@ -762,13 +757,13 @@ namespace t1
                             {
                                 UpdateStatus(string.Format("Recovering Files. Copy: {0}\r", fn));
 
-                                otp = new byte[s.Length];
+                                content = new byte[s.Length];
 
                                 // A Read may return fewer bytes than asked, so the part is
                                 // copied until it ends.
-                                s.CopyTo(new MemoryStream(otp));
+                                s.CopyTo(new MemoryStream(content));
 
-                                File.WriteAllBytes(Path.Combine(StanPatDevices.StanPatDevicesClass.SelectedStanPat.DevicePath, fn), otp);
+                                File.WriteAllBytes(Path.Combine(StanPatDevices.StanPatDevicesClass.SelectedStanPat.DevicePath, fn), content);
                             }
                         }
 
@@ -784,8 +779,7 @@ namespace t1
             }
             catch (System.Exception exc)
             {
-                ex = exc;
-                UpdateStatus(string.Format("WaitSDCardMountRestoreFilesThreadProc failed due to exception: '{0}'", ex.Message));
+                UpdateStatus(string.Format("WaitSDCardMountRestoreFilesThreadProc failed due to exception: '{0}'", exc.Message));
             }
             finally
             {
