@@ -287,8 +287,8 @@ namespace t1
                             // copied from source index 1 to destination index 2. The 397-byte
                             // buffer holds at most 66 entries (1 + 66*6 = 397). A larger count
                             // makes ConstrainedCopy throw, which the outer catch handles.
-                            Array.Resize(ref spdDestination.CurrentPlayList, (int)wiFiSelection[0] * 6 + 2);
-                            Array.ConstrainedCopy(wiFiSelection, 1, spdDestination.CurrentPlayList, 2, (int)wiFiSelection[0] * 6);
+                            Array.Resize(ref spdDestination.CurrentPlayList, wiFiSelection[0] * 6 + 2);
+                            Array.ConstrainedCopy(wiFiSelection, 1, spdDestination.CurrentPlayList, 2, wiFiSelection[0] * 6);
                             // Index 1 is not written here. Array.Resize keeps whatever value the
                             // old array had at that index.
                             spdDestination.CurrentPlayList[0] = wiFiSelection[0];
@@ -408,16 +408,10 @@ namespace t1
             try
             {
                 StanPatInstalled = new StanPatDevices.StanPatDevicesClass(form1.cbxSelectedStanPat);
-                TimeSpan s;
-                DateTime x = DateTime.Now;
-                s = x.TimeOfDay;
-                AppendText(string.Format("{0} : Start finding USB devices\r\n", s));
+                AppendText(string.Format("{0} : Start finding USB devices\r\n", DateTime.Now.TimeOfDay));
 
                 StanPatDevicesClass.FindStanPatDevices();
-                TimeSpan e1;
-                DateTime e2 = DateTime.Now;
-                e1 = e2.TimeOfDay;
-                AppendText(string.Format("{0} : End finding USB devices\r\n", e1));
+                AppendText(string.Format("{0} : End finding USB devices\r\n", DateTime.Now.TimeOfDay));
             }
             catch (Exception e1)
             {
@@ -551,7 +545,6 @@ namespace t1
             byte[] bytes = null;
             PackagePart part = null;
             PackagePartCollection pl = null;
-            Exception e = null;
 
             try
             {
@@ -606,9 +599,8 @@ namespace t1
                 UpdateStatus(string.Format("Update Done Successfully\r", 0));
                 MessageBox.Show(string.Format("Update Done Successfully. Please verify Wi-Fi Configuration\r"), "SimScope");
             }
-            catch (Exception e1)
+            catch (Exception e)
             {
-                e = e1;
                 UpdateStatus(String.Format("{1} Update Failed due to exception: '{0}'", e.Message, "SimScope"));
             }
             finally
@@ -637,7 +629,6 @@ namespace t1
 
         public static void WaitSDCardMountLoadCustomSelectionThreadProc(object file)
         {
-            Exception e = null;
             try
             {
                 do // Wait Till StanPat card is mounted (inserted) 
@@ -653,9 +644,8 @@ namespace t1
                 SetLockOnForm(false);
                 UpdateStatus("Custom Scenario Loaded.");
             }
-            catch (Exception e1)
+            catch (Exception e)
             {
-                e = e1;
                 EnableProgressBar(false);
                 SetLockOnForm(false);
                 UpdateStatus(string.Format("WaitSDCardMountLoadCustomSelectionThreadProc throws exception: {0}", e.Message));
@@ -671,7 +661,6 @@ namespace t1
         {
             bool keepPrivateKey = true;
             DriveInfo[] drives = null;
-            Exception e = null;
             TimeSpan ts;
 
             try
@@ -776,9 +765,8 @@ namespace t1
                         break;
                 }
             }
-            catch (Exception e1)
+            catch (Exception e)
             {
-                e = e1;
                 MessageBox.Show(string.Format("FinishConfigUpdate() throws exception: {0}", e.Message), "SimScope");
                 AppendText(string.Format("FinishConfigUpdate() throws exception:\r\n {0}\r\n", e.Message));
                 UpdateStatus(string.Format("{1} Initialization failed. FinishConfigUpdate() throws exception: {0}", e.Message, "SimScope"));
