@@ -40,20 +40,20 @@ namespace t1
                //02.05.2017  WiFiScope - from previous solution
                StethoscopeLibrary StethoscopeGroupDev;
 
-              foreach (Stethoscope _StethoscopeName in StanPatDevicesClass.SelectedStanPat.Stethoscopes)
+              foreach (Stethoscope stethoscope in StanPatDevicesClass.SelectedStanPat.Stethoscopes)
                {
                   // Only the stethoscope last matched by this prefix is saved to SimScope.xml. All
                   // other stethoscopes go to Dev.xml.
-                  if(_StethoscopeName.Name.StartsWith("SimScope"))
+                  if(stethoscope.Name.StartsWith("SimScope"))
                   {
-                     StethoscopeSimSuit = _StethoscopeName;
+                     StethoscopeSimSuit = stethoscope;
                   }
                   else
                   {
                      //02.05.2017  WiFiScope - from previous solution
                      StethoscopeGroupDev = new StethoscopeLibrary();
-                     StethoscopeGroupDev.groups = _StethoscopeName.Groups;
-                     StethoscopeGroupDev.Name = _StethoscopeName.Name;
+                     StethoscopeGroupDev.groups = stethoscope.Groups;
+                     StethoscopeGroupDev.Name = stethoscope.Name;
                      StethoscopeDevs.Add(StethoscopeGroupDev);
                      //02.05.2017  WiFiScope - from previous solution
                   }
@@ -65,7 +65,7 @@ namespace t1
                   // FileMode.Create overwrites any earlier file.
                   using FileStream fileStreamGroup = new FileStream(StanPatDevicesClass.SelectedStanPat.DevicePath + "SimScope.xml", FileMode.Create);
                   XmlSerializer XmlStethoscopeGroup = new XmlSerializer(typeof(Collection<StanPatDevice.Group>));
-                  XmlStethoscopeGroup.Serialize(fileStreamGroup, ((Stethoscope)StethoscopeSimSuit).Groups);
+                  XmlStethoscopeGroup.Serialize(fileStreamGroup, StethoscopeSimSuit.Groups);
                   fileStreamGroup.Close();
                }
                //02.05.2017   WiFiScope

@@ -231,7 +231,7 @@ namespace t1
                                                                             MessageBoxIcon.Question,
                                                                             MessageBoxDefaultButton.Button2) == DialogResult.Yes)
                                         {
-                                                DialogResult result = new SimScopeIPForm("0.0.0.0", spd.FWConfig.SerialNumber).ShowDialog();
+                                                new SimScopeIPForm("0.0.0.0", spd.FWConfig.SerialNumber).ShowDialog();
                                         }
                                 }
 
@@ -376,7 +376,6 @@ namespace t1
 
                 private void lbScenarios_DoubleClick(object sender, EventArgs e)
                 {
-                        Exception ex = null;
                         Thread thd = null;
 
                         try
@@ -407,9 +406,8 @@ namespace t1
                                                                                                         "Scenarios", lbScenarios.SelectedItem.ToString() + ".xml"));
                                 }
                         }
-                        catch (Exception exc)
+                        catch (Exception ex)
                         {
-                                ex = exc;
                                 // Any failure here, including a null selection or no selected
                                 // device, is reported in a message box instead of escaping the
                                 // handler.
@@ -652,7 +650,6 @@ namespace t1
                         int I;
                         Control[] arr;
                         Control[] arr1;
-                        Control[] arr2;
 
                         // Find with true also searches nested children, so every matching control
                         // at any depth is resized.
@@ -821,7 +818,7 @@ namespace t1
 
                 private static void wifi_ConnectionStatusChanged(object sender, WifiStatusEventArgs e)
                 {
-                        AppendText(String.Format("\n{1} : wifi_ConnectionStatusChanged on interface : {2} to : {0}", ((WifiStatus) (e.NewStatus)).ToString(), DateTime.Now.TimeOfDay, e.InterfaceGuid));
+                        AppendText(String.Format("\n{1} : wifi_ConnectionStatusChanged on interface : {2} to : {0}", e.NewStatus.ToString(), DateTime.Now.TimeOfDay, e.InterfaceGuid));
                         AccessPoint a = form1.currentAccessPoint;
                         if (a != null)
                         {
@@ -908,7 +905,6 @@ namespace t1
 
                 private void tsbRestoreFiles_Click(object sender, EventArgs e)
                 {
-                        Exception ex = null;
                         string str;
                         Thread thd = null;
 
@@ -928,9 +924,8 @@ namespace t1
                                 thd = new Thread(WaitSDCardMountRestoreFilesThreadProc);
                                 thd.Start();
                         }
-                        catch (Exception e1)
+                        catch (Exception ex)
                         {
-                                ex = e1;
                                 // If queuing or starting the thread fails, the progress bar and
                                 // form lock are released here so the form is not left locked.
                                 EnableProgressBar(false);
