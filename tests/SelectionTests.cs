@@ -321,7 +321,7 @@ namespace t1.Tests
             form.Get<TreeView>("treeView1").SelectedNode = form.Get<TreeView>("treeView1").Nodes[0].Nodes[0].Nodes[1];
             StanPatDevicesClass.SelectedStanPat.SelectedGroupName = "SimScope\\Heart";
 
-            Assert.Empty(TestProgram.AnswerMessageBoxes(() => form.Get<Button>("btnAdd1").PerformClick()));
+            Assert.Empty(TestProgram.AnswerMessageBoxes(() => form.Get<Button>("btnReplace").PerformClick()));
             Assert.Equal(new[] { "SimScope\\Lung:Clear", "SimScope\\Heart:Murmur" }, Panels());
             Assert.Null(form.Get<Button>("btnRemove").Tag);
         }

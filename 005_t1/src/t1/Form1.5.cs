@@ -540,7 +540,7 @@ namespace t1
                         if (groupBar1.SelectedItem == 0)
                         {
                                 this.lbScenarios.Visible = false;
-                                this.btnAdd1.Visible = true;
+                                this.btnReplace.Visible = true;
                                 this.btnAdd.Visible = true;
                                 this.btnSelectScenario.Visible = false;
                                 this.btnDeleteScenario.Visible = false;
@@ -548,7 +548,7 @@ namespace t1
                         else
                         {
                                 this.lbScenarios.Visible = true;
-                                this.btnAdd1.Visible = false;
+                                this.btnReplace.Visible = false;
                                 this.btnAdd.Visible = false;
 
                                 // Count is checked first so SelectedStanPat is read only while
@@ -1033,7 +1033,7 @@ namespace t1
                         }
                 }
 
-                private void btnAdd1_Click(object sender, EventArgs e)
+                private void btnReplace_Click(object sender, EventArgs e)
                 {
                         if (StanPatInstalled != null && StanPatDevicesClass.SelectedStanPat != null)
                         {

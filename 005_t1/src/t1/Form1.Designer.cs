@@ -42,7 +42,7 @@ namespace t1
 			this.lbScenarios = new System.Windows.Forms.ListBox();
 			this.pnlLibraryButtons = new System.Windows.Forms.Panel();
 			this.btnAdd = new System.Windows.Forms.Button();
-			this.btnAdd1 = new System.Windows.Forms.Button();
+			this.btnReplace = new System.Windows.Forms.Button();
 			this.btnSelectScenario = new System.Windows.Forms.Button();
 			this.btnDeleteScenario = new System.Windows.Forms.Button();
 			this.txtScenario = new System.Windows.Forms.TextBox();
@@ -198,7 +198,7 @@ namespace t1
 			this.lbScenarios.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.lbScenarios_DrawItem);
 			this.lbScenarios.DoubleClick += new System.EventHandler(this.lbScenarios_DoubleClick);
 			this.pnlLibraryButtons.Controls.Add(this.btnAdd);
-			this.pnlLibraryButtons.Controls.Add(this.btnAdd1);
+			this.pnlLibraryButtons.Controls.Add(this.btnReplace);
 			this.pnlLibraryButtons.Controls.Add(this.btnSelectScenario);
 			this.pnlLibraryButtons.Controls.Add(this.btnDeleteScenario);
 			this.pnlLibraryButtons.Controls.Add(this.txtScenario);
@@ -211,12 +211,12 @@ namespace t1
 			this.btnAdd.TabIndex = 0;
 			this.btnAdd.Text = "Add";
 			this.btnAdd.Click += new System.EventHandler(this.btnAdd_Click);
-			this.btnAdd1.Location = new System.Drawing.Point(104, 4);
-			this.btnAdd1.Name = "btnAdd1";
-			this.btnAdd1.Size = new System.Drawing.Size(95, 28);
-			this.btnAdd1.TabIndex = 1;
-			this.btnAdd1.Text = "Replace";
-			this.btnAdd1.Click += new System.EventHandler(this.btnAdd1_Click);
+			this.btnReplace.Location = new System.Drawing.Point(104, 4);
+			this.btnReplace.Name = "btnReplace";
+			this.btnReplace.Size = new System.Drawing.Size(95, 28);
+			this.btnReplace.TabIndex = 1;
+			this.btnReplace.Text = "Replace";
+			this.btnReplace.Click += new System.EventHandler(this.btnReplace_Click);
 			this.btnSelectScenario.Location = new System.Drawing.Point(3, 4);
 			this.btnSelectScenario.Name = "btnSelectScenario";
 			this.btnSelectScenario.Size = new System.Drawing.Size(95, 28);
@@ -453,7 +453,7 @@ namespace t1
 		private System.Windows.Forms.ListBox lbScenarios;
 		private System.Windows.Forms.Panel pnlLibraryButtons;
 		private System.Windows.Forms.Button btnAdd;
-		private System.Windows.Forms.Button btnAdd1;
+		private System.Windows.Forms.Button btnReplace;
 		private System.Windows.Forms.Button btnSelectScenario;
 		private System.Windows.Forms.Button btnDeleteScenario;
 		private System.Windows.Forms.TextBox txtScenario;

@@ -74,7 +74,7 @@ namespace t1
 		/// <summary>
 		/// Removes from the selection the group set named by SelectedGroupName (the focused
 		/// scenario panel, or the group of the set chosen in the tree), after the user confirms.
-		/// With Tag false (Replace, btnAdd1_Click) it removes without asking and says nothing when
+		/// With Tag false (Replace, btnReplace_Click) it removes without asking and says nothing when
 		/// the group is not selected.
 		/// </summary>
 		private void btnRemove_Click(object sender, EventArgs e)
