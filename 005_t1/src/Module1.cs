@@ -13,15 +13,15 @@ internal partial class Module1
         string text = t1.Form1.ValidateLibrary(deviceLibrary);
         if ((text != null) && (text.Length != 0))
         {
-            string text2 = System.IO.Path.Combine(path, "DeviceLibrary.Report.txt");
+            string reportFile = System.IO.Path.Combine(path, "DeviceLibrary.Report.txt");
             // FileMode is not given, so an existing report is overwritten, never appended to. The
             // file must be closed before Process.Start, or the viewer may open it while it is
             // still locked or not yet flushed.
-            System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(text2);
+            System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(reportFile);
             streamWriter.WriteLine(text);
             streamWriter.Close();
-            System.Diagnostics.Process.Start(text2);
-            return System.Windows.Forms.MessageBox.Show(string.Format("Found problems with Device Library and saved them in: {0}", text2), "SimScope", buttons, System.Windows.Forms.MessageBoxIcon.Exclamation);
+            System.Diagnostics.Process.Start(reportFile);
+            return System.Windows.Forms.MessageBox.Show(string.Format("Found problems with Device Library and saved them in: {0}", reportFile), "SimScope", buttons, System.Windows.Forms.MessageBoxIcon.Exclamation);
         }
         return System.Windows.Forms.DialogResult.None;
     }
@@ -35,12 +35,12 @@ internal partial class Module1
         string text = t1.Form1.ValidateLibrary(fn);
         if ((text != null) && (text.Length != 0))
         {
-            string text2 = string.Concat(fn, ".report.txt");
-            System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(text2);
+            string reportFile = string.Concat(fn, ".report.txt");
+            System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(reportFile);
             streamWriter.WriteLine(text);
             streamWriter.Close();
-            System.Diagnostics.Process.Start(text2);
-            return System.Windows.Forms.MessageBox.Show(string.Format("Found problems with Scenario List and saved them in: {0}", text2), "SimScope", buttons, System.Windows.Forms.MessageBoxIcon.Exclamation);
+            System.Diagnostics.Process.Start(reportFile);
+            return System.Windows.Forms.MessageBox.Show(string.Format("Found problems with Scenario List and saved them in: {0}", reportFile), "SimScope", buttons, System.Windows.Forms.MessageBoxIcon.Exclamation);
         }
         return System.Windows.Forms.DialogResult.None;
     }
@@ -712,8 +712,8 @@ internal partial class Module1
                             // Takes the first set with a heart site (1 to 4) and the first set
                             // with a lung site (5 to 8). If the heart set also has a lung site, it
                             // alone is enough.
-                            bool flag4 = false;
-                            bool flag5 = false;
+                            bool heartSetFound = false;
+                            bool lungSetFound = false;
                             bool done = false;
                             foreach (StanPatDevice.Group group3 in library2.groups)
                             {
@@ -722,14 +722,14 @@ internal partial class Module1
                                 {
                                     foreach (StanPatDevice.SiteSound sound3 in set5.Sites)
                                     {
-                                        if (!flag4 && ((sound3.Site.SiteID == 1) || (sound3.Site.SiteID == 2) || (sound3.Site.SiteID == 3) || (sound3.Site.SiteID == 4)))
+                                        if (!heartSetFound && ((sound3.Site.SiteID == 1) || (sound3.Site.SiteID == 2) || (sound3.Site.SiteID == 3) || (sound3.Site.SiteID == 4)))
                                         {
                                             StanPatDevice.GroupSet set6 = new StanPatDevice.GroupSet();
                                             set6.Name = group3.Name;
                                             set6.SoundSet = set5;
                                             graph.GroupSets.Add(set6);
-                                            flag4 = true;
-                                            if (flag5)
+                                            heartSetFound = true;
+                                            if (lungSetFound)
                                             {
                                                 done = true;
                                                 break;
@@ -750,14 +750,14 @@ internal partial class Module1
                                             }
                                             break;
                                         }
-                                        if (!flag5 && ((sound3.Site.SiteID == 5) || (sound3.Site.SiteID == 6) || (sound3.Site.SiteID == 7) || (sound3.Site.SiteID == 8)))
+                                        if (!lungSetFound && ((sound3.Site.SiteID == 5) || (sound3.Site.SiteID == 6) || (sound3.Site.SiteID == 7) || (sound3.Site.SiteID == 8)))
                                         {
                                             StanPatDevice.GroupSet set7 = new StanPatDevice.GroupSet();
                                             set7.Name = group3.Name;
                                             set7.SoundSet = set5;
                                             graph.GroupSets.Add(set7);
-                                            flag5 = true;
-                                            if (flag4)
+                                            lungSetFound = true;
+                                            if (heartSetFound)
                                             {
                                                 done = true;
                                                 break;
@@ -809,9 +809,9 @@ internal partial class Module1
     /// </summary>
     internal static bool DeleteFileType(string path, string ext, ref string report)
     {
-        System.Text.StringBuilder builder2;
+        System.Text.StringBuilder builder;
         bool flag = true;
-        builder2 = new System.Text.StringBuilder();
+        builder = new System.Text.StringBuilder();
         try
         {
             string[] files = System.IO.Directory.GetFiles(path, "*." + ext);
@@ -819,7 +819,7 @@ internal partial class Module1
             while (index < files.Length)
             {
                 string str = files[index];
-                builder2.AppendFormat("Delete file: {0}\r\n", str);
+                builder.AppendFormat("Delete file: {0}\r\n", str);
                 System.IO.File.Delete(str);
                 index++;
             }
@@ -827,11 +827,11 @@ internal partial class Module1
         catch (System.Exception exception)
         {
             string str2 = string.Format("'DeleteFileType()' in 'Form1' throws exception: {0}\r\n", exception.Message);
-            builder2.Append(str2);
+            builder.Append(str2);
             System.Windows.Forms.MessageBox.Show(str2, "SimScope");
             flag = false;
         }
-        report += builder2;
+        report += builder;
         return flag;
     }
 
@@ -909,12 +909,12 @@ internal partial class Module1
         soundArray = list.ToArray();
         if (soundArray.Length > 1)
         {
-            bool flag;
+            bool swapped;
             // Bubble sort into descending length, so the first entry shorter than the period is
             // also the longest one that fits.
             do
             {
-                flag = false;
+                swapped = false;
                 for (num4 = 0; num4 < (soundArray.Length - 1); num4++)
                 {
                     if (soundArray[num4].ECGFileLength < soundArray[num4 + 1].ECGFileLength)
@@ -922,11 +922,11 @@ internal partial class Module1
                         item = soundArray[num4];
                         soundArray[num4] = soundArray[num4 + 1];
                         soundArray[num4 + 1] = item;
-                        flag = true;
+                        swapped = true;
                     }
                 }
             }
-            while (flag);
+            while (swapped);
         }
         for (index = 0; index < soundArray.Length; index++)
         {
