@@ -962,25 +962,25 @@ namespace t1
 
                 private void tbVolume_MouseUp(object sender, MouseEventArgs e)
                 {
-                        Point x = e.Location;
-                        double T = tbVolume.Maximum - tbVolume.Minimum;
-                        double T1 = x.X;
-                        int S;
+                        Point location = e.Location;
+                        double range = tbVolume.Maximum - tbVolume.Minimum;
+                        double clickX = location.X;
+                        int value;
                         // Converts the click position to a slider value in proportion to the track
                         // width. With a width of 200, a click at x = 50 and a range of 0 to 100,
                         // it gives 25. The result is clamped below because clicks past either end
                         // fall outside the range.
-                        S = Convert.ToInt32((T1 / tbVolume.Width) * T);
+                        value = Convert.ToInt32((clickX / tbVolume.Width) * range);
 
                         // Validate the value.
-                        int I;
-                        if (S > tbVolume.Maximum)
-                                I = tbVolume.Maximum;
-                        else if (S < tbVolume.Minimum)
-                                I = tbVolume.Minimum;
+                        int clampedValue;
+                        if (value > tbVolume.Maximum)
+                                clampedValue = tbVolume.Maximum;
+                        else if (value < tbVolume.Minimum)
+                                clampedValue = tbVolume.Minimum;
                         else
-                                I = S;
-                        tbVolume.Value = I;
+                                clampedValue = value;
+                        tbVolume.Value = clampedValue;
                 }
 
                 private void cbSimSuit_DropDown(object sender, EventArgs e)
