@@ -231,7 +231,7 @@ namespace t1
                                                                             MessageBoxIcon.Question,
                                                                             MessageBoxDefaultButton.Button2) == DialogResult.Yes)
                                         {
-                                                DialogResult result = new SimScopeIPForm("0.0.0.0", spd.FWConfig.SerialNumber).ShowDialog();
+                                                new SimScopeIPForm("0.0.0.0", spd.FWConfig.SerialNumber).ShowDialog();
                                         }
                                 }
 
@@ -376,7 +376,6 @@ namespace t1
 
                 private void lbScenarios_DoubleClick(object sender, EventArgs e)
                 {
-                        Exception ex = null;
                         Thread thd = null;
 
                         try
@@ -407,9 +406,8 @@ namespace t1
                                                                                                         "Scenarios", lbScenarios.SelectedItem.ToString() + ".xml"));
                                 }
                         }
-                        catch (Exception exc)
+                        catch (Exception ex)
                         {
-                                ex = exc;
                                 // Any failure here, including a null selection or no selected
                                 // device, is reported in a message box instead of escaping the
                                 // handler.
@@ -542,7 +540,7 @@ namespace t1
                         if (groupBar1.SelectedItem == 0)
                         {
                                 this.lbScenarios.Visible = false;
-                                this.btnAdd1.Visible = true;
+                                this.btnReplace.Visible = true;
                                 this.btnAdd.Visible = true;
                                 this.btnSelectScenario.Visible = false;
                                 this.btnDeleteScenario.Visible = false;
@@ -550,7 +548,7 @@ namespace t1
                         else
                         {
                                 this.lbScenarios.Visible = true;
-                                this.btnAdd1.Visible = false;
+                                this.btnReplace.Visible = false;
                                 this.btnAdd.Visible = false;
 
                                 // Count is checked first so SelectedStanPat is read only while
@@ -652,7 +650,6 @@ namespace t1
                         int I;
                         Control[] arr;
                         Control[] arr1;
-                        Control[] arr2;
 
                         // Find with true also searches nested children, so every matching control
                         // at any depth is resized.
@@ -821,7 +818,7 @@ namespace t1
 
                 private static void wifi_ConnectionStatusChanged(object sender, WifiStatusEventArgs e)
                 {
-                        AppendText(String.Format("\n{1} : wifi_ConnectionStatusChanged on interface : {2} to : {0}", ((WifiStatus) (e.NewStatus)).ToString(), DateTime.Now.TimeOfDay, e.InterfaceGuid));
+                        AppendText(String.Format("\n{1} : wifi_ConnectionStatusChanged on interface : {2} to : {0}", e.NewStatus.ToString(), DateTime.Now.TimeOfDay, e.InterfaceGuid));
                         AccessPoint a = form1.currentAccessPoint;
                         if (a != null)
                         {
@@ -908,7 +905,6 @@ namespace t1
 
                 private void tsbRestoreFiles_Click(object sender, EventArgs e)
                 {
-                        Exception ex = null;
                         string str;
                         Thread thd = null;
 
@@ -928,9 +924,8 @@ namespace t1
                                 thd = new Thread(WaitSDCardMountRestoreFilesThreadProc);
                                 thd.Start();
                         }
-                        catch (Exception e1)
+                        catch (Exception ex)
                         {
-                                ex = e1;
                                 // If queuing or starting the thread fails, the progress bar and
                                 // form lock are released here so the form is not left locked.
                                 EnableProgressBar(false);
@@ -967,25 +962,25 @@ namespace t1
 
                 private void tbVolume_MouseUp(object sender, MouseEventArgs e)
                 {
-                        Point x = e.Location;
-                        double T = tbVolume.Maximum - tbVolume.Minimum;
-                        double T1 = x.X;
-                        int S;
+                        Point location = e.Location;
+                        double range = tbVolume.Maximum - tbVolume.Minimum;
+                        double clickX = location.X;
+                        int value;
                         // Converts the click position to a slider value in proportion to the track
                         // width. With a width of 200, a click at x = 50 and a range of 0 to 100,
                         // it gives 25. The result is clamped below because clicks past either end
                         // fall outside the range.
-                        S = Convert.ToInt32((T1 / tbVolume.Width) * T);
+                        value = Convert.ToInt32((clickX / tbVolume.Width) * range);
 
                         // Validate the value.
-                        int I;
-                        if (S > tbVolume.Maximum)
-                                I = tbVolume.Maximum;
-                        else if (S < tbVolume.Minimum)
-                                I = tbVolume.Minimum;
+                        int clampedValue;
+                        if (value > tbVolume.Maximum)
+                                clampedValue = tbVolume.Maximum;
+                        else if (value < tbVolume.Minimum)
+                                clampedValue = tbVolume.Minimum;
                         else
-                                I = S;
-                        tbVolume.Value = I;
+                                clampedValue = value;
+                        tbVolume.Value = clampedValue;
                 }
 
                 private void cbSimSuit_DropDown(object sender, EventArgs e)
@@ -1038,7 +1033,7 @@ namespace t1
                         }
                 }
 
-                private void btnAdd1_Click(object sender, EventArgs e)
+                private void btnReplace_Click(object sender, EventArgs e)
                 {
                         if (StanPatInstalled != null && StanPatDevicesClass.SelectedStanPat != null)
                         {
