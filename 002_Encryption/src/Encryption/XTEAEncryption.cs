@@ -475,10 +475,10 @@ namespace Encryption
 			return null;
 		}
 
-    public static string CreateLNGFileTemp(string A_0, string A_1)
+    public static string CreateLNGFileTemp(string source, string output)
     {
       LPI_t lpi = new LPI_t();
-      return Module1.CreateLNGFile(A_0, A_1, lpi);
+      return Module1.CreateLNGFile(source, output, lpi);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
