@@ -436,7 +436,7 @@ namespace Encryption
 							else
 							{
 								UInt32 offs = i >> 2;
-								UInt32 per = (UInt32) (offs - prevOffset);
+								UInt32 per = offs - prevOffset;
 								sw.WriteLine("PERIOD_PULSE_{0}={1}", k - 1, per);
 								UInt32 j = k;
 								k++;
@@ -444,7 +444,7 @@ namespace Encryption
 								bw.Write((ushort)per);
 							}
 
-							prevOffset = (UInt32)(i >> 2);
+							prevOffset = i >> 2;
 
 						}
 					}
@@ -454,7 +454,7 @@ namespace Encryption
 
 				}
 
-				UInt32 per1 = ((UInt32)(FileLengthInBytes >> 2) - prevOffset) + firstOffset;
+				UInt32 per1 = ((FileLengthInBytes >> 2) - prevOffset) + firstOffset;
 				sw.WriteLine("PERIOD_PULSE_{0}={1}", k - 1, per1);
 				bw.Write((ushort)per1);
 				bw.Write((ushort)firstOffset);
