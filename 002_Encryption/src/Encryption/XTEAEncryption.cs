@@ -178,8 +178,7 @@ namespace Encryption
           {
             // because this is a full encrypt/decryptfunction we need a temporary file
 
-            string source = temporary.ToString();
-            Convert(source, tempFile, false);
+            Convert(temporary.ToString(), tempFile, false);
 
             if (TheSame(file, tempFile))
             {
@@ -336,8 +335,7 @@ namespace Encryption
                 else
                 {
                   // because this is a full encrypt/decryptfunction we need a temporary file
-                  string source = destinationFile.ToString();
-                  Convert(source, tempFile, false);
+                  Convert(destinationFile.ToString(), tempFile, false);
 
                   if (TheSame(pair.SourceFile, tempFile))
                   {
