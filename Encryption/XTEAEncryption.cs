@@ -178,8 +178,7 @@ namespace Encryption
           {
             // because this is a full encrypt/decryptfunction we need a temporary file
 
-            string source = temporary.ToString();
-            Convert(source, tempFile, false);
+            Convert(temporary.ToString(), tempFile, false);
 
             if (TheSame(file, tempFile))
             {
@@ -336,8 +335,7 @@ namespace Encryption
                 else
                 {
                   // because this is a full encrypt/decryptfunction we need a temporary file
-                  string source = destinationFile.ToString();
-                  Convert(source, tempFile, false);
+                  Convert(destinationFile.ToString(), tempFile, false);
 
                   if (TheSame(pair.SourceFile, tempFile))
                   {
@@ -436,7 +434,7 @@ namespace Encryption
 							else
 							{
 								UInt32 offs = i >> 2;
-								UInt32 per = (UInt32) (offs - prevOffset);
+								UInt32 per = offs - prevOffset;
 								sw.WriteLine("PERIOD_PULSE_{0}={1}", k - 1, per);
 								UInt32 j = k;
 								k++;
@@ -444,7 +442,7 @@ namespace Encryption
 								bw.Write((ushort)per);
 							}
 
-							prevOffset = (UInt32)(i >> 2);
+							prevOffset = i >> 2;
 
 						}
 					}
@@ -454,7 +452,7 @@ namespace Encryption
 
 				}
 
-				UInt32 per1 = ((UInt32)(FileLengthInBytes >> 2) - prevOffset) + firstOffset;
+				UInt32 per1 = ((FileLengthInBytes >> 2) - prevOffset) + firstOffset;
 				sw.WriteLine("PERIOD_PULSE_{0}={1}", k - 1, per1);
 				bw.Write((ushort)per1);
 				bw.Write((ushort)firstOffset);
@@ -475,10 +473,10 @@ namespace Encryption
 			return null;
 		}
 
-    public static string CreateLNGFileTemp(string A_0, string A_1)
+    public static string CreateLNGFileTemp(string source, string output)
     {
       LPI_t lpi = new LPI_t();
-      return Module1.CreateLNGFile(A_0, A_1, lpi);
+      return Module1.CreateLNGFile(source, output, lpi);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
