@@ -32,7 +32,6 @@ namespace t1
         public Boolean IsUnique(String rsid, Boolean throwMessage)
         {
             Boolean lsid_unique_flag;
-            Boolean lreturn_value;
             try
             {
                 // An empty ID gets its own message, separate from the wrong-length case.
@@ -43,8 +42,7 @@ namespace t1
                         MessageBox.Show("'Sound ID' can not be empty",
                             "SimScope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     }
-                    lreturn_value = false;
-                    return lreturn_value;
+                    return false;
                 }
                 if (rsid.Length != 3)
                 {
@@ -53,8 +51,7 @@ namespace t1
                         MessageBox.Show("'Sound ID' must have 3 characters",
                             "SimScope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     }
-                    lreturn_value = false;
-                    return lreturn_value;
+                    return false;
                 }
                 Char lfirst_char = Convert.ToChar(rsid.Substring(0, 1));
                 if (Char.IsDigit(lfirst_char))
@@ -85,8 +82,7 @@ namespace t1
                                 MessageBox.Show("'Sound ID' is not unique",
                                     "SimScope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             }
-                            lreturn_value = false;
-                            return lreturn_value;
+                            return false;
                         }
                         if (rsid.Substring(0, 1) == "v")
                         {
@@ -95,8 +91,7 @@ namespace t1
                                 MessageBox.Show("'Sound ID' can not start with 'v'",
                                     "SimScope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             }
-                            lreturn_value = false;
-                            return lreturn_value;
+                            return false;
                         }
                         if (rsid.Length > 3)
                         {
@@ -105,10 +100,9 @@ namespace t1
                                 MessageBox.Show("'Sound ID' is longer than 3 characters",
                                     "SimScope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             }
-                            lreturn_value = false;
-                            return lreturn_value;
+                            return false;
                         }
-                        Char[] lan_array = new Char[]
+                        Char[] lbad_chars = new Char[]
 						{
 							'\\',
 							'/',
@@ -122,25 +116,24 @@ namespace t1
 							' ',
 							'.'
 						};
-                        StringBuilder lsbcda = new StringBuilder();
-                        for (Int32 i = 0; i < lan_array.Length; i++)
+                        StringBuilder lbad_chars_text = new StringBuilder();
+                        for (Int32 i = 0; i < lbad_chars.Length; i++)
                         {
-                            lsbcda.Append(lan_array[i]);
+                            lbad_chars_text.Append(lbad_chars[i]);
                         }
-                        if (rsid.IndexOfAny(lan_array) != -1)
+                        if (rsid.IndexOfAny(lbad_chars) != -1)
                         {
                             if (throwMessage)
                             {
-                                MessageBox.Show(string.Format("Bad Sound ID. Do not include any of this characters: {0}", lsbcda), 
+                                MessageBox.Show(string.Format("Bad Sound ID. Do not include any of this characters: {0}", lbad_chars_text), 
                                     "SimScope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             }
-                            lreturn_value = false;
-                            return lreturn_value;
+                            return false;
                         }
                         // On success the ID is written into NewSite as a side effect, including
                         // silent calls from the random generator.
                         NewSite.SoundID = rsid;
-                        lreturn_value = true;
+                        return true;
                     }
                     else
                     {
@@ -149,8 +142,7 @@ namespace t1
                             MessageBox.Show("'Sound ID' must start with a number between 1 and 8",
                                 "SimScope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         }
-                        lreturn_value = false;
-                        return lreturn_value;
+                        return false;
                     }
                 }
                 else
@@ -160,10 +152,8 @@ namespace t1
                         MessageBox.Show("'Sound ID' must start with a number between 1 and 8",
                             "SimScope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     }
-                    lreturn_value = false;
-                    return lreturn_value;
+                    return false;
                 }
-                return lreturn_value;
             }
             catch (Exception ex)
             {
@@ -183,10 +173,9 @@ namespace t1
 		
 		private void ReleaseComponents()
 		{
-			System.ComponentModel.Container container = this.components;
-			if (container != null)
+			if (this.components != null)
 			{
-				container.Dispose();
+				this.components.Dispose();
 			}
 		}
 
@@ -264,18 +253,18 @@ namespace t1
 					// The +1 skips the path separator. For example, folder "C:\S" and file
 					// "C:\S\a.wav" give "a.wav".
 					this.NewSite.LongFileName = this.tbLongFileName.Text.Substring(this.openFileDialog.InitialDirectory.Length + 1);
-					Boolean flag2 = true;
+					Boolean isUniqueFileName = true;
 					foreach (SiteSound siteSound in this._library)
 					{
 						// Library file names carry the ".wev" extension, so the typed short name
 						// is compared with it added. A match on the entry being edited is allowed.
 						if (siteSound.FileName.ToLower() == String.Format("{0}.wev", this.tbShortFileName.Text.ToLower()) && (!this._edit || this._index != this._library.IndexOf(siteSound)))
 						{
-						    flag2 = false;
+						    isUniqueFileName = false;
 							break;
 						}
 					}
-					if (!flag2)
+					if (!isUniqueFileName)
 					{
                         String lAppNameStr = "SimScope";
 						MessageBox.Show(String.Format("Duplicate '{0} File Name'", lAppNameStr),
@@ -295,7 +284,7 @@ namespace t1
 					}
 					else
 					{
-						Char[] lan_array = new Char[]
+						Char[] lbad_chars = new Char[]
 						{
 							'\\',
 							'/',
@@ -309,15 +298,15 @@ namespace t1
 							' ',
 							'.'
 						};
-						StringBuilder lsbcda = new StringBuilder();
-						for (Int32 i = 0; i < lan_array.Length; i++)
+						StringBuilder lbad_chars_text = new StringBuilder();
+						for (Int32 i = 0; i < lbad_chars.Length; i++)
 						{
-							lsbcda.Append(lan_array[i]);
+							lbad_chars_text.Append(lbad_chars[i]);
 						}
-						if (this.tbShortFileName.Text.IndexOfAny(lan_array) != -1)
+						if (this.tbShortFileName.Text.IndexOfAny(lbad_chars) != -1)
 						{
 							MessageBox.Show(String.Format("Bad File Name format. Do not include any of this characters: {0}", 
-                                lsbcda),
+                                lbad_chars_text),
                                 "SimScope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						}
 						else
@@ -410,10 +399,10 @@ namespace t1
 		private void cbName_SelectedIndexChanged(Object sender, EventArgs e)
 		{
 			ComboBox cbSender = (ComboBox)sender;
-			SiteC copySite = (SiteC)cbSender.SelectedItem;
+			SiteC selectedSite = (SiteC)cbSender.SelectedItem;
 			// The label wording follows the same site rule as the range check in btnOK_Click:
 			// pressure 0..300 for sites 90 and 86, volume 0..100 otherwise.
-			if (copySite.SiteID != 90 && copySite.SiteID != 86)
+			if (selectedSite.SiteID != 90 && selectedSite.SiteID != 86)
 			{
 				this.lblDefaultVolume.Text = "Default Volume (0..100):";
 			}
@@ -423,11 +412,11 @@ namespace t1
 			}
 			// These hints match the "R0" and "L0" ending checks for sites 19 and 20 in
 			// btnOK_Click.
-			if (copySite.SiteID == 19)
+			if (selectedSite.SiteID == 19)
 			{
 				this.label2.Text = "Short File Name. Maximum 8 characters and must end with R0.";
 			}
-            else if (((SiteC)((ComboBox)sender).SelectedItem).SiteID == 20)
+            else if (selectedSite.SiteID == 20)
 			{
 				this.label2.Text = "Short File Name. Maximum 8 characters and must end with L0.";
 			}
