@@ -64,10 +64,10 @@ namespace t1
                 {
                     using FileStream groupsStream = new FileStream(Path.Combine(userSetting1.sourceFilesPath, "SimScope.xml"), FileMode.Open);
                     serializer = new XmlSerializer(typeof(Collection<Group>));
-                    Collection<Group> temp = (Collection<Group>)serializer.Deserialize(groupsStream);
+                    Collection<Group> groups = (Collection<Group>)serializer.Deserialize(groupsStream);
                     groupsStream.Close();
 
-                    foreach (var group in temp)
+                    foreach (var group in groups)
                         this._groups.Add(group);
                 }
 
@@ -122,8 +122,7 @@ namespace t1
                 }
                 catch (Exception exc)
                 {
-                    Exception exc2 = exc;
-                    MessageBox.Show(string.Format("'SaveChanges()' in 'SitesManagement' throws exception: {0}", exc2.Message), "SimScope");
+                    MessageBox.Show(string.Format("'SaveChanges()' in 'SitesManagement' throws exception: {0}", exc.Message), "SimScope");
                     bRslt = false;
                 }
                 finally
@@ -262,66 +261,62 @@ namespace t1
         }
         private void btnEdit_Click(object sender, EventArgs e)
         {
-            SiteForm newSite;
+            SiteForm siteForm;
             string oldKey = null;
-            SiteSound tempNameSound;
-            Exception exc = null;
+            SiteSound selectedSite;
 
-            tempNameSound = (SiteSound) this.tvSounds.SelectedNode.Tag;
+            selectedSite = (SiteSound) this.tvSounds.SelectedNode.Tag;
 
             var temp = this._userSettingsCollection[0];
-            newSite = new SiteForm(this._sitesNameSound, tempNameSound, true, StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath, this._groups);
+            siteForm = new SiteForm(this._sitesNameSound, selectedSite, true, StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath, this._groups);
 
             try
             {
-                if (newSite.ShowDialog() == DialogResult.OK)
+                if (siteForm.ShowDialog() == DialogResult.OK)
                 {
                     oldKey = ((SiteSound)this.tvSounds.SelectedNode.Tag).Site.Name;
 
-                    this._sitesNameSound.Remove(tempNameSound);
-                    this._sitesNameSound.Add(newSite.NewSite);
+                    this._sitesNameSound.Remove(selectedSite);
+                    this._sitesNameSound.Add(siteForm.NewSite);
 
                     this.tvSounds.BeginUpdate();
-                    this.tvSounds.Nodes[this.tvSounds.Nodes.IndexOfKey(oldKey)].Tag = newSite.NewSite;
-                    this.tvSounds.Nodes[this.tvSounds.Nodes.IndexOfKey(oldKey)].Text = newSite.NewSite.Site.Name;
-                    this.tvSounds.Nodes[this.tvSounds.Nodes.IndexOfKey(oldKey)].Name = newSite.NewSite.Site.Name;
-                    this.tvSounds.SelectedNode = this.tvSounds.Nodes[this.tvSounds.Nodes.IndexOfKey(newSite.NewSite.Site.Name)];
+                    this.tvSounds.Nodes[this.tvSounds.Nodes.IndexOfKey(oldKey)].Tag = siteForm.NewSite;
+                    this.tvSounds.Nodes[this.tvSounds.Nodes.IndexOfKey(oldKey)].Text = siteForm.NewSite.Site.Name;
+                    this.tvSounds.Nodes[this.tvSounds.Nodes.IndexOfKey(oldKey)].Name = siteForm.NewSite.Site.Name;
+                    this.tvSounds.SelectedNode = this.tvSounds.Nodes[this.tvSounds.Nodes.IndexOfKey(siteForm.NewSite.Site.Name)];
                     this.tvSounds.EndUpdate();
 
-                    this.PopulateSite(newSite.NewSite);
+                    this.PopulateSite(siteForm.NewSite);
                 }
             }
-            catch (Exception exc1)
+            catch (Exception exc)
             {
-                exc = exc1;
                 MessageBox.Show(string.Format("'btnEdit_Click()' in 'SitesManagement' throws exception: {0}", exc.Message), "SimScope");
             }
         }
         private void btnAdd_Click(object sender, EventArgs e)
         {
-            SiteForm newSite;
-            Exception exc = null;
+            SiteForm siteForm;
 
             var temp = this._userSettingsCollection[0];
-            newSite = new SiteForm(this._sitesNameSound, new SiteSound(), false, StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath, this._groups);
+            siteForm = new SiteForm(this._sitesNameSound, new SiteSound(), false, StanPatUserConfigSection.AppUserConfigSection.sitesSourceFilesPath, this._groups);
             try
             {
-                if (newSite.ShowDialog() == DialogResult.OK)
+                if (siteForm.ShowDialog() == DialogResult.OK)
                 {
-                    this._sitesNameSound.Add(newSite.NewSite);
+                    this._sitesNameSound.Add(siteForm.NewSite);
 
                     this.tvSounds.BeginUpdate();
-                    this.tvSounds.Nodes.Add(newSite.NewSite.Site.Name, newSite.NewSite.Site.Name).Tag = this._sitesNameSound[this._sitesNameSound.IndexOf(newSite.NewSite)];
-                    this.tvSounds.SelectedNode = this.tvSounds.Nodes[this.tvSounds.Nodes.IndexOfKey(newSite.NewSite.Site.Name)];
+                    this.tvSounds.Nodes.Add(siteForm.NewSite.Site.Name, siteForm.NewSite.Site.Name).Tag = this._sitesNameSound[this._sitesNameSound.IndexOf(siteForm.NewSite)];
+                    this.tvSounds.SelectedNode = this.tvSounds.Nodes[this.tvSounds.Nodes.IndexOfKey(siteForm.NewSite.Site.Name)];
                     this.tvSounds.EndUpdate();
 
                     this.btnEdit.Enabled = true;
                     this.btnRemove.Enabled = true;
                 }
             }
-            catch (Exception exc1)
+            catch (Exception exc)
             {
-                exc = exc1;
                 MessageBox.Show(string.Format("'btnAdd_Click()' in 'SitesManagement' throws exception: {0}", exc.Message), "SimScope");
             }
         }
