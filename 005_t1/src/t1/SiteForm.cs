@@ -542,17 +542,17 @@ namespace t1
 			}
 
 			// check for bad characters
-			char[] ex =
+			char[] badChars =
 			{
 				'\\','/',':','*','?', '"', '<', '>', '|', ' ', '.'
 			};
 			StringBuilder sb = new StringBuilder();
-			for (int i = 0; i < ex.Length; i++)
-				sb.Append(ex[i]);
+			for (int i = 0; i < badChars.Length; i++)
+				sb.Append(badChars[i]);
 
 			// Rejects path separators, wildcards, spaces and dots, so the short name plus one
 			// added extension makes a single plain file name of at most 8+4 characters.
-			if (tbShortFileName.Text.IndexOfAny(ex) != -1)
+			if (tbShortFileName.Text.IndexOfAny(badChars) != -1)
 			{
 				string name = cProgramName;
 				MessageBox.Show($"Bad '{name} File Name' format. Do not include any of this characters: {sb}", name, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -603,9 +603,9 @@ namespace t1
 
 		private void tbSiteID_Leave(object sender, EventArgs e)
 		{
-			if (int.TryParse(tbSiteID.Text, out int xxID) == true)
+			if (int.TryParse(tbSiteID.Text, out int siteID) == true)
 			{
-				switch (xxID)
+				switch (siteID)
 				{
 					case 90:
 					case 86:
