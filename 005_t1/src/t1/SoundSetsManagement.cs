@@ -277,7 +277,6 @@ namespace t1
 		{
 			dgvData.Rows.Clear();
 			Data.HeaderText = header;
-			int index = 0;
 
 			try
 			{
@@ -285,7 +284,6 @@ namespace t1
 				{
 					// Add returns the new row's index, which is then used to set that row's Tag.
 					dgvData.Rows[dgvData.Rows.Add(new object[] { grObj.name })].Tag = grObj.obj;
-					index++;
 				}
 
 				// The grid and the site panel share the same position, so only one of them is
@@ -962,8 +960,7 @@ namespace t1
 					if (EditText(dgvData.SelectedRows[0].Cells[0].Value.ToString(), "Group", ref newValue) == DialogResult.OK)
 					{
 
-						Group editgrp = null;
-						editgrp = ((Group)this.dgvData.SelectedRows[0].Tag);
+						Group editgrp = ((Group)this.dgvData.SelectedRows[0].Tag);
 
 						string oldVal = editgrp.Name;
 
@@ -992,8 +989,7 @@ namespace t1
 					if (EditText(dgvData.SelectedRows[0].Cells[0].Value.ToString(), "Scenario", ref newValue) == DialogResult.OK)
 					{
 
-						Set editset = null;
-						editset = ((Set)dgvData.SelectedRows[0].Tag);
+						Set editset = ((Set)dgvData.SelectedRows[0].Tag);
 						string oldVal = editset.Name;
 
 						editset.Name = newValue;
