@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace t1
@@ -38,13 +37,13 @@ namespace t1
 
 		private Container components;
 
-		public TextForm(Collection<string> existingData, string oldData, [MarshalAs(UnmanagedType.U1)] bool edit, string msg)
+		public TextForm(Collection<string> existingData, string oldData, bool edit, string msg)
 		{
 			this.InitializeComponent();
 			this.initForm(existingData, oldData, edit, msg, null, null);
 		}
 
-		public TextForm(Collection<string> existingData, string oldData, [MarshalAs(UnmanagedType.U1)] bool edit, string msg, string deviceID, Collection<string> existingID)
+		public TextForm(Collection<string> existingData, string oldData, bool edit, string msg, string deviceID, Collection<string> existingID)
 		{
 			this.InitializeComponent();
 			this.initForm(existingData, oldData, edit, msg, deviceID, existingID);
@@ -65,7 +64,7 @@ namespace t1
 			this.InitializeComponent();
 		}
 
-		public void initForm(Collection<string> existingData, string oldData, [MarshalAs(UnmanagedType.U1)] bool edit, string msg, string deviceID, Collection<string> existingID)
+		public void initForm(Collection<string> existingData, string oldData, bool edit, string msg, string deviceID, Collection<string> existingID)
 		{
 			// The ID box is shown only for an empty string; a null or non-empty deviceID hides it
 			// and its check.
@@ -92,26 +91,26 @@ namespace t1
 			{
 				this.Text = string.Format("New {0}", msg);
 			}
-			int num = 0;
+			int row = 0;
 			if (this._existingData.Count > 0)
 			{
 				do
 				{
 					// Records the row matching oldData so OK can skip it when checking duplicates;
 					// if nothing matches, _index stays 0.
-					if (oldData.ToLower() == this._existingData[num].ToLower())
+					if (oldData.ToLower() == this._existingData[row].ToLower())
 					{
-						this._index = num;
+						this._index = row;
 						break;
 					}
-					num++;
+					row++;
 				}
-				while (num < this._existingData.Count);
+				while (row < this._existingData.Count);
 			}
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
@@ -201,21 +200,21 @@ namespace t1
 
 		private void btnOK_Click(object sender, EventArgs e)
 		{
-			int num = 0;
+			int row = 0;
 			if (this._existingData.Count > 0)
 			{
 				do
 				{
 					// Matching ignores case, and in edit mode the row the old name came from is
 					// skipped so an unchanged name passes.
-					if (this.tbNew.Text.ToLower() == this._existingData[num].ToLower() && (!this._edit || this._index != num))
+					if (this.tbNew.Text.ToLower() == this._existingData[row].ToLower() && (!this._edit || this._index != row))
 					{
 						MessageBox.Show("Duplicate Name", "SimScope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						return;
 					}
-					num++;
+					row++;
 				}
-				while (num < this._existingData.Count);
+				while (row < this._existingData.Count);
 			}
 			// An empty name is only rejected after the duplicate scan, so an empty entry in the
 			// list reports a duplicate first.
@@ -229,21 +228,21 @@ namespace t1
 			this.NewValue = this.tbNew.Text;
 			if (this.tbID.Visible)
 			{
-				num = 0;
+				row = 0;
 				if (this._existingID.Count > 0)
 				{
 					do
 					{
 						// The ID list is indexed with the same _index as the names, so both
 						// collections are assumed to line up row by row.
-						if (this.tbID.Text.ToLower() == this._existingID[num].ToLower() && (!this._edit || this._index != num))
+						if (this.tbID.Text.ToLower() == this._existingID[row].ToLower() && (!this._edit || this._index != row))
 						{
 							MessageBox.Show("Duplicate ID", "SimScope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 							return;
 						}
-						num++;
+						row++;
 					}
-					while (num < this._existingID.Count);
+					while (row < this._existingID.Count);
 				}
 				if (this.tbID.Text == "")
 				{
