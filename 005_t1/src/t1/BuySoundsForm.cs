@@ -18,7 +18,7 @@ namespace t1
         /// its model object, which the add and remove handlers cast back. Returns true once filling
         /// completes without an exception.
         /// </summary>
-        private bool PopulateTreeView(TreeView tv, Collection<StanPatDevice.StethoscopeLibrary> group)
+        private bool PopulateTreeView(TreeView tv, Collection<StanPatDevice.StethoscopeLibrary> libraries)
         {
             bool result = false;
             // BeginUpdate/EndUpdate stop repainting while the tree fills, and the finally block
@@ -27,10 +27,10 @@ namespace t1
             tv.Nodes.Clear();
             try
             {
-                if (group != null)
+                if (libraries != null)
                 {
                     int groupCount = 0;
-                    foreach (StanPatDevice.StethoscopeLibrary sl in group)
+                    foreach (StanPatDevice.StethoscopeLibrary sl in libraries)
                     {
                         // Libraries without groups get no node. For that reason groupCount is
                         // raised only after a node is added, so tv.Nodes[groupCount] is always the
@@ -73,9 +73,7 @@ namespace t1
 
         private bool PopulateTreeView(TreeView tv, Collection<StanPatDevice.Group> group)
         {
-            bool result = true;
-
-            return result;
+            return true;
         }
 
         /// <summary>
@@ -413,23 +411,23 @@ namespace t1
                     }
                     else
                     {
-                        StanPatDevice.StethoscopeLibrary pgc = SelectedGroups.stethoscopeLibrary[Index];
+                        StanPatDevice.StethoscopeLibrary targetLibrary = SelectedGroups.stethoscopeLibrary[Index];
                         // The tree node is found by key, which is the library name. This relies on
                         // the node for each library having been added with its Name as key.
-                        int groupIndex = tvSelectedScenarios.Nodes.IndexOfKey(pgc.Name);
-                        foreach (StanPatDevice.Group currentGroup in pgc.groups)
+                        int libraryIndex = tvSelectedScenarios.Nodes.IndexOfKey(targetLibrary.Name);
+                        foreach (StanPatDevice.Group currentGroup in targetLibrary.groups)
                         {
                             if (currentGroup.Name == setGroup.Name)
                             {
                                 currentGroup.Sets.Add(innerGroupSet);
                                 newGroup = currentGroup;
-                                newTreeNode = tvSelectedScenarios.Nodes[groupIndex].Nodes[tvSelectedScenarios.Nodes[groupIndex].Nodes.IndexOfKey(currentGroup.Name)];
+                                newTreeNode = tvSelectedScenarios.Nodes[libraryIndex].Nodes[tvSelectedScenarios.Nodes[libraryIndex].Nodes.IndexOfKey(currentGroup.Name)];
                                 break;
                             }
                         }
                         if (newGroup == null)
                         {
-                            newTreeNode = tvSelectedScenarios.Nodes[groupIndex];
+                            newTreeNode = tvSelectedScenarios.Nodes[libraryIndex];
                         }
                     }
 
@@ -512,21 +510,21 @@ namespace t1
                     }
                     else
                     {
-                        StanPatDevice.StethoscopeLibrary pgc = AvailableGroups.stethoscopeLibrary[Index];
-                        int groupIndex = tvAvailableScenarios.Nodes.IndexOfKey(pgc.Name);
-                        foreach (StanPatDevice.Group currentGroup in pgc.groups)
+                        StanPatDevice.StethoscopeLibrary targetLibrary = AvailableGroups.stethoscopeLibrary[Index];
+                        int libraryIndex = tvAvailableScenarios.Nodes.IndexOfKey(targetLibrary.Name);
+                        foreach (StanPatDevice.Group currentGroup in targetLibrary.groups)
                         {
                             if (currentGroup.Name == setGroup.Name)
                             {
                                 currentGroup.Sets.Add(innerGroupSet);
                                 newGroup = currentGroup;
-                                newTreeNode = tvAvailableScenarios.Nodes[groupIndex].Nodes[tvAvailableScenarios.Nodes[groupIndex].Nodes.IndexOfKey(currentGroup.Name)];
+                                newTreeNode = tvAvailableScenarios.Nodes[libraryIndex].Nodes[tvAvailableScenarios.Nodes[libraryIndex].Nodes.IndexOfKey(currentGroup.Name)];
                                 break;
                             }
                         }
                         if (newGroup == null)
                         {
-                            newTreeNode = tvAvailableScenarios.Nodes[groupIndex];
+                            newTreeNode = tvAvailableScenarios.Nodes[libraryIndex];
                         }
                     }
 
