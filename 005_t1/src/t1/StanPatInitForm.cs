@@ -78,7 +78,7 @@ namespace t1
         private TextBox tbCustomScenarioFolder;
         private Label lblCustomScenarioFolder;
         private Button btnSDCard;
-        private GroupBox rbScenarioList;
+        private GroupBox gbScenarioList;
         private Button btnEditScenariosForUpload;
         private TextBox tbScenariosForUpload;
         private RadioButton rbScenariosForUpload;
@@ -177,8 +177,7 @@ namespace t1
             }
             set
             {
-                short i = (short)value;
-                tbStepsToNeedleMin.Text = i.ToString();
+                tbStepsToNeedleMin.Text = value.ToString();
             }
         }
 
@@ -192,8 +191,7 @@ namespace t1
             }
             set
             {
-                short i = (short)value;
-                tbStepsToNeedleMax.Text = i.ToString();
+                tbStepsToNeedleMax.Text = value.ToString();
             }
         }
 
@@ -208,8 +206,7 @@ namespace t1
             }
             set
             {
-                uint i = (uint)value;
-                tbADCZeroPressure.Text = i.ToString();
+                tbADCZeroPressure.Text = value.ToString();
             }
         }
 
@@ -223,8 +220,7 @@ namespace t1
             }
             set
             {
-                uint i = (uint)value;
-                tbADCPressureZero.Text = i.ToString();
+                tbADCPressureZero.Text = value.ToString();
             }
         }
 
@@ -238,8 +234,7 @@ namespace t1
             }
             set
             {
-                uint i = (uint)value;
-                tbADCRangePressure.Text = i.ToString();
+                tbADCRangePressure.Text = value.ToString();
             }
         }
 
@@ -254,8 +249,7 @@ namespace t1
             }
             set
             {
-                int i = (int)value;
-                tbZeroPressure.Text = i.ToString();
+                tbZeroPressure.Text = value.ToString();
             }
         }
 
@@ -269,8 +263,7 @@ namespace t1
             }
             set
             {
-                int i = (int)value;
-                tbRangePressure.Text = i.ToString();
+                tbRangePressure.Text = value.ToString();
             }
         }
 
@@ -490,7 +483,7 @@ namespace t1
             this.lblBackupFolder = new System.Windows.Forms.Label();
             this.tbVBat = new System.Windows.Forms.TextBox();
             this.lblVBat = new System.Windows.Forms.Label();
-            this.rbScenarioList = new System.Windows.Forms.GroupBox();
+            this.gbScenarioList = new System.Windows.Forms.GroupBox();
             this.btnSelect = new System.Windows.Forms.Button();
             this.btnEditScenariosForUpload = new System.Windows.Forms.Button();
             this.tbScenariosForUpload = new System.Windows.Forms.TextBox();
@@ -522,7 +515,7 @@ namespace t1
             this.gbSettings.SuspendLayout();
             this.gbInitializationType.SuspendLayout();
             this.gbFileDestination.SuspendLayout();
-            this.rbScenarioList.SuspendLayout();
+            this.gbScenarioList.SuspendLayout();
             this.gbBHSMode.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -763,19 +756,19 @@ namespace t1
             this.lblVBat.TabIndex = 18;
             this.lblVBat.Text = "Battery Voltage [x.xxx V]";
             // 
-            // rbScenarioList
+            // gbScenarioList
             // 
-            this.rbScenarioList.Controls.Add(this.btnSelect);
-            this.rbScenarioList.Controls.Add(this.btnEditScenariosForUpload);
-            this.rbScenarioList.Controls.Add(this.tbScenariosForUpload);
-            this.rbScenarioList.Controls.Add(this.rbScenariosForUpload);
-            this.rbScenarioList.Controls.Add(this.rbAllScenarios);
-            this.rbScenarioList.Location = new System.Drawing.Point(12, 376);
-            this.rbScenarioList.Name = "rbScenarioList";
-            this.rbScenarioList.Size = new System.Drawing.Size(549, 125);
-            this.rbScenarioList.TabIndex = 51;
-            this.rbScenarioList.TabStop = false;
-            this.rbScenarioList.Text = "Scenario List";
+            this.gbScenarioList.Controls.Add(this.btnSelect);
+            this.gbScenarioList.Controls.Add(this.btnEditScenariosForUpload);
+            this.gbScenarioList.Controls.Add(this.tbScenariosForUpload);
+            this.gbScenarioList.Controls.Add(this.rbScenariosForUpload);
+            this.gbScenarioList.Controls.Add(this.rbAllScenarios);
+            this.gbScenarioList.Location = new System.Drawing.Point(12, 376);
+            this.gbScenarioList.Name = "gbScenarioList";
+            this.gbScenarioList.Size = new System.Drawing.Size(549, 125);
+            this.gbScenarioList.TabIndex = 51;
+            this.gbScenarioList.TabStop = false;
+            this.gbScenarioList.Text = "Scenario List";
             // 
             // btnSelect
             // 
@@ -1080,7 +1073,7 @@ namespace t1
             this.Controls.Add(this.lblStepsToNeedleMin);
             this.Controls.Add(this.tbStepsToNeedleMin);
             this.Controls.Add(this.cbWiFiEnabled);
-            this.Controls.Add(this.rbScenarioList);
+            this.Controls.Add(this.gbScenarioList);
             this.Controls.Add(this.lblVBat);
             this.Controls.Add(this.tbVBat);
             this.Controls.Add(this.gbSettings);
@@ -1101,8 +1094,8 @@ namespace t1
             this.gbInitializationType.PerformLayout();
             this.gbFileDestination.ResumeLayout(false);
             this.gbFileDestination.PerformLayout();
-            this.rbScenarioList.ResumeLayout(false);
-            this.rbScenarioList.PerformLayout();
+            this.gbScenarioList.ResumeLayout(false);
+            this.gbScenarioList.PerformLayout();
             this.gbBHSMode.ResumeLayout(false);
             this.gbBHSMode.PerformLayout();
             this.ResumeLayout(false);
