@@ -666,10 +666,9 @@ namespace t1
 				if (!found)
 				{
 					// Create a unique name.
-					DateTime now = DateTime.UtcNow;
 					// For example, "UserConfig" plus a tick count gives a name such as
 					// "UserConfig638000000000000000".
-					fullName = "UserConfig" + now.Ticks;
+					fullName = "UserConfig" + DateTime.UtcNow.Ticks;
 					configuration.Sections.Add(fullName, userConfigSection);
 				}
 				configuration.Save(ConfigurationSaveMode.Full);
