@@ -83,7 +83,7 @@ namespace StanPatDevice
         {
             string serialized = spd.RAMConfig.SerializedStanPat;
             int count = Math.Min((int)spd.DataCounter, 32);
-            string command = string.Format("Wc{0:X2}{1}", (object)spd.Address, (object)serialized.Substring(spd.Address * 2, count));
+            string command = string.Format("Wc{0:X2}{1}", spd.Address, serialized.Substring(spd.Address * 2, count));
             spd.Address += (short)(count / 2);
             spd.DataCounter -= (short)count;
             return spd.SendCommand(command);

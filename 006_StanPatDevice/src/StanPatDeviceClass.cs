@@ -264,8 +264,8 @@ namespace StanPatDevice
                 target = this._portName;
             else
                 target = this._iPAddress;
-            this.SendMessageNL(string.Format("{0} : {2} : {1} : command timed out", (object)e.SignalTime.TimeOfDay, (object)this.LastSentCommand, (object)target));
-            StanPatDeviceClass.SendSPMessage(string.Format("\r{0} : {2} : {1} : command timed out\r", (object)e.SignalTime.TimeOfDay, (object)this.LastSentCommand, (object)target));
+            this.SendMessageNL(string.Format("{0} : {2} : {1} : command timed out", e.SignalTime.TimeOfDay, this.LastSentCommand, target));
+            StanPatDeviceClass.SendSPMessage(string.Format("\r{0} : {2} : {1} : command timed out\r", e.SignalTime.TimeOfDay, this.LastSentCommand, target));
             this.ProcedureStatus = -2;
             this.CallSendNextCommand();
             this.UpdateBatteryVoltageMsg("");
@@ -447,7 +447,7 @@ namespace StanPatDevice
                                     if (num1 != 0)
                                     {
                                         ++num1;
-                                        this.SendMessageNL(string.Format("Combined {0} commands of type: {1}", (object)num1, (object)result.RequestType));
+                                        this.SendMessageNL(string.Format("Combined {0} commands of type: {1}", num1, result.RequestType));
                                     }
                                     break;
                             }
@@ -458,7 +458,7 @@ namespace StanPatDevice
                                 case 4:
                                     if (!((StanPatDeviceClass.SendFirstCommandDelegate)result.SendFirstCommand)())
                                     {
-                                        this.SendMessageNL(string.Format("Failed Request: {0}", (object)result.RequestType));
+                                        this.SendMessageNL(string.Format("Failed Request: {0}", result.RequestType));
                                         this.ProcedureStatus = -12;
                                         this.EndJob();
                                     }
@@ -468,7 +468,7 @@ namespace StanPatDevice
                                     SendCommandDelegate fn = (StanPatDeviceClass.SendCommandDelegate)result.SendFirstCommand;
                                     if (!fn(para1))
                                     {
-                                        this.SendMessageNL(string.Format("Failed Request: {0} : Parameter : {1}", (object)result.RequestType, (object)para1));
+                                        this.SendMessageNL(string.Format("Failed Request: {0} : Parameter : {1}", result.RequestType, para1));
                                         this.ProcedureStatus = -12;
                                         this.EndJob();
                                     }
@@ -489,7 +489,7 @@ namespace StanPatDevice
             catch (Exception ex)
             {
                 exception = ex;
-                this.SendMessageNL(string.Format("RequestProcessingThreadProc() throws exception: {0}", (object)exception.Message));
+                this.SendMessageNL(string.Format("RequestProcessingThreadProc() throws exception: {0}", exception.Message));
             }
             Interlocked.Decrement(ref StanPatDeviceClass.ThreadCounter);
         }
@@ -503,12 +503,12 @@ namespace StanPatDevice
                 arg1 = this._iPAddress;
             object arg2;
             if (this.ControlMode == 1)
-                arg2 = (object)this._portName;
+                arg2 = this._portName;
             else
-                arg2 = (object)this._iPPortNumber.ToString();
+                arg2 = this._iPPortNumber.ToString();
             string arg3 = !this._cOMPortException ? "" : " NOT RESPONDING. PLEASE UNPLUG USB AND PLUG IT BACK.";
             string stanPatFwVersion = this._stanPatFWVersion;
-            string arg4 = string.Format("SN:{0}_{1} ", (object)this.FWConfig.SerialNumber, (object)stanPatFwVersion);
+            string arg4 = string.Format("SN:{0}_{1} ", this.FWConfig.SerialNumber, stanPatFwVersion);
             string arg5 = this.GetSimDeviceName();
             string arg6 = this.GetMAC();
             return string.Format("{4}: {3}(MAC:{5});(Device Path: {0});(Port Name: {1}{2})", new object[] { arg1, arg2, arg3, arg4, arg5, arg6 });
@@ -520,7 +520,7 @@ namespace StanPatDevice
             int index = 0;
             do
             {
-                stringBuilder.Append(string.Format("{0:X2}.", (object)this.NetworkParameters.MACAddress[index]));
+                stringBuilder.Append(string.Format("{0:X2}.", this.NetworkParameters.MACAddress[index]));
                 ++index;
             }
             while (index < 6);
@@ -534,15 +534,15 @@ namespace StanPatDevice
             this.connectCallbackExecuted = false;
             try
             {
-                this.tcpClient.BeginConnect(this._iPAddress, this._iPPortNumber, new AsyncCallback(StanPatDeviceClass.ConnectCallback), (object)this);
-                this.SendMessageNL(string.Format("\r{2}: BeginConnect connect to: {0} : {1}", (object)this._iPAddress, (object)this._iPPortNumber, (object)DateTime.Now.TimeOfDay));
+                this.tcpClient.BeginConnect(this._iPAddress, this._iPPortNumber, new AsyncCallback(StanPatDeviceClass.ConnectCallback), this);
+                this.SendMessageNL(string.Format("\r{2}: BeginConnect connect to: {0} : {1}", this._iPAddress, this._iPPortNumber, DateTime.Now.TimeOfDay));
                 int num = this.BeginConnectRetry;
                 this.BeginConnectRetry = num + 1;
-                StanPatDeviceClass.SendUpdateDeviceStatus(this, string.Format("Begin connect to ({2}): {0} : {1}\r", (object)this._iPAddress, (object)this._iPPortNumber, (object)num));
+                StanPatDeviceClass.SendUpdateDeviceStatus(this, string.Format("Begin connect to ({2}): {0} : {1}\r", this._iPAddress, this._iPPortNumber, num));
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("OpenWiFiConnection() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("OpenWiFiConnection() throws exception: {0}", ex.Message));
                 this.tcpClient = (TcpClient)null;
                 return false;
             }
@@ -570,7 +570,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("CloseWiFiConnection() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("CloseWiFiConnection() throws exception: {0}", ex.Message));
                 return false;
             }
             return true;
@@ -1195,7 +1195,7 @@ namespace StanPatDevice
             try
             {
                 DateTime now = DateTime.Now;
-                this.SendMessageNL(string.Format("{0} : Call SelectionIdentical()", (object)now.TimeOfDay));
+                this.SendMessageNL(string.Format("{0} : Call SelectionIdentical()", now.TimeOfDay));
                 bool flag1 = true;
                 using (IEnumerator<Stethoscope> enumerator1 = this.Stethoscopes.GetEnumerator())
                 {
@@ -1262,7 +1262,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("CheckSelection() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("CheckSelection() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -1363,10 +1363,10 @@ namespace StanPatDevice
                         {
                             object[] objArray = new object[4]
               {
-                (object) DateTime.Now.TimeOfDay,
-                (object) this._iPAddress,
-                (object) this.LastSentCommand,
-                (object) (this.WiFiIAsyncResult == null ? 0 : 1)
+                DateTime.Now.TimeOfDay,
+                this._iPAddress,
+                this.LastSentCommand,
+                (this.WiFiIAsyncResult == null ? 0 : 1)
               };
                             StanPatDeviceClass.SendSPMessage(string.Format("{0} : {1} : Send command({3}): {2}", objArray));
                             StanPatDeviceClass.SendSPMessage("\r");
@@ -1375,10 +1375,10 @@ namespace StanPatDevice
                         {
                             object[] objArray = new object[4]
               {
-                (object) DateTime.Now.TimeOfDay,
-                (object) this._iPAddress,
-                (object) this.LastSentCommand,
-                (object) (this.WiFiIAsyncResult == null ? 0 : 1)
+                DateTime.Now.TimeOfDay,
+                this._iPAddress,
+                this.LastSentCommand,
+                (this.WiFiIAsyncResult == null ? 0 : 1)
               };
                             StanPatDeviceClass.SendSPMessage(string.Format("{0} : {1} : Send command({3}): {2}\r", objArray));
                         }
@@ -1397,7 +1397,7 @@ namespace StanPatDevice
                                     int wiFiFileLength = this.WiFiFileLength;
                                     if (wiFiFileLength == 0)
                                     {
-                                        this.SendMessageNL(string.Format("Sending WiFiSendData('{0}') command failed because file length is zero.", (object)data));
+                                        this.SendMessageNL(string.Format("Sending WiFiSendData('{0}') command failed because file length is zero.", data));
                                         return false;
                                     }
                                     this.ixWiFiBuffer = 0U;
@@ -1412,20 +1412,20 @@ namespace StanPatDevice
                                 }
                                 else
                                     this.WiFiBuffer = new byte[2048];
-                                this.WiFiIAsyncResult = this.tcpStream.BeginRead(this.WiFiBuffer, 0, this.WiFiBuffer.Length, new AsyncCallback(StanPatDeviceClass.WiFiReadCallBack), (object)this);
+                                this.WiFiIAsyncResult = this.tcpStream.BeginRead(this.WiFiBuffer, 0, this.WiFiBuffer.Length, new AsyncCallback(StanPatDeviceClass.WiFiReadCallBack), this);
                             }
                             return true;
                         }
-                        this.SendMessageNL(string.Format("Sending WiFiSendData('{0}') command failed", (object)data));
+                        this.SendMessageNL(string.Format("Sending WiFiSendData('{0}') command failed", data));
                         return false;
                     }
-                    this.SendMessageNL(string.Format("Command: '{1}' lost because last command: '{0}' haven't received response", (object)this.LastSentCommand, (object)data));
+                    this.SendMessageNL(string.Format("Command: '{1}' lost because last command: '{0}' haven't received response", this.LastSentCommand, data));
                     return false;
                 }
                 catch (Exception ex)
                 {
                     exception = ex;
-                    this.SendMessageNL(string.Format("Sending '{0}' command failed with: {1}", (object)data, (object)exception.Message));
+                    this.SendMessageNL(string.Format("Sending '{0}' command failed with: {1}", data, exception.Message));
                     return false;
                 }
             }
@@ -1450,13 +1450,13 @@ namespace StanPatDevice
                         this.COMPort.WriteLine(data);
                         return true;
                     }
-                    this.SendMessageNL(string.Format("Command: '{1}' lost because last command: '{0}' haven't received response", (object)this.LastSentCommand, (object)data));
+                    this.SendMessageNL(string.Format("Command: '{1}' lost because last command: '{0}' haven't received response", this.LastSentCommand, data));
                     return false;
                 }
                 catch (Exception ex)
                 {
                     exception = ex;
-                    this.SendMessageNL(string.Format("Sending '{0}' command failed with: {1}", (object)data, (object)exception.Message));
+                    this.SendMessageNL(string.Format("Sending '{0}' command failed with: {1}", data, exception.Message));
                     return false;
                 }
             }
@@ -1545,7 +1545,7 @@ namespace StanPatDevice
                     while (num1 < count)
                     {
                         if (groups[num1].Name == name)
-                            stringBuilder.AppendFormat("Group {0} and Group {1} have identical name: {2}\r\n\r\n", (object)(num + 1), (object)(num1 + 1), (object)name);
+                            stringBuilder.AppendFormat("Group {0} and Group {1} have identical name: {2}\r\n\r\n", (num + 1), (num1 + 1), name);
                         ++num1;
                     }
                     ++num;
@@ -1554,7 +1554,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                return stringBuilder.AppendFormat("SoundSetsValidation Throwed Exception:\r\n{0}\r\n", (object)ex.Message.ToString()).ToString();
+                return stringBuilder.AppendFormat("SoundSetsValidation Throwed Exception:\r\n{0}\r\n", ex.Message.ToString()).ToString();
             }
         }
 
@@ -1578,7 +1578,7 @@ namespace StanPatDevice
                                 SiteSound current = enumerator2.Current;
                                 siteSoundList.Add(current);
                                 if (current.FileName.Length < 5 || current.FileName.Length > 12)
-                                    stringBuilder.AppendFormat("Site {0} has a bad file name format: {1}\r\n\r\n", (object)index1, (object)current.FileName);
+                                    stringBuilder.AppendFormat("Site {0} has a bad file name format: {1}\r\n\r\n", index1, current.FileName);
                                 ++index1;
                             }
                         }
@@ -1590,7 +1590,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                return stringBuilder.AppendFormat("ValidSelection Throwed Exception:\r\n{0}\r\n", (object)ex.Message.ToString()).ToString();
+                return stringBuilder.AppendFormat("ValidSelection Throwed Exception:\r\n{0}\r\n", ex.Message.ToString()).ToString();
             }
         }
 
@@ -1608,13 +1608,13 @@ namespace StanPatDevice
                 while (index2 < count)
                 {
                     if (siteId == sitesNameSound[index2].Site.SiteID)
-                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical SiteID: {2}\r\n\r\n", (object)(index1 + 1), (object)(index2 + 1), (object)siteId);
+                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical SiteID: {2}\r\n\r\n", (index1 + 1), (index2 + 1), siteId);
                     if (name == sitesNameSound[index2].Site.Name)
-                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical Name: {2}\r\n\r\n", (object)(index1 + 1), (object)(index2 + 1), (object)name);
+                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical Name: {2}\r\n\r\n", (index1 + 1), (index2 + 1), name);
                     if (fileName == sitesNameSound[index2].FileName)
-                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical FileName: {2}\r\n\r\n", (object)(index1 + 1), (object)(index2 + 1), (object)fileName);
+                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical FileName: {2}\r\n\r\n", (index1 + 1), (index2 + 1), fileName);
                     if (longFileName == sitesNameSound[index2].LongFileName)
-                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical LongFileName: {2}\r\n\r\n", (object)(index1 + 1), (object)(index2 + 1), (object)longFileName);
+                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical LongFileName: {2}\r\n\r\n", (index1 + 1), (index2 + 1), longFileName);
                     ++index2;
                 }
             }
@@ -1630,60 +1630,60 @@ namespace StanPatDevice
                 config.Checksum = checksumInit;
                 byte[] bytes1 = BitConverter.GetBytes(config.Signature);
                 config.Checksum = (byte)((int)bytes1[0] + ((int)config.Checksum + (int)bytes1[1]));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}", (Object)bytes1[0], (Object)bytes1[1]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes1[0], bytes1[1]);
                 char[] charArray1 = config.SerialNumber.ToCharArray();
                 config.Checksum = (byte)((int)charArray1[1] + (int)config.Checksum + ((int)charArray1[6] + (int)charArray1[5] + (int)charArray1[4] + (int)charArray1[3] + (int)charArray1[2]) + (int)charArray1[0] + 13);
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}{4:X2}{5:X2}{6:X2}0d0000", (Object)(byte)charArray1[0], (Object)(byte)charArray1[1], (Object)(byte)charArray1[2], (Object)(byte)charArray1[3], (Object)(byte)charArray1[4], (Object)(byte)charArray1[5], (Object)(byte)charArray1[6]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}{4:X2}{5:X2}{6:X2}0d0000", (byte)charArray1[0], (byte)charArray1[1], (byte)charArray1[2], (byte)charArray1[3], (byte)charArray1[4], (byte)charArray1[5], (byte)charArray1[6]);
                 byte[] bytes2 = BitConverter.GetBytes(config.PrivateKey[0]);
                 config.Checksum = (byte)((int)bytes2[0] + ((int)bytes2[1] + (int)config.Checksum + ((int)bytes2[3] + (int)bytes2[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes2[0], (Object)bytes2[1], (Object)bytes2[2], (Object)bytes2[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes2[0], bytes2[1], bytes2[2], bytes2[3]);
                 byte[] bytes3 = BitConverter.GetBytes(config.PrivateKey[1]);
                 config.Checksum = (byte)((int)bytes3[0] + ((int)bytes3[1] + (int)config.Checksum + ((int)bytes3[3] + (int)bytes3[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes3[0], (Object)bytes3[1], (Object)bytes3[2], (Object)bytes3[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes3[0], bytes3[1], bytes3[2], bytes3[3]);
                 byte[] bytes4 = BitConverter.GetBytes(config.PrivateKey[2]);
                 config.Checksum = (byte)((int)bytes4[0] + ((int)bytes4[1] + (int)config.Checksum + ((int)bytes4[3] + (int)bytes4[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes4[0], (Object)bytes4[1], (Object)bytes4[2], (Object)bytes4[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes4[0], bytes4[1], bytes4[2], bytes4[3]);
                 byte[] bytes5 = BitConverter.GetBytes(config.PrivateKey[3]);
                 config.Checksum = (byte)((int)bytes5[0] + ((int)bytes5[1] + (int)config.Checksum + ((int)bytes5[3] + (int)bytes5[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes5[0], (Object)bytes5[1], (Object)bytes5[2], (Object)bytes5[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes5[0], bytes5[1], bytes5[2], bytes5[3]);
                 byte[] bytes6 = BitConverter.GetBytes(config.PublicKey[0]);
                 config.Checksum = (byte)((int)bytes6[0] + ((int)bytes6[1] + (int)config.Checksum + ((int)bytes6[3] + (int)bytes6[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes6[0], (Object)bytes6[1], (Object)bytes6[2], (Object)bytes6[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes6[0], bytes6[1], bytes6[2], bytes6[3]);
                 byte[] bytes7 = BitConverter.GetBytes(config.PublicKey[1]);
                 config.Checksum = (byte)((int)bytes7[0] + ((int)bytes7[1] + (int)config.Checksum + ((int)bytes7[3] + (int)bytes7[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes7[0], (Object)bytes7[1], (Object)bytes7[2], (Object)bytes7[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes7[0], bytes7[1], bytes7[2], bytes7[3]);
                 byte[] bytes8 = BitConverter.GetBytes(config.PublicKey[2]);
                 config.Checksum = (byte)((int)bytes8[0] + ((int)bytes8[1] + (int)config.Checksum + ((int)bytes8[3] + (int)bytes8[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes8[0], (Object)bytes8[1], (Object)bytes8[2], (Object)bytes8[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes8[0], bytes8[1], bytes8[2], bytes8[3]);
                 byte[] bytes9 = BitConverter.GetBytes(config.PublicKey[3]);
                 config.Checksum = (byte)((int)bytes9[0] + ((int)bytes9[1] + (int)config.Checksum + ((int)bytes9[3] + (int)bytes9[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes9[0], (Object)bytes9[1], (Object)bytes9[2], (Object)bytes9[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes9[0], bytes9[1], bytes9[2], bytes9[3]);
                 byte[] bytes10 = BitConverter.GetBytes(config.InternalReference);
                 config.Checksum = (byte)((int)bytes10[0] + ((int)config.Checksum + (int)bytes10[1]));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}", (Object)bytes10[0], (Object)bytes10[1]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes10[0], bytes10[1]);
                 if (config.Signature == 42325)
                 {
                     byte[] bytes11 = BitConverter.GetBytes(config.StepsToNeedleMin);
                     config.Checksum = (byte)((int)bytes11[0] + ((int)config.Checksum + (int)bytes11[1]));
-                    stringBuilder.AppendFormat("{0:X2}{1:X2}", (Object)bytes11[0], (Object)bytes11[1]);
+                    stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes11[0], bytes11[1]);
                     byte[] bytes12 = BitConverter.GetBytes(config.StepsToNeedleMax);
                     config.Checksum = (byte)((int)bytes12[0] + ((int)config.Checksum + (int)bytes12[1]));
-                    stringBuilder.AppendFormat("{0:X2}{1:X2}", (Object)bytes12[0], (Object)bytes12[1]);
+                    stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes12[0], bytes12[1]);
                     byte[] bytes13 = BitConverter.GetBytes(config.ADCZeroPressure);
                     config.Checksum = (byte)((int)bytes13[0] + ((int)bytes13[1] + (int)config.Checksum + ((int)bytes13[3] + (int)bytes13[2])));
-                    stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes13[0], (Object)bytes13[1], (Object)bytes13[2], (Object)bytes13[3]);
+                    stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes13[0], bytes13[1], bytes13[2], bytes13[3]);
                     byte[] bytes14 = BitConverter.GetBytes(config.ADCRangePressure);
                     config.Checksum = (byte)((int)bytes14[0] + ((int)bytes14[1] + (int)config.Checksum + ((int)bytes14[3] + (int)bytes14[2])));
-                    stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes14[0], (Object)bytes14[1], (Object)bytes14[2], (Object)bytes14[3]);
+                    stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes14[0], bytes14[1], bytes14[2], bytes14[3]);
                     byte[] bytes15 = BitConverter.GetBytes(config.ZeroPressure);
                     config.Checksum = (byte)((int)bytes15[0] + ((int)config.Checksum + (int)bytes15[1]));
-                    stringBuilder.AppendFormat("{0:X2}{1:X2}", (Object)bytes15[0], (Object)bytes15[1]);
+                    stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes15[0], bytes15[1]);
                     byte[] bytes16 = BitConverter.GetBytes(config.RangePressure);
                     config.Checksum = (byte)((int)bytes16[0] + ((int)config.Checksum + (int)bytes16[1]));
-                    stringBuilder.AppendFormat("{0:X2}{1:X2}", (Object)bytes16[0], (Object)bytes16[1]);
+                    stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes16[0], bytes16[1]);
                 }
                 config.Checksum = (byte)(~(uint)config.Checksum + 1U);
-                stringBuilder.AppendFormat("{0:X2}", (Object)BitConverter.GetBytes((int)config.Checksum)[0]);
+                stringBuilder.AppendFormat("{0:X2}", BitConverter.GetBytes((int)config.Checksum)[0]);
                 config.SerializedStanPat = stringBuilder.ToString();
                 return true;
             }
@@ -1735,39 +1735,39 @@ namespace StanPatDevice
             StringBuilder stringBuilder = new StringBuilder();
             try
             {
-                stringBuilder.AppendLine(string.Format("Signature = {0:X} -> {1}", (object)Config.Signature, (object)StanPatDeviceClass.ConfigSignatureName(Config.Signature)));
-                stringBuilder.AppendLine(string.Format("SerialNumber = {0}", (object)Config.SerialNumber));
+                stringBuilder.AppendLine(string.Format("Signature = {0:X} -> {1}", Config.Signature, StanPatDeviceClass.ConfigSignatureName(Config.Signature)));
+                stringBuilder.AppendLine(string.Format("SerialNumber = {0}", Config.SerialNumber));
                 int index1 = 0;
                 do
                 {
-                    stringBuilder.AppendLine(string.Format("PublicKey[{0}] = 0x{1:X}", (object)index1, (object)Config.PublicKey[index1]));
+                    stringBuilder.AppendLine(string.Format("PublicKey[{0}] = 0x{1:X}", index1, Config.PublicKey[index1]));
                     ++index1;
                 }
                 while (index1 < 4);
                 int index2 = 0;
                 do
                 {
-                    stringBuilder.AppendLine(string.Format("PrivateKey[{0}] = 0x{1:X}", (object)index2, (object)Config.PrivateKey[index2]));
+                    stringBuilder.AppendLine(string.Format("PrivateKey[{0}] = 0x{1:X}", index2, Config.PrivateKey[index2]));
                     ++index2;
                 }
                 while (index2 < 4);
-                stringBuilder.AppendLine(string.Format("InternalReference = {0}", (object)Config.InternalReference));
+                stringBuilder.AppendLine(string.Format("InternalReference = {0}", Config.InternalReference));
                 if (Config.Signature == 42325)
                 {
-                    stringBuilder.AppendLine(string.Format("StepsToNeedleMin = {0}", (object)Config.StepsToNeedleMin));
-                    stringBuilder.AppendLine(string.Format("StepsToNeedleMax = {0}", (object)Config.StepsToNeedleMax));
-                    stringBuilder.AppendLine(string.Format("ADCZeroPressure = {0}", (object)Config.ADCZeroPressure));
-                    stringBuilder.AppendLine(string.Format("ADCRangePressure = {0}", (object)Config.ADCRangePressure));
-                    stringBuilder.AppendLine(string.Format("ZeroPressure = {0}", (object)Config.ZeroPressure));
-                    stringBuilder.AppendLine(string.Format("RangePressure = {0}", (object)Config.RangePressure));
+                    stringBuilder.AppendLine(string.Format("StepsToNeedleMin = {0}", Config.StepsToNeedleMin));
+                    stringBuilder.AppendLine(string.Format("StepsToNeedleMax = {0}", Config.StepsToNeedleMax));
+                    stringBuilder.AppendLine(string.Format("ADCZeroPressure = {0}", Config.ADCZeroPressure));
+                    stringBuilder.AppendLine(string.Format("ADCRangePressure = {0}", Config.ADCRangePressure));
+                    stringBuilder.AppendLine(string.Format("ZeroPressure = {0}", Config.ZeroPressure));
+                    stringBuilder.AppendLine(string.Format("RangePressure = {0}", Config.RangePressure));
                 }
-                stringBuilder.AppendLine(string.Format("Checksum = 0x{0:X}", (object)Config.Checksum));
-                stringBuilder.AppendLine(string.Format("PrivateKeyChecksum = 0x{0:X}", (object)Config.PrivateKeyChecksum));
+                stringBuilder.AppendLine(string.Format("Checksum = 0x{0:X}", Config.Checksum));
+                stringBuilder.AppendLine(string.Format("PrivateKeyChecksum = 0x{0:X}", Config.PrivateKeyChecksum));
                 return stringBuilder.ToString();
             }
             catch (Exception ex)
             {
-                return stringBuilder.AppendLine(string.Format("PrintConfig failed with: {0}\r\n", (object)ex.Message)).ToString();
+                return stringBuilder.AppendLine(string.Format("PrintConfig failed with: {0}\r\n", ex.Message)).ToString();
             }
         }
 
@@ -1825,7 +1825,7 @@ namespace StanPatDevice
                     {
                         spd.ProcedureStatus = -11;
                         string receivedResponse = spd._lastReceivedResponse;
-                        spd.SendMessageNL(string.Format("StanPatInfoNextRequest(). Received bad firmware version: {0}", (object)receivedResponse));
+                        spd.SendMessageNL(string.Format("StanPatInfoNextRequest(). Received bad firmware version: {0}", receivedResponse));
                         finalizeJob = true;
                         break;
                     }
@@ -1845,7 +1845,7 @@ namespace StanPatDevice
                     spd.SendMessageNL(str2);
                     spd.SendMessageNL(spd.FWConfig.SerializedStanPat);
                     string str3 = spd._userAppDataPath;
-                    spd.SendMessageNL(string.Format("UserAppDataPath:\r\n{0}", (object)str3));
+                    spd.SendMessageNL(string.Format("UserAppDataPath:\r\n{0}", str3));
                     if (spd.ControlMode == 0)
                     {
                         string str4 = spd._userAppDataPath + spd.FWConfig.SerialNumber + "\\";
@@ -1910,7 +1910,7 @@ namespace StanPatDevice
                         {
                             byte[] wiFiBuffer = spd.WiFiBuffer;
                             uint ixWiFiBuffer = spd.ixWiFiBuffer;
-                            spd.WiFiIAsyncResult = spd.tcpStream.BeginRead(wiFiBuffer, (int)ixWiFiBuffer, wiFiBuffer.Length - (int)ixWiFiBuffer, new AsyncCallback(StanPatDeviceClass.WiFiReadCallBack), (object)spd);
+                            spd.WiFiIAsyncResult = spd.tcpStream.BeginRead(wiFiBuffer, (int)ixWiFiBuffer, wiFiBuffer.Length - (int)ixWiFiBuffer, new AsyncCallback(StanPatDeviceClass.WiFiReadCallBack), spd);
                         }
                         spd.StartTimeoutTimer();
                         return;
@@ -1926,12 +1926,12 @@ namespace StanPatDevice
                             {
                                 StringBuilder stringBuilder = new StringBuilder();
                                 string str = asciiEncoding.GetString(spd.WiFiBuffer, startIndex, index1 - startIndex);
-                                stringBuilder.AppendFormat("{0}\r\n", (object)str);
+                                stringBuilder.AppendFormat("{0}\r\n", str);
                                 startIndex = index1 + 1;
                                 uint byteCount = 32;
                                 do
                                 {
-                                    stringBuilder.AppendFormat("{0:X2}", (object)spd.WiFiBuffer[startIndex]);
+                                    stringBuilder.AppendFormat("{0:X2}", spd.WiFiBuffer[startIndex]);
                                     ++startIndex;
                                     --byteCount;
                                 }
@@ -1968,7 +1968,7 @@ namespace StanPatDevice
                                         break;
                                 }
                                 if (num4 == 32)
-                                    spd.SendMessageNL(string.Format("Hash is zero for file\r\n{0}\r\n", (object)fileName));
+                                    spd.SendMessageNL(string.Format("Hash is zero for file\r\n{0}\r\n", fileName));
                                 int index4 = 0;
                                 while (index4 < 32 && (int)wiFiBuffer[index4 + index2] == (int)hash[index4])
                                     ++index4;
@@ -2011,7 +2011,7 @@ namespace StanPatDevice
                         {
                             byte[] wiFiBuffer = spd.WiFiBuffer;
                             uint ixWiFiBuffer = spd.ixWiFiBuffer;
-                            spd.WiFiIAsyncResult = spd.tcpStream.BeginRead(wiFiBuffer, (int)ixWiFiBuffer, wiFiBuffer.Length - (int)ixWiFiBuffer, new AsyncCallback(StanPatDeviceClass.WiFiReadCallBack), (object)spd);
+                            spd.WiFiIAsyncResult = spd.tcpStream.BeginRead(wiFiBuffer, (int)ixWiFiBuffer, wiFiBuffer.Length - (int)ixWiFiBuffer, new AsyncCallback(StanPatDeviceClass.WiFiReadCallBack), spd);
                         }
                         spd.StartTimeoutTimer();
                         return;
@@ -2079,7 +2079,7 @@ namespace StanPatDevice
                 int index6 = 0;
                 do
                 {
-                    stringBuilder1.Append(string.Format("{0}.", (object)spd.NetworkParameters.MACAddress[index6]));
+                    stringBuilder1.Append(string.Format("{0}.", spd.NetworkParameters.MACAddress[index6]));
                     ++index6;
                 }
                 while (index6 < 6);
@@ -2087,7 +2087,7 @@ namespace StanPatDevice
                 int index7 = 0;
                 do
                 {
-                    stringBuilder1.Append(string.Format("{0}.", (object)spd.NetworkParameters.IPAddress[index7]));
+                    stringBuilder1.Append(string.Format("{0}.", spd.NetworkParameters.IPAddress[index7]));
                     ++index7;
                 }
                 while (index7 < 4);
@@ -2095,7 +2095,7 @@ namespace StanPatDevice
                 int index8 = 0;
                 do
                 {
-                    stringBuilder1.Append(string.Format("{0}.", (object)spd.NetworkParameters.SubnetAddr[index8]));
+                    stringBuilder1.Append(string.Format("{0}.", spd.NetworkParameters.SubnetAddr[index8]));
                     ++index8;
                 }
                 while (index8 < 4);
@@ -2103,7 +2103,7 @@ namespace StanPatDevice
                 int index9 = 0;
                 do
                 {
-                    stringBuilder1.Append(string.Format("{0}.", (object)spd.NetworkParameters.GatewayAddr[index9]));
+                    stringBuilder1.Append(string.Format("{0}.", spd.NetworkParameters.GatewayAddr[index9]));
                     ++index9;
                 }
                 while (index9 < 4);
@@ -2214,7 +2214,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("UpdateConfig() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("UpdateConfig() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -2303,9 +2303,9 @@ namespace StanPatDevice
                         if ((int)spd.DataCounter == 0)
                         {
                             if (spd.NewConfig.KeepPrivateKey)
-                                spd.SendCommand(string.Format("wp{0:X2}", (object)spd.RAMConfig.Checksum));
+                                spd.SendCommand(string.Format("wp{0:X2}", spd.RAMConfig.Checksum));
                             else
-                                spd.SendCommand(string.Format("wn{0:X2}", (object)spd.RAMConfig.Checksum));
+                                spd.SendCommand(string.Format("wn{0:X2}", spd.RAMConfig.Checksum));
                             return;
                         }
                         --spd.ProcedureStatus;
@@ -2355,7 +2355,7 @@ namespace StanPatDevice
             catch (Exception ex)
             {
                 spd.ProcedureStatus = -7;
-                spd.SendMessageNL(string.Format("UpdateConfigNextRequest() throws exception: {0}", (object)ex.Message));
+                spd.SendMessageNL(string.Format("UpdateConfigNextRequest() throws exception: {0}", ex.Message));
             }
             spd.CallFinalizeJob();
             spd.LastSentCommand = (string)null;
@@ -2377,7 +2377,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("ReadBatteryVoltage() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("ReadBatteryVoltage() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -2388,7 +2388,7 @@ namespace StanPatDevice
             try
             {
                 DateTime now = DateTime.Now;
-                this.SendMessageNL(string.Format("{0} : {1} Start updating Scenario. Listed = {2}", (object)now.TimeOfDay, (object)this.Name, (object)this._listed));
+                this.SendMessageNL(string.Format("{0} : {1} Start updating Scenario. Listed = {2}", now.TimeOfDay, this.Name, this._listed));
                 this.ProcedureStatus = 1;
                 byte num1 = 0;
                 StringBuilder stringBuilder = new StringBuilder();
@@ -2414,7 +2414,7 @@ namespace StanPatDevice
                 byte num3 = (byte)(~(uint)num1 + 1U);
                 byte[] currentPlayList2 = this.CurrentPlayList;
                 stringBuilder.Append(Encoding.ASCII.GetString(currentPlayList2, 0, currentPlayList2.Length));
-                stringBuilder.AppendFormat("{0:X2}", (object)num3);
+                stringBuilder.AppendFormat("{0:X2}", num3);
                 if (this.SendCommand(stringBuilder.ToString()))
                     return true;
                 this.SendMessageNL("WiFiUpdatePlayList() failed SendCommand() call");
@@ -2422,7 +2422,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("WiFiUpdatePlayList() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("WiFiUpdatePlayList() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -2438,21 +2438,21 @@ namespace StanPatDevice
                 if (procedureStatus == -2)
                 {
                     DateTime now = DateTime.Now;
-                    this.SendMessageNL(string.Format("{1} : {0} Scenario update timed out.", (object)this.Name, (object)now.TimeOfDay));
+                    this.SendMessageNL(string.Format("{1} : {0} Scenario update timed out.", this.Name, now.TimeOfDay));
                     StanPatDeviceClass.SendUpdateDeviceStatus(this, "Scenario update timed out.");
                 }
                 else if (this._lastReceivedResponse != "OK")
                 {
                     this.ProcedureStatus = -10;
                     DateTime now = DateTime.Now;
-                    this.SendMessageNL(string.Format("{1} : {0} Scenario update failed.", (object)this.Name, (object)now.TimeOfDay));
+                    this.SendMessageNL(string.Format("{1} : {0} Scenario update failed.", this.Name, now.TimeOfDay));
                     StanPatDeviceClass.SendUpdateDeviceStatus(this, "Scenario update failed(0).");
                 }
                 else
                 {
                     this.ProcedureStatus = 0;
                     DateTime now = DateTime.Now;
-                    this.SendMessageNL(string.Format("{1} : {0} Scenario update OK.", (object)this.Name, (object)now.TimeOfDay));
+                    this.SendMessageNL(string.Format("{1} : {0} Scenario update OK.", this.Name, now.TimeOfDay));
                     StanPatDeviceClass.SendUpdateDeviceStatus(this, "Scenario update OK.");
                     using (IEnumerator<Stethoscope> enumerator = spd.Stethoscopes.GetEnumerator())
                     {
@@ -2474,7 +2474,7 @@ namespace StanPatDevice
                 exception = ex;
                 this.LastSentCommand = (string)null;
                 this.ProcedureStatus = -10;
-                this.SendMessageNL(string.Format("WiFiUpdatePlayListNextRequest() throws exception: {0}", (object)exception.Message));
+                this.SendMessageNL(string.Format("WiFiUpdatePlayListNextRequest() throws exception: {0}", exception.Message));
                 StanPatDeviceClass.SendUpdateDeviceStatus(this, "Scenario update failed(1).");
             }
             this.CallFinalizeJob();
@@ -2511,14 +2511,14 @@ namespace StanPatDevice
                             return false;
                         }
                     }
-                    stringBuilder.AppendFormat("{0:000}{1:00000}", (object)this.certificateType, (object)this.certificateData.Length);
+                    stringBuilder.AppendFormat("{0:000}{1:00000}", this.certificateType, this.certificateData.Length);
                     this.SendCommand(stringBuilder.ToString());
                     return true;
                 }
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("SetCertificate() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("SetCertificate() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -2580,7 +2580,7 @@ namespace StanPatDevice
             catch (Exception ex)
             {
                 spd.ProcedureStatus = -7;
-                spd.SendMessageNL(string.Format("SetCertificateNextRequest() throws exception: {0}", (object)ex.Message));
+                spd.SendMessageNL(string.Format("SetCertificateNextRequest() throws exception: {0}", ex.Message));
             }
             spd.LastSentCommand = (string)null;
             spd.CallFinalizeJob();
@@ -2600,14 +2600,14 @@ namespace StanPatDevice
                 else
                 {
                     StringBuilder stringBuilder = new StringBuilder("wf");
-                    stringBuilder.AppendFormat("0{0}\0", (object)this.EAP_User);
+                    stringBuilder.AppendFormat("0{0}\0", this.EAP_User);
                     this.SendCommand(stringBuilder.ToString());
                     return true;
                 }
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("SetEAPUserPassword() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("SetEAPUserPassword() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -2632,7 +2632,7 @@ namespace StanPatDevice
                             }
                             spd.LastSentCommand = (string)null;
                             StringBuilder stringBuilder = new StringBuilder("wf");
-                            stringBuilder.AppendFormat("1{0}\0", (object)this.EAP_Password);
+                            stringBuilder.AppendFormat("1{0}\0", this.EAP_Password);
                             this.SendCommand(stringBuilder.ToString());
                             return;
                         case 2:
@@ -2659,7 +2659,7 @@ namespace StanPatDevice
             catch (Exception ex)
             {
                 spd.ProcedureStatus = -7;
-                spd.SendMessageNL(string.Format("SetEAPUserPasswordNextRequest() throws exception: {0}", (object)ex.Message));
+                spd.SendMessageNL(string.Format("SetEAPUserPasswordNextRequest() throws exception: {0}", ex.Message));
             }
             spd.LastSentCommand = (string)null;
             spd.CallFinalizeJob();
@@ -2684,7 +2684,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("ReadEAPUserPassword() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("ReadEAPUserPassword() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -2716,7 +2716,7 @@ namespace StanPatDevice
                     case 5:
                         string lastReceivedResponse3 = spd._lastReceivedResponse;
                         spd.realSSID = lastReceivedResponse3;
-                        spd.SendMessageNL(string.Format("Overwrite SSID: {0}", (object)lastReceivedResponse3));
+                        spd.SendMessageNL(string.Format("Overwrite SSID: {0}", lastReceivedResponse3));
                         spd.LastSentCommand = (string)null;
                         spd.realPSK = "?";
                         this.SendCommand("rf3");
@@ -2738,7 +2738,7 @@ namespace StanPatDevice
             catch (Exception ex)
             {
                 spd.ProcedureStatus = -7;
-                spd.SendMessageNL(string.Format("ReadEAPUserPasswordNextRequest() throws exception: {0}", (object)ex.Message));
+                spd.SendMessageNL(string.Format("ReadEAPUserPasswordNextRequest() throws exception: {0}", ex.Message));
             }
             spd.LastSentCommand = (string)null;
             spd.CallFinalizeJob();
@@ -2755,7 +2755,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("TestWiFiConfiguration() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("TestWiFiConfiguration() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -2784,7 +2784,7 @@ namespace StanPatDevice
                         int index1 = 0;
                         do
                         {
-                            stringBuilder.Append(string.Format("{0}.", (object)spd.NetworkParameters.MACAddress[index1]));
+                            stringBuilder.Append(string.Format("{0}.", spd.NetworkParameters.MACAddress[index1]));
                             ++index1;
                         }
                         while (index1 < 6);
@@ -2792,7 +2792,7 @@ namespace StanPatDevice
                         int index2 = 0;
                         do
                         {
-                            stringBuilder.Append(string.Format("{0}.", (object)spd.NetworkParameters.IPAddress[index2]));
+                            stringBuilder.Append(string.Format("{0}.", spd.NetworkParameters.IPAddress[index2]));
                             ++index2;
                         }
                         while (index2 < 4);
@@ -2800,7 +2800,7 @@ namespace StanPatDevice
                         int index3 = 0;
                         do
                         {
-                            stringBuilder.Append(string.Format("{0}.", (object)spd.NetworkParameters.SubnetAddr[index3]));
+                            stringBuilder.Append(string.Format("{0}.", spd.NetworkParameters.SubnetAddr[index3]));
                             ++index3;
                         }
                         while (index3 < 4);
@@ -2808,7 +2808,7 @@ namespace StanPatDevice
                         int index4 = 0;
                         do
                         {
-                            stringBuilder.Append(string.Format("{0}.", (object)spd.NetworkParameters.GatewayAddr[index4]));
+                            stringBuilder.Append(string.Format("{0}.", spd.NetworkParameters.GatewayAddr[index4]));
                             ++index4;
                         }
                         while (index4 < 4);
@@ -2830,7 +2830,7 @@ namespace StanPatDevice
             catch (Exception ex)
             {
                 spd.ProcedureStatus = -7;
-                spd.SendMessageNL(string.Format("TestWiFiConfigurationNextRequest() throws exception: {0}", (object)ex.Message));
+                spd.SendMessageNL(string.Format("TestWiFiConfigurationNextRequest() throws exception: {0}", ex.Message));
             }
             spd.LastSentCommand = (string)null;
             spd.CallFinalizeJob();
@@ -2855,7 +2855,7 @@ namespace StanPatDevice
                 catch (Exception ex)
                 {
                     Exception exception = ex;
-                    this.SendMessageNL(string.Format("ParseStatus() throws exception: {0}", (object)exception.Message));
+                    this.SendMessageNL(string.Format("ParseStatus() throws exception: {0}", exception.Message));
                     return false;
                 }
             }
@@ -2944,7 +2944,7 @@ namespace StanPatDevice
             catch (Exception ex)
             {
                 Exception exception = ex;
-                this.SendMessageNL(string.Format("ParseStatus() throws exception: {0}", (object)exception.Message));
+                this.SendMessageNL(string.Format("ParseStatus() throws exception: {0}", exception.Message));
             }
             return result;
         }
@@ -2964,7 +2964,7 @@ namespace StanPatDevice
                     else
                     {
                         UInt16 num = this._percentVBat;
-                        this.UpdateDeviceBatteryVoltageMsg(this, string.Format("Battery: {0}%", (object)num));
+                        this.UpdateDeviceBatteryVoltageMsg(this, string.Format("Battery: {0}%", num));
                     }
                 }
                 else
@@ -2975,7 +2975,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("ParseAndUpdateStatus() throw: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("ParseAndUpdateStatus() throw: {0}", ex.Message));
             }
         }
 
@@ -3110,15 +3110,15 @@ namespace StanPatDevice
             {
                 spd.tcpClient = (TcpClient)null;
                 spd.connectCallbackExecuted = true;
-                spd.SendMessageNL(string.Format("ConnectCallback throws exception: {0}\r", (object)ex.Message));
+                spd.SendMessageNL(string.Format("ConnectCallback throws exception: {0}\r", ex.Message));
                 return;
             }
             spd.tcpStream = spd.tcpClient.GetStream();
             System.Threading.Thread thread = new System.Threading.Thread(new ParameterizedThreadStart(spd.RequestProcessingThreadProc));
             spd.RequestProcessingThread = thread;
-            thread.Start((object)null);
-            spd.SendMessageNL(string.Format("{2}: Connected to: {0}:{1}\r", (object)spd._iPAddress, (object)spd._iPPortNumber, (object)DateTime.Now.TimeOfDay));
-            StanPatDeviceClass.SendUpdateDeviceStatus(spd, string.Format("Connected to: {0}. Please wait downloading data ...\r", (object)spd._iPAddress));
+            thread.Start(null);
+            spd.SendMessageNL(string.Format("{2}: Connected to: {0}:{1}\r", spd._iPAddress, spd._iPPortNumber, DateTime.Now.TimeOfDay));
+            StanPatDeviceClass.SendUpdateDeviceStatus(spd, string.Format("Connected to: {0}. Please wait downloading data ...\r", spd._iPAddress));
             bool disconnected = false;
             while (true)
             {
@@ -3141,7 +3141,7 @@ namespace StanPatDevice
                 if (procedureStatus == -1)
                 {
                     spd.ProcedureStatus = 0;
-                    spd.SendMessageNL(string.Format("GetStanPatInfo() over WiFi timed out. RequestQueue has: {0}\r", (object)spd.RequestQueue.Count));
+                    spd.SendMessageNL(string.Format("GetStanPatInfo() over WiFi timed out. RequestQueue has: {0}\r", spd.RequestQueue.Count));
                 }
                 else if (procedureStatus >= -1)
                 {
@@ -3149,10 +3149,10 @@ namespace StanPatDevice
                 }
                 else
                 {
-                    spd.SendMessageNL(string.Format("GetStanPatInfo() over WiFi returned error: {0}\r", (object)procedureStatus));
+                    spd.SendMessageNL(string.Format("GetStanPatInfo() over WiFi returned error: {0}\r", procedureStatus));
                     int retry = retries;
                     ++retries;
-                    StanPatDeviceClass.SendUpdateDeviceStatus(spd, string.Format("Connected to: {0}. Please wait downloading data ... (Retries: {2}. Error: {1})\r", (object)spd._iPAddress, (object)spd.ProcedureStatus, (object)retry));
+                    StanPatDeviceClass.SendUpdateDeviceStatus(spd, string.Format("Connected to: {0}. Please wait downloading data ... (Retries: {2}. Error: {1})\r", spd._iPAddress, spd.ProcedureStatus, retry));
                     spd.ProcedureStatus = 0;
                 }
                 if (StanPatDeviceClass.ApplicationIsClosing)
@@ -3160,7 +3160,7 @@ namespace StanPatDevice
             }
             if (disconnected)
             {
-                spd.SendMessageNL(string.Format("{0}: {1} @ {2} disconnected\r", (object)"SimScope", (object)spd.Name, (object)spd._iPAddress));
+                spd.SendMessageNL(string.Format("{0}: {1} @ {2} disconnected\r", "SimScope", spd.Name, spd._iPAddress));
                 spd.tcpStream.Close();
                 spd.tcpClient.Close();
                 spd.tcpClient = (TcpClient)null;
@@ -3208,9 +3208,9 @@ namespace StanPatDevice
                     spd.WiFiIAsyncResult = null;
                 }
                 else
-                    StanPatDeviceClass.SendSPMessage(string.Format("{1} : {0} : ar->IsCompleted is false\r", (object)spd._iPAddress, (object)DateTime.Now.TimeOfDay));
+                    StanPatDeviceClass.SendSPMessage(string.Format("{1} : {0} : ar->IsCompleted is false\r", spd._iPAddress, DateTime.Now.TimeOfDay));
                 spd.RemoveWiFiSimScopeCounter = 3;
-                StanPatDeviceClass.SendSPMessage(string.Format("{2} : {1} : Received: {0} bytes\r", (object)bytesRead, (object)spd._iPAddress, (object)DateTime.Now.TimeOfDay));
+                StanPatDeviceClass.SendSPMessage(string.Format("{2} : {1} : Received: {0} bytes\r", bytesRead, spd._iPAddress, DateTime.Now.TimeOfDay));
                 if (spd.LastSentCommand != null)
                 {
                     if (!spd.LastSentCommand.StartsWith("rf ") && !spd.LastSentCommand.StartsWith("rh"))
@@ -3225,7 +3225,7 @@ namespace StanPatDevice
                                 if ((MulticastDelegate)StanPatDeviceClass.SendSPMessage != (MulticastDelegate)null)
                                 {
                                     string response = spd.SPBuffer[0] != 0 ? spd.SPBuffer.ToString() : "\r";
-                                    StanPatDeviceClass.SendSPMessage(string.Format("{3} : {2} : {0} : {1}", (object)spd.LastSentCommand, (object)response, (object)spd._iPAddress, (object)DateTime.Now.TimeOfDay));
+                                    StanPatDeviceClass.SendSPMessage(string.Format("{3} : {2} : {0} : {1}", spd.LastSentCommand, response, spd._iPAddress, DateTime.Now.TimeOfDay));
                                 }
                                 spd._lastReceivedResponse = spd.SPBuffer.ToString(0, spd.SPBuffer.Length - 1);
                                 spd.CallSendNextCommand();
@@ -3236,14 +3236,14 @@ namespace StanPatDevice
                         if (index == bytesRead)
                         {
                             StringBuilder stringBuilder = new StringBuilder();
-                            stringBuilder.AppendFormat("{0} : {1} : Not a response: {2} : ", (object)DateTime.Now.TimeOfDay, (object)spd._iPAddress, (object)spd.LastSentCommand);
+                            stringBuilder.AppendFormat("{0} : {1} : Not a response: {2} : ", DateTime.Now.TimeOfDay, spd._iPAddress, spd.LastSentCommand);
                             int index1 = 0;
                             while (index1 < bytesRead)
                             {
-                                stringBuilder.AppendFormat("{0},", (object)spd.WiFiBuffer[index1]);
+                                stringBuilder.AppendFormat("{0},", spd.WiFiBuffer[index1]);
                                 ++index1;
                             }
-                            StanPatDeviceClass.SendSPMessage(string.Format("{0}\r", (object)stringBuilder.ToString()));
+                            StanPatDeviceClass.SendSPMessage(string.Format("{0}\r", stringBuilder.ToString()));
                             spd._tmrTimeOut.Interval = 1.0;
                         }
                     }
@@ -3255,12 +3255,12 @@ namespace StanPatDevice
                         {
                             if (spd.LastSentCommand.StartsWith("rh"))
                             {
-                                StanPatDeviceClass.SendSPMessage(string.Format("{0} : {1} : {2}", (object)DateTime.Now.TimeOfDay, (object)spd._iPAddress, (object)spd.LastSentCommand));
-                                StanPatDeviceClass.SendSPMessage(string.Format(" : Received a total of {0} bytes\r", (object)spd.ixWiFiBuffer));
+                                StanPatDeviceClass.SendSPMessage(string.Format("{0} : {1} : {2}", DateTime.Now.TimeOfDay, spd._iPAddress, spd.LastSentCommand));
+                                StanPatDeviceClass.SendSPMessage(string.Format(" : Received a total of {0} bytes\r", spd.ixWiFiBuffer));
                             }
                             else
                             {
-                                StanPatDeviceClass.SendSPMessage(string.Format("{3} : {2} : {0} : Received a total of {1} bytes\r", (object)spd.LastSentCommand, (object)spd.ixWiFiBuffer, (object)spd._iPAddress, (object)DateTime.Now.TimeOfDay));
+                                StanPatDeviceClass.SendSPMessage(string.Format("{3} : {2} : {0} : Received a total of {1} bytes\r", spd.LastSentCommand, spd.ixWiFiBuffer, spd._iPAddress, DateTime.Now.TimeOfDay));
                             }
                         }
                         spd.CallSendNextCommand();
@@ -3271,7 +3271,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                spd.SendMessageNL(string.Format("WiFiReadCallBack() throws exception: {0}", (object)ex.Message));
+                spd.SendMessageNL(string.Format("WiFiReadCallBack() throws exception: {0}", ex.Message));
                 spd.RemoveWiFiSimScopeCounter = 0;
             }
         }
@@ -3290,7 +3290,7 @@ namespace StanPatDevice
         public void Dispose()
         {
             this.Dispose(true);
-            GC.SuppressFinalize((object)this);
+            GC.SuppressFinalize(this);
         }
 
         public enum StanPatDeviceTypes
