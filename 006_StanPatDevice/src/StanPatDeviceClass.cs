@@ -215,7 +215,7 @@ namespace StanPatDevice
                     this.EndJob();
                 return true;
             }
-            this.LastSentCommand = (string)null;
+            this.LastSentCommand = null;
             this.CallFinalizeJob();
             return false;
         }
@@ -300,7 +300,7 @@ namespace StanPatDevice
         public string GetSiteName(int siteID)
         {
             using FileStream fileStream = new FileStream(Path.Combine(this._devicePath, "Sites.xml"), FileMode.Open);
-            Collection<SiteSound> collection = (Collection<SiteSound>)new XmlSerializer(typeof(Collection<SiteSound>)).Deserialize((Stream)fileStream);
+            Collection<SiteSound> collection = (Collection<SiteSound>)new XmlSerializer(typeof(Collection<SiteSound>)).Deserialize(fileStream);
             fileStream.Close();
             using (IEnumerator<SiteSound> enumerator = collection.GetEnumerator())
             {
@@ -323,7 +323,7 @@ namespace StanPatDevice
             if (File.Exists(Path.Combine(this._devicePath, "SimScope.xml")))
             {
                 using FileStream fileStream = new FileStream(this._devicePath + "SimScope.xml", FileMode.Open);
-                collection1 = (Collection<Group>)new XmlSerializer(collection1.GetType()).Deserialize((Stream)fileStream);
+                collection1 = (Collection<Group>)new XmlSerializer(collection1.GetType()).Deserialize(fileStream);
                 fileStream.Close();
                 using (IEnumerator<Group> enumerator1 = collection1.GetEnumerator())
                 {
@@ -356,7 +356,7 @@ namespace StanPatDevice
             if (File.Exists(Path.Combine(this._devicePath, "Dev.xml")))
             {
                 using FileStream fileStream = new FileStream(_devicePath + "Dev.xml", FileMode.Open);
-                Collection<StethoscopeLibrary> collection2 = (Collection<StethoscopeLibrary>)new XmlSerializer(typeof(Collection<StethoscopeLibrary>)).Deserialize((Stream)fileStream);
+                Collection<StethoscopeLibrary> collection2 = (Collection<StethoscopeLibrary>)new XmlSerializer(typeof(Collection<StethoscopeLibrary>)).Deserialize(fileStream);
                 fileStream.Close();
                 using (IEnumerator<StethoscopeLibrary> enumerator1 = collection2.GetEnumerator())
                 {
@@ -419,8 +419,8 @@ namespace StanPatDevice
 
         public void RequestProcessingThreadProc(object obj)
         {
-            SimScopeRequest result = (SimScopeRequest)null;
-            SimScopeRequest item = (SimScopeRequest)null;
+            SimScopeRequest result = null;
+            SimScopeRequest item = null;
             Exception exception = (Exception)null;
             Interlocked.Increment(ref StanPatDeviceClass.ThreadCounter);
             try
@@ -430,8 +430,8 @@ namespace StanPatDevice
                     bool jobDone = this._jobDone;
                     if (jobDone && this.RequestQueue.Count != 0)
                     {
-                        result = (SimScopeRequest)null;
-                        item = (SimScopeRequest)null;
+                        result = null;
+                        item = null;
                         if (this.RequestQueue.TryDequeue(out result))
                         {
                             int num1 = 0;
@@ -543,7 +543,7 @@ namespace StanPatDevice
             catch (Exception ex)
             {
                 this.SendMessageNL(string.Format("OpenWiFiConnection() throws exception: {0}", ex.Message));
-                this.tcpClient = (TcpClient)null;
+                this.tcpClient = null;
                 return false;
             }
             this.WiFiSelected = true;
@@ -1490,7 +1490,7 @@ namespace StanPatDevice
 
         public void UpdateDeviceBatteryVoltageMsg(StanPatDeviceClass spd, string msg)
         {
-            if ((MulticastDelegate)StanPatDeviceClass.SendUpdateDeviceBatteryVoltage != (MulticastDelegate)null)
+            if (StanPatDeviceClass.SendUpdateDeviceBatteryVoltage != null)
                 StanPatDeviceClass.SendUpdateDeviceBatteryVoltage(spd, msg);
         }
 
@@ -1501,7 +1501,7 @@ namespace StanPatDevice
 
         public void UpdateBatteryVoltageMsg(string msg)
         {
-            if ((MulticastDelegate)StanPatDeviceClass.SendUpdateBatteryVoltage != (MulticastDelegate)null)
+            if (StanPatDeviceClass.SendUpdateBatteryVoltage != null)
                 StanPatDeviceClass.SendUpdateBatteryVoltage(msg);
         }
 
@@ -1527,7 +1527,7 @@ namespace StanPatDevice
 
         public void SendMessageNL(string msg)
         {
-            if ((MulticastDelegate)StanPatDeviceClass.SendMessage != (MulticastDelegate)null)
+            if (StanPatDeviceClass.SendMessage != null)
                 StanPatDeviceClass.SendMessage(msg + "\r");
         }
 
@@ -1815,9 +1815,9 @@ namespace StanPatDevice
                     break;
                 case 3:
                     spd.nextFile = 0;
-                    Array.Copy((Array)StanPatDeviceClass.newWiFiFilesToLoad, (Array)spd.wiFiFilesToLoad, StanPatDeviceClass.newWiFiFilesToLoad.Length);
+                    Array.Copy(StanPatDeviceClass.newWiFiFilesToLoad, spd.wiFiFilesToLoad, StanPatDeviceClass.newWiFiFilesToLoad.Length);
                     spd.lastWiFiFilesToLoad = StanPatDeviceClass.newWiFiFilesToLoad.Length;
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     spd.SendCommand("f");
                     return;
                 case 4:
@@ -1830,7 +1830,7 @@ namespace StanPatDevice
                         break;
                     }
                     spd._stanPatFWVersion = spd._lastReceivedResponse;
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     spd.ProcedureStatus = 8;
                     spd.SendCommand("t");
                     DateTime now = DateTime.Now;
@@ -1876,7 +1876,7 @@ namespace StanPatDevice
                             }
                         }
                     }
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     if (spd.GetHardwareID() == "EEEEEE" || string.Compare(spd._stanPatFWVersion, 0, "V2.00.130705", 0, "V2.00.130705".Length, StringComparison.Ordinal) >= 0)
                     {
                         spd.ProcedureStatus = 9;
@@ -1893,7 +1893,7 @@ namespace StanPatDevice
                     {
                         uint fileLength = Module1.GetFileLength(spd);
                         spd.WiFiFileLength = (int)fileLength;
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         if (fileLength == 0U)
                         {
                             ++spd.ProcedureStatus;
@@ -1956,7 +1956,7 @@ namespace StanPatDevice
                             {
                                 using SHA256 shA256 = SHA256.Create();
                                 using FileStream fileStream = new FileInfo(Path.Combine(spd._devicePath, fileName)).Open(FileMode.Open);
-                                byte[] hash = shA256.ComputeHash((Stream)fileStream);
+                                byte[] hash = shA256.ComputeHash(fileStream);
                                 fileStream.Close();
                                 int num4 = 0;
                                 index2 = fileName.Length + index2 + 1;
@@ -2030,11 +2030,11 @@ namespace StanPatDevice
                         ++index5;
                     }
                     while (index5 < spd.CurrentPlayList.Length);
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     spd.SendCommand("s");
                     return;
                 case 9:
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     spd.ProcedureStatus = 12;
                     spd.SendCommand("t");
                     DateTime now1 = DateTime.Now;
@@ -2042,7 +2042,7 @@ namespace StanPatDevice
                     spd.TimeOutRepeat = -1;
                     return;
                 case 10:
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     spd.ProcedureStatus = 3;
                     spd.SendCommand("rc");
                     return;
@@ -2054,7 +2054,7 @@ namespace StanPatDevice
                     finalizeJob = true;
                     break;
                 default:
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     return;
             }
             if (advanceFile)
@@ -2109,7 +2109,7 @@ namespace StanPatDevice
                 while (index9 < 4);
                 stringBuilder1.Append("\r");
                 spd.SendMessageNL(stringBuilder1.ToString());
-                spd.LastSentCommand = (string)null;
+                spd.LastSentCommand = null;
                 if (spd.ControlMode == 1)
                     finalizeJob = true;
                 else
@@ -2120,7 +2120,7 @@ namespace StanPatDevice
                 spd.ProcedureStatus = 4;
                 if (spd.GetHardwareID() == "EEEEEE" || string.Compare(spd._stanPatFWVersion, 0, "V4.00.160216", 0, "V4.00.160216".Length, StringComparison.Ordinal) >= 0)
                 {
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     int index1 = 0;
                     StringBuilder stringBuilder2 = new StringBuilder("rh");
                     if (0 < spd.lastWiFiFilesToLoad)
@@ -2186,20 +2186,20 @@ namespace StanPatDevice
             }
             if (readFileList)
             {
-                spd.LastSentCommand = (string)null;
+                spd.LastSentCommand = null;
                 spd.SendCommand("Rl");
                 return;
             }
             if (readFile)
             {
-                spd.LastSentCommand = (string)null;
+                spd.LastSentCommand = null;
                 spd.SendCommand("rd " + spd.wiFiFilesToLoad[spd.nextFile]);
                 return;
             }
             if (finalizeJob)
             {
                 spd.CallFinalizeJob();
-                spd.LastSentCommand = (string)null;
+                spd.LastSentCommand = null;
             }
         }
 
@@ -2231,12 +2231,12 @@ namespace StanPatDevice
                     case 3:
                         if (spd._lastReceivedResponse != "OK")
                         {
-                            spd.LastSentCommand = (string)null;
+                            spd.LastSentCommand = null;
                             spd.SendMessageNL("UpdateConfigNextRequest() RX not OK 1.");
                             spd.ProcedureStatus = -6;
                             break;
                         }
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         spd.SendCommand("Rc");
                         return;
                     case 4:
@@ -2271,7 +2271,7 @@ namespace StanPatDevice
                             spd.RAMConfig.PrivateKey[2] = spd.NewConfig.PrivateKey[2];
                             spd.RAMConfig.PrivateKey[3] = spd.NewConfig.PrivateKey[3];
                         }
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         int checksumInit;
                         if (spd.NewConfig.KeepPrivateKey == true)
                             checksumInit = (int)spd.RAMConfig.PrivateKeyChecksum;
@@ -2293,7 +2293,7 @@ namespace StanPatDevice
                         spd.ProcedureStatus = -4;
                         break;
                     case 5:
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         if (spd._lastReceivedResponse != "OK")
                         {
                             spd.SendMessageNL("UpdateConfigNextRequest() RX not OK 2.");
@@ -2315,7 +2315,7 @@ namespace StanPatDevice
                         spd.SendMessageNL("UpdateConfigNextRequest() failed at SendNextBytes call 2.");
                         break;
                     case 6:
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         if (spd._lastReceivedResponse != "OK")
                         {
                             spd.SendMessageNL("UpdateConfigNextRequest() RX not OK 3.");
@@ -2325,7 +2325,7 @@ namespace StanPatDevice
                         spd.SendCommand("a");
                         return;
                     case 7:
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         if (!spd.ADCPressureZeroUpdate)
                         {
                             spd.ProcedureStatus = 0;
@@ -2335,7 +2335,7 @@ namespace StanPatDevice
                         spd.SendMessageNL("Read back configuration.");
                         return;
                     case 8:
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         string str1 = StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.FWConfig, false) == true ? "Good FW configuration:" : "Bad Firmware configuration:";
                         spd.SendMessageNL(str1);
                         spd.SendMessageNL(StanPatDeviceClass.PrintConfig(spd.FWConfig));
@@ -2348,7 +2348,7 @@ namespace StanPatDevice
                     default:
                         spd.ProcedureStatus = -8;
                         spd.SendMessageNL("UpdateConfigNextRequest() unexpected result");
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         break;
                 }
             }
@@ -2358,7 +2358,7 @@ namespace StanPatDevice
                 spd.SendMessageNL(string.Format("UpdateConfigNextRequest() throws exception: {0}", ex.Message));
             }
             spd.CallFinalizeJob();
-            spd.LastSentCommand = (string)null;
+            spd.LastSentCommand = null;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -2429,7 +2429,7 @@ namespace StanPatDevice
 
         public void WiFiUpdatePlayListNextRequest(StanPatDeviceClass spd)
         {
-            Stethoscope stethoscope = (Stethoscope)null;
+            Stethoscope stethoscope = null;
             Exception exception = (Exception)null;
             try
             {
@@ -2472,13 +2472,13 @@ namespace StanPatDevice
             catch (Exception ex)
             {
                 exception = ex;
-                this.LastSentCommand = (string)null;
+                this.LastSentCommand = null;
                 this.ProcedureStatus = -10;
                 this.SendMessageNL(string.Format("WiFiUpdatePlayListNextRequest() throws exception: {0}", exception.Message));
                 StanPatDeviceClass.SendUpdateDeviceStatus(this, "Scenario update failed(1).");
             }
             this.CallFinalizeJob();
-            this.LastSentCommand = (string)null;
+            this.LastSentCommand = null;
             this.PlayListUpdateDone = true;
         }
 
@@ -2537,11 +2537,11 @@ namespace StanPatDevice
                 {
                     spd.ProcedureStatus = -8;
                     spd.SendMessageNL("SetCertificateNextRequest() unexpected result");
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                 }
                 else if (spd._lastReceivedResponse != "OK")
                 {
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     spd.SendMessageNL("SetCertificateNextRequest() RX not OK 1.");
                     spd.ProcedureStatus = -6;
                 }
@@ -2549,7 +2549,7 @@ namespace StanPatDevice
                 {
                     if (spd.certificateFile != null)
                     {
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         if ((int)spd.ixCertificate < spd.certificateData.Length)
                         {
                             StringBuilder stringBuilder = new StringBuilder("wC");
@@ -2573,7 +2573,7 @@ namespace StanPatDevice
                             return;
                         }
                     }
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     spd.ProcedureStatus = 0;
                 }
             }
@@ -2582,7 +2582,7 @@ namespace StanPatDevice
                 spd.ProcedureStatus = -7;
                 spd.SendMessageNL(string.Format("SetCertificateNextRequest() throws exception: {0}", ex.Message));
             }
-            spd.LastSentCommand = (string)null;
+            spd.LastSentCommand = null;
             spd.CallFinalizeJob();
         }
 
@@ -2625,12 +2625,12 @@ namespace StanPatDevice
                         case 1:
                             if (spd._lastReceivedResponse != "OK")
                             {
-                                spd.LastSentCommand = (string)null;
+                                spd.LastSentCommand = null;
                                 spd.SendMessageNL("SetEAPUserPasswordNextRequest() RX not OK 1.");
                                 spd.ProcedureStatus = -6;
                                 break;
                             }
-                            spd.LastSentCommand = (string)null;
+                            spd.LastSentCommand = null;
                             StringBuilder stringBuilder = new StringBuilder("wf");
                             stringBuilder.AppendFormat("1{0}\0", this.EAP_Password);
                             this.SendCommand(stringBuilder.ToString());
@@ -2638,18 +2638,18 @@ namespace StanPatDevice
                         case 2:
                             if (spd._lastReceivedResponse != "OK")
                             {
-                                spd.LastSentCommand = (string)null;
+                                spd.LastSentCommand = null;
                                 spd.SendMessageNL("SetEAPUserPasswordNextRequest() RX not OK 2.");
                                 spd.ProcedureStatus = -6;
                                 break;
                             }
-                            spd.LastSentCommand = (string)null;
+                            spd.LastSentCommand = null;
                             spd.ProcedureStatus = 0;
                             break;
                         default:
                             spd.ProcedureStatus = -8;
                             spd.SendMessageNL("SetEAPUserPasswordNextRequest() unexpected result 2");
-                            spd.LastSentCommand = (string)null;
+                            spd.LastSentCommand = null;
                             break;
                     }
                 }
@@ -2661,7 +2661,7 @@ namespace StanPatDevice
                 spd.ProcedureStatus = -7;
                 spd.SendMessageNL(string.Format("SetEAPUserPasswordNextRequest() throws exception: {0}", ex.Message));
             }
-            spd.LastSentCommand = (string)null;
+            spd.LastSentCommand = null;
             spd.CallFinalizeJob();
         }
 
@@ -2703,13 +2703,13 @@ namespace StanPatDevice
                     case 3:
                         string lastReceivedResponse1 = spd._lastReceivedResponse;
                         spd.EAP_User = lastReceivedResponse1;
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         this.SendCommand("rf1");
                         return;
                     case 4:
                         string lastReceivedResponse2 = spd._lastReceivedResponse;
                         spd.EAP_Password = lastReceivedResponse2;
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         spd.realSSID = "?";
                         this.SendCommand("rf2");
                         return;
@@ -2717,7 +2717,7 @@ namespace StanPatDevice
                         string lastReceivedResponse3 = spd._lastReceivedResponse;
                         spd.realSSID = lastReceivedResponse3;
                         spd.SendMessageNL(string.Format("Overwrite SSID: {0}", lastReceivedResponse3));
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         spd.realPSK = "?";
                         this.SendCommand("rf3");
                         return;
@@ -2725,13 +2725,13 @@ namespace StanPatDevice
                         string lastReceivedResponse4 = spd._lastReceivedResponse;
                         spd.realPSK = lastReceivedResponse4;
                         spd.SendMessageNL("Overwrite PSK: ********");
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         spd.ProcedureStatus = 0;
                         break;
                     default:
                         spd.ProcedureStatus = -8;
                         spd.SendMessageNL("ReadEAPUserPasswordNextRequest() unexpected result 2");
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         break;
                 }
             }
@@ -2740,7 +2740,7 @@ namespace StanPatDevice
                 spd.ProcedureStatus = -7;
                 spd.SendMessageNL(string.Format("ReadEAPUserPasswordNextRequest() throws exception: {0}", ex.Message));
             }
-            spd.LastSentCommand = (string)null;
+            spd.LastSentCommand = null;
             spd.CallFinalizeJob();
         }
 
@@ -2772,7 +2772,7 @@ namespace StanPatDevice
                     {
                         spd.ProcedureStatus = -8;
                         spd.SendMessageNL("TestWiFiConfigurationNextRequest() unexpected result 2");
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                     }
                     else if (!(spd._lastReceivedResponse == "UK") && spd._lastReceivedResponse.Length == 38)
                     {
@@ -2814,12 +2814,12 @@ namespace StanPatDevice
                         while (index4 < 4);
                         stringBuilder.Append("\r");
                         spd.SendMessageNL(stringBuilder.ToString());
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         spd.ProcedureStatus = 0;
                     }
                     else
                     {
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         spd.SendMessageNL("TestWiFiConfigurationNextRequest() RX not OK 1.");
                         spd.ProcedureStatus = -6;
                     }
@@ -2832,7 +2832,7 @@ namespace StanPatDevice
                 spd.ProcedureStatus = -7;
                 spd.SendMessageNL(string.Format("TestWiFiConfigurationNextRequest() throws exception: {0}", ex.Message));
             }
-            spd.LastSentCommand = (string)null;
+            spd.LastSentCommand = null;
             spd.CallFinalizeJob();
         }
 
@@ -3108,7 +3108,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                spd.tcpClient = (TcpClient)null;
+                spd.tcpClient = null;
                 spd.connectCallbackExecuted = true;
                 spd.SendMessageNL(string.Format("ConnectCallback throws exception: {0}\r", ex.Message));
                 return;
@@ -3163,7 +3163,7 @@ namespace StanPatDevice
                 spd.SendMessageNL(string.Format("{0}: {1} @ {2} disconnected\r", "SimScope", spd.Name, spd._iPAddress));
                 spd.tcpStream.Close();
                 spd.tcpClient.Close();
-                spd.tcpClient = (TcpClient)null;
+                spd.tcpClient = null;
             }
             spd.connectCallbackExecuted = true;
         }
@@ -3222,7 +3222,7 @@ namespace StanPatDevice
                             {
                                 spd.StopTimeoutTimer();
                                 spd.SPBuffer.Append(Encoding.ASCII.GetString(spd.WiFiBuffer, 0, index + 1));
-                                if ((MulticastDelegate)StanPatDeviceClass.SendSPMessage != (MulticastDelegate)null)
+                                if (StanPatDeviceClass.SendSPMessage != null)
                                 {
                                     string response = spd.SPBuffer[0] != 0 ? spd.SPBuffer.ToString() : "\r";
                                     StanPatDeviceClass.SendSPMessage(string.Format("{3} : {2} : {0} : {1}", spd.LastSentCommand, response, spd._iPAddress, DateTime.Now.TimeOfDay));
