@@ -421,7 +421,6 @@ namespace StanPatDevice
         {
             SimScopeRequest result = null;
             SimScopeRequest item = null;
-            Exception exception = (Exception)null;
             Interlocked.Increment(ref StanPatDeviceClass.ThreadCounter);
             try
             {
@@ -488,8 +487,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                exception = ex;
-                this.SendMessageNL(string.Format("RequestProcessingThreadProc() throws exception: {0}", exception.Message));
+                this.SendMessageNL(string.Format("RequestProcessingThreadProc() throws exception: {0}", ex.Message));
             }
             Interlocked.Decrement(ref StanPatDeviceClass.ThreadCounter);
         }
@@ -1352,7 +1350,6 @@ namespace StanPatDevice
         {
             if (this.ControlMode == 0)
             {
-                Exception exception = (Exception)null;
                 try
                 {
                     if (this.LastSentCommand == null)
@@ -1424,14 +1421,12 @@ namespace StanPatDevice
                 }
                 catch (Exception ex)
                 {
-                    exception = ex;
-                    this.SendMessageNL(string.Format("Sending '{0}' command failed with: {1}", data, exception.Message));
+                    this.SendMessageNL(string.Format("Sending '{0}' command failed with: {1}", data, ex.Message));
                     return false;
                 }
             }
             else
             {
-                Exception exception = (Exception)null;
                 try
                 {
                     if (!this.COMPort.IsOpen)
@@ -1455,8 +1450,7 @@ namespace StanPatDevice
                 }
                 catch (Exception ex)
                 {
-                    exception = ex;
-                    this.SendMessageNL(string.Format("Sending '{0}' command failed with: {1}", data, exception.Message));
+                    this.SendMessageNL(string.Format("Sending '{0}' command failed with: {1}", data, ex.Message));
                     return false;
                 }
             }
@@ -1824,8 +1818,7 @@ namespace StanPatDevice
                     if (!spd._lastReceivedResponse.StartsWith("V"))
                     {
                         spd.ProcedureStatus = -11;
-                        string receivedResponse = spd._lastReceivedResponse;
-                        spd.SendMessageNL(string.Format("StanPatInfoNextRequest(). Received bad firmware version: {0}", receivedResponse));
+                        spd.SendMessageNL(string.Format("StanPatInfoNextRequest(). Received bad firmware version: {0}", spd._lastReceivedResponse));
                         finalizeJob = true;
                         break;
                     }
@@ -1833,19 +1826,15 @@ namespace StanPatDevice
                     spd.LastSentCommand = null;
                     spd.ProcedureStatus = 8;
                     spd.SendCommand("t");
-                    DateTime now = DateTime.Now;
-                    spd.LastReloadTimeOut = now;
+                    spd.LastReloadTimeOut = DateTime.Now;
                     return;
                 case 5:
-                    string str1 = StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.FWConfig, false) == true ? "Good FW configuration:" : "Bad Firmware configuration:";
-                    spd.SendMessageNL(str1);
+                    spd.SendMessageNL(StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.FWConfig, false) ? "Good FW configuration:" : "Bad Firmware configuration:");
                     spd.SendMessageNL(StanPatDeviceClass.PrintConfig(spd.FWConfig));
                     StanPatDeviceClass.SerializeStanPatConfiguration(spd.FWConfig, (byte)0);
-                    string str2 = spd._lastReceivedResponse;
-                    spd.SendMessageNL(str2);
+                    spd.SendMessageNL(spd._lastReceivedResponse);
                     spd.SendMessageNL(spd.FWConfig.SerializedStanPat);
-                    string str3 = spd._userAppDataPath;
-                    spd.SendMessageNL(string.Format("UserAppDataPath:\r\n{0}", str3));
+                    spd.SendMessageNL(string.Format("UserAppDataPath:\r\n{0}", spd._userAppDataPath));
                     if (spd.ControlMode == 0)
                     {
                         string str4 = spd._userAppDataPath + spd.FWConfig.SerialNumber + "\\";
@@ -2037,8 +2026,7 @@ namespace StanPatDevice
                     spd.LastSentCommand = null;
                     spd.ProcedureStatus = 12;
                     spd.SendCommand("t");
-                    DateTime now1 = DateTime.Now;
-                    spd.LastReloadTimeOut = now1;
+                    spd.LastReloadTimeOut = DateTime.Now;
                     spd.TimeOutRepeat = -1;
                     return;
                 case 10:
@@ -2241,8 +2229,7 @@ namespace StanPatDevice
                         return;
                     case 4:
                         spd.SendMessageNL("RAMConfig read back ready to be writen to FLASH.");
-                        string str = StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.RAMConfig, true) == true ? "Good FW configuration:" : "Bad Firmware configuration:";
-                        spd.SendMessageNL(str);
+                        spd.SendMessageNL(StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.RAMConfig, true) ? "Good FW configuration:" : "Bad Firmware configuration:");
                         spd.SendMessageNL(StanPatDeviceClass.PrintConfig(spd.RAMConfig));
                         spd.RAMConfig.Signature = spd.NewConfig.Signature;
                         spd.RAMConfig.SerialNumber = spd.NewConfig.SerialNumber;
@@ -2336,12 +2323,10 @@ namespace StanPatDevice
                         return;
                     case 8:
                         spd.LastSentCommand = null;
-                        string str1 = StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.FWConfig, false) == true ? "Good FW configuration:" : "Bad Firmware configuration:";
-                        spd.SendMessageNL(str1);
+                        spd.SendMessageNL(StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.FWConfig, false) ? "Good FW configuration:" : "Bad Firmware configuration:");
                         spd.SendMessageNL(StanPatDeviceClass.PrintConfig(spd.FWConfig));
                         StanPatDeviceClass.SerializeStanPatConfiguration(spd.FWConfig, (byte)0);
-                        string lastReceivedResponse = spd._lastReceivedResponse;
-                        spd.SendMessageNL(lastReceivedResponse);
+                        spd.SendMessageNL(spd._lastReceivedResponse);
                         spd.SendMessageNL(spd.FWConfig.SerializedStanPat);
                         spd.ProcedureStatus = 0;
                         break;
@@ -2429,8 +2414,6 @@ namespace StanPatDevice
 
         public void WiFiUpdatePlayListNextRequest(StanPatDeviceClass spd)
         {
-            Stethoscope stethoscope = null;
-            Exception exception = (Exception)null;
             try
             {
                 int procedureStatus = this.ProcedureStatus;
@@ -2458,7 +2441,7 @@ namespace StanPatDevice
                     {
                         while (enumerator.MoveNext())
                         {
-                            stethoscope = enumerator.Current;
+                            Stethoscope stethoscope = enumerator.Current;
                             StanPatSelection wiFiSelection = stethoscope.WiFiSelection;
                             if (wiFiSelection != null)
                             {
@@ -2471,10 +2454,9 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                exception = ex;
                 this.LastSentCommand = null;
                 this.ProcedureStatus = -10;
-                this.SendMessageNL(string.Format("WiFiUpdatePlayListNextRequest() throws exception: {0}", exception.Message));
+                this.SendMessageNL(string.Format("WiFiUpdatePlayListNextRequest() throws exception: {0}", ex.Message));
                 StanPatDeviceClass.SendUpdateDeviceStatus(this, "Scenario update failed(1).");
             }
             this.CallFinalizeJob();
@@ -2701,29 +2683,25 @@ namespace StanPatDevice
                         spd.SendMessageNL("ReadEAPUserPasswordNextRequest() timed out.");
                         break;
                     case 3:
-                        string lastReceivedResponse1 = spd._lastReceivedResponse;
-                        spd.EAP_User = lastReceivedResponse1;
+                        spd.EAP_User = spd._lastReceivedResponse;
                         spd.LastSentCommand = null;
                         this.SendCommand("rf1");
                         return;
                     case 4:
-                        string lastReceivedResponse2 = spd._lastReceivedResponse;
-                        spd.EAP_Password = lastReceivedResponse2;
+                        spd.EAP_Password = spd._lastReceivedResponse;
                         spd.LastSentCommand = null;
                         spd.realSSID = "?";
                         this.SendCommand("rf2");
                         return;
                     case 5:
-                        string lastReceivedResponse3 = spd._lastReceivedResponse;
-                        spd.realSSID = lastReceivedResponse3;
-                        spd.SendMessageNL(string.Format("Overwrite SSID: {0}", lastReceivedResponse3));
+                        spd.realSSID = spd._lastReceivedResponse;
+                        spd.SendMessageNL(string.Format("Overwrite SSID: {0}", spd._lastReceivedResponse));
                         spd.LastSentCommand = null;
                         spd.realPSK = "?";
                         this.SendCommand("rf3");
                         return;
                     case 6:
-                        string lastReceivedResponse4 = spd._lastReceivedResponse;
-                        spd.realPSK = lastReceivedResponse4;
+                        spd.realPSK = spd._lastReceivedResponse;
                         spd.SendMessageNL("Overwrite PSK: ********");
                         spd.LastSentCommand = null;
                         spd.ProcedureStatus = 0;
@@ -2778,8 +2756,7 @@ namespace StanPatDevice
                     {
                         StanPatDeviceClass.ParseNetworkParameter(spd._lastReceivedResponse, spd.NetworkParameters);
                         StringBuilder stringBuilder = new StringBuilder("\r");
-                        string lastReceivedResponse = spd._lastReceivedResponse;
-                        stringBuilder.Append(lastReceivedResponse);
+                        stringBuilder.Append(spd._lastReceivedResponse);
                         stringBuilder.Append("\rMAC address = ");
                         int index1 = 0;
                         do
@@ -2854,8 +2831,7 @@ namespace StanPatDevice
                 }
                 catch (Exception ex)
                 {
-                    Exception exception = ex;
-                    this.SendMessageNL(string.Format("ParseStatus() throws exception: {0}", exception.Message));
+                    this.SendMessageNL(string.Format("ParseStatus() throws exception: {0}", ex.Message));
                     return false;
                 }
             }
@@ -2943,8 +2919,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                Exception exception = ex;
-                this.SendMessageNL(string.Format("ParseStatus() throws exception: {0}", exception.Message));
+                this.SendMessageNL(string.Format("ParseStatus() throws exception: {0}", ex.Message));
             }
             return result;
         }
