@@ -433,20 +433,20 @@ namespace StanPatDevice
                         item = null;
                         if (this.RequestQueue.TryDequeue(out result))
                         {
-                            int num1 = 0;
+                            int combined = 0;
                             switch (result.RequestType)
                             {
                                 case 3:
                                 case 4:
                                     while (this.RequestQueue.TryPeek(out item) && item.RequestType == result.RequestType && this.RequestQueue.TryDequeue(out item))
                                     {
-                                        ++num1;
+                                        ++combined;
                                         result = item;
                                     }
-                                    if (num1 != 0)
+                                    if (combined != 0)
                                     {
-                                        ++num1;
-                                        this.SendMessageNL(string.Format("Combined {0} commands of type: {1}", num1, result.RequestType));
+                                        ++combined;
+                                        this.SendMessageNL(string.Format("Combined {0} commands of type: {1}", combined, result.RequestType));
                                     }
                                     break;
                             }
@@ -756,19 +756,19 @@ namespace StanPatDevice
             numArray[98] = new BatteryLookUpTable(3.518f, 2);
             numArray[99] = new BatteryLookUpTable(3.498f, 1);
             int index;
-            int num = 1;
+            int percent = 1;
             index = 0;
             do
             {
                 if ((double)voltage >= (double)numArray[index].voltage)
                 {
-                    num = numArray[index].percent;
+                    percent = numArray[index].percent;
                     break;
                 }
                 ++index;
             }
             while (index < 100);
-            return num;
+            return percent;
         }
 
         [XmlIgnore]
@@ -1194,25 +1194,25 @@ namespace StanPatDevice
             {
                 DateTime now = DateTime.Now;
                 this.SendMessageNL(string.Format("{0} : Call SelectionIdentical()", now.TimeOfDay));
-                bool flag1 = true;
+                bool identical = true;
                 using (IEnumerator<Stethoscope> enumerator1 = this.Stethoscopes.GetEnumerator())
                 {
-                    while (flag1 && enumerator1.MoveNext())
+                    while (identical && enumerator1.MoveNext())
                     {
                         Stethoscope current1 = enumerator1.Current;
                         StanPatSelection selection = current1.Selection;
                         StanPatSelection sdCardSelection = current1.SDCardSelection;
                         if (selection.GroupSets.Count != sdCardSelection.GroupSets.Count)
                         {
-                            flag1 = false;
+                            identical = false;
                             break;
                         }
                         using (IEnumerator<GroupSet> enumerator2 = selection.GroupSets.GetEnumerator())
                         {
-                            while (flag1 && enumerator2.MoveNext())
+                            while (identical && enumerator2.MoveNext())
                             {
                                 GroupSet current2 = enumerator2.Current;
-                                bool flag2 = false;
+                                bool groupFound = false;
                                 using (IEnumerator<GroupSet> enumerator3 = sdCardSelection.GroupSets.GetEnumerator())
                                 {
                                     while (enumerator3.MoveNext())
@@ -1220,13 +1220,13 @@ namespace StanPatDevice
                                         GroupSet current3 = enumerator3.Current;
                                         if (current2.Name == current3.Name)
                                         {
-                                            flag2 = true;
+                                            groupFound = true;
                                             using (IEnumerator<SiteSound> enumerator4 = current2.SoundSet.Sites.GetEnumerator())
                                             {
                                                 while (enumerator4.MoveNext())
                                                 {
                                                     SiteSound current4 = enumerator4.Current;
-                                                    bool flag3 = false;
+                                                    bool soundFound = false;
                                                     using (IEnumerator<SiteSound> enumerator5 = current3.SoundSet.Sites.GetEnumerator())
                                                     {
                                                         while (enumerator5.MoveNext())
@@ -1234,14 +1234,14 @@ namespace StanPatDevice
                                                             SiteSound current5 = enumerator5.Current;
                                                             if (current4.FileName == current5.FileName && current4.Volume == current5.Volume)
                                                             {
-                                                                flag3 = true;
+                                                                soundFound = true;
                                                                 break;
                                                             }
                                                         }
                                                     }
-                                                    if (!flag3)
+                                                    if (!soundFound)
                                                     {
-                                                        flag1 = false;
+                                                        identical = false;
                                                         break;
                                                     }
                                                 }
@@ -1250,13 +1250,13 @@ namespace StanPatDevice
                                         }
                                     }
                                 }
-                                if (!flag2)
-                                    flag1 = false;
+                                if (!groupFound)
+                                    identical = false;
                             }
                         }
                     }
                 }
-                return flag1;
+                return identical;
             }
             catch (Exception ex)
             {
@@ -1688,31 +1688,31 @@ namespace StanPatDevice
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public static bool ParseNetworkParameter(string @string, SimScopeNetworkParameters simScopeNetworkParameters)
+        public static bool ParseNetworkParameter(string response, SimScopeNetworkParameters simScopeNetworkParameters)
         {
             try
             {
                 int index1;
                 for (index1 = 0; index1 < 12; index1 += 2)
-                    simScopeNetworkParameters.MACAddress[index1 / 2] = Convert.ToByte(@string.Substring(index1, 2), 16);
+                    simScopeNetworkParameters.MACAddress[index1 / 2] = Convert.ToByte(response.Substring(index1, 2), 16);
                 int index2 = 0;
                 while (index1 < 20)
                 {
-                    simScopeNetworkParameters.IPAddress[index2 / 2] = Convert.ToByte(@string.Substring(index1, 2), 16);
+                    simScopeNetworkParameters.IPAddress[index2 / 2] = Convert.ToByte(response.Substring(index1, 2), 16);
                     index1 += 2;
                     index2 += 2;
                 }
                 int index3 = 0;
                 while (index1 < 28)
                 {
-                    simScopeNetworkParameters.SubnetAddr[index3 / 2] = Convert.ToByte(@string.Substring(index1, 2), 16);
+                    simScopeNetworkParameters.SubnetAddr[index3 / 2] = Convert.ToByte(response.Substring(index1, 2), 16);
                     index1 += 2;
                     index3 += 2;
                 }
                 int index4 = 0;
                 while (index1 < 36)
                 {
-                    simScopeNetworkParameters.GatewayAddr[index4 / 2] = Convert.ToByte(@string.Substring(index1, 2), 16);
+                    simScopeNetworkParameters.GatewayAddr[index4 / 2] = Convert.ToByte(response.Substring(index1, 2), 16);
                     index1 += 2;
                     index4 += 2;
                 }
@@ -1932,8 +1932,8 @@ namespace StanPatDevice
                         }
                         while (index1 < spd.WiFiBuffer.Length);
                     }
-                    int num3 = 0;
-                    int index2 = 0;
+                    int loadCount = 0;
+                    int hashOffset = 0;
                     string[] filesToCheck = spd.wiFiFilesToLoad;
                     int index3 = 0;
                     if (0 < filesToCheck.Length)
@@ -1947,42 +1947,42 @@ namespace StanPatDevice
                                 using FileStream fileStream = new FileInfo(Path.Combine(spd._devicePath, fileName)).Open(FileMode.Open);
                                 byte[] hash = shA256.ComputeHash(fileStream);
                                 fileStream.Close();
-                                int num4 = 0;
-                                index2 = fileName.Length + index2 + 1;
+                                int zeroCount = 0;
+                                hashOffset = fileName.Length + hashOffset + 1;
                                 byte[] wiFiBuffer = spd.WiFiBuffer;
-                                while ((int)wiFiBuffer[num4 + index2] == 0)
+                                while ((int)wiFiBuffer[zeroCount + hashOffset] == 0)
                                 {
-                                    ++num4;
-                                    if (num4 >= 32)
+                                    ++zeroCount;
+                                    if (zeroCount >= 32)
                                         break;
                                 }
-                                if (num4 == 32)
+                                if (zeroCount == 32)
                                     spd.SendMessageNL(string.Format("Hash is zero for file\r\n{0}\r\n", fileName));
                                 int index4 = 0;
-                                while (index4 < 32 && (int)wiFiBuffer[index4 + index2] == (int)hash[index4])
+                                while (index4 < 32 && (int)wiFiBuffer[index4 + hashOffset] == (int)hash[index4])
                                     ++index4;
-                                index2 += 32;
+                                hashOffset += 32;
                                 if (index4 < 32)
                                 {
                                     File.Delete(Path.Combine(spd._devicePath, fileName));
-                                    spd.wiFiFilesToLoad[num3] = fileName;
-                                    ++num3;
+                                    spd.wiFiFilesToLoad[loadCount] = fileName;
+                                    ++loadCount;
                                 }
                             }
                             else
                             {
-                                index2 = fileName.Length + index2 + 1;
-                                index2 += 32;
-                                spd.wiFiFilesToLoad[num3] = fileName;
-                                ++num3;
+                                hashOffset = fileName.Length + hashOffset + 1;
+                                hashOffset += 32;
+                                spd.wiFiFilesToLoad[loadCount] = fileName;
+                                ++loadCount;
                             }
                         }
                         while (++index3 < filesToCheck.Length);
                     }
-                    if (num3 != 0)
+                    if (loadCount != 0)
                     {
                         spd.nextFile = 0;
-                        spd.lastWiFiFilesToLoad = num3;
+                        spd.lastWiFiFilesToLoad = loadCount;
                         spd.ProcedureStatus = 4;
                         readFile = true;
                     }
@@ -2126,7 +2126,7 @@ namespace StanPatDevice
                 }
                 if (spd._cacheFiles)
                 {
-                    int num3 = 0;
+                    int loadCount = 0;
                     string[] strArray = StanPatDeviceClass.newWiFiFilesToLoad;
                     int index1 = 0;
                     if (0 < strArray.Length)
@@ -2136,16 +2136,16 @@ namespace StanPatDevice
                             string str = strArray[index1];
                             if (!File.Exists(Path.Combine(spd._devicePath, str)))
                             {
-                                spd.wiFiFilesToLoad[num3] = str;
-                                ++num3;
+                                spd.wiFiFilesToLoad[loadCount] = str;
+                                ++loadCount;
                             }
                             ++index1;
                         }
                         while (index1 < strArray.Length);
                     }
-                    if (num3 != 0)
+                    if (loadCount != 0)
                     {
-                        spd.lastWiFiFilesToLoad = num3;
+                        spd.lastWiFiFilesToLoad = loadCount;
                         readFile = true;
                     }
                     else
@@ -2375,7 +2375,7 @@ namespace StanPatDevice
                 DateTime now = DateTime.Now;
                 this.SendMessageNL(string.Format("{0} : {1} Start updating Scenario. Listed = {2}", now.TimeOfDay, this.Name, this._listed));
                 this.ProcedureStatus = 1;
-                byte num1 = 0;
+                byte sum = 0;
                 StringBuilder stringBuilder = new StringBuilder();
                 int index;
                 if (this.GetHardwareID() == "EEEEEE")
@@ -2393,13 +2393,13 @@ namespace StanPatDevice
                 byte[] currentPlayList1 = this.CurrentPlayList;
                 while (index < currentPlayList1.Length)
                 {
-                    num1 = (byte)((uint)currentPlayList1[index] + (uint)num1);
+                    sum = (byte)((uint)currentPlayList1[index] + (uint)sum);
                     ++index;
                 }
-                byte num3 = (byte)(~(uint)num1 + 1U);
+                byte checksum = (byte)(~(uint)sum + 1U);
                 byte[] currentPlayList2 = this.CurrentPlayList;
                 stringBuilder.Append(Encoding.ASCII.GetString(currentPlayList2, 0, currentPlayList2.Length));
-                stringBuilder.AppendFormat("{0:X2}", num3);
+                stringBuilder.AppendFormat("{0:X2}", checksum);
                 if (this.SendCommand(stringBuilder.ToString()))
                     return true;
                 this.SendMessageNL("WiFiUpdatePlayList() failed SendCommand() call");
