@@ -215,7 +215,7 @@ namespace StanPatDevice
                     this.EndJob();
                 return true;
             }
-            this.LastSentCommand = (string)null;
+            this.LastSentCommand = null;
             this.CallFinalizeJob();
             return false;
         }
@@ -264,8 +264,8 @@ namespace StanPatDevice
                 target = this._portName;
             else
                 target = this._iPAddress;
-            this.SendMessageNL(string.Format("{0} : {2} : {1} : command timed out", (object)e.SignalTime.TimeOfDay, (object)this.LastSentCommand, (object)target));
-            StanPatDeviceClass.SendSPMessage(string.Format("\r{0} : {2} : {1} : command timed out\r", (object)e.SignalTime.TimeOfDay, (object)this.LastSentCommand, (object)target));
+            this.SendMessageNL(string.Format("{0} : {2} : {1} : command timed out", e.SignalTime.TimeOfDay, this.LastSentCommand, target));
+            StanPatDeviceClass.SendSPMessage(string.Format("\r{0} : {2} : {1} : command timed out\r", e.SignalTime.TimeOfDay, this.LastSentCommand, target));
             this.ProcedureStatus = -2;
             this.CallSendNextCommand();
             this.UpdateBatteryVoltageMsg("");
@@ -300,7 +300,7 @@ namespace StanPatDevice
         public string GetSiteName(int siteID)
         {
             using FileStream fileStream = new FileStream(Path.Combine(this._devicePath, "Sites.xml"), FileMode.Open);
-            Collection<SiteSound> collection = (Collection<SiteSound>)new XmlSerializer(typeof(Collection<SiteSound>)).Deserialize((Stream)fileStream);
+            Collection<SiteSound> collection = (Collection<SiteSound>)new XmlSerializer(typeof(Collection<SiteSound>)).Deserialize(fileStream);
             fileStream.Close();
             using (IEnumerator<SiteSound> enumerator = collection.GetEnumerator())
             {
@@ -323,7 +323,7 @@ namespace StanPatDevice
             if (File.Exists(Path.Combine(this._devicePath, "SimScope.xml")))
             {
                 using FileStream fileStream = new FileStream(this._devicePath + "SimScope.xml", FileMode.Open);
-                collection1 = (Collection<Group>)new XmlSerializer(collection1.GetType()).Deserialize((Stream)fileStream);
+                collection1 = (Collection<Group>)new XmlSerializer(collection1.GetType()).Deserialize(fileStream);
                 fileStream.Close();
                 using (IEnumerator<Group> enumerator1 = collection1.GetEnumerator())
                 {
@@ -356,7 +356,7 @@ namespace StanPatDevice
             if (File.Exists(Path.Combine(this._devicePath, "Dev.xml")))
             {
                 using FileStream fileStream = new FileStream(_devicePath + "Dev.xml", FileMode.Open);
-                Collection<StethoscopeLibrary> collection2 = (Collection<StethoscopeLibrary>)new XmlSerializer(typeof(Collection<StethoscopeLibrary>)).Deserialize((Stream)fileStream);
+                Collection<StethoscopeLibrary> collection2 = (Collection<StethoscopeLibrary>)new XmlSerializer(typeof(Collection<StethoscopeLibrary>)).Deserialize(fileStream);
                 fileStream.Close();
                 using (IEnumerator<StethoscopeLibrary> enumerator1 = collection2.GetEnumerator())
                 {
@@ -419,9 +419,8 @@ namespace StanPatDevice
 
         public void RequestProcessingThreadProc(object obj)
         {
-            SimScopeRequest result = (SimScopeRequest)null;
-            SimScopeRequest item = (SimScopeRequest)null;
-            Exception exception = (Exception)null;
+            SimScopeRequest result = null;
+            SimScopeRequest item = null;
             Interlocked.Increment(ref StanPatDeviceClass.ThreadCounter);
             try
             {
@@ -430,24 +429,24 @@ namespace StanPatDevice
                     bool jobDone = this._jobDone;
                     if (jobDone && this.RequestQueue.Count != 0)
                     {
-                        result = (SimScopeRequest)null;
-                        item = (SimScopeRequest)null;
+                        result = null;
+                        item = null;
                         if (this.RequestQueue.TryDequeue(out result))
                         {
-                            int num1 = 0;
+                            int combined = 0;
                             switch (result.RequestType)
                             {
                                 case 3:
                                 case 4:
                                     while (this.RequestQueue.TryPeek(out item) && item.RequestType == result.RequestType && this.RequestQueue.TryDequeue(out item))
                                     {
-                                        ++num1;
+                                        ++combined;
                                         result = item;
                                     }
-                                    if (num1 != 0)
+                                    if (combined != 0)
                                     {
-                                        ++num1;
-                                        this.SendMessageNL(string.Format("Combined {0} commands of type: {1}", (object)num1, (object)result.RequestType));
+                                        ++combined;
+                                        this.SendMessageNL(string.Format("Combined {0} commands of type: {1}", combined, result.RequestType));
                                     }
                                     break;
                             }
@@ -458,7 +457,7 @@ namespace StanPatDevice
                                 case 4:
                                     if (!((StanPatDeviceClass.SendFirstCommandDelegate)result.SendFirstCommand)())
                                     {
-                                        this.SendMessageNL(string.Format("Failed Request: {0}", (object)result.RequestType));
+                                        this.SendMessageNL(string.Format("Failed Request: {0}", result.RequestType));
                                         this.ProcedureStatus = -12;
                                         this.EndJob();
                                     }
@@ -468,7 +467,7 @@ namespace StanPatDevice
                                     SendCommandDelegate fn = (StanPatDeviceClass.SendCommandDelegate)result.SendFirstCommand;
                                     if (!fn(para1))
                                     {
-                                        this.SendMessageNL(string.Format("Failed Request: {0} : Parameter : {1}", (object)result.RequestType, (object)para1));
+                                        this.SendMessageNL(string.Format("Failed Request: {0} : Parameter : {1}", result.RequestType, para1));
                                         this.ProcedureStatus = -12;
                                         this.EndJob();
                                     }
@@ -488,8 +487,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                exception = ex;
-                this.SendMessageNL(string.Format("RequestProcessingThreadProc() throws exception: {0}", (object)exception.Message));
+                this.SendMessageNL(string.Format("RequestProcessingThreadProc() throws exception: {0}", ex.Message));
             }
             Interlocked.Decrement(ref StanPatDeviceClass.ThreadCounter);
         }
@@ -503,12 +501,12 @@ namespace StanPatDevice
                 arg1 = this._iPAddress;
             object arg2;
             if (this.ControlMode == 1)
-                arg2 = (object)this._portName;
+                arg2 = this._portName;
             else
-                arg2 = (object)this._iPPortNumber.ToString();
+                arg2 = this._iPPortNumber.ToString();
             string arg3 = !this._cOMPortException ? "" : " NOT RESPONDING. PLEASE UNPLUG USB AND PLUG IT BACK.";
             string stanPatFwVersion = this._stanPatFWVersion;
-            string arg4 = string.Format("SN:{0}_{1} ", (object)this.FWConfig.SerialNumber, (object)stanPatFwVersion);
+            string arg4 = string.Format("SN:{0}_{1} ", this.FWConfig.SerialNumber, stanPatFwVersion);
             string arg5 = this.GetSimDeviceName();
             string arg6 = this.GetMAC();
             return string.Format("{4}: {3}(MAC:{5});(Device Path: {0});(Port Name: {1}{2})", new object[] { arg1, arg2, arg3, arg4, arg5, arg6 });
@@ -520,7 +518,7 @@ namespace StanPatDevice
             int index = 0;
             do
             {
-                stringBuilder.Append(string.Format("{0:X2}.", (object)this.NetworkParameters.MACAddress[index]));
+                stringBuilder.Append(string.Format("{0:X2}.", this.NetworkParameters.MACAddress[index]));
                 ++index;
             }
             while (index < 6);
@@ -534,16 +532,16 @@ namespace StanPatDevice
             this.connectCallbackExecuted = false;
             try
             {
-                this.tcpClient.BeginConnect(this._iPAddress, this._iPPortNumber, new AsyncCallback(StanPatDeviceClass.ConnectCallback), (object)this);
-                this.SendMessageNL(string.Format("\r{2}: BeginConnect connect to: {0} : {1}", (object)this._iPAddress, (object)this._iPPortNumber, (object)DateTime.Now.TimeOfDay));
+                this.tcpClient.BeginConnect(this._iPAddress, this._iPPortNumber, new AsyncCallback(StanPatDeviceClass.ConnectCallback), this);
+                this.SendMessageNL(string.Format("\r{2}: BeginConnect connect to: {0} : {1}", this._iPAddress, this._iPPortNumber, DateTime.Now.TimeOfDay));
                 int num = this.BeginConnectRetry;
                 this.BeginConnectRetry = num + 1;
-                StanPatDeviceClass.SendUpdateDeviceStatus(this, string.Format("Begin connect to ({2}): {0} : {1}\r", (object)this._iPAddress, (object)this._iPPortNumber, (object)num));
+                StanPatDeviceClass.SendUpdateDeviceStatus(this, string.Format("Begin connect to ({2}): {0} : {1}\r", this._iPAddress, this._iPPortNumber, num));
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("OpenWiFiConnection() throws exception: {0}", (object)ex.Message));
-                this.tcpClient = (TcpClient)null;
+                this.SendMessageNL(string.Format("OpenWiFiConnection() throws exception: {0}", ex.Message));
+                this.tcpClient = null;
                 return false;
             }
             this.WiFiSelected = true;
@@ -570,7 +568,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("CloseWiFiConnection() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("CloseWiFiConnection() throws exception: {0}", ex.Message));
                 return false;
             }
             return true;
@@ -758,19 +756,19 @@ namespace StanPatDevice
             numArray[98] = new BatteryLookUpTable(3.518f, 2);
             numArray[99] = new BatteryLookUpTable(3.498f, 1);
             int index;
-            int num = 1;
+            int percent = 1;
             index = 0;
             do
             {
                 if ((double)voltage >= (double)numArray[index].voltage)
                 {
-                    num = numArray[index].percent;
+                    percent = numArray[index].percent;
                     break;
                 }
                 ++index;
             }
             while (index < 100);
-            return num;
+            return percent;
         }
 
         [XmlIgnore]
@@ -1195,26 +1193,26 @@ namespace StanPatDevice
             try
             {
                 DateTime now = DateTime.Now;
-                this.SendMessageNL(string.Format("{0} : Call SelectionIdentical()", (object)now.TimeOfDay));
-                bool flag1 = true;
+                this.SendMessageNL(string.Format("{0} : Call SelectionIdentical()", now.TimeOfDay));
+                bool identical = true;
                 using (IEnumerator<Stethoscope> enumerator1 = this.Stethoscopes.GetEnumerator())
                 {
-                    while (flag1 && enumerator1.MoveNext())
+                    while (identical && enumerator1.MoveNext())
                     {
                         Stethoscope current1 = enumerator1.Current;
                         StanPatSelection selection = current1.Selection;
                         StanPatSelection sdCardSelection = current1.SDCardSelection;
                         if (selection.GroupSets.Count != sdCardSelection.GroupSets.Count)
                         {
-                            flag1 = false;
+                            identical = false;
                             break;
                         }
                         using (IEnumerator<GroupSet> enumerator2 = selection.GroupSets.GetEnumerator())
                         {
-                            while (flag1 && enumerator2.MoveNext())
+                            while (identical && enumerator2.MoveNext())
                             {
                                 GroupSet current2 = enumerator2.Current;
-                                bool flag2 = false;
+                                bool groupFound = false;
                                 using (IEnumerator<GroupSet> enumerator3 = sdCardSelection.GroupSets.GetEnumerator())
                                 {
                                     while (enumerator3.MoveNext())
@@ -1222,13 +1220,13 @@ namespace StanPatDevice
                                         GroupSet current3 = enumerator3.Current;
                                         if (current2.Name == current3.Name)
                                         {
-                                            flag2 = true;
+                                            groupFound = true;
                                             using (IEnumerator<SiteSound> enumerator4 = current2.SoundSet.Sites.GetEnumerator())
                                             {
                                                 while (enumerator4.MoveNext())
                                                 {
                                                     SiteSound current4 = enumerator4.Current;
-                                                    bool flag3 = false;
+                                                    bool soundFound = false;
                                                     using (IEnumerator<SiteSound> enumerator5 = current3.SoundSet.Sites.GetEnumerator())
                                                     {
                                                         while (enumerator5.MoveNext())
@@ -1236,14 +1234,14 @@ namespace StanPatDevice
                                                             SiteSound current5 = enumerator5.Current;
                                                             if (current4.FileName == current5.FileName && current4.Volume == current5.Volume)
                                                             {
-                                                                flag3 = true;
+                                                                soundFound = true;
                                                                 break;
                                                             }
                                                         }
                                                     }
-                                                    if (!flag3)
+                                                    if (!soundFound)
                                                     {
-                                                        flag1 = false;
+                                                        identical = false;
                                                         break;
                                                     }
                                                 }
@@ -1252,17 +1250,17 @@ namespace StanPatDevice
                                         }
                                     }
                                 }
-                                if (!flag2)
-                                    flag1 = false;
+                                if (!groupFound)
+                                    identical = false;
                             }
                         }
                     }
                 }
-                return flag1;
+                return identical;
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("CheckSelection() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("CheckSelection() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -1352,7 +1350,6 @@ namespace StanPatDevice
         {
             if (this.ControlMode == 0)
             {
-                Exception exception = (Exception)null;
                 try
                 {
                     if (this.LastSentCommand == null)
@@ -1363,10 +1360,10 @@ namespace StanPatDevice
                         {
                             object[] objArray = new object[4]
               {
-                (object) DateTime.Now.TimeOfDay,
-                (object) this._iPAddress,
-                (object) this.LastSentCommand,
-                (object) (this.WiFiIAsyncResult == null ? 0 : 1)
+                DateTime.Now.TimeOfDay,
+                this._iPAddress,
+                this.LastSentCommand,
+                (this.WiFiIAsyncResult == null ? 0 : 1)
               };
                             StanPatDeviceClass.SendSPMessage(string.Format("{0} : {1} : Send command({3}): {2}", objArray));
                             StanPatDeviceClass.SendSPMessage("\r");
@@ -1375,10 +1372,10 @@ namespace StanPatDevice
                         {
                             object[] objArray = new object[4]
               {
-                (object) DateTime.Now.TimeOfDay,
-                (object) this._iPAddress,
-                (object) this.LastSentCommand,
-                (object) (this.WiFiIAsyncResult == null ? 0 : 1)
+                DateTime.Now.TimeOfDay,
+                this._iPAddress,
+                this.LastSentCommand,
+                (this.WiFiIAsyncResult == null ? 0 : 1)
               };
                             StanPatDeviceClass.SendSPMessage(string.Format("{0} : {1} : Send command({3}): {2}\r", objArray));
                         }
@@ -1397,7 +1394,7 @@ namespace StanPatDevice
                                     int wiFiFileLength = this.WiFiFileLength;
                                     if (wiFiFileLength == 0)
                                     {
-                                        this.SendMessageNL(string.Format("Sending WiFiSendData('{0}') command failed because file length is zero.", (object)data));
+                                        this.SendMessageNL(string.Format("Sending WiFiSendData('{0}') command failed because file length is zero.", data));
                                         return false;
                                     }
                                     this.ixWiFiBuffer = 0U;
@@ -1412,26 +1409,24 @@ namespace StanPatDevice
                                 }
                                 else
                                     this.WiFiBuffer = new byte[2048];
-                                this.WiFiIAsyncResult = this.tcpStream.BeginRead(this.WiFiBuffer, 0, this.WiFiBuffer.Length, new AsyncCallback(StanPatDeviceClass.WiFiReadCallBack), (object)this);
+                                this.WiFiIAsyncResult = this.tcpStream.BeginRead(this.WiFiBuffer, 0, this.WiFiBuffer.Length, new AsyncCallback(StanPatDeviceClass.WiFiReadCallBack), this);
                             }
                             return true;
                         }
-                        this.SendMessageNL(string.Format("Sending WiFiSendData('{0}') command failed", (object)data));
+                        this.SendMessageNL(string.Format("Sending WiFiSendData('{0}') command failed", data));
                         return false;
                     }
-                    this.SendMessageNL(string.Format("Command: '{1}' lost because last command: '{0}' haven't received response", (object)this.LastSentCommand, (object)data));
+                    this.SendMessageNL(string.Format("Command: '{1}' lost because last command: '{0}' haven't received response", this.LastSentCommand, data));
                     return false;
                 }
                 catch (Exception ex)
                 {
-                    exception = ex;
-                    this.SendMessageNL(string.Format("Sending '{0}' command failed with: {1}", (object)data, (object)exception.Message));
+                    this.SendMessageNL(string.Format("Sending '{0}' command failed with: {1}", data, ex.Message));
                     return false;
                 }
             }
             else
             {
-                Exception exception = (Exception)null;
                 try
                 {
                     if (!this.COMPort.IsOpen)
@@ -1450,13 +1445,12 @@ namespace StanPatDevice
                         this.COMPort.WriteLine(data);
                         return true;
                     }
-                    this.SendMessageNL(string.Format("Command: '{1}' lost because last command: '{0}' haven't received response", (object)this.LastSentCommand, (object)data));
+                    this.SendMessageNL(string.Format("Command: '{1}' lost because last command: '{0}' haven't received response", this.LastSentCommand, data));
                     return false;
                 }
                 catch (Exception ex)
                 {
-                    exception = ex;
-                    this.SendMessageNL(string.Format("Sending '{0}' command failed with: {1}", (object)data, (object)exception.Message));
+                    this.SendMessageNL(string.Format("Sending '{0}' command failed with: {1}", data, ex.Message));
                     return false;
                 }
             }
@@ -1490,7 +1484,7 @@ namespace StanPatDevice
 
         public void UpdateDeviceBatteryVoltageMsg(StanPatDeviceClass spd, string msg)
         {
-            if ((MulticastDelegate)StanPatDeviceClass.SendUpdateDeviceBatteryVoltage != (MulticastDelegate)null)
+            if (StanPatDeviceClass.SendUpdateDeviceBatteryVoltage != null)
                 StanPatDeviceClass.SendUpdateDeviceBatteryVoltage(spd, msg);
         }
 
@@ -1501,7 +1495,7 @@ namespace StanPatDevice
 
         public void UpdateBatteryVoltageMsg(string msg)
         {
-            if ((MulticastDelegate)StanPatDeviceClass.SendUpdateBatteryVoltage != (MulticastDelegate)null)
+            if (StanPatDeviceClass.SendUpdateBatteryVoltage != null)
                 StanPatDeviceClass.SendUpdateBatteryVoltage(msg);
         }
 
@@ -1527,7 +1521,7 @@ namespace StanPatDevice
 
         public void SendMessageNL(string msg)
         {
-            if ((MulticastDelegate)StanPatDeviceClass.SendMessage != (MulticastDelegate)null)
+            if (StanPatDeviceClass.SendMessage != null)
                 StanPatDeviceClass.SendMessage(msg + "\r");
         }
 
@@ -1545,7 +1539,7 @@ namespace StanPatDevice
                     while (num1 < count)
                     {
                         if (groups[num1].Name == name)
-                            stringBuilder.AppendFormat("Group {0} and Group {1} have identical name: {2}\r\n\r\n", (object)(num + 1), (object)(num1 + 1), (object)name);
+                            stringBuilder.AppendFormat("Group {0} and Group {1} have identical name: {2}\r\n\r\n", (num + 1), (num1 + 1), name);
                         ++num1;
                     }
                     ++num;
@@ -1554,7 +1548,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                return stringBuilder.AppendFormat("SoundSetsValidation Throwed Exception:\r\n{0}\r\n", (object)ex.Message.ToString()).ToString();
+                return stringBuilder.AppendFormat("SoundSetsValidation Throwed Exception:\r\n{0}\r\n", ex.Message.ToString()).ToString();
             }
         }
 
@@ -1578,7 +1572,7 @@ namespace StanPatDevice
                                 SiteSound current = enumerator2.Current;
                                 siteSoundList.Add(current);
                                 if (current.FileName.Length < 5 || current.FileName.Length > 12)
-                                    stringBuilder.AppendFormat("Site {0} has a bad file name format: {1}\r\n\r\n", (object)index1, (object)current.FileName);
+                                    stringBuilder.AppendFormat("Site {0} has a bad file name format: {1}\r\n\r\n", index1, current.FileName);
                                 ++index1;
                             }
                         }
@@ -1590,7 +1584,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                return stringBuilder.AppendFormat("ValidSelection Throwed Exception:\r\n{0}\r\n", (object)ex.Message.ToString()).ToString();
+                return stringBuilder.AppendFormat("ValidSelection Throwed Exception:\r\n{0}\r\n", ex.Message.ToString()).ToString();
             }
         }
 
@@ -1608,13 +1602,13 @@ namespace StanPatDevice
                 while (index2 < count)
                 {
                     if (siteId == sitesNameSound[index2].Site.SiteID)
-                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical SiteID: {2}\r\n\r\n", (object)(index1 + 1), (object)(index2 + 1), (object)siteId);
+                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical SiteID: {2}\r\n\r\n", (index1 + 1), (index2 + 1), siteId);
                     if (name == sitesNameSound[index2].Site.Name)
-                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical Name: {2}\r\n\r\n", (object)(index1 + 1), (object)(index2 + 1), (object)name);
+                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical Name: {2}\r\n\r\n", (index1 + 1), (index2 + 1), name);
                     if (fileName == sitesNameSound[index2].FileName)
-                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical FileName: {2}\r\n\r\n", (object)(index1 + 1), (object)(index2 + 1), (object)fileName);
+                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical FileName: {2}\r\n\r\n", (index1 + 1), (index2 + 1), fileName);
                     if (longFileName == sitesNameSound[index2].LongFileName)
-                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical LongFileName: {2}\r\n\r\n", (object)(index1 + 1), (object)(index2 + 1), (object)longFileName);
+                        stringBuilder.AppendFormat("Site {0} and Site {1} have identical LongFileName: {2}\r\n\r\n", (index1 + 1), (index2 + 1), longFileName);
                     ++index2;
                 }
             }
@@ -1630,60 +1624,60 @@ namespace StanPatDevice
                 config.Checksum = checksumInit;
                 byte[] bytes1 = BitConverter.GetBytes(config.Signature);
                 config.Checksum = (byte)((int)bytes1[0] + ((int)config.Checksum + (int)bytes1[1]));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}", (Object)bytes1[0], (Object)bytes1[1]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes1[0], bytes1[1]);
                 char[] charArray1 = config.SerialNumber.ToCharArray();
                 config.Checksum = (byte)((int)charArray1[1] + (int)config.Checksum + ((int)charArray1[6] + (int)charArray1[5] + (int)charArray1[4] + (int)charArray1[3] + (int)charArray1[2]) + (int)charArray1[0] + 13);
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}{4:X2}{5:X2}{6:X2}0d0000", (Object)(byte)charArray1[0], (Object)(byte)charArray1[1], (Object)(byte)charArray1[2], (Object)(byte)charArray1[3], (Object)(byte)charArray1[4], (Object)(byte)charArray1[5], (Object)(byte)charArray1[6]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}{4:X2}{5:X2}{6:X2}0d0000", (byte)charArray1[0], (byte)charArray1[1], (byte)charArray1[2], (byte)charArray1[3], (byte)charArray1[4], (byte)charArray1[5], (byte)charArray1[6]);
                 byte[] bytes2 = BitConverter.GetBytes(config.PrivateKey[0]);
                 config.Checksum = (byte)((int)bytes2[0] + ((int)bytes2[1] + (int)config.Checksum + ((int)bytes2[3] + (int)bytes2[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes2[0], (Object)bytes2[1], (Object)bytes2[2], (Object)bytes2[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes2[0], bytes2[1], bytes2[2], bytes2[3]);
                 byte[] bytes3 = BitConverter.GetBytes(config.PrivateKey[1]);
                 config.Checksum = (byte)((int)bytes3[0] + ((int)bytes3[1] + (int)config.Checksum + ((int)bytes3[3] + (int)bytes3[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes3[0], (Object)bytes3[1], (Object)bytes3[2], (Object)bytes3[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes3[0], bytes3[1], bytes3[2], bytes3[3]);
                 byte[] bytes4 = BitConverter.GetBytes(config.PrivateKey[2]);
                 config.Checksum = (byte)((int)bytes4[0] + ((int)bytes4[1] + (int)config.Checksum + ((int)bytes4[3] + (int)bytes4[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes4[0], (Object)bytes4[1], (Object)bytes4[2], (Object)bytes4[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes4[0], bytes4[1], bytes4[2], bytes4[3]);
                 byte[] bytes5 = BitConverter.GetBytes(config.PrivateKey[3]);
                 config.Checksum = (byte)((int)bytes5[0] + ((int)bytes5[1] + (int)config.Checksum + ((int)bytes5[3] + (int)bytes5[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes5[0], (Object)bytes5[1], (Object)bytes5[2], (Object)bytes5[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes5[0], bytes5[1], bytes5[2], bytes5[3]);
                 byte[] bytes6 = BitConverter.GetBytes(config.PublicKey[0]);
                 config.Checksum = (byte)((int)bytes6[0] + ((int)bytes6[1] + (int)config.Checksum + ((int)bytes6[3] + (int)bytes6[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes6[0], (Object)bytes6[1], (Object)bytes6[2], (Object)bytes6[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes6[0], bytes6[1], bytes6[2], bytes6[3]);
                 byte[] bytes7 = BitConverter.GetBytes(config.PublicKey[1]);
                 config.Checksum = (byte)((int)bytes7[0] + ((int)bytes7[1] + (int)config.Checksum + ((int)bytes7[3] + (int)bytes7[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes7[0], (Object)bytes7[1], (Object)bytes7[2], (Object)bytes7[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes7[0], bytes7[1], bytes7[2], bytes7[3]);
                 byte[] bytes8 = BitConverter.GetBytes(config.PublicKey[2]);
                 config.Checksum = (byte)((int)bytes8[0] + ((int)bytes8[1] + (int)config.Checksum + ((int)bytes8[3] + (int)bytes8[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes8[0], (Object)bytes8[1], (Object)bytes8[2], (Object)bytes8[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes8[0], bytes8[1], bytes8[2], bytes8[3]);
                 byte[] bytes9 = BitConverter.GetBytes(config.PublicKey[3]);
                 config.Checksum = (byte)((int)bytes9[0] + ((int)bytes9[1] + (int)config.Checksum + ((int)bytes9[3] + (int)bytes9[2])));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes9[0], (Object)bytes9[1], (Object)bytes9[2], (Object)bytes9[3]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes9[0], bytes9[1], bytes9[2], bytes9[3]);
                 byte[] bytes10 = BitConverter.GetBytes(config.InternalReference);
                 config.Checksum = (byte)((int)bytes10[0] + ((int)config.Checksum + (int)bytes10[1]));
-                stringBuilder.AppendFormat("{0:X2}{1:X2}", (Object)bytes10[0], (Object)bytes10[1]);
+                stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes10[0], bytes10[1]);
                 if (config.Signature == 42325)
                 {
                     byte[] bytes11 = BitConverter.GetBytes(config.StepsToNeedleMin);
                     config.Checksum = (byte)((int)bytes11[0] + ((int)config.Checksum + (int)bytes11[1]));
-                    stringBuilder.AppendFormat("{0:X2}{1:X2}", (Object)bytes11[0], (Object)bytes11[1]);
+                    stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes11[0], bytes11[1]);
                     byte[] bytes12 = BitConverter.GetBytes(config.StepsToNeedleMax);
                     config.Checksum = (byte)((int)bytes12[0] + ((int)config.Checksum + (int)bytes12[1]));
-                    stringBuilder.AppendFormat("{0:X2}{1:X2}", (Object)bytes12[0], (Object)bytes12[1]);
+                    stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes12[0], bytes12[1]);
                     byte[] bytes13 = BitConverter.GetBytes(config.ADCZeroPressure);
                     config.Checksum = (byte)((int)bytes13[0] + ((int)bytes13[1] + (int)config.Checksum + ((int)bytes13[3] + (int)bytes13[2])));
-                    stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes13[0], (Object)bytes13[1], (Object)bytes13[2], (Object)bytes13[3]);
+                    stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes13[0], bytes13[1], bytes13[2], bytes13[3]);
                     byte[] bytes14 = BitConverter.GetBytes(config.ADCRangePressure);
                     config.Checksum = (byte)((int)bytes14[0] + ((int)bytes14[1] + (int)config.Checksum + ((int)bytes14[3] + (int)bytes14[2])));
-                    stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", (Object)bytes14[0], (Object)bytes14[1], (Object)bytes14[2], (Object)bytes14[3]);
+                    stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes14[0], bytes14[1], bytes14[2], bytes14[3]);
                     byte[] bytes15 = BitConverter.GetBytes(config.ZeroPressure);
                     config.Checksum = (byte)((int)bytes15[0] + ((int)config.Checksum + (int)bytes15[1]));
-                    stringBuilder.AppendFormat("{0:X2}{1:X2}", (Object)bytes15[0], (Object)bytes15[1]);
+                    stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes15[0], bytes15[1]);
                     byte[] bytes16 = BitConverter.GetBytes(config.RangePressure);
                     config.Checksum = (byte)((int)bytes16[0] + ((int)config.Checksum + (int)bytes16[1]));
-                    stringBuilder.AppendFormat("{0:X2}{1:X2}", (Object)bytes16[0], (Object)bytes16[1]);
+                    stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes16[0], bytes16[1]);
                 }
                 config.Checksum = (byte)(~(uint)config.Checksum + 1U);
-                stringBuilder.AppendFormat("{0:X2}", (Object)BitConverter.GetBytes((int)config.Checksum)[0]);
+                stringBuilder.AppendFormat("{0:X2}", BitConverter.GetBytes((int)config.Checksum)[0]);
                 config.SerializedStanPat = stringBuilder.ToString();
                 return true;
             }
@@ -1694,31 +1688,31 @@ namespace StanPatDevice
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public static bool ParseNetworkParameter(string @string, SimScopeNetworkParameters simScopeNetworkParameters)
+        public static bool ParseNetworkParameter(string response, SimScopeNetworkParameters simScopeNetworkParameters)
         {
             try
             {
                 int index1;
                 for (index1 = 0; index1 < 12; index1 += 2)
-                    simScopeNetworkParameters.MACAddress[index1 / 2] = Convert.ToByte(@string.Substring(index1, 2), 16);
+                    simScopeNetworkParameters.MACAddress[index1 / 2] = Convert.ToByte(response.Substring(index1, 2), 16);
                 int index2 = 0;
                 while (index1 < 20)
                 {
-                    simScopeNetworkParameters.IPAddress[index2 / 2] = Convert.ToByte(@string.Substring(index1, 2), 16);
+                    simScopeNetworkParameters.IPAddress[index2 / 2] = Convert.ToByte(response.Substring(index1, 2), 16);
                     index1 += 2;
                     index2 += 2;
                 }
                 int index3 = 0;
                 while (index1 < 28)
                 {
-                    simScopeNetworkParameters.SubnetAddr[index3 / 2] = Convert.ToByte(@string.Substring(index1, 2), 16);
+                    simScopeNetworkParameters.SubnetAddr[index3 / 2] = Convert.ToByte(response.Substring(index1, 2), 16);
                     index1 += 2;
                     index3 += 2;
                 }
                 int index4 = 0;
                 while (index1 < 36)
                 {
-                    simScopeNetworkParameters.GatewayAddr[index4 / 2] = Convert.ToByte(@string.Substring(index1, 2), 16);
+                    simScopeNetworkParameters.GatewayAddr[index4 / 2] = Convert.ToByte(response.Substring(index1, 2), 16);
                     index1 += 2;
                     index4 += 2;
                 }
@@ -1735,39 +1729,39 @@ namespace StanPatDevice
             StringBuilder stringBuilder = new StringBuilder();
             try
             {
-                stringBuilder.AppendLine(string.Format("Signature = {0:X} -> {1}", (object)Config.Signature, (object)StanPatDeviceClass.ConfigSignatureName(Config.Signature)));
-                stringBuilder.AppendLine(string.Format("SerialNumber = {0}", (object)Config.SerialNumber));
+                stringBuilder.AppendLine(string.Format("Signature = {0:X} -> {1}", Config.Signature, StanPatDeviceClass.ConfigSignatureName(Config.Signature)));
+                stringBuilder.AppendLine(string.Format("SerialNumber = {0}", Config.SerialNumber));
                 int index1 = 0;
                 do
                 {
-                    stringBuilder.AppendLine(string.Format("PublicKey[{0}] = 0x{1:X}", (object)index1, (object)Config.PublicKey[index1]));
+                    stringBuilder.AppendLine(string.Format("PublicKey[{0}] = 0x{1:X}", index1, Config.PublicKey[index1]));
                     ++index1;
                 }
                 while (index1 < 4);
                 int index2 = 0;
                 do
                 {
-                    stringBuilder.AppendLine(string.Format("PrivateKey[{0}] = 0x{1:X}", (object)index2, (object)Config.PrivateKey[index2]));
+                    stringBuilder.AppendLine(string.Format("PrivateKey[{0}] = 0x{1:X}", index2, Config.PrivateKey[index2]));
                     ++index2;
                 }
                 while (index2 < 4);
-                stringBuilder.AppendLine(string.Format("InternalReference = {0}", (object)Config.InternalReference));
+                stringBuilder.AppendLine(string.Format("InternalReference = {0}", Config.InternalReference));
                 if (Config.Signature == 42325)
                 {
-                    stringBuilder.AppendLine(string.Format("StepsToNeedleMin = {0}", (object)Config.StepsToNeedleMin));
-                    stringBuilder.AppendLine(string.Format("StepsToNeedleMax = {0}", (object)Config.StepsToNeedleMax));
-                    stringBuilder.AppendLine(string.Format("ADCZeroPressure = {0}", (object)Config.ADCZeroPressure));
-                    stringBuilder.AppendLine(string.Format("ADCRangePressure = {0}", (object)Config.ADCRangePressure));
-                    stringBuilder.AppendLine(string.Format("ZeroPressure = {0}", (object)Config.ZeroPressure));
-                    stringBuilder.AppendLine(string.Format("RangePressure = {0}", (object)Config.RangePressure));
+                    stringBuilder.AppendLine(string.Format("StepsToNeedleMin = {0}", Config.StepsToNeedleMin));
+                    stringBuilder.AppendLine(string.Format("StepsToNeedleMax = {0}", Config.StepsToNeedleMax));
+                    stringBuilder.AppendLine(string.Format("ADCZeroPressure = {0}", Config.ADCZeroPressure));
+                    stringBuilder.AppendLine(string.Format("ADCRangePressure = {0}", Config.ADCRangePressure));
+                    stringBuilder.AppendLine(string.Format("ZeroPressure = {0}", Config.ZeroPressure));
+                    stringBuilder.AppendLine(string.Format("RangePressure = {0}", Config.RangePressure));
                 }
-                stringBuilder.AppendLine(string.Format("Checksum = 0x{0:X}", (object)Config.Checksum));
-                stringBuilder.AppendLine(string.Format("PrivateKeyChecksum = 0x{0:X}", (object)Config.PrivateKeyChecksum));
+                stringBuilder.AppendLine(string.Format("Checksum = 0x{0:X}", Config.Checksum));
+                stringBuilder.AppendLine(string.Format("PrivateKeyChecksum = 0x{0:X}", Config.PrivateKeyChecksum));
                 return stringBuilder.ToString();
             }
             catch (Exception ex)
             {
-                return stringBuilder.AppendLine(string.Format("PrintConfig failed with: {0}\r\n", (object)ex.Message)).ToString();
+                return stringBuilder.AppendLine(string.Format("PrintConfig failed with: {0}\r\n", ex.Message)).ToString();
             }
         }
 
@@ -1815,37 +1809,32 @@ namespace StanPatDevice
                     break;
                 case 3:
                     spd.nextFile = 0;
-                    Array.Copy((Array)StanPatDeviceClass.newWiFiFilesToLoad, (Array)spd.wiFiFilesToLoad, StanPatDeviceClass.newWiFiFilesToLoad.Length);
+                    Array.Copy(StanPatDeviceClass.newWiFiFilesToLoad, spd.wiFiFilesToLoad, StanPatDeviceClass.newWiFiFilesToLoad.Length);
                     spd.lastWiFiFilesToLoad = StanPatDeviceClass.newWiFiFilesToLoad.Length;
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     spd.SendCommand("f");
                     return;
                 case 4:
                     if (!spd._lastReceivedResponse.StartsWith("V"))
                     {
                         spd.ProcedureStatus = -11;
-                        string receivedResponse = spd._lastReceivedResponse;
-                        spd.SendMessageNL(string.Format("StanPatInfoNextRequest(). Received bad firmware version: {0}", (object)receivedResponse));
+                        spd.SendMessageNL(string.Format("StanPatInfoNextRequest(). Received bad firmware version: {0}", spd._lastReceivedResponse));
                         finalizeJob = true;
                         break;
                     }
                     spd._stanPatFWVersion = spd._lastReceivedResponse;
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     spd.ProcedureStatus = 8;
                     spd.SendCommand("t");
-                    DateTime now = DateTime.Now;
-                    spd.LastReloadTimeOut = now;
+                    spd.LastReloadTimeOut = DateTime.Now;
                     return;
                 case 5:
-                    string str1 = StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.FWConfig, false) == true ? "Good FW configuration:" : "Bad Firmware configuration:";
-                    spd.SendMessageNL(str1);
+                    spd.SendMessageNL(StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.FWConfig, false) ? "Good FW configuration:" : "Bad Firmware configuration:");
                     spd.SendMessageNL(StanPatDeviceClass.PrintConfig(spd.FWConfig));
                     StanPatDeviceClass.SerializeStanPatConfiguration(spd.FWConfig, (byte)0);
-                    string str2 = spd._lastReceivedResponse;
-                    spd.SendMessageNL(str2);
+                    spd.SendMessageNL(spd._lastReceivedResponse);
                     spd.SendMessageNL(spd.FWConfig.SerializedStanPat);
-                    string str3 = spd._userAppDataPath;
-                    spd.SendMessageNL(string.Format("UserAppDataPath:\r\n{0}", (object)str3));
+                    spd.SendMessageNL(string.Format("UserAppDataPath:\r\n{0}", spd._userAppDataPath));
                     if (spd.ControlMode == 0)
                     {
                         string str4 = spd._userAppDataPath + spd.FWConfig.SerialNumber + "\\";
@@ -1876,7 +1865,7 @@ namespace StanPatDevice
                             }
                         }
                     }
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     if (spd.GetHardwareID() == "EEEEEE" || string.Compare(spd._stanPatFWVersion, 0, "V2.00.130705", 0, "V2.00.130705".Length, StringComparison.Ordinal) >= 0)
                     {
                         spd.ProcedureStatus = 9;
@@ -1893,7 +1882,7 @@ namespace StanPatDevice
                     {
                         uint fileLength = Module1.GetFileLength(spd);
                         spd.WiFiFileLength = (int)fileLength;
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         if (fileLength == 0U)
                         {
                             ++spd.ProcedureStatus;
@@ -1910,7 +1899,7 @@ namespace StanPatDevice
                         {
                             byte[] wiFiBuffer = spd.WiFiBuffer;
                             uint ixWiFiBuffer = spd.ixWiFiBuffer;
-                            spd.WiFiIAsyncResult = spd.tcpStream.BeginRead(wiFiBuffer, (int)ixWiFiBuffer, wiFiBuffer.Length - (int)ixWiFiBuffer, new AsyncCallback(StanPatDeviceClass.WiFiReadCallBack), (object)spd);
+                            spd.WiFiIAsyncResult = spd.tcpStream.BeginRead(wiFiBuffer, (int)ixWiFiBuffer, wiFiBuffer.Length - (int)ixWiFiBuffer, new AsyncCallback(StanPatDeviceClass.WiFiReadCallBack), spd);
                         }
                         spd.StartTimeoutTimer();
                         return;
@@ -1926,12 +1915,12 @@ namespace StanPatDevice
                             {
                                 StringBuilder stringBuilder = new StringBuilder();
                                 string str = asciiEncoding.GetString(spd.WiFiBuffer, startIndex, index1 - startIndex);
-                                stringBuilder.AppendFormat("{0}\r\n", (object)str);
+                                stringBuilder.AppendFormat("{0}\r\n", str);
                                 startIndex = index1 + 1;
                                 uint byteCount = 32;
                                 do
                                 {
-                                    stringBuilder.AppendFormat("{0:X2}", (object)spd.WiFiBuffer[startIndex]);
+                                    stringBuilder.AppendFormat("{0:X2}", spd.WiFiBuffer[startIndex]);
                                     ++startIndex;
                                     --byteCount;
                                 }
@@ -1943,8 +1932,8 @@ namespace StanPatDevice
                         }
                         while (index1 < spd.WiFiBuffer.Length);
                     }
-                    int num3 = 0;
-                    int index2 = 0;
+                    int loadCount = 0;
+                    int hashOffset = 0;
                     string[] filesToCheck = spd.wiFiFilesToLoad;
                     int index3 = 0;
                     if (0 < filesToCheck.Length)
@@ -1956,44 +1945,44 @@ namespace StanPatDevice
                             {
                                 using SHA256 shA256 = SHA256.Create();
                                 using FileStream fileStream = new FileInfo(Path.Combine(spd._devicePath, fileName)).Open(FileMode.Open);
-                                byte[] hash = shA256.ComputeHash((Stream)fileStream);
+                                byte[] hash = shA256.ComputeHash(fileStream);
                                 fileStream.Close();
-                                int num4 = 0;
-                                index2 = fileName.Length + index2 + 1;
+                                int zeroCount = 0;
+                                hashOffset = fileName.Length + hashOffset + 1;
                                 byte[] wiFiBuffer = spd.WiFiBuffer;
-                                while ((int)wiFiBuffer[num4 + index2] == 0)
+                                while ((int)wiFiBuffer[zeroCount + hashOffset] == 0)
                                 {
-                                    ++num4;
-                                    if (num4 >= 32)
+                                    ++zeroCount;
+                                    if (zeroCount >= 32)
                                         break;
                                 }
-                                if (num4 == 32)
-                                    spd.SendMessageNL(string.Format("Hash is zero for file\r\n{0}\r\n", (object)fileName));
+                                if (zeroCount == 32)
+                                    spd.SendMessageNL(string.Format("Hash is zero for file\r\n{0}\r\n", fileName));
                                 int index4 = 0;
-                                while (index4 < 32 && (int)wiFiBuffer[index4 + index2] == (int)hash[index4])
+                                while (index4 < 32 && (int)wiFiBuffer[index4 + hashOffset] == (int)hash[index4])
                                     ++index4;
-                                index2 += 32;
+                                hashOffset += 32;
                                 if (index4 < 32)
                                 {
                                     File.Delete(Path.Combine(spd._devicePath, fileName));
-                                    spd.wiFiFilesToLoad[num3] = fileName;
-                                    ++num3;
+                                    spd.wiFiFilesToLoad[loadCount] = fileName;
+                                    ++loadCount;
                                 }
                             }
                             else
                             {
-                                index2 = fileName.Length + index2 + 1;
-                                index2 += 32;
-                                spd.wiFiFilesToLoad[num3] = fileName;
-                                ++num3;
+                                hashOffset = fileName.Length + hashOffset + 1;
+                                hashOffset += 32;
+                                spd.wiFiFilesToLoad[loadCount] = fileName;
+                                ++loadCount;
                             }
                         }
                         while (++index3 < filesToCheck.Length);
                     }
-                    if (num3 != 0)
+                    if (loadCount != 0)
                     {
                         spd.nextFile = 0;
-                        spd.lastWiFiFilesToLoad = num3;
+                        spd.lastWiFiFilesToLoad = loadCount;
                         spd.ProcedureStatus = 4;
                         readFile = true;
                     }
@@ -2011,7 +2000,7 @@ namespace StanPatDevice
                         {
                             byte[] wiFiBuffer = spd.WiFiBuffer;
                             uint ixWiFiBuffer = spd.ixWiFiBuffer;
-                            spd.WiFiIAsyncResult = spd.tcpStream.BeginRead(wiFiBuffer, (int)ixWiFiBuffer, wiFiBuffer.Length - (int)ixWiFiBuffer, new AsyncCallback(StanPatDeviceClass.WiFiReadCallBack), (object)spd);
+                            spd.WiFiIAsyncResult = spd.tcpStream.BeginRead(wiFiBuffer, (int)ixWiFiBuffer, wiFiBuffer.Length - (int)ixWiFiBuffer, new AsyncCallback(StanPatDeviceClass.WiFiReadCallBack), spd);
                         }
                         spd.StartTimeoutTimer();
                         return;
@@ -2030,19 +2019,18 @@ namespace StanPatDevice
                         ++index5;
                     }
                     while (index5 < spd.CurrentPlayList.Length);
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     spd.SendCommand("s");
                     return;
                 case 9:
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     spd.ProcedureStatus = 12;
                     spd.SendCommand("t");
-                    DateTime now1 = DateTime.Now;
-                    spd.LastReloadTimeOut = now1;
+                    spd.LastReloadTimeOut = DateTime.Now;
                     spd.TimeOutRepeat = -1;
                     return;
                 case 10:
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     spd.ProcedureStatus = 3;
                     spd.SendCommand("rc");
                     return;
@@ -2054,7 +2042,7 @@ namespace StanPatDevice
                     finalizeJob = true;
                     break;
                 default:
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     return;
             }
             if (advanceFile)
@@ -2079,7 +2067,7 @@ namespace StanPatDevice
                 int index6 = 0;
                 do
                 {
-                    stringBuilder1.Append(string.Format("{0}.", (object)spd.NetworkParameters.MACAddress[index6]));
+                    stringBuilder1.Append(string.Format("{0}.", spd.NetworkParameters.MACAddress[index6]));
                     ++index6;
                 }
                 while (index6 < 6);
@@ -2087,7 +2075,7 @@ namespace StanPatDevice
                 int index7 = 0;
                 do
                 {
-                    stringBuilder1.Append(string.Format("{0}.", (object)spd.NetworkParameters.IPAddress[index7]));
+                    stringBuilder1.Append(string.Format("{0}.", spd.NetworkParameters.IPAddress[index7]));
                     ++index7;
                 }
                 while (index7 < 4);
@@ -2095,7 +2083,7 @@ namespace StanPatDevice
                 int index8 = 0;
                 do
                 {
-                    stringBuilder1.Append(string.Format("{0}.", (object)spd.NetworkParameters.SubnetAddr[index8]));
+                    stringBuilder1.Append(string.Format("{0}.", spd.NetworkParameters.SubnetAddr[index8]));
                     ++index8;
                 }
                 while (index8 < 4);
@@ -2103,13 +2091,13 @@ namespace StanPatDevice
                 int index9 = 0;
                 do
                 {
-                    stringBuilder1.Append(string.Format("{0}.", (object)spd.NetworkParameters.GatewayAddr[index9]));
+                    stringBuilder1.Append(string.Format("{0}.", spd.NetworkParameters.GatewayAddr[index9]));
                     ++index9;
                 }
                 while (index9 < 4);
                 stringBuilder1.Append("\r");
                 spd.SendMessageNL(stringBuilder1.ToString());
-                spd.LastSentCommand = (string)null;
+                spd.LastSentCommand = null;
                 if (spd.ControlMode == 1)
                     finalizeJob = true;
                 else
@@ -2120,7 +2108,7 @@ namespace StanPatDevice
                 spd.ProcedureStatus = 4;
                 if (spd.GetHardwareID() == "EEEEEE" || string.Compare(spd._stanPatFWVersion, 0, "V4.00.160216", 0, "V4.00.160216".Length, StringComparison.Ordinal) >= 0)
                 {
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     int index1 = 0;
                     StringBuilder stringBuilder2 = new StringBuilder("rh");
                     if (0 < spd.lastWiFiFilesToLoad)
@@ -2138,7 +2126,7 @@ namespace StanPatDevice
                 }
                 if (spd._cacheFiles)
                 {
-                    int num3 = 0;
+                    int loadCount = 0;
                     string[] strArray = StanPatDeviceClass.newWiFiFilesToLoad;
                     int index1 = 0;
                     if (0 < strArray.Length)
@@ -2148,16 +2136,16 @@ namespace StanPatDevice
                             string str = strArray[index1];
                             if (!File.Exists(Path.Combine(spd._devicePath, str)))
                             {
-                                spd.wiFiFilesToLoad[num3] = str;
-                                ++num3;
+                                spd.wiFiFilesToLoad[loadCount] = str;
+                                ++loadCount;
                             }
                             ++index1;
                         }
                         while (index1 < strArray.Length);
                     }
-                    if (num3 != 0)
+                    if (loadCount != 0)
                     {
-                        spd.lastWiFiFilesToLoad = num3;
+                        spd.lastWiFiFilesToLoad = loadCount;
                         readFile = true;
                     }
                     else
@@ -2186,20 +2174,20 @@ namespace StanPatDevice
             }
             if (readFileList)
             {
-                spd.LastSentCommand = (string)null;
+                spd.LastSentCommand = null;
                 spd.SendCommand("Rl");
                 return;
             }
             if (readFile)
             {
-                spd.LastSentCommand = (string)null;
+                spd.LastSentCommand = null;
                 spd.SendCommand("rd " + spd.wiFiFilesToLoad[spd.nextFile]);
                 return;
             }
             if (finalizeJob)
             {
                 spd.CallFinalizeJob();
-                spd.LastSentCommand = (string)null;
+                spd.LastSentCommand = null;
             }
         }
 
@@ -2214,7 +2202,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("UpdateConfig() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("UpdateConfig() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -2231,18 +2219,17 @@ namespace StanPatDevice
                     case 3:
                         if (spd._lastReceivedResponse != "OK")
                         {
-                            spd.LastSentCommand = (string)null;
+                            spd.LastSentCommand = null;
                             spd.SendMessageNL("UpdateConfigNextRequest() RX not OK 1.");
                             spd.ProcedureStatus = -6;
                             break;
                         }
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         spd.SendCommand("Rc");
                         return;
                     case 4:
                         spd.SendMessageNL("RAMConfig read back ready to be writen to FLASH.");
-                        string str = StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.RAMConfig, true) == true ? "Good FW configuration:" : "Bad Firmware configuration:";
-                        spd.SendMessageNL(str);
+                        spd.SendMessageNL(StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.RAMConfig, true) ? "Good FW configuration:" : "Bad Firmware configuration:");
                         spd.SendMessageNL(StanPatDeviceClass.PrintConfig(spd.RAMConfig));
                         spd.RAMConfig.Signature = spd.NewConfig.Signature;
                         spd.RAMConfig.SerialNumber = spd.NewConfig.SerialNumber;
@@ -2271,7 +2258,7 @@ namespace StanPatDevice
                             spd.RAMConfig.PrivateKey[2] = spd.NewConfig.PrivateKey[2];
                             spd.RAMConfig.PrivateKey[3] = spd.NewConfig.PrivateKey[3];
                         }
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         int checksumInit;
                         if (spd.NewConfig.KeepPrivateKey == true)
                             checksumInit = (int)spd.RAMConfig.PrivateKeyChecksum;
@@ -2293,7 +2280,7 @@ namespace StanPatDevice
                         spd.ProcedureStatus = -4;
                         break;
                     case 5:
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         if (spd._lastReceivedResponse != "OK")
                         {
                             spd.SendMessageNL("UpdateConfigNextRequest() RX not OK 2.");
@@ -2303,9 +2290,9 @@ namespace StanPatDevice
                         if ((int)spd.DataCounter == 0)
                         {
                             if (spd.NewConfig.KeepPrivateKey)
-                                spd.SendCommand(string.Format("wp{0:X2}", (object)spd.RAMConfig.Checksum));
+                                spd.SendCommand(string.Format("wp{0:X2}", spd.RAMConfig.Checksum));
                             else
-                                spd.SendCommand(string.Format("wn{0:X2}", (object)spd.RAMConfig.Checksum));
+                                spd.SendCommand(string.Format("wn{0:X2}", spd.RAMConfig.Checksum));
                             return;
                         }
                         --spd.ProcedureStatus;
@@ -2315,7 +2302,7 @@ namespace StanPatDevice
                         spd.SendMessageNL("UpdateConfigNextRequest() failed at SendNextBytes call 2.");
                         break;
                     case 6:
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         if (spd._lastReceivedResponse != "OK")
                         {
                             spd.SendMessageNL("UpdateConfigNextRequest() RX not OK 3.");
@@ -2325,7 +2312,7 @@ namespace StanPatDevice
                         spd.SendCommand("a");
                         return;
                     case 7:
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         if (!spd.ADCPressureZeroUpdate)
                         {
                             spd.ProcedureStatus = 0;
@@ -2335,30 +2322,28 @@ namespace StanPatDevice
                         spd.SendMessageNL("Read back configuration.");
                         return;
                     case 8:
-                        spd.LastSentCommand = (string)null;
-                        string str1 = StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.FWConfig, false) == true ? "Good FW configuration:" : "Bad Firmware configuration:";
-                        spd.SendMessageNL(str1);
+                        spd.LastSentCommand = null;
+                        spd.SendMessageNL(StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.FWConfig, false) ? "Good FW configuration:" : "Bad Firmware configuration:");
                         spd.SendMessageNL(StanPatDeviceClass.PrintConfig(spd.FWConfig));
                         StanPatDeviceClass.SerializeStanPatConfiguration(spd.FWConfig, (byte)0);
-                        string lastReceivedResponse = spd._lastReceivedResponse;
-                        spd.SendMessageNL(lastReceivedResponse);
+                        spd.SendMessageNL(spd._lastReceivedResponse);
                         spd.SendMessageNL(spd.FWConfig.SerializedStanPat);
                         spd.ProcedureStatus = 0;
                         break;
                     default:
                         spd.ProcedureStatus = -8;
                         spd.SendMessageNL("UpdateConfigNextRequest() unexpected result");
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         break;
                 }
             }
             catch (Exception ex)
             {
                 spd.ProcedureStatus = -7;
-                spd.SendMessageNL(string.Format("UpdateConfigNextRequest() throws exception: {0}", (object)ex.Message));
+                spd.SendMessageNL(string.Format("UpdateConfigNextRequest() throws exception: {0}", ex.Message));
             }
             spd.CallFinalizeJob();
-            spd.LastSentCommand = (string)null;
+            spd.LastSentCommand = null;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -2377,7 +2362,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("ReadBatteryVoltage() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("ReadBatteryVoltage() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -2388,9 +2373,9 @@ namespace StanPatDevice
             try
             {
                 DateTime now = DateTime.Now;
-                this.SendMessageNL(string.Format("{0} : {1} Start updating Scenario. Listed = {2}", (object)now.TimeOfDay, (object)this.Name, (object)this._listed));
+                this.SendMessageNL(string.Format("{0} : {1} Start updating Scenario. Listed = {2}", now.TimeOfDay, this.Name, this._listed));
                 this.ProcedureStatus = 1;
-                byte num1 = 0;
+                byte sum = 0;
                 StringBuilder stringBuilder = new StringBuilder();
                 int index;
                 if (this.GetHardwareID() == "EEEEEE")
@@ -2408,13 +2393,13 @@ namespace StanPatDevice
                 byte[] currentPlayList1 = this.CurrentPlayList;
                 while (index < currentPlayList1.Length)
                 {
-                    num1 = (byte)((uint)currentPlayList1[index] + (uint)num1);
+                    sum = (byte)((uint)currentPlayList1[index] + (uint)sum);
                     ++index;
                 }
-                byte num3 = (byte)(~(uint)num1 + 1U);
+                byte checksum = (byte)(~(uint)sum + 1U);
                 byte[] currentPlayList2 = this.CurrentPlayList;
                 stringBuilder.Append(Encoding.ASCII.GetString(currentPlayList2, 0, currentPlayList2.Length));
-                stringBuilder.AppendFormat("{0:X2}", (object)num3);
+                stringBuilder.AppendFormat("{0:X2}", checksum);
                 if (this.SendCommand(stringBuilder.ToString()))
                     return true;
                 this.SendMessageNL("WiFiUpdatePlayList() failed SendCommand() call");
@@ -2422,15 +2407,13 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("WiFiUpdatePlayList() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("WiFiUpdatePlayList() throws exception: {0}", ex.Message));
                 return false;
             }
         }
 
         public void WiFiUpdatePlayListNextRequest(StanPatDeviceClass spd)
         {
-            Stethoscope stethoscope = (Stethoscope)null;
-            Exception exception = (Exception)null;
             try
             {
                 int procedureStatus = this.ProcedureStatus;
@@ -2438,27 +2421,27 @@ namespace StanPatDevice
                 if (procedureStatus == -2)
                 {
                     DateTime now = DateTime.Now;
-                    this.SendMessageNL(string.Format("{1} : {0} Scenario update timed out.", (object)this.Name, (object)now.TimeOfDay));
+                    this.SendMessageNL(string.Format("{1} : {0} Scenario update timed out.", this.Name, now.TimeOfDay));
                     StanPatDeviceClass.SendUpdateDeviceStatus(this, "Scenario update timed out.");
                 }
                 else if (this._lastReceivedResponse != "OK")
                 {
                     this.ProcedureStatus = -10;
                     DateTime now = DateTime.Now;
-                    this.SendMessageNL(string.Format("{1} : {0} Scenario update failed.", (object)this.Name, (object)now.TimeOfDay));
+                    this.SendMessageNL(string.Format("{1} : {0} Scenario update failed.", this.Name, now.TimeOfDay));
                     StanPatDeviceClass.SendUpdateDeviceStatus(this, "Scenario update failed(0).");
                 }
                 else
                 {
                     this.ProcedureStatus = 0;
                     DateTime now = DateTime.Now;
-                    this.SendMessageNL(string.Format("{1} : {0} Scenario update OK.", (object)this.Name, (object)now.TimeOfDay));
+                    this.SendMessageNL(string.Format("{1} : {0} Scenario update OK.", this.Name, now.TimeOfDay));
                     StanPatDeviceClass.SendUpdateDeviceStatus(this, "Scenario update OK.");
                     using (IEnumerator<Stethoscope> enumerator = spd.Stethoscopes.GetEnumerator())
                     {
                         while (enumerator.MoveNext())
                         {
-                            stethoscope = enumerator.Current;
+                            Stethoscope stethoscope = enumerator.Current;
                             StanPatSelection wiFiSelection = stethoscope.WiFiSelection;
                             if (wiFiSelection != null)
                             {
@@ -2471,14 +2454,13 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                exception = ex;
-                this.LastSentCommand = (string)null;
+                this.LastSentCommand = null;
                 this.ProcedureStatus = -10;
-                this.SendMessageNL(string.Format("WiFiUpdatePlayListNextRequest() throws exception: {0}", (object)exception.Message));
+                this.SendMessageNL(string.Format("WiFiUpdatePlayListNextRequest() throws exception: {0}", ex.Message));
                 StanPatDeviceClass.SendUpdateDeviceStatus(this, "Scenario update failed(1).");
             }
             this.CallFinalizeJob();
-            this.LastSentCommand = (string)null;
+            this.LastSentCommand = null;
             this.PlayListUpdateDone = true;
         }
 
@@ -2511,14 +2493,14 @@ namespace StanPatDevice
                             return false;
                         }
                     }
-                    stringBuilder.AppendFormat("{0:000}{1:00000}", (object)this.certificateType, (object)this.certificateData.Length);
+                    stringBuilder.AppendFormat("{0:000}{1:00000}", this.certificateType, this.certificateData.Length);
                     this.SendCommand(stringBuilder.ToString());
                     return true;
                 }
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("SetCertificate() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("SetCertificate() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -2537,11 +2519,11 @@ namespace StanPatDevice
                 {
                     spd.ProcedureStatus = -8;
                     spd.SendMessageNL("SetCertificateNextRequest() unexpected result");
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                 }
                 else if (spd._lastReceivedResponse != "OK")
                 {
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     spd.SendMessageNL("SetCertificateNextRequest() RX not OK 1.");
                     spd.ProcedureStatus = -6;
                 }
@@ -2549,7 +2531,7 @@ namespace StanPatDevice
                 {
                     if (spd.certificateFile != null)
                     {
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         if ((int)spd.ixCertificate < spd.certificateData.Length)
                         {
                             StringBuilder stringBuilder = new StringBuilder("wC");
@@ -2573,16 +2555,16 @@ namespace StanPatDevice
                             return;
                         }
                     }
-                    spd.LastSentCommand = (string)null;
+                    spd.LastSentCommand = null;
                     spd.ProcedureStatus = 0;
                 }
             }
             catch (Exception ex)
             {
                 spd.ProcedureStatus = -7;
-                spd.SendMessageNL(string.Format("SetCertificateNextRequest() throws exception: {0}", (object)ex.Message));
+                spd.SendMessageNL(string.Format("SetCertificateNextRequest() throws exception: {0}", ex.Message));
             }
-            spd.LastSentCommand = (string)null;
+            spd.LastSentCommand = null;
             spd.CallFinalizeJob();
         }
 
@@ -2600,14 +2582,14 @@ namespace StanPatDevice
                 else
                 {
                     StringBuilder stringBuilder = new StringBuilder("wf");
-                    stringBuilder.AppendFormat("0{0}\0", (object)this.EAP_User);
+                    stringBuilder.AppendFormat("0{0}\0", this.EAP_User);
                     this.SendCommand(stringBuilder.ToString());
                     return true;
                 }
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("SetEAPUserPassword() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("SetEAPUserPassword() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -2625,31 +2607,31 @@ namespace StanPatDevice
                         case 1:
                             if (spd._lastReceivedResponse != "OK")
                             {
-                                spd.LastSentCommand = (string)null;
+                                spd.LastSentCommand = null;
                                 spd.SendMessageNL("SetEAPUserPasswordNextRequest() RX not OK 1.");
                                 spd.ProcedureStatus = -6;
                                 break;
                             }
-                            spd.LastSentCommand = (string)null;
+                            spd.LastSentCommand = null;
                             StringBuilder stringBuilder = new StringBuilder("wf");
-                            stringBuilder.AppendFormat("1{0}\0", (object)this.EAP_Password);
+                            stringBuilder.AppendFormat("1{0}\0", this.EAP_Password);
                             this.SendCommand(stringBuilder.ToString());
                             return;
                         case 2:
                             if (spd._lastReceivedResponse != "OK")
                             {
-                                spd.LastSentCommand = (string)null;
+                                spd.LastSentCommand = null;
                                 spd.SendMessageNL("SetEAPUserPasswordNextRequest() RX not OK 2.");
                                 spd.ProcedureStatus = -6;
                                 break;
                             }
-                            spd.LastSentCommand = (string)null;
+                            spd.LastSentCommand = null;
                             spd.ProcedureStatus = 0;
                             break;
                         default:
                             spd.ProcedureStatus = -8;
                             spd.SendMessageNL("SetEAPUserPasswordNextRequest() unexpected result 2");
-                            spd.LastSentCommand = (string)null;
+                            spd.LastSentCommand = null;
                             break;
                     }
                 }
@@ -2659,9 +2641,9 @@ namespace StanPatDevice
             catch (Exception ex)
             {
                 spd.ProcedureStatus = -7;
-                spd.SendMessageNL(string.Format("SetEAPUserPasswordNextRequest() throws exception: {0}", (object)ex.Message));
+                spd.SendMessageNL(string.Format("SetEAPUserPasswordNextRequest() throws exception: {0}", ex.Message));
             }
-            spd.LastSentCommand = (string)null;
+            spd.LastSentCommand = null;
             spd.CallFinalizeJob();
         }
 
@@ -2684,7 +2666,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("ReadEAPUserPassword() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("ReadEAPUserPassword() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -2701,46 +2683,42 @@ namespace StanPatDevice
                         spd.SendMessageNL("ReadEAPUserPasswordNextRequest() timed out.");
                         break;
                     case 3:
-                        string lastReceivedResponse1 = spd._lastReceivedResponse;
-                        spd.EAP_User = lastReceivedResponse1;
-                        spd.LastSentCommand = (string)null;
+                        spd.EAP_User = spd._lastReceivedResponse;
+                        spd.LastSentCommand = null;
                         this.SendCommand("rf1");
                         return;
                     case 4:
-                        string lastReceivedResponse2 = spd._lastReceivedResponse;
-                        spd.EAP_Password = lastReceivedResponse2;
-                        spd.LastSentCommand = (string)null;
+                        spd.EAP_Password = spd._lastReceivedResponse;
+                        spd.LastSentCommand = null;
                         spd.realSSID = "?";
                         this.SendCommand("rf2");
                         return;
                     case 5:
-                        string lastReceivedResponse3 = spd._lastReceivedResponse;
-                        spd.realSSID = lastReceivedResponse3;
-                        spd.SendMessageNL(string.Format("Overwrite SSID: {0}", (object)lastReceivedResponse3));
-                        spd.LastSentCommand = (string)null;
+                        spd.realSSID = spd._lastReceivedResponse;
+                        spd.SendMessageNL(string.Format("Overwrite SSID: {0}", spd._lastReceivedResponse));
+                        spd.LastSentCommand = null;
                         spd.realPSK = "?";
                         this.SendCommand("rf3");
                         return;
                     case 6:
-                        string lastReceivedResponse4 = spd._lastReceivedResponse;
-                        spd.realPSK = lastReceivedResponse4;
+                        spd.realPSK = spd._lastReceivedResponse;
                         spd.SendMessageNL("Overwrite PSK: ********");
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         spd.ProcedureStatus = 0;
                         break;
                     default:
                         spd.ProcedureStatus = -8;
                         spd.SendMessageNL("ReadEAPUserPasswordNextRequest() unexpected result 2");
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         break;
                 }
             }
             catch (Exception ex)
             {
                 spd.ProcedureStatus = -7;
-                spd.SendMessageNL(string.Format("ReadEAPUserPasswordNextRequest() throws exception: {0}", (object)ex.Message));
+                spd.SendMessageNL(string.Format("ReadEAPUserPasswordNextRequest() throws exception: {0}", ex.Message));
             }
-            spd.LastSentCommand = (string)null;
+            spd.LastSentCommand = null;
             spd.CallFinalizeJob();
         }
 
@@ -2755,7 +2733,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("TestWiFiConfiguration() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("TestWiFiConfiguration() throws exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -2772,19 +2750,18 @@ namespace StanPatDevice
                     {
                         spd.ProcedureStatus = -8;
                         spd.SendMessageNL("TestWiFiConfigurationNextRequest() unexpected result 2");
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                     }
                     else if (!(spd._lastReceivedResponse == "UK") && spd._lastReceivedResponse.Length == 38)
                     {
                         StanPatDeviceClass.ParseNetworkParameter(spd._lastReceivedResponse, spd.NetworkParameters);
                         StringBuilder stringBuilder = new StringBuilder("\r");
-                        string lastReceivedResponse = spd._lastReceivedResponse;
-                        stringBuilder.Append(lastReceivedResponse);
+                        stringBuilder.Append(spd._lastReceivedResponse);
                         stringBuilder.Append("\rMAC address = ");
                         int index1 = 0;
                         do
                         {
-                            stringBuilder.Append(string.Format("{0}.", (object)spd.NetworkParameters.MACAddress[index1]));
+                            stringBuilder.Append(string.Format("{0}.", spd.NetworkParameters.MACAddress[index1]));
                             ++index1;
                         }
                         while (index1 < 6);
@@ -2792,7 +2769,7 @@ namespace StanPatDevice
                         int index2 = 0;
                         do
                         {
-                            stringBuilder.Append(string.Format("{0}.", (object)spd.NetworkParameters.IPAddress[index2]));
+                            stringBuilder.Append(string.Format("{0}.", spd.NetworkParameters.IPAddress[index2]));
                             ++index2;
                         }
                         while (index2 < 4);
@@ -2800,7 +2777,7 @@ namespace StanPatDevice
                         int index3 = 0;
                         do
                         {
-                            stringBuilder.Append(string.Format("{0}.", (object)spd.NetworkParameters.SubnetAddr[index3]));
+                            stringBuilder.Append(string.Format("{0}.", spd.NetworkParameters.SubnetAddr[index3]));
                             ++index3;
                         }
                         while (index3 < 4);
@@ -2808,18 +2785,18 @@ namespace StanPatDevice
                         int index4 = 0;
                         do
                         {
-                            stringBuilder.Append(string.Format("{0}.", (object)spd.NetworkParameters.GatewayAddr[index4]));
+                            stringBuilder.Append(string.Format("{0}.", spd.NetworkParameters.GatewayAddr[index4]));
                             ++index4;
                         }
                         while (index4 < 4);
                         stringBuilder.Append("\r");
                         spd.SendMessageNL(stringBuilder.ToString());
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         spd.ProcedureStatus = 0;
                     }
                     else
                     {
-                        spd.LastSentCommand = (string)null;
+                        spd.LastSentCommand = null;
                         spd.SendMessageNL("TestWiFiConfigurationNextRequest() RX not OK 1.");
                         spd.ProcedureStatus = -6;
                     }
@@ -2830,9 +2807,9 @@ namespace StanPatDevice
             catch (Exception ex)
             {
                 spd.ProcedureStatus = -7;
-                spd.SendMessageNL(string.Format("TestWiFiConfigurationNextRequest() throws exception: {0}", (object)ex.Message));
+                spd.SendMessageNL(string.Format("TestWiFiConfigurationNextRequest() throws exception: {0}", ex.Message));
             }
-            spd.LastSentCommand = (string)null;
+            spd.LastSentCommand = null;
             spd.CallFinalizeJob();
         }
 
@@ -2854,8 +2831,7 @@ namespace StanPatDevice
                 }
                 catch (Exception ex)
                 {
-                    Exception exception = ex;
-                    this.SendMessageNL(string.Format("ParseStatus() throws exception: {0}", (object)exception.Message));
+                    this.SendMessageNL(string.Format("ParseStatus() throws exception: {0}", ex.Message));
                     return false;
                 }
             }
@@ -2943,8 +2919,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                Exception exception = ex;
-                this.SendMessageNL(string.Format("ParseStatus() throws exception: {0}", (object)exception.Message));
+                this.SendMessageNL(string.Format("ParseStatus() throws exception: {0}", ex.Message));
             }
             return result;
         }
@@ -2964,7 +2939,7 @@ namespace StanPatDevice
                     else
                     {
                         UInt16 num = this._percentVBat;
-                        this.UpdateDeviceBatteryVoltageMsg(this, string.Format("Battery: {0}%", (object)num));
+                        this.UpdateDeviceBatteryVoltageMsg(this, string.Format("Battery: {0}%", num));
                     }
                 }
                 else
@@ -2975,7 +2950,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("ParseAndUpdateStatus() throw: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("ParseAndUpdateStatus() throw: {0}", ex.Message));
             }
         }
 
@@ -3108,17 +3083,17 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                spd.tcpClient = (TcpClient)null;
+                spd.tcpClient = null;
                 spd.connectCallbackExecuted = true;
-                spd.SendMessageNL(string.Format("ConnectCallback throws exception: {0}\r", (object)ex.Message));
+                spd.SendMessageNL(string.Format("ConnectCallback throws exception: {0}\r", ex.Message));
                 return;
             }
             spd.tcpStream = spd.tcpClient.GetStream();
             System.Threading.Thread thread = new System.Threading.Thread(new ParameterizedThreadStart(spd.RequestProcessingThreadProc));
             spd.RequestProcessingThread = thread;
-            thread.Start((object)null);
-            spd.SendMessageNL(string.Format("{2}: Connected to: {0}:{1}\r", (object)spd._iPAddress, (object)spd._iPPortNumber, (object)DateTime.Now.TimeOfDay));
-            StanPatDeviceClass.SendUpdateDeviceStatus(spd, string.Format("Connected to: {0}. Please wait downloading data ...\r", (object)spd._iPAddress));
+            thread.Start(null);
+            spd.SendMessageNL(string.Format("{2}: Connected to: {0}:{1}\r", spd._iPAddress, spd._iPPortNumber, DateTime.Now.TimeOfDay));
+            StanPatDeviceClass.SendUpdateDeviceStatus(spd, string.Format("Connected to: {0}. Please wait downloading data ...\r", spd._iPAddress));
             bool disconnected = false;
             while (true)
             {
@@ -3141,7 +3116,7 @@ namespace StanPatDevice
                 if (procedureStatus == -1)
                 {
                     spd.ProcedureStatus = 0;
-                    spd.SendMessageNL(string.Format("GetStanPatInfo() over WiFi timed out. RequestQueue has: {0}\r", (object)spd.RequestQueue.Count));
+                    spd.SendMessageNL(string.Format("GetStanPatInfo() over WiFi timed out. RequestQueue has: {0}\r", spd.RequestQueue.Count));
                 }
                 else if (procedureStatus >= -1)
                 {
@@ -3149,10 +3124,10 @@ namespace StanPatDevice
                 }
                 else
                 {
-                    spd.SendMessageNL(string.Format("GetStanPatInfo() over WiFi returned error: {0}\r", (object)procedureStatus));
+                    spd.SendMessageNL(string.Format("GetStanPatInfo() over WiFi returned error: {0}\r", procedureStatus));
                     int retry = retries;
                     ++retries;
-                    StanPatDeviceClass.SendUpdateDeviceStatus(spd, string.Format("Connected to: {0}. Please wait downloading data ... (Retries: {2}. Error: {1})\r", (object)spd._iPAddress, (object)spd.ProcedureStatus, (object)retry));
+                    StanPatDeviceClass.SendUpdateDeviceStatus(spd, string.Format("Connected to: {0}. Please wait downloading data ... (Retries: {2}. Error: {1})\r", spd._iPAddress, spd.ProcedureStatus, retry));
                     spd.ProcedureStatus = 0;
                 }
                 if (StanPatDeviceClass.ApplicationIsClosing)
@@ -3160,10 +3135,10 @@ namespace StanPatDevice
             }
             if (disconnected)
             {
-                spd.SendMessageNL(string.Format("{0}: {1} @ {2} disconnected\r", (object)"SimScope", (object)spd.Name, (object)spd._iPAddress));
+                spd.SendMessageNL(string.Format("{0}: {1} @ {2} disconnected\r", "SimScope", spd.Name, spd._iPAddress));
                 spd.tcpStream.Close();
                 spd.tcpClient.Close();
-                spd.tcpClient = (TcpClient)null;
+                spd.tcpClient = null;
             }
             spd.connectCallbackExecuted = true;
         }
@@ -3208,9 +3183,9 @@ namespace StanPatDevice
                     spd.WiFiIAsyncResult = null;
                 }
                 else
-                    StanPatDeviceClass.SendSPMessage(string.Format("{1} : {0} : ar->IsCompleted is false\r", (object)spd._iPAddress, (object)DateTime.Now.TimeOfDay));
+                    StanPatDeviceClass.SendSPMessage(string.Format("{1} : {0} : ar->IsCompleted is false\r", spd._iPAddress, DateTime.Now.TimeOfDay));
                 spd.RemoveWiFiSimScopeCounter = 3;
-                StanPatDeviceClass.SendSPMessage(string.Format("{2} : {1} : Received: {0} bytes\r", (object)bytesRead, (object)spd._iPAddress, (object)DateTime.Now.TimeOfDay));
+                StanPatDeviceClass.SendSPMessage(string.Format("{2} : {1} : Received: {0} bytes\r", bytesRead, spd._iPAddress, DateTime.Now.TimeOfDay));
                 if (spd.LastSentCommand != null)
                 {
                     if (!spd.LastSentCommand.StartsWith("rf ") && !spd.LastSentCommand.StartsWith("rh"))
@@ -3222,10 +3197,10 @@ namespace StanPatDevice
                             {
                                 spd.StopTimeoutTimer();
                                 spd.SPBuffer.Append(Encoding.ASCII.GetString(spd.WiFiBuffer, 0, index + 1));
-                                if ((MulticastDelegate)StanPatDeviceClass.SendSPMessage != (MulticastDelegate)null)
+                                if (StanPatDeviceClass.SendSPMessage != null)
                                 {
                                     string response = spd.SPBuffer[0] != 0 ? spd.SPBuffer.ToString() : "\r";
-                                    StanPatDeviceClass.SendSPMessage(string.Format("{3} : {2} : {0} : {1}", (object)spd.LastSentCommand, (object)response, (object)spd._iPAddress, (object)DateTime.Now.TimeOfDay));
+                                    StanPatDeviceClass.SendSPMessage(string.Format("{3} : {2} : {0} : {1}", spd.LastSentCommand, response, spd._iPAddress, DateTime.Now.TimeOfDay));
                                 }
                                 spd._lastReceivedResponse = spd.SPBuffer.ToString(0, spd.SPBuffer.Length - 1);
                                 spd.CallSendNextCommand();
@@ -3236,14 +3211,14 @@ namespace StanPatDevice
                         if (index == bytesRead)
                         {
                             StringBuilder stringBuilder = new StringBuilder();
-                            stringBuilder.AppendFormat("{0} : {1} : Not a response: {2} : ", (object)DateTime.Now.TimeOfDay, (object)spd._iPAddress, (object)spd.LastSentCommand);
+                            stringBuilder.AppendFormat("{0} : {1} : Not a response: {2} : ", DateTime.Now.TimeOfDay, spd._iPAddress, spd.LastSentCommand);
                             int index1 = 0;
                             while (index1 < bytesRead)
                             {
-                                stringBuilder.AppendFormat("{0},", (object)spd.WiFiBuffer[index1]);
+                                stringBuilder.AppendFormat("{0},", spd.WiFiBuffer[index1]);
                                 ++index1;
                             }
-                            StanPatDeviceClass.SendSPMessage(string.Format("{0}\r", (object)stringBuilder.ToString()));
+                            StanPatDeviceClass.SendSPMessage(string.Format("{0}\r", stringBuilder.ToString()));
                             spd._tmrTimeOut.Interval = 1.0;
                         }
                     }
@@ -3255,12 +3230,12 @@ namespace StanPatDevice
                         {
                             if (spd.LastSentCommand.StartsWith("rh"))
                             {
-                                StanPatDeviceClass.SendSPMessage(string.Format("{0} : {1} : {2}", (object)DateTime.Now.TimeOfDay, (object)spd._iPAddress, (object)spd.LastSentCommand));
-                                StanPatDeviceClass.SendSPMessage(string.Format(" : Received a total of {0} bytes\r", (object)spd.ixWiFiBuffer));
+                                StanPatDeviceClass.SendSPMessage(string.Format("{0} : {1} : {2}", DateTime.Now.TimeOfDay, spd._iPAddress, spd.LastSentCommand));
+                                StanPatDeviceClass.SendSPMessage(string.Format(" : Received a total of {0} bytes\r", spd.ixWiFiBuffer));
                             }
                             else
                             {
-                                StanPatDeviceClass.SendSPMessage(string.Format("{3} : {2} : {0} : Received a total of {1} bytes\r", (object)spd.LastSentCommand, (object)spd.ixWiFiBuffer, (object)spd._iPAddress, (object)DateTime.Now.TimeOfDay));
+                                StanPatDeviceClass.SendSPMessage(string.Format("{3} : {2} : {0} : Received a total of {1} bytes\r", spd.LastSentCommand, spd.ixWiFiBuffer, spd._iPAddress, DateTime.Now.TimeOfDay));
                             }
                         }
                         spd.CallSendNextCommand();
@@ -3271,7 +3246,7 @@ namespace StanPatDevice
             }
             catch (Exception ex)
             {
-                spd.SendMessageNL(string.Format("WiFiReadCallBack() throws exception: {0}", (object)ex.Message));
+                spd.SendMessageNL(string.Format("WiFiReadCallBack() throws exception: {0}", ex.Message));
                 spd.RemoveWiFiSimScopeCounter = 0;
             }
         }
@@ -3290,7 +3265,7 @@ namespace StanPatDevice
         public void Dispose()
         {
             this.Dispose(true);
-            GC.SuppressFinalize((object)this);
+            GC.SuppressFinalize(this);
         }
 
         public enum StanPatDeviceTypes
