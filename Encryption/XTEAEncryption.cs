@@ -33,19 +33,16 @@ namespace Encryption
     {
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
 		public bool EncipherFile(string InputFileName, string OutputFileName)
 		{
 			return Convert(InputFileName, OutputFileName, true);
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		public bool DecipherFile(string InputFileName, string OutputFileName)
 		{
 			return Convert(InputFileName, OutputFileName, false);
 		}
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool TheSame(string InputFileName1, string InputFileName2)
 		{
 			bool TheSame = true;
@@ -134,7 +131,6 @@ namespace Encryption
 		  }
 		}
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool EncipherFolder(string InputFolderName, string OutputFolderName, ref string report)
     {
       // locate all wav files in folder including subfolders
@@ -206,7 +202,6 @@ namespace Encryption
       return allFilesOK;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool EncipherFiles(
       Collection<SourceAndDestination> filesPath, 
       string OutputFolderName, ref string report)
@@ -479,7 +474,6 @@ namespace Encryption
       return Module1.CreateLNGFile(source, output, lpi);
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
 		public static bool GetPrivateKeyFromWEVFile(string file, ref int[] StanPatPrivateKey, ref int[] StanPatPublicKey)
 		{
 			const int numOfBinData = 44;
