@@ -9,7 +9,6 @@ using System.Net.Sockets;
 using System.Windows.Forms;
 using System.Threading;
 using System.Diagnostics;
-using System.Runtime.InteropServices;
 using System.Management;
 using System.Security.Principal;
 using StanPatDevice;
@@ -442,7 +441,7 @@ namespace t1
                 /// The success flag is marshaled as a one-byte value, matching the native callback
                 /// that calls it.
                 /// </summary>
-                private void OnConnectedComplete([MarshalAs(UnmanagedType.U1)] bool success)
+                private void OnConnectedComplete(bool success)
                 {
                         bool successBool = true;
                         TimeSpan rt, rt1;

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using StanPatDevice;
 using System.Xml.Serialization;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,8 +18,7 @@ namespace t1
 		/// message box on any validation failure or exception; in that case playlist.txt is not
 		/// written.
 		/// </summary>
-		[return: MarshalAs(UnmanagedType.U1)]
-		public static bool CreatePlaylist(string pathPlayList, string pathSel, string pathSites, Collection<StethoscopeLibrary> library, [MarshalAs(UnmanagedType.U1)] bool LockSiteVerification, Int32 PlayMode, string hwID)
+		public static bool CreatePlaylist(string pathPlayList, string pathSel, string pathSites, Collection<StethoscopeLibrary> library, bool LockSiteVerification, Int32 PlayMode, string hwID)
 		{
 			string heartECG = null;
 			string heartECP = null;
