@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.IO.Ports;
 using System.Net.Sockets;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -170,7 +169,6 @@ namespace StanPatDevice
             GC.KeepAlive(this._tmrShutDown);
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool ReadyForNextJob()
         {
             return this._jobDone;
@@ -190,7 +188,6 @@ namespace StanPatDevice
             this._jobDone = true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool CallFinalizeJob()
         {
             SimScopeRequest job = this.SimScopeJob;
@@ -204,7 +201,6 @@ namespace StanPatDevice
             return false;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool CallSendNextCommand()
         {
             SimScopeRequest job = this.SimScopeJob;
@@ -275,7 +271,6 @@ namespace StanPatDevice
                 this.SendMessageNL("'Time out. LastSentCommand != nullptr' This should not happen\r");
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool ValidFWVersion()
         {
             if (this.GetHardwareID() != "EEEEEE" && this.GetHardwareID() != "FFFFFF")
@@ -283,7 +278,6 @@ namespace StanPatDevice
             return true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool HasSelectedDevice(string selectedDevice)
         {
             using (IEnumerator<Stethoscope> enumerator = this.Stethoscopes.GetEnumerator())
@@ -525,7 +519,6 @@ namespace StanPatDevice
             return stringBuilder.ToString();
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool OpenWiFiConnection()
         {
             this.tcpClient = new TcpClient();
@@ -548,7 +541,6 @@ namespace StanPatDevice
             return true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool CloseWiFiConnection()
         {
             try
@@ -865,12 +857,10 @@ namespace StanPatDevice
         [XmlIgnore]
         public bool Production
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return this._production;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 this._production = value;
@@ -1049,12 +1039,10 @@ namespace StanPatDevice
         [XmlIgnore]
         public bool Mounted
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return this._mounted;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 this._mounted = value;
@@ -1064,12 +1052,10 @@ namespace StanPatDevice
         [XmlIgnore]
         public bool CacheFiles
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return this._cacheFiles;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 this._cacheFiles = value;
@@ -1079,12 +1065,10 @@ namespace StanPatDevice
         [XmlIgnore]
         public bool COMPortException
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return this._cOMPortException;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 this._cOMPortException = value;
@@ -1094,12 +1078,10 @@ namespace StanPatDevice
         [XmlIgnore]
         public bool LoadConfigPass
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return this._loadConfigPass;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 this._loadConfigPass = value;
@@ -1109,12 +1091,10 @@ namespace StanPatDevice
         [XmlIgnore]
         public bool Listed
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return this._listed;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 this._listed = value;
@@ -1187,7 +1167,6 @@ namespace StanPatDevice
         public string SDCardPSK;
         public bool RunWiFiTest;
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool SelectionIdentical()
         {
             try
@@ -1345,7 +1324,6 @@ namespace StanPatDevice
             }
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool SendCommand(string data)
         {
             if (this.ControlMode == 0)
@@ -1456,7 +1434,6 @@ namespace StanPatDevice
             }
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool WiFiSendData(string data)
         {
             if (this.tcpStream.CanWrite)
@@ -1615,7 +1592,6 @@ namespace StanPatDevice
             return stringBuilder.ToString();
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static bool SerializeStanPatConfiguration(StanPatFWConfiguration config, byte checksumInit)
         {
             try
@@ -1687,7 +1663,6 @@ namespace StanPatDevice
             }
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static bool ParseNetworkParameter(string response, SimScopeNetworkParameters simScopeNetworkParameters)
         {
             try
@@ -1782,7 +1757,6 @@ namespace StanPatDevice
             }
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool GetStanPatInfo()
         {
             this.ProcedureStatus = 1;
@@ -2191,7 +2165,6 @@ namespace StanPatDevice
             }
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool UpdateConfig()
         {
             try
@@ -2346,7 +2319,6 @@ namespace StanPatDevice
             spd.LastSentCommand = null;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool ReadBatteryVoltage()
         {
             try
@@ -2367,7 +2339,6 @@ namespace StanPatDevice
             }
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool WiFiUpdatePlayList()
         {
             try
@@ -2464,7 +2435,6 @@ namespace StanPatDevice
             this.PlayListUpdateDone = true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool SetCertificate()
         {
             try
@@ -2568,7 +2538,6 @@ namespace StanPatDevice
             spd.CallFinalizeJob();
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool SetEAPUserPassword()
         {
             try
@@ -2647,7 +2616,6 @@ namespace StanPatDevice
             spd.CallFinalizeJob();
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool ReadEAPUserPassword()
         {
             try
@@ -2722,7 +2690,6 @@ namespace StanPatDevice
             spd.CallFinalizeJob();
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool TestWiFiConfiguration()
         {
             try
@@ -2813,8 +2780,7 @@ namespace StanPatDevice
             spd.CallFinalizeJob();
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
-        public bool ParseStatus([MarshalAs(UnmanagedType.U1)] bool useLastReceivedResponse)
+        public bool ParseStatus(bool useLastReceivedResponse)
         {
             bool result = false;
             if (useLastReceivedResponse)
@@ -3251,7 +3217,7 @@ namespace StanPatDevice
             }
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -3301,10 +3267,8 @@ namespace StanPatDevice
 
         public delegate void FinalizeJobDelegate(StanPatDeviceClass spd);
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public delegate bool SendFirstCommandDelegate();
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public delegate bool SendCommandDelegate(string cmd);
     }
 }
