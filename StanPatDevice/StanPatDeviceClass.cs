@@ -775,68 +775,58 @@ namespace StanPatDevice
                 this._lastVBat = value;
                 if (this.GetHardwareID() == "EEEEEE" && !this.FWConfig.SerialNumber.StartsWith("18"))
                 {
-                    int num;
+                    int historyLength;
                     if (this.ControlMode != 1)
-                        num = 60;
+                        historyLength = 60;
                     else
-                        num = 30;
-                    if ((int)this._historyIndex >= num)
-                        this._historyIndex = (UInt16)0U;
+                        historyLength = 30;
+                    if (this._historyIndex >= historyLength)
+                        this._historyIndex = 0;
                     if (this._firstHistoryPercentVBat)
                     {
                         int index = 0;
-                        if (0 < num)
+                        if (0 < historyLength)
                         {
                             do
                             {
-                                UInt16 num1 = (UInt16)this.Bat1CellLookUpTable((float)((int)this._lastVBat / 1000.0));
-                                this._historyPercentVBat[index] = num1;
+                                this._historyPercentVBat[index] = (UInt16)this.Bat1CellLookUpTable((float)(this._lastVBat / 1000.0));
                                 ++index;
                             }
-                            while (index < num);
+                            while (index < historyLength);
                         }
                     }
                     else
                     {
-                        UInt16 num1 = (UInt16)this.Bat1CellLookUpTable((float)((int)this._lastVBat / 1000.0));
-                        this._historyPercentVBat[(int)this._historyIndex] = num1;
+                        this._historyPercentVBat[this._historyIndex] = (UInt16)this.Bat1CellLookUpTable((float)(this._lastVBat / 1000.0));
                     }
-                    UInt16 num2 = (UInt16)((uint)this._historyIndex + 1U);
-                    this._historyIndex = num2;
-                    if ((int)num2 >= num || this._firstHistoryPercentVBat)
+                    ++this._historyIndex;
+                    if (this._historyIndex >= historyLength || this._firstHistoryPercentVBat)
                     {
                         this._firstHistoryPercentVBat = false;
-                        this._historyIndex = (UInt16)0U;
+                        this._historyIndex = 0;
                         UInt16[] historyPercentVbat = this._historyPercentVBat;
-                        ushort num1 = historyPercentVbat[0];
+                        UInt16 maxPercent = historyPercentVbat[0];
                         int index = 1;
-                        if (1 < num)
+                        if (1 < historyLength)
                         {
                             do
                             {
-                                UInt16 num3 = historyPercentVbat[index];
-                                UInt16 num4;
-                                if ((int)num3 <= (int)num1)
-                                    num4 = num1;
-                                else
-                                    num4 = num3;
-                                num1 = num4;
+                                if (historyPercentVbat[index] > maxPercent)
+                                    maxPercent = historyPercentVbat[index];
                                 ++index;
                             }
-                            while (index < num);
+                            while (index < historyLength);
                         }
-                        UInt16 vBat = this._percentVBat;
-                        if ((int)num1 < (int)vBat)
-                            this._percentVBat = num1;
-                        else if ((int)num1 >= (int)vBat + 3)
-                            this._percentVBat = num1;
+                        if (maxPercent < this._percentVBat)
+                            this._percentVBat = maxPercent;
+                        else if (maxPercent >= this._percentVBat + 3)
+                            this._percentVBat = maxPercent;
                     }
                 }
                 else
                 {
-                    UInt16 num = value;
-                    if (Math.Abs((int)this._vBat - (int)num) >= 50)
-                        this._vBat = num;
+                    if (Math.Abs(this._vBat - value) >= 50)
+                        this._vBat = value;
                 }
             }
         }
