@@ -2926,62 +2926,62 @@ namespace StanPatDevice
         public static StanPatDeviceClass.TCPServerStatus GetTCPServerStatus(string IPAddress)
         {
             string response = StanPatDeviceClass.LastStatus[IPAddress].data;
-            string str1 = response.Substring(0, 2);
-            string str2 = response.Substring(2, 1);
-            if (str1 == "*r")
+            string prefix = response.Substring(0, 2);
+            string version = response.Substring(2, 1);
+            if (prefix == "*r")
                 return StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_ECHO;
-            if (str1 == "#1")
+            if (prefix == "#1")
             {
-                if (str2 == "0")
+                if (version == "0")
                 {
-                    string str3 = response.Substring(32, 1);
-                    if (str3 == "0")
+                    string serverStatus = response.Substring(32, 1);
+                    if (serverStatus == "0")
                         return StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_AVAILABLE;
-                    if (str3 == "1")
+                    if (serverStatus == "1")
                         return StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_BUSY;
-                    return str3 == "2" ? StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_TRYING_CLOSE_GRACEFULLY : StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_UNKNOWN;
+                    return serverStatus == "2" ? StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_TRYING_CLOSE_GRACEFULLY : StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_UNKNOWN;
                 }
-                if (str2 == "1")
+                if (version == "1")
                 {
-                    string str3 = response.Substring(46, 1);
-                    if (str3 == "0")
+                    string serverStatus = response.Substring(46, 1);
+                    if (serverStatus == "0")
                         return StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_AVAILABLE;
-                    if (str3 == "1")
+                    if (serverStatus == "1")
                         return StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_BUSY;
-                    return str3 == "2" ? StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_TRYING_CLOSE_GRACEFULLY : StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_UNKNOWN;
+                    return serverStatus == "2" ? StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_TRYING_CLOSE_GRACEFULLY : StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_UNKNOWN;
                 }
             }
-            if (str1 == "#2")
+            if (prefix == "#2")
             {
-                if (str2 == "0")
+                if (version == "0")
                 {
-                    string str3 = response.Substring(48, 1);
-                    if (str3 == "0")
+                    string serverStatus = response.Substring(48, 1);
+                    if (serverStatus == "0")
                         return StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_AVAILABLE;
-                    if (str3 == "1")
+                    if (serverStatus == "1")
                         return StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_BUSY;
-                    return str3 == "2" ? StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_TRYING_CLOSE_GRACEFULLY : StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_UNKNOWN;
+                    return serverStatus == "2" ? StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_TRYING_CLOSE_GRACEFULLY : StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_UNKNOWN;
                 }
-                if (str2 == "1")
+                if (version == "1")
                 {
-                    string str3 = response.Substring(85, 1);
-                    if (str3 == "0")
+                    string serverStatus = response.Substring(85, 1);
+                    if (serverStatus == "0")
                         return StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_AVAILABLE;
-                    if (str3 == "1")
+                    if (serverStatus == "1")
                         return StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_BUSY;
-                    return str3 == "2" ? StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_TRYING_CLOSE_GRACEFULLY : StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_UNKNOWN;
+                    return serverStatus == "2" ? StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_TRYING_CLOSE_GRACEFULLY : StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_UNKNOWN;
                 }
             }
-            if (!(str1 == "#3"))
+            if (!(prefix == "#3"))
                 return StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_UNKNOWN;
-            if (str2 == "1")
+            if (version == "1")
             {
-                string str3 = response.Substring(47, 1);
-                if (str3 == "0")
+                string serverStatus = response.Substring(47, 1);
+                if (serverStatus == "0")
                     return StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_AVAILABLE;
-                if (str3 == "1")
+                if (serverStatus == "1")
                     return StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_BUSY;
-                return str3 == "2" ? StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_TRYING_CLOSE_GRACEFULLY : StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_UNKNOWN;
+                return serverStatus == "2" ? StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_TRYING_CLOSE_GRACEFULLY : StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_UNKNOWN;
             }
             return StanPatDeviceClass.TCPServerStatus.TCP_SERVER_STATUS_UNKNOWN;
         }
