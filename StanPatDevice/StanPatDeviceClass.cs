@@ -1286,26 +1286,26 @@ namespace StanPatDevice
             SerialPortEx serialPortEx = (SerialPortEx)sender;
             StanPatDeviceClass stanPatDeviceClass = (StanPatDeviceClass)serialPortEx.Parent;
             Exception exception = (Exception)null;
-            string str2 = (string)null;
+            string response = (string)null;
             try
             {
-                string str1 = serialPortEx.ReadExisting();
+                string received = serialPortEx.ReadExisting();
                 if ((MulticastDelegate)StanPatDeviceClass.SendSPMessage != (MulticastDelegate)null)
-                    StanPatDeviceClass.SendSPMessage(str1);
-                stanPatDeviceClass.SPBuffer.Append(str1);
+                    StanPatDeviceClass.SendSPMessage(received);
+                stanPatDeviceClass.SPBuffer.Append(received);
                 if (stanPatDeviceClass.LastSentCommand != null)
                 {
                     if (stanPatDeviceClass.SPBuffer.ToString().EndsWith("\r") && (stanPatDeviceClass.SPBuffer.ToString().StartsWith(stanPatDeviceClass.LastSentCommand) && stanPatDeviceClass.SPBuffer.ToString().Length > stanPatDeviceClass.LastSentCommand.Length + 1))
                     {
                         stanPatDeviceClass.StopTimeoutTimer();
                         int num = -2 - stanPatDeviceClass.LastSentCommand.Length;
-                        str2 = stanPatDeviceClass.SPBuffer.ToString(stanPatDeviceClass.LastSentCommand.Length + 1, stanPatDeviceClass.SPBuffer.Length + num);
-                        stanPatDeviceClass._lastReceivedResponse = str2;
+                        response = stanPatDeviceClass.SPBuffer.ToString(stanPatDeviceClass.LastSentCommand.Length + 1, stanPatDeviceClass.SPBuffer.Length + num);
+                        stanPatDeviceClass._lastReceivedResponse = response;
                         stanPatDeviceClass.CallSendNextCommand();
                     }
                 }
                 else
-                    stanPatDeviceClass.SendMessageNL(string.Format("DataReceivedHandler() unexected result. Data received without sending a request: {0}", (object)str1));
+                    stanPatDeviceClass.SendMessageNL(string.Format("DataReceivedHandler() unexected result. Data received without sending a request: {0}", (object)received));
             }
             catch (Exception ex)
             {
@@ -1498,18 +1498,18 @@ namespace StanPatDevice
             try
             {
                 int count = groups.Count;
-                int num = 0;
-                while (num < count - 1)
+                int index = 0;
+                while (index < count - 1)
                 {
-                    string name = groups[num].Name;
-                    int num1 = num + 1;
-                    while (num1 < count)
+                    string name = groups[index].Name;
+                    int otherIndex = index + 1;
+                    while (otherIndex < count)
                     {
-                        if (groups[num1].Name == name)
-                            stringBuilder.AppendFormat("Group {0} and Group {1} have identical name: {2}\r\n\r\n", (num + 1), (num1 + 1), name);
-                        ++num1;
+                        if (groups[otherIndex].Name == name)
+                            stringBuilder.AppendFormat("Group {0} and Group {1} have identical name: {2}\r\n\r\n", index + 1, otherIndex + 1, name);
+                        ++otherIndex;
                     }
-                    ++num;
+                    ++index;
                 }
                 return stringBuilder.ToString();
             }
@@ -1801,9 +1801,9 @@ namespace StanPatDevice
                     spd.SendMessageNL(string.Format("UserAppDataPath:\r\n{0}", spd._userAppDataPath));
                     if (spd.ControlMode == 0)
                     {
-                        string str4 = spd._userAppDataPath + spd.FWConfig.SerialNumber + "\\";
-                        spd._devicePath = str4;
-                        if (!Directory.Exists(str4))
+                        string cachePath = spd._userAppDataPath + spd.FWConfig.SerialNumber + "\\";
+                        spd._devicePath = cachePath;
+                        if (!Directory.Exists(cachePath))
                             Directory.CreateDirectory(spd._devicePath);
                     }
                     if (spd.ControlMode == 1)
@@ -1811,18 +1811,18 @@ namespace StanPatDevice
                         string strA = "V4.00.160216";
                         if (spd._cacheFiles && (spd.GetHardwareID() == "EEEEEE" || spd.GetHardwareID() != "EEEEEE" && string.Compare(spd._stanPatFWVersion, 0, strA, 0, strA.Length, StringComparison.Ordinal) >= 0 || spd.GetHardwareID() == "FFFFFF"))
                         {
-                            string str4 = spd._userAppDataPath + spd.FWConfig.SerialNumber + "\\";
-                            if (!Directory.Exists(str4))
-                                Directory.CreateDirectory(str4);
+                            string cachePath = spd._userAppDataPath + spd.FWConfig.SerialNumber + "\\";
+                            if (!Directory.Exists(cachePath))
+                                Directory.CreateDirectory(cachePath);
                             string[] strArray = StanPatDeviceClass.newWiFiFilesToLoad;
                             int index = 0;
                             if (0 < strArray.Length)
                             {
                                 do
                                 {
-                                    string str5 = strArray[index];
-                                    if (File.Exists(Path.Combine(spd._devicePath, str5)))
-                                        File.Copy(Path.Combine(spd._devicePath, str5), Path.Combine(str4, str5), true);
+                                    string fileName = strArray[index];
+                                    if (File.Exists(Path.Combine(spd._devicePath, fileName)))
+                                        File.Copy(Path.Combine(spd._devicePath, fileName), Path.Combine(cachePath, fileName), true);
                                     ++index;
                                 }
                                 while (index < strArray.Length);
