@@ -1252,7 +1252,7 @@ namespace StanPatDevice
                 ParameterizedThreadStart parameterizedThreadStart = new ParameterizedThreadStart(this.RequestProcessingThreadProc);
                 System.Threading.Thread thread = new System.Threading.Thread(parameterizedThreadStart);
                 this.RequestProcessingThread = thread;
-                thread.Start((object)null);
+                thread.Start(null);
             }
             catch (Exception ex)
             {
@@ -1272,12 +1272,12 @@ namespace StanPatDevice
                 }
                 catch (Exception ex)
                 {
-                    this.SendMessageNL(string.Format("CloseSerialPort() at COMPort->Close() throws exception: {0}", (object)ex.Message));
+                    this.SendMessageNL(string.Format("CloseSerialPort() at COMPort->Close() throws exception: {0}", ex.Message));
                 }
             }
             catch (Exception ex)
             {
-                this.SendMessageNL(string.Format("CloseSerialPort() throws exception: {0}", (object)ex.Message));
+                this.SendMessageNL(string.Format("CloseSerialPort() throws exception: {0}", ex.Message));
             }
         }
 
@@ -1589,57 +1589,57 @@ namespace StanPatDevice
                 StringBuilder stringBuilder = new StringBuilder();
                 config.Checksum = checksumInit;
                 byte[] bytes1 = BitConverter.GetBytes(config.Signature);
-                config.Checksum = (byte)((int)bytes1[0] + ((int)config.Checksum + (int)bytes1[1]));
+                config.Checksum = (byte)(bytes1[0] + (config.Checksum + bytes1[1]));
                 stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes1[0], bytes1[1]);
                 char[] charArray1 = config.SerialNumber.ToCharArray();
-                config.Checksum = (byte)((int)charArray1[1] + (int)config.Checksum + ((int)charArray1[6] + (int)charArray1[5] + (int)charArray1[4] + (int)charArray1[3] + (int)charArray1[2]) + (int)charArray1[0] + 13);
+                config.Checksum = (byte)(charArray1[1] + config.Checksum + (charArray1[6] + charArray1[5] + charArray1[4] + charArray1[3] + charArray1[2]) + charArray1[0] + 13);
                 stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}{4:X2}{5:X2}{6:X2}0d0000", (byte)charArray1[0], (byte)charArray1[1], (byte)charArray1[2], (byte)charArray1[3], (byte)charArray1[4], (byte)charArray1[5], (byte)charArray1[6]);
                 byte[] bytes2 = BitConverter.GetBytes(config.PrivateKey[0]);
-                config.Checksum = (byte)((int)bytes2[0] + ((int)bytes2[1] + (int)config.Checksum + ((int)bytes2[3] + (int)bytes2[2])));
+                config.Checksum = (byte)(bytes2[0] + (bytes2[1] + config.Checksum + (bytes2[3] + bytes2[2])));
                 stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes2[0], bytes2[1], bytes2[2], bytes2[3]);
                 byte[] bytes3 = BitConverter.GetBytes(config.PrivateKey[1]);
-                config.Checksum = (byte)((int)bytes3[0] + ((int)bytes3[1] + (int)config.Checksum + ((int)bytes3[3] + (int)bytes3[2])));
+                config.Checksum = (byte)(bytes3[0] + (bytes3[1] + config.Checksum + (bytes3[3] + bytes3[2])));
                 stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes3[0], bytes3[1], bytes3[2], bytes3[3]);
                 byte[] bytes4 = BitConverter.GetBytes(config.PrivateKey[2]);
-                config.Checksum = (byte)((int)bytes4[0] + ((int)bytes4[1] + (int)config.Checksum + ((int)bytes4[3] + (int)bytes4[2])));
+                config.Checksum = (byte)(bytes4[0] + (bytes4[1] + config.Checksum + (bytes4[3] + bytes4[2])));
                 stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes4[0], bytes4[1], bytes4[2], bytes4[3]);
                 byte[] bytes5 = BitConverter.GetBytes(config.PrivateKey[3]);
-                config.Checksum = (byte)((int)bytes5[0] + ((int)bytes5[1] + (int)config.Checksum + ((int)bytes5[3] + (int)bytes5[2])));
+                config.Checksum = (byte)(bytes5[0] + (bytes5[1] + config.Checksum + (bytes5[3] + bytes5[2])));
                 stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes5[0], bytes5[1], bytes5[2], bytes5[3]);
                 byte[] bytes6 = BitConverter.GetBytes(config.PublicKey[0]);
-                config.Checksum = (byte)((int)bytes6[0] + ((int)bytes6[1] + (int)config.Checksum + ((int)bytes6[3] + (int)bytes6[2])));
+                config.Checksum = (byte)(bytes6[0] + (bytes6[1] + config.Checksum + (bytes6[3] + bytes6[2])));
                 stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes6[0], bytes6[1], bytes6[2], bytes6[3]);
                 byte[] bytes7 = BitConverter.GetBytes(config.PublicKey[1]);
-                config.Checksum = (byte)((int)bytes7[0] + ((int)bytes7[1] + (int)config.Checksum + ((int)bytes7[3] + (int)bytes7[2])));
+                config.Checksum = (byte)(bytes7[0] + (bytes7[1] + config.Checksum + (bytes7[3] + bytes7[2])));
                 stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes7[0], bytes7[1], bytes7[2], bytes7[3]);
                 byte[] bytes8 = BitConverter.GetBytes(config.PublicKey[2]);
-                config.Checksum = (byte)((int)bytes8[0] + ((int)bytes8[1] + (int)config.Checksum + ((int)bytes8[3] + (int)bytes8[2])));
+                config.Checksum = (byte)(bytes8[0] + (bytes8[1] + config.Checksum + (bytes8[3] + bytes8[2])));
                 stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes8[0], bytes8[1], bytes8[2], bytes8[3]);
                 byte[] bytes9 = BitConverter.GetBytes(config.PublicKey[3]);
-                config.Checksum = (byte)((int)bytes9[0] + ((int)bytes9[1] + (int)config.Checksum + ((int)bytes9[3] + (int)bytes9[2])));
+                config.Checksum = (byte)(bytes9[0] + (bytes9[1] + config.Checksum + (bytes9[3] + bytes9[2])));
                 stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes9[0], bytes9[1], bytes9[2], bytes9[3]);
                 byte[] bytes10 = BitConverter.GetBytes(config.InternalReference);
-                config.Checksum = (byte)((int)bytes10[0] + ((int)config.Checksum + (int)bytes10[1]));
+                config.Checksum = (byte)(bytes10[0] + (config.Checksum + bytes10[1]));
                 stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes10[0], bytes10[1]);
                 if (config.Signature == 42325)
                 {
                     byte[] bytes11 = BitConverter.GetBytes(config.StepsToNeedleMin);
-                    config.Checksum = (byte)((int)bytes11[0] + ((int)config.Checksum + (int)bytes11[1]));
+                    config.Checksum = (byte)(bytes11[0] + (config.Checksum + bytes11[1]));
                     stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes11[0], bytes11[1]);
                     byte[] bytes12 = BitConverter.GetBytes(config.StepsToNeedleMax);
-                    config.Checksum = (byte)((int)bytes12[0] + ((int)config.Checksum + (int)bytes12[1]));
+                    config.Checksum = (byte)(bytes12[0] + (config.Checksum + bytes12[1]));
                     stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes12[0], bytes12[1]);
                     byte[] bytes13 = BitConverter.GetBytes(config.ADCZeroPressure);
-                    config.Checksum = (byte)((int)bytes13[0] + ((int)bytes13[1] + (int)config.Checksum + ((int)bytes13[3] + (int)bytes13[2])));
+                    config.Checksum = (byte)(bytes13[0] + (bytes13[1] + config.Checksum + (bytes13[3] + bytes13[2])));
                     stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes13[0], bytes13[1], bytes13[2], bytes13[3]);
                     byte[] bytes14 = BitConverter.GetBytes(config.ADCRangePressure);
-                    config.Checksum = (byte)((int)bytes14[0] + ((int)bytes14[1] + (int)config.Checksum + ((int)bytes14[3] + (int)bytes14[2])));
+                    config.Checksum = (byte)(bytes14[0] + (bytes14[1] + config.Checksum + (bytes14[3] + bytes14[2])));
                     stringBuilder.AppendFormat("{0:X2}{1:X2}{2:X2}{3:X2}", bytes14[0], bytes14[1], bytes14[2], bytes14[3]);
                     byte[] bytes15 = BitConverter.GetBytes(config.ZeroPressure);
-                    config.Checksum = (byte)((int)bytes15[0] + ((int)config.Checksum + (int)bytes15[1]));
+                    config.Checksum = (byte)(bytes15[0] + (config.Checksum + bytes15[1]));
                     stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes15[0], bytes15[1]);
                     byte[] bytes16 = BitConverter.GetBytes(config.RangePressure);
-                    config.Checksum = (byte)((int)bytes16[0] + ((int)config.Checksum + (int)bytes16[1]));
+                    config.Checksum = (byte)(bytes16[0] + (config.Checksum + bytes16[1]));
                     stringBuilder.AppendFormat("{0:X2}{1:X2}", bytes16[0], bytes16[1]);
                 }
                 config.Checksum = (byte)(~(uint)config.Checksum + 1U);
@@ -1795,7 +1795,7 @@ namespace StanPatDevice
                 case 5:
                     spd.SendMessageNL(StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.FWConfig, false) ? "Good FW configuration:" : "Bad Firmware configuration:");
                     spd.SendMessageNL(StanPatDeviceClass.PrintConfig(spd.FWConfig));
-                    StanPatDeviceClass.SerializeStanPatConfiguration(spd.FWConfig, (byte)0);
+                    StanPatDeviceClass.SerializeStanPatConfiguration(spd.FWConfig, 0);
                     spd.SendMessageNL(spd._lastReceivedResponse);
                     spd.SendMessageNL(spd.FWConfig.SerializedStanPat);
                     spd.SendMessageNL(string.Format("UserAppDataPath:\r\n{0}", spd._userAppDataPath));
@@ -1875,7 +1875,7 @@ namespace StanPatDevice
                     {
                         do
                         {
-                            if ((int)spd.WiFiBuffer[index1] == 0)
+                            if (spd.WiFiBuffer[index1] == 0)
                             {
                                 StringBuilder stringBuilder = new StringBuilder();
                                 string str = asciiEncoding.GetString(spd.WiFiBuffer, startIndex, index1 - startIndex);
@@ -1914,7 +1914,7 @@ namespace StanPatDevice
                                 int zeroCount = 0;
                                 hashOffset = fileName.Length + hashOffset + 1;
                                 byte[] wiFiBuffer = spd.WiFiBuffer;
-                                while ((int)wiFiBuffer[zeroCount + hashOffset] == 0)
+                                while (wiFiBuffer[zeroCount + hashOffset] == 0)
                                 {
                                     ++zeroCount;
                                     if (zeroCount >= 32)
@@ -1923,7 +1923,7 @@ namespace StanPatDevice
                                 if (zeroCount == 32)
                                     spd.SendMessageNL(string.Format("Hash is zero for file\r\n{0}\r\n", fileName));
                                 int index4 = 0;
-                                while (index4 < 32 && (int)wiFiBuffer[index4 + hashOffset] == (int)hash[index4])
+                                while (index4 < 32 && wiFiBuffer[index4 + hashOffset] == hash[index4])
                                     ++index4;
                                 hashOffset += 32;
                                 if (index4 < 32)
@@ -2288,7 +2288,7 @@ namespace StanPatDevice
                         spd.LastSentCommand = null;
                         spd.SendMessageNL(StanPatDeviceClass.ParseStanPatConfiguration(spd._lastReceivedResponse, spd.FWConfig, false) ? "Good FW configuration:" : "Bad Firmware configuration:");
                         spd.SendMessageNL(StanPatDeviceClass.PrintConfig(spd.FWConfig));
-                        StanPatDeviceClass.SerializeStanPatConfiguration(spd.FWConfig, (byte)0);
+                        StanPatDeviceClass.SerializeStanPatConfiguration(spd.FWConfig, 0);
                         spd.SendMessageNL(spd._lastReceivedResponse);
                         spd.SendMessageNL(spd.FWConfig.SerializedStanPat);
                         spd.ProcedureStatus = 0;
