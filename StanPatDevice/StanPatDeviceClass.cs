@@ -2842,15 +2842,13 @@ namespace StanPatDevice
                         this._adcps = BitConverter.ToUInt32(numArray, 0);
                         numArray[0] = Convert.ToByte(this.Status.Substring(27, 2), 16);
                         numArray[1] = Convert.ToByte(this.Status.Substring(29, 1), 16);
-                        byte num1 = numArray[1];
-                        if (((int)num1 & 8) != 0)
-                            numArray[1] = (byte)((uint)num1 | 240U);
+                        if ((numArray[1] & 8) != 0)
+                            numArray[1] = (byte)(numArray[1] | 240);
                         this._stepsNA = BitConverter.ToInt16(numArray, 0);
                         numArray[0] = Convert.ToByte(this.Status.Substring(30, 2), 16);
                         numArray[1] = Convert.ToByte(this.Status.Substring(32, 1), 16);
-                        byte num2 = numArray[1];
-                        if (((int)num2 & 8) != 0)
-                            numArray[1] = (byte)((uint)num2 | 240U);
+                        if ((numArray[1] & 8) != 0)
+                            numArray[1] = (byte)(numArray[1] | 240);
                         this._steps = BitConverter.ToInt16(numArray, 0);
                         result = true;
                     }
@@ -2889,19 +2887,18 @@ namespace StanPatDevice
                 {
                     if (this.FWConfig.SerialNumber.StartsWith("18"))
                     {
-                        UInt16 num = this._vBat;
-                        this.UpdateDeviceBatteryVoltageMsg(this, string.Format("Battery Voltage: {0}.{1:D2} V", Math.Floor((double)num / 1000), (num % 1000 / 10)));
+                        UInt16 milliVolts = this._vBat;
+                        this.UpdateDeviceBatteryVoltageMsg(this, string.Format("Battery Voltage: {0}.{1:D2} V", Math.Floor((double)milliVolts / 1000), milliVolts % 1000 / 10));
                     }
                     else
                     {
-                        UInt16 num = this._percentVBat;
-                        this.UpdateDeviceBatteryVoltageMsg(this, string.Format("Battery: {0}%", num));
+                        this.UpdateDeviceBatteryVoltageMsg(this, string.Format("Battery: {0}%", this._percentVBat));
                     }
                 }
                 else
                 {
-                    UInt16 num = this._vBat;
-                    this.UpdateDeviceBatteryVoltageMsg(this, string.Format("Battery Voltage: {0}.{1:D2} V", Math.Floor((double)num / 1000), (num % 1000 / 10)));
+                    UInt16 milliVolts = this._vBat;
+                    this.UpdateDeviceBatteryVoltageMsg(this, string.Format("Battery Voltage: {0}.{1:D2} V", Math.Floor((double)milliVolts / 1000), milliVolts % 1000 / 10));
                 }
             }
             catch (Exception ex)
@@ -3101,7 +3098,7 @@ namespace StanPatDevice
 
         public void StartTimeoutTimer(int timeout)
         {
-            this._tmrTimeOut.Interval = (double)timeout;
+            this._tmrTimeOut.Interval = timeout;
             this._tmrTimeOut.Enabled = true;
         }
 
