@@ -862,7 +862,7 @@ namespace StanPatDevice
         {
             get
             {
-                return (int)this._steps;
+                return this._steps;
             }
             set
             {
@@ -875,7 +875,7 @@ namespace StanPatDevice
         {
             get
             {
-                return (int)this._stepsNA;
+                return this._stepsNA;
             }
             set
             {
@@ -2224,7 +2224,7 @@ namespace StanPatDevice
                         spd.LastSentCommand = null;
                         int checksumInit;
                         if (spd.NewConfig.KeepPrivateKey == true)
-                            checksumInit = (int)spd.RAMConfig.PrivateKeyChecksum;
+                            checksumInit = spd.RAMConfig.PrivateKeyChecksum;
                         else
                             checksumInit = 0;
                         if (StanPatDeviceClass.SerializeStanPatConfiguration(spd.RAMConfig, (byte)checksumInit))
@@ -2232,7 +2232,7 @@ namespace StanPatDevice
                             spd.NewConfig.Checksum = spd.RAMConfig.Checksum;
                             spd.NewConfig.PrivateKeyChecksum = spd.RAMConfig.PrivateKeyChecksum;
                             spd.DataCounter = (short)spd.RAMConfig.SerializedStanPat.Length;
-                            spd.Address = (short)0;
+                            spd.Address = 0;
                             if (spd.SendNextBytes(spd))
                                 return;
                             spd.SendMessageNL("UpdateConfigNextRequest() failed at SendNextBytes call 1.");
@@ -2250,7 +2250,7 @@ namespace StanPatDevice
                             spd.ProcedureStatus = -6;
                             break;
                         }
-                        if ((int)spd.DataCounter == 0)
+                        if (spd.DataCounter == 0)
                         {
                             if (spd.NewConfig.KeepPrivateKey)
                                 spd.SendCommand(string.Format("wp{0:X2}", spd.RAMConfig.Checksum));
@@ -2342,19 +2342,19 @@ namespace StanPatDevice
                 if (this.GetHardwareID() == "EEEEEE")
                 {
                     stringBuilder = new StringBuilder("Wl");
-                    this.CurrentPlayList[0] = (byte)53;
+                    this.CurrentPlayList[0] = 53;
                     index = 0;
                 }
                 else
                 {
                     stringBuilder = new StringBuilder("WL");
-                    this.CurrentPlayList[1] = (byte)53;
+                    this.CurrentPlayList[1] = 53;
                     index = 1;
                 }
                 byte[] currentPlayList1 = this.CurrentPlayList;
                 while (index < currentPlayList1.Length)
                 {
-                    sum = (byte)((uint)currentPlayList1[index] + (uint)sum);
+                    sum = (byte)(currentPlayList1[index] + sum);
                     ++index;
                 }
                 byte checksum = (byte)(~(uint)sum + 1U);
@@ -2446,7 +2446,7 @@ namespace StanPatDevice
                     {
                         byte[] fileData = File.ReadAllBytes(this.certificateFile);
                         this.certificateData = fileData;
-                        this.ixCertificate = (UInt16)0;
+                        this.ixCertificate = 0;
                         if (fileData.Length > 12280)
                         {
                             this.SendMessageNL("Certificate file too long");
@@ -2492,7 +2492,7 @@ namespace StanPatDevice
                     if (spd.certificateFile != null)
                     {
                         spd.LastSentCommand = null;
-                        if ((int)spd.ixCertificate < spd.certificateData.Length)
+                        if (spd.ixCertificate < spd.certificateData.Length)
                         {
                             StringBuilder stringBuilder = new StringBuilder("wC");
                             int index = 0;
@@ -2500,9 +2500,9 @@ namespace StanPatDevice
                             {
                                 byte[] data = spd.certificateData;
                                 UInt16 index1 = spd.ixCertificate;
-                                if ((int)index1 < data.Length)
+                                if (index1 < data.Length)
                                 {
-                                    stringBuilder.Append(char.ToString((char)(ushort)data[(int)index1]));
+                                    stringBuilder.Append(char.ToString((char)data[index1]));
                                     ++index;
                                     ++spd.ixCertificate;
                                 }
@@ -2798,9 +2798,9 @@ namespace StanPatDevice
                 {
                     if (this.Status.Substring(2, 1) == "0")
                     {
-                        this._simScopeVolume = (int)Convert.ToByte(this.Status.Substring(17, 2), 16);
-                        this._uSBStatus = (int)Convert.ToByte(this.Status.Substring(16, 1), 16);
-                        this._wiFiLockStatus = (int)Convert.ToByte(this.Status.Substring(11, 1), 16);
+                        this._simScopeVolume = Convert.ToByte(this.Status.Substring(17, 2), 16);
+                        this._uSBStatus = Convert.ToByte(this.Status.Substring(16, 1), 16);
+                        this._wiFiLockStatus = Convert.ToByte(this.Status.Substring(11, 1), 16);
                         numArray[0] = Convert.ToByte(this.Status.Substring(12, 2), 16);
                         numArray[1] = Convert.ToByte(this.Status.Substring(14, 2), 16);
                         this.LastVBat = BitConverter.ToUInt16(numArray, 0);
@@ -2808,9 +2808,9 @@ namespace StanPatDevice
                     }
                     else if (this.Status.Substring(2, 1) == "1")
                     {
-                        this._simScopeVolume = (int)Convert.ToByte(this.Status.Substring(17, 2), 16);
-                        this._uSBStatus = (int)Convert.ToByte(this.Status.Substring(16, 1), 16);
-                        this._wiFiLockStatus = (int)Convert.ToByte(this.Status.Substring(11, 1), 16);
+                        this._simScopeVolume = Convert.ToByte(this.Status.Substring(17, 2), 16);
+                        this._uSBStatus = Convert.ToByte(this.Status.Substring(16, 1), 16);
+                        this._wiFiLockStatus = Convert.ToByte(this.Status.Substring(11, 1), 16);
                         numArray[0] = Convert.ToByte(this.Status.Substring(12, 2), 16);
                         numArray[1] = Convert.ToByte(this.Status.Substring(14, 2), 16);
                         this.LastVBat = BitConverter.ToUInt16(numArray, 0);
@@ -2821,8 +2821,8 @@ namespace StanPatDevice
                 {
                     if (this.Status.Substring(2, 1) == "1")
                     {
-                        this._uSBStatus = (int)Convert.ToByte(this.Status.Substring(33, 1), 16);
-                        this._wiFiLockStatus = (int)Convert.ToByte(this.Status.Substring(16, 1), 16);
+                        this._uSBStatus = Convert.ToByte(this.Status.Substring(33, 1), 16);
+                        this._wiFiLockStatus = Convert.ToByte(this.Status.Substring(16, 1), 16);
                         numArray[0] = Convert.ToByte(this.Status.Substring(4, 2), 16);
                         numArray[1] = Convert.ToByte(this.Status.Substring(6, 2), 16);
                         this._pressure = BitConverter.ToInt16(numArray, 0);
@@ -2838,7 +2838,7 @@ namespace StanPatDevice
                         numArray[0] = Convert.ToByte(this.Status.Substring(21, 2), 16);
                         numArray[1] = Convert.ToByte(this.Status.Substring(23, 2), 16);
                         numArray[2] = Convert.ToByte(this.Status.Substring(25, 2), 16);
-                        numArray[3] = (byte)0;
+                        numArray[3] = 0;
                         this._adcps = BitConverter.ToUInt32(numArray, 0);
                         numArray[0] = Convert.ToByte(this.Status.Substring(27, 2), 16);
                         numArray[1] = Convert.ToByte(this.Status.Substring(29, 1), 16);
