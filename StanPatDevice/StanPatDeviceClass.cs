@@ -527,9 +527,9 @@ namespace StanPatDevice
             {
                 this.tcpClient.BeginConnect(this._iPAddress, this._iPPortNumber, new AsyncCallback(StanPatDeviceClass.ConnectCallback), this);
                 this.SendMessageNL(string.Format("\r{2}: BeginConnect connect to: {0} : {1}", this._iPAddress, this._iPPortNumber, DateTime.Now.TimeOfDay));
-                int num = this.BeginConnectRetry;
-                this.BeginConnectRetry = num + 1;
-                StanPatDeviceClass.SendUpdateDeviceStatus(this, string.Format("Begin connect to ({2}): {0} : {1}\r", this._iPAddress, this._iPPortNumber, num));
+                int retry = this.BeginConnectRetry;
+                this.BeginConnectRetry = retry + 1;
+                StanPatDeviceClass.SendUpdateDeviceStatus(this, string.Format("Begin connect to ({2}): {0} : {1}\r", this._iPAddress, this._iPPortNumber, retry));
             }
             catch (Exception ex)
             {
