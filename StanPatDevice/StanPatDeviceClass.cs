@@ -1808,8 +1808,8 @@ namespace StanPatDevice
                     }
                     if (spd.ControlMode == 1)
                     {
-                        string strA = "V4.00.160216";
-                        if (spd._cacheFiles && (spd.GetHardwareID() == "EEEEEE" || spd.GetHardwareID() != "EEEEEE" && string.Compare(spd._stanPatFWVersion, 0, strA, 0, strA.Length, StringComparison.Ordinal) >= 0 || spd.GetHardwareID() == "FFFFFF"))
+                        string minVersion = "V4.00.160216";
+                        if (spd._cacheFiles && (spd.GetHardwareID() == "EEEEEE" || spd.GetHardwareID() != "EEEEEE" && string.Compare(spd._stanPatFWVersion, 0, minVersion, 0, minVersion.Length, StringComparison.Ordinal) >= 0 || spd.GetHardwareID() == "FFFFFF"))
                         {
                             string cachePath = spd._userAppDataPath + spd.FWConfig.SerialNumber + "\\";
                             if (!Directory.Exists(cachePath))
@@ -1878,8 +1878,8 @@ namespace StanPatDevice
                             if (spd.WiFiBuffer[index1] == 0)
                             {
                                 StringBuilder stringBuilder = new StringBuilder();
-                                string str = asciiEncoding.GetString(spd.WiFiBuffer, startIndex, index1 - startIndex);
-                                stringBuilder.AppendFormat("{0}\r\n", str);
+                                string fileName = asciiEncoding.GetString(spd.WiFiBuffer, startIndex, index1 - startIndex);
+                                stringBuilder.AppendFormat("{0}\r\n", fileName);
                                 startIndex = index1 + 1;
                                 uint byteCount = 32;
                                 do
@@ -2097,10 +2097,10 @@ namespace StanPatDevice
                     {
                         do
                         {
-                            string str = strArray[index1];
-                            if (!File.Exists(Path.Combine(spd._devicePath, str)))
+                            string fileName = strArray[index1];
+                            if (!File.Exists(Path.Combine(spd._devicePath, fileName)))
                             {
-                                spd.wiFiFilesToLoad[loadCount] = str;
+                                spd.wiFiFilesToLoad[loadCount] = fileName;
                                 ++loadCount;
                             }
                             ++index1;
@@ -2126,9 +2126,9 @@ namespace StanPatDevice
                     {
                         do
                         {
-                            string str = strArray[index1];
-                            if (File.Exists(Path.Combine(spd._devicePath, str)))
-                                File.Delete(Path.Combine(spd._devicePath, str));
+                            string fileName = strArray[index1];
+                            if (File.Exists(Path.Combine(spd._devicePath, fileName)))
+                                File.Delete(Path.Combine(spd._devicePath, fileName));
                             ++index1;
                         }
                         while (index1 < strArray.Length);
@@ -2910,13 +2910,13 @@ namespace StanPatDevice
         public static StanPatDeviceClass.StanPatDeviceTypes GetStanPatDeviceTypeFromStatus(string IPAddress)
         {
             StanPatDeviceClass.StanPatDeviceTypes patDeviceTypes = StanPatDeviceClass.StanPatDeviceTypes.STAN_PAT_DEVICE_TYPE_UNKNOWN;
-            string str = StanPatDeviceClass.LastStatus[IPAddress].data;
-            if (str.Substring(0, 2) == "#1")
+            string status = StanPatDeviceClass.LastStatus[IPAddress].data;
+            if (status.Substring(0, 2) == "#1")
                 patDeviceTypes = StanPatDeviceClass.StanPatDeviceTypes.STAN_PAT_DEVICE_TYPE_SIMSCOPE;
-            else if (str.Substring(0, 2) == "#2")
+            else if (status.Substring(0, 2) == "#2")
                 patDeviceTypes = StanPatDeviceClass.StanPatDeviceTypes.STAN_PAT_DEVICE_TYPE_SIMSUIT;
             else
-                patDeviceTypes = !(str.Substring(0, 2) == "#3") ? patDeviceTypes : StanPatDeviceClass.StanPatDeviceTypes.STAN_PAT_DEVICE_TYPE_BPS;
+                patDeviceTypes = !(status.Substring(0, 2) == "#3") ? patDeviceTypes : StanPatDeviceClass.StanPatDeviceTypes.STAN_PAT_DEVICE_TYPE_BPS;
             return patDeviceTypes;
         }
 
