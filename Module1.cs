@@ -342,7 +342,6 @@ internal partial class Module1
     /// </summary>
     internal static System.Text.StringBuilder GetSiteID(StanPatDevice.StanPatSelection ss, string name, System.Collections.ObjectModel.Collection<StanPatDevice.DeviceID> devIDs, string hwID)
     {
-        bool flag = true;
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
         string prefix = null;
         foreach (StanPatDevice.DeviceID d in devIDs)
@@ -404,7 +403,7 @@ internal partial class Module1
                 int volumeCode = 0;
                 // Maps volume 0 to 100 onto 0 to 62 with rounding, and reserves 63 for mute. For
                 // example, volume 50 gives (50*62+50)/100 = 31 and volume 100 gives 62.
-                if (sound.Mute == flag)
+                if (sound.Mute)
                 {
                     volumeCode = 0x3f;
                 }
@@ -429,7 +428,6 @@ internal partial class Module1
     /// </summary>
     internal static bool FindLungSounds(StanPatDevice.StanPatSelection selection)
     {
-        bool flag = true;
         bool site5Found = false;
         bool site6Found = false;
         bool site7Found = false;
@@ -456,11 +454,11 @@ internal partial class Module1
                 }
                 // The check runs after every sound, so the sites can appear in any order and
                 // across different group sets.
-                if (site5Found != flag)
+                if (!site5Found)
                 {
                     continue;
                 }
-                if ((site6Found == flag) && (site7Found == flag) && (site8Found == flag))
+                if (site6Found && site7Found && site8Found)
                 {
                     return true;
                 }
@@ -474,7 +472,6 @@ internal partial class Module1
     /// </summary>
     internal static bool FindLungSounds(System.Collections.ObjectModel.Collection<StanPatDevice.StethoscopeSelection> other)
     {
-        bool flag = true;
         bool site5Found = false;
         bool site6Found = false;
         bool site7Found = false;
@@ -501,11 +498,11 @@ internal partial class Module1
                     {
                         site8Found = true;
                     }
-                    if (site5Found != flag)
+                    if (!site5Found)
                     {
                         continue;
                     }
-                    if ((site6Found == flag) && (site7Found == flag) && (site8Found == flag))
+                    if (site6Found && site7Found && site8Found)
                     {
                         return true;
                     }
