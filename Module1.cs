@@ -128,10 +128,10 @@ internal partial class Module1
     /// </summary>
     internal static string ValidateSimScopeLungLibrary(StanPatDevice.StethoscopeLibrary simScopeLibrary)
     {
-        string str2;
+        string problem;
         StanPatDevice.Set set;
         string str = null;
-        str2 = null;
+        problem = null;
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
         try
         {
@@ -153,10 +153,10 @@ internal partial class Module1
                             continue;
                         }
                         str = System.IO.Path.Combine(new string[] { t1.StanPatUserConfigSection.AppUserConfigSection.appDocumentsPath, "Devices", "SimScope_" + "Bionic Hybrid Simulator", "Source Files", sound.LongFileName });
-                        str2 = ValidateSimScopeLungSound(sound);
-                        if ((str2 != null) && (str2.Length != 0))
+                        problem = ValidateSimScopeLungSound(sound);
+                        if ((problem != null) && (problem.Length != 0))
                         {
-                            builder.AppendLine(str2);
+                            builder.AppendLine(problem);
                             builder.AppendFormat("Condition: {0} @ {1} Site\r\n\r\n", set.Name, sound.Site.Name);
                         }
                     }
@@ -807,7 +807,7 @@ internal partial class Module1
     internal static bool DeleteFileType(string path, string ext, ref string report)
     {
         System.Text.StringBuilder builder;
-        bool flag = true;
+        bool deleted = true;
         builder = new System.Text.StringBuilder();
         try
         {
@@ -823,13 +823,13 @@ internal partial class Module1
         }
         catch (System.Exception exception)
         {
-            string str2 = string.Format("'DeleteFileType()' in 'Form1' throws exception: {0}\r\n", exception.Message);
-            builder.Append(str2);
-            System.Windows.Forms.MessageBox.Show(str2, "SimScope");
-            flag = false;
+            string message = string.Format("'DeleteFileType()' in 'Form1' throws exception: {0}\r\n", exception.Message);
+            builder.Append(message);
+            System.Windows.Forms.MessageBox.Show(message, "SimScope");
+            deleted = false;
         }
         report += builder;
-        return flag;
+        return deleted;
     }
 
     /// <summary>
@@ -841,7 +841,7 @@ internal partial class Module1
     {
         StanPatDevice.SiteSound item;
         StanPatDevice.SiteSound[] soundArray;
-        int num4;
+        int i;
         int minPeriod = 0;
         int index = 0;
         string heartFileName = null;
@@ -912,13 +912,13 @@ internal partial class Module1
             do
             {
                 swapped = false;
-                for (num4 = 0; num4 < (soundArray.Length - 1); num4++)
+                for (i = 0; i < (soundArray.Length - 1); i++)
                 {
-                    if (soundArray[num4].ECGFileLength < soundArray[num4 + 1].ECGFileLength)
+                    if (soundArray[i].ECGFileLength < soundArray[i + 1].ECGFileLength)
                     {
-                        item = soundArray[num4];
-                        soundArray[num4] = soundArray[num4 + 1];
-                        soundArray[num4 + 1] = item;
+                        item = soundArray[i];
+                        soundArray[i] = soundArray[i + 1];
+                        soundArray[i + 1] = item;
                         swapped = true;
                     }
                 }
