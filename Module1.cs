@@ -245,20 +245,17 @@ internal partial class Module1
             System.Management.ManagementBaseObject propertyValue = (System.Management.ManagementBaseObject)e.NewEvent.GetPropertyValue("TargetInstance");
             if (propertyValue.GetPropertyValue("DeviceID").ToString().Contains("DISK&VEN_MICROCHP&PROD_MASS_STORAGE"))
             {
-                System.TimeSpan timeOfDay = System.DateTime.Now.TimeOfDay;
-                t1.Form1.AppendText(string.Format("{0} : Creation Event\r", timeOfDay));
+                t1.Form1.AppendText(string.Format("{0} : Creation Event\r", System.DateTime.Now.TimeOfDay));
                 StanPatDevice.StanPatDeviceClass spd = FindNewStanPatDevice();
                 if (spd == null)
                 {
-                    System.TimeSpan span2 = System.DateTime.Now.TimeOfDay;
-                    t1.Form1.AppendText(string.Format("{1} : No {0} found after a Creation Event\r", "SimScope", span2));
+                    t1.Form1.AppendText(string.Format("{1} : No {0} found after a Creation Event\r", "SimScope", System.DateTime.Now.TimeOfDay));
                 }
             }
         }
         else if ((e.NewEvent.ClassPath.ClassName == "__InstanceDeletionEvent") && ((System.Management.ManagementBaseObject)e.NewEvent.GetPropertyValue("TargetInstance")).GetPropertyValue("DeviceID").ToString().Contains("VID_04D8&PID_0057\\"))
         {
-            System.TimeSpan span3 = System.DateTime.Now.TimeOfDay;
-            t1.Form1.AppendText(string.Format("{0} : Deletion Event for a StanPat\r", span3));
+            t1.Form1.AppendText(string.Format("{0} : Deletion Event for a StanPat\r", System.DateTime.Now.TimeOfDay));
             foreach (StanPatDevice.StanPatDeviceClass spd in StanPatDevices.StanPatDevicesClass.Device)
             {
                 if (spd.DeviceIDCompositeDevice == ((System.Management.ManagementBaseObject)e.NewEvent.GetPropertyValue("TargetInstance")).GetPropertyValue("DeviceID").ToString())
@@ -277,8 +274,7 @@ internal partial class Module1
                     return;
                 }
             }
-            System.TimeSpan span = System.DateTime.Now.TimeOfDay;
-            t1.Form1.AppendText(string.Format("{1} : {0} not found in the list after a Deletion Event\r", "SimScope", span));
+            t1.Form1.AppendText(string.Format("{1} : {0} not found in the list after a Deletion Event\r", "SimScope", System.DateTime.Now.TimeOfDay));
         }
     }
 
@@ -519,22 +515,17 @@ internal partial class Module1
     /// </summary>
     internal static void CreateCueFile()
     {
-        System.Collections.ObjectModel.Collection<StanPatDevice.CueSound> o = new System.Collections.ObjectModel.Collection<StanPatDevice.CueSound>();
-        StanPatDevice.CueSound item = new StanPatDevice.CueSound("File Could Not Be Open.wav", "FCNBO.wav");
-        o.Add(item);
-        StanPatDevice.CueSound sound2 = new StanPatDevice.CueSound("File Not Found.wav", "FNF.wav");
-        o.Add(sound2);
-        StanPatDevice.CueSound sound3 = new StanPatDevice.CueSound("Mode 1.wav", "MODE1.wav");
-        o.Add(sound3);
-        StanPatDevice.CueSound sound4 = new StanPatDevice.CueSound("Mode 2.wav", "MODE2.wav");
-        o.Add(sound4);
-        StanPatDevice.CueSound sound5 = new StanPatDevice.CueSound("Verification Mode.wav", "VERMODE.wav");
-        o.Add(sound5);
+        System.Collections.ObjectModel.Collection<StanPatDevice.CueSound> cueSounds = new System.Collections.ObjectModel.Collection<StanPatDevice.CueSound>();
+        cueSounds.Add(new StanPatDevice.CueSound("File Could Not Be Open.wav", "FCNBO.wav"));
+        cueSounds.Add(new StanPatDevice.CueSound("File Not Found.wav", "FNF.wav"));
+        cueSounds.Add(new StanPatDevice.CueSound("Mode 1.wav", "MODE1.wav"));
+        cueSounds.Add(new StanPatDevice.CueSound("Mode 2.wav", "MODE2.wav"));
+        cueSounds.Add(new StanPatDevice.CueSound("Verification Mode.wav", "VERMODE.wav"));
         System.IO.FileStream stream = new System.IO.FileStream("cue.xml", System.IO.FileMode.Create);
         System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(System.Collections.ObjectModel.Collection<StanPatDevice.CueSound>));
         try
         {
-            serializer.Serialize(stream, o);
+            serializer.Serialize(stream, cueSounds);
         }
         catch (System.Exception exception)
         {
