@@ -299,21 +299,17 @@ namespace t1
                                         cbxItemText = ((StanPatDeviceClass) (cbxSelectedStanPat.ComboBox.Items[e.Index])).ComboBoxName;
                                 }
 
-                                var rectangle1 = e.Bounds;
-                                var rectangle2 = e.Bounds;
-                                var rectangle3 = e.Bounds;
-                                var rectangle4 = e.Bounds;
-                                var rectangle5 = e.Bounds;
+                                var bounds = e.Bounds;
 
-                                var height = (float)(rectangle4.Height);
+                                var height = (float)(bounds.Height);
                                 // Centers the text vertically in the item. With an item height of
                                 // 20 and a font size of 8.25 the offset is 5.875.
                                 var offset = (height - this.Font.Size) * 0.5;
 
-                                var rectf = new RectangleF((float)(rectangle5.X),
-                                        (float)(rectangle3.Y + offset), // y relative position
-                                        (float)(rectangle2.Width), // width remaining on the line
-                                        (float)(rectangle1.Height));
+                                var rectf = new RectangleF(bounds.X,
+                                        (float)(bounds.Y + offset), // y relative position
+                                        bounds.Width, // width remaining on the line
+                                        bounds.Height);
 
                                 e.Graphics.DrawString(cbxItemText, font, Brushes.Black, rectf);
 
@@ -332,21 +328,16 @@ namespace t1
                         if ((e.State & DrawItemState.Selected) != 0)
                         {
                                 // Highlight the selected item.
-                                var rectangle1 = e.Bounds;
-                                e.Graphics.FillRectangle(System.Drawing.Brushes.CornflowerBlue, rectangle1);
+                                e.Graphics.FillRectangle(System.Drawing.Brushes.CornflowerBlue, e.Bounds);
                         }
                         else
                         {
                                 // Other items get the default control background.
-                                var rectangle1 = e.Bounds;
-                               Color c1 = Control.DefaultBackColor;
-                                using SolidBrush brush = new SolidBrush(c1);
-                                e.Graphics.FillRectangle(brush, rectangle1);
+                                using SolidBrush brush = new SolidBrush(Control.DefaultBackColor);
+                                e.Graphics.FillRectangle(brush, e.Bounds);
                         }
 
                         // Draw the current item text
-                        var rectangle2 = e.Bounds;
-
                         var height = (float)(((ListBox)sender).ItemHeight);
                         // Centers the text using the font's line height. With ItemHeight 20 and a
                         // line height of 13, the text starts 3.5 pixels down.
@@ -355,8 +346,8 @@ namespace t1
                         e.Graphics.DrawString(lbScenarios.Items[e.Index].ToString(),
                                                                         this.Font,
                                                                         System.Drawing.Brushes.Black,
-                                                                        (float)rectangle2.X,
-                                                                        (float)(rectangle2.Y + offset));
+                                                                        e.Bounds.X,
+                                                                        (float)(e.Bounds.Y + offset));
 
                         // Draw the focus rectangle
                         e.DrawFocusRectangle();
@@ -605,22 +596,17 @@ namespace t1
                         if ((e.State & DrawItemState.Selected) != 0)
                         {
                                 // Highlight the selected item.
-                                var rectangle1 = e.Bounds;
-                                e.Graphics.FillRectangle(System.Drawing.Brushes.CornflowerBlue, rectangle1);
+                                e.Graphics.FillRectangle(System.Drawing.Brushes.CornflowerBlue, e.Bounds);
                         }
                         else
                         {
                                 // Other items get the default control background.
-                                var rectangle1 = e.Bounds;
-                                 Color c1 = Control.DefaultBackColor;
-                                using SolidBrush brush = new SolidBrush(c1);
-                                e.Graphics.FillRectangle(brush, rectangle1);
+                                using SolidBrush brush = new SolidBrush(Control.DefaultBackColor);
+                                e.Graphics.FillRectangle(brush, e.Bounds);
                         }
 
                         // Items are CueSound objects, shown as LongFileName without its extension.
                         str = Path.GetFileNameWithoutExtension(((CueSound) (lbVoicePrompts.Items[e.Index])).LongFileName);
-
-                        var rectangle2 = e.Bounds;
 
                         var height = (float)(((ListBox)sender).ItemHeight);
                         var offset = (height - this.Font.GetHeight()) * 0.5;
@@ -628,8 +614,8 @@ namespace t1
                         e.Graphics.DrawString(str,
                                                                         this.Font,
                                                                         System.Drawing.Brushes.Black,
-                                                                        (float)rectangle2.X,
-                                                                        (float)(rectangle2.Y + offset));
+                                                                        e.Bounds.X,
+                                                                        (float)(e.Bounds.Y + offset));
                         e.DrawFocusRectangle();
 
                         SizeF stringSize = new SizeF();
