@@ -428,22 +428,14 @@ namespace t1
                         lbScenarios.SelectedIndex = -1;
                 }
 
-                /// <summary>
-                /// The success flag is marshaled as a one-byte value, matching the native callback
-                /// that calls it.
-                /// </summary>
                 private void OnConnectedComplete(bool success)
                 {
-                        bool successBool = true;
-                        TimeSpan rt, rt1;
-                        rt = DateTime.Now.TimeOfDay;
-                        AppendText(String.Format("\n{0} : OnConnectedComplete success: {1}", rt, success));
+                        AppendText(String.Format("\n{0} : OnConnectedComplete success: {1}", DateTime.Now.TimeOfDay, success));
                         // The flag is set only on success; a failed connect leaves multicast as it
                         // was.
-                        if (success == successBool)
+                        if (success)
                         {
-                                rt1 = DateTime.Now.TimeOfDay;
-                                AppendText(String.Format("\n{0} : Connected to AP", rt1));
+                                AppendText(String.Format("\n{0} : Connected to AP", DateTime.Now.TimeOfDay));
                                 form1.restartMulticast = true;
                         }
                 }
@@ -460,11 +452,9 @@ namespace t1
                                 {
                                         AppendText(String.Format("\n{0} : IPUptime2 : {1}", DateTime.Now.TimeOfDay, form1.selectedAccessPoint.GetIPUptime()));
                                         AppendText(String.Format("\n{0} : InterfaceState: {1}", DateTime.Now.TimeOfDay, ((WlanInterfaceState) (form1.selectedAccessPoint.InterfaceState)).ToString()));
-                                        if (form1.selectedAccessPoint.IsConnected == true)
+                                        if (form1.selectedAccessPoint.IsConnected)
                                         {
-                                                TimeSpan ut1;
-                                                ut1 = DateTime.Now.TimeOfDay;
-                                                AppendText(String.Format("\n{0} : First connection. Already connected to AP", ut1));
+                                                AppendText(String.Format("\n{0} : First connection. Already connected to AP", DateTime.Now.TimeOfDay));
                                                 form1.restartMulticast = true;
                                         }
                                         else
@@ -565,7 +555,7 @@ namespace t1
                                 // ignored.
                                 treeView1.SelectedNode = null;
                         }
-                        catch (Exception exc)
+                        catch (Exception)
                         {
                         }
                 }
