@@ -568,7 +568,7 @@ namespace t1
                                 // exception, such as having no selected device, is ignored.
                                 StanPatDevicesClass.SelectedStanPat.SelectedGroupName = null;
                         }
-                        catch (Exception exc)
+                        catch (Exception)
                         {
                         }
                 }
@@ -724,7 +724,7 @@ namespace t1
                 {
                         System.Collections.Generic.List<SimpleWifi.AccessPoint> aps = null;
                         List<AccessPoint> apsFiltered = null;
-                        SimpleWifi.AccessPoint ap = null, lastap, srcAp = null, primap;
+                        SimpleWifi.AccessPoint lastap, srcAp = null, primap;
                         primap = null;
                         lastap = null;
                         srcAp = null;
