@@ -365,12 +365,12 @@ namespace t1
                     {
                         StepsToNeedleMin = spd.FWConfig.StepsToNeedleMin;
                         StepsToNeedleMax = spd.FWConfig.StepsToNeedleMax;
-                        ADCZeroPressure = (uint)spd.FWConfig.ADCZeroPressure;
-                        uint tmp;
+                        ADCZeroPressure = spd.FWConfig.ADCZeroPressure;
+                        uint offset;
                         // Unsigned difference: if the stored ADC at high pressure is below the ADC
                         // at low pressure, this wraps to a very large value instead of going
                         // negative.
-                        uint tmp2 = (uint)(spd.FWConfig.ADCRangePressure - spd.FWConfig.ADCZeroPressure);
+                        uint adcSpan = spd.FWConfig.ADCRangePressure - spd.FWConfig.ADCZeroPressure;
                         // Converts the calibration line back to the ADC reading at zero pressure:
                         // slope is (ADCRange - ADCZero) ADC counts over (RangePressure -
                         // ZeroPressure) pressure units, and ZeroPressure times that slope is
@@ -379,14 +379,14 @@ namespace t1
                         // zero-pressure ADC is 858. The arithmetic is unsigned integer, so the
                         // multiply runs before the divide to keep precision. Equal Range and Zero
                         // pressures (an uncalibrated device) give no slope, so no offset.
-                        tmp = spd.FWConfig.RangePressure == spd.FWConfig.ZeroPressure ? 0 : ((uint)spd.FWConfig.ZeroPressure) * tmp2 / (uint)(spd.FWConfig.RangePressure - spd.FWConfig.ZeroPressure);
+                        offset = spd.FWConfig.RangePressure == spd.FWConfig.ZeroPressure ? 0 : ((uint)spd.FWConfig.ZeroPressure) * adcSpan / (uint)(spd.FWConfig.RangePressure - spd.FWConfig.ZeroPressure);
                         // Also unsigned, so a computed offset larger than ADCZeroPressure wraps
                         // around rather than yielding a negative reading.
-                        ADCPressureZero = (uint)spd.FWConfig.ADCZeroPressure - tmp;
+                        ADCPressureZero = spd.FWConfig.ADCZeroPressure - offset;
                         // for initial capture of zero pressure
                         FWADCPressureZero = ADCPressureZero;
-                        ADCRangePressure = (uint)spd.FWConfig.ADCRangePressure;
-                        ZeroPressure = (int)spd.FWConfig.ZeroPressure;
+                        ADCRangePressure = spd.FWConfig.ADCRangePressure;
+                        ZeroPressure = spd.FWConfig.ZeroPressure;
                         RangePressure = (int)spd.FWConfig.RangePressure;
                         minAllowedBatteryVoltage = 1.6f;
                         maxAllowedBatteryVoltage = 3.8f;
