@@ -622,9 +622,9 @@ namespace t1
 
                 private void pnlScenarioSounds_Layout(object sender, LayoutEventArgs e)
                 {
-                        int I;
-                        Control[] arr;
-                        Control[] arr1;
+                        int panelIndex;
+                        Control[] siteUICtls;
+                        Control[] panels;
 
                         // Find with true also searches nested children, so every matching control
                         // at any depth is resized.
@@ -633,14 +633,12 @@ namespace t1
                         if (0 < groupSetUICtls.Length) {
                                 do {
                                         Control groupSetUICtl = groupSetUICtls[ind];
-                                        Size size = pnlScenarioSounds.Size;
                                         // Equal minimum and maximum widths fix the width to the
                                         // panel width less a margin. A height of 0 leaves height
                                         // unconstrained. A 500-pixel panel gives 460 here, 455 for
                                         // panel1 and 440 for SiteUIControl.
-                                        groupSetUICtl.MaximumSize = new Size(size.Width - 40, 0);
-                                        Size size1 = pnlScenarioSounds.Size;
-                                        groupSetUICtl.MinimumSize = new Size(size1.Width - 40, 0);
+                                        groupSetUICtl.MaximumSize = new Size(pnlScenarioSounds.Size.Width - 40, 0);
+                                        groupSetUICtl.MinimumSize = new Size(pnlScenarioSounds.Size.Width - 40, 0);
                                         ind = ind + 1;
                                 } while (ind < groupSetUICtls.Length);
                         }
@@ -649,42 +647,36 @@ namespace t1
                         if (0 < gbGroupSets.Length) {
                                 do {
                                         Control gbGroupSet = gbGroupSets[index];
-                                        Size size = pnlScenarioSounds.Size;
-                                        gbGroupSet.MaximumSize = new Size(size.Width - 40, 0);
-                                        Size size1 = pnlScenarioSounds.Size;
-                                        gbGroupSet.MinimumSize = new Size(size1.Width - 40, 0);
+                                        gbGroupSet.MaximumSize = new Size(pnlScenarioSounds.Size.Width - 40, 0);
+                                        gbGroupSet.MinimumSize = new Size(pnlScenarioSounds.Size.Width - 40, 0);
                                         index = index + 1;
                                 } while (index < gbGroupSets.Length);
                         }
 
-                        arr1 = pnlScenarioSounds.Controls.Find("panel1", true);
-                        I = 0;
-                        if (0 < arr1.Length)
+                        panels = pnlScenarioSounds.Controls.Find("panel1", true);
+                        panelIndex = 0;
+                        if (0 < panels.Length)
                         {
                                 do
                                 {
-                                        var instance1 = arr1[I];
-                                        Size size = pnlScenarioSounds.Size;
-                                        instance1.MaximumSize = new Size(size.Width - 45, 0);
-                                        Size size1 = pnlScenarioSounds.Size;
-                                        instance1.MinimumSize = new Size(size1.Width - 45, 0);
-                                        I = I + 1;
-                                } while (I < arr1.Length);
+                                        var panel = panels[panelIndex];
+                                        panel.MaximumSize = new Size(pnlScenarioSounds.Size.Width - 45, 0);
+                                        panel.MinimumSize = new Size(pnlScenarioSounds.Size.Width - 45, 0);
+                                        panelIndex = panelIndex + 1;
+                                } while (panelIndex < panels.Length);
                         }
 
-                        arr = pnlScenarioSounds.Controls.Find("SiteUIControl", true);
-                        var I1 = 0;
-                        if (0 < arr.Length)
+                        siteUICtls = pnlScenarioSounds.Controls.Find("SiteUIControl", true);
+                        var siteIndex = 0;
+                        if (0 < siteUICtls.Length)
                         {
                                 do
                                 {
-                                        var instance3 = arr[I1];
-                                        Size size = pnlScenarioSounds.Size;
-                                        instance3.MaximumSize = new Size(size.Width - 60, 0);
-                                        Size size1 = pnlScenarioSounds.Size;
-                                        instance3.MinimumSize = new Size(size1.Width - 60, 0);
-                                        I1 = I1 + 1;
-                                } while (I1 < arr.Length);
+                                        var siteUICtl = siteUICtls[siteIndex];
+                                        siteUICtl.MaximumSize = new Size(pnlScenarioSounds.Size.Width - 60, 0);
+                                        siteUICtl.MinimumSize = new Size(pnlScenarioSounds.Size.Width - 60, 0);
+                                        siteIndex = siteIndex + 1;
+                                } while (siteIndex < siteUICtls.Length);
                         }
                 }
 
