@@ -467,8 +467,7 @@ namespace t1
             TimeSpan finishProcess;
             TimeSpan elapsedProcess = new TimeSpan(0);
 
-            DateTime startProcessFull = DateTime.Now;
-            startProcess = startProcessFull.TimeOfDay;
+            startProcess = DateTime.Now.TimeOfDay;
             try
             {
                 // The file list is taken once, before anything is deleted, and it includes
@@ -521,8 +520,7 @@ namespace t1
             {
                 MessageBox.Show(string.Format("'CleanUpCurrentStanPatFolder()' in 'Form1' throws exception: {0}", e1.Message), "SimScope");
             }
-            DateTime finishProcessFull2 = DateTime.Now;
-            finishProcess = finishProcessFull2.TimeOfDay;
+            finishProcess = DateTime.Now.TimeOfDay;
             // Durations come from TimeOfDay values, so a run that crosses midnight produces a
             // negative elapsed time.
             elapsedProcess = finishProcess - startProcess;
@@ -743,8 +741,7 @@ namespace t1
                             if (PrepareFiles(new XTEAEncryption(8, spd.RAMConfig.PrivateKey, spd.RAMConfig.PublicKey),
                                         spd.RAMConfig.SerialNumber, spd, spd.GetHardwareID()) == keepPrivateKey)
                             {
-                                DateTime finishFull = DateTime.Now;
-                                StanPatDevicesClass.SelectedStanPat.endInitialization = finishFull.TimeOfDay;
+                                StanPatDevicesClass.SelectedStanPat.endInitialization = DateTime.Now.TimeOfDay;
                                 TimeSpan elapsed = StanPatDevicesClass.SelectedStanPat.endInitialization - StanPatDevicesClass.SelectedStanPat.startInitialization;
                                 AppendText(string.Format("{0} : Initialization Done Successfully ({1})\r", StanPatDevicesClass.SelectedStanPat.endInitialization, elapsed));
                                 ts = StanPatDevicesClass.SelectedStanPat.endInitialization - StanPatDevicesClass.SelectedStanPat.startInitialization;
