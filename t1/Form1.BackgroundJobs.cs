@@ -103,19 +103,19 @@ namespace t1
                     // therefore leaves no stale copy in the cache after the copy pass below.
                     foreach (var fName in StanPatDeviceClass.newWiFiFilesToLoad)
                     {
-                        var path1 = Path.Combine(downLoadDevicePath, fName);
-                        if (File.Exists(path1))
+                        var cachedFile = Path.Combine(downLoadDevicePath, fName);
+                        if (File.Exists(cachedFile))
                         {
-                            File.Delete(path1);
+                            File.Delete(cachedFile);
                         }
                     }
 
                     foreach (var fName in StanPatDeviceClass.newWiFiFilesToLoad)
                     {
-                        var path1 = Path.Combine(StanPatDevicesClass.SelectedStanPat.DevicePath, fName);
-                        if (File.Exists(path1))
+                        var deviceFile = Path.Combine(StanPatDevicesClass.SelectedStanPat.DevicePath, fName);
+                        if (File.Exists(deviceFile))
                         {
-                            File.Copy(path1, Path.Combine(downLoadDevicePath, fName), true);
+                            File.Copy(deviceFile, Path.Combine(downLoadDevicePath, fName), true);
                         }
                     }
                 }
@@ -413,9 +413,9 @@ namespace t1
                 StanPatDevicesClass.FindStanPatDevices();
                 AppendText(string.Format("{0} : End finding USB devices\r\n", DateTime.Now.TimeOfDay));
             }
-            catch (Exception e1)
+            catch (Exception e)
             {
-                MessageBox.Show(string.Format("'USBDevicesThreadProc()' in 'Form1' throws exception: {0}", e1.Message), "SimScope");
+                MessageBox.Show(string.Format("'USBDevicesThreadProc()' in 'Form1' throws exception: {0}", e.Message), "SimScope");
             }
         }
 
@@ -516,9 +516,9 @@ namespace t1
                     }
                 }
             }
-            catch (Exception e1)
+            catch (Exception e)
             {
-                MessageBox.Show(string.Format("'CleanUpCurrentStanPatFolder()' in 'Form1' throws exception: {0}", e1.Message), "SimScope");
+                MessageBox.Show(string.Format("'CleanUpCurrentStanPatFolder()' in 'Form1' throws exception: {0}", e.Message), "SimScope");
             }
             finishProcess = DateTime.Now.TimeOfDay;
             // Durations come from TimeOfDay values, so a run that crosses midnight produces a

@@ -744,12 +744,12 @@ namespace t1
                         p = Package.Open(sZip, FileMode.Open, FileAccess.Read);
                         pc = p.GetParts();
 
-                        foreach (PackagePart pp2 in pc)
+                        foreach (PackagePart part in pc)
                         {
-                            s = pp2.GetStream();
+                            s = part.GetStream();
                             // Part URIs begin with "/". Stripping it gives the bare file name that
                             // the whitelist below compares against.
-                            fn = pp2.Uri.OriginalString.Substring(1);
+                            fn = part.Uri.OriginalString.Substring(1);
 
                             // Only these top-level device files are restored, and existing files
                             // with the same name are overwritten. Every other part is skipped.

@@ -1231,9 +1231,9 @@ namespace t1
                     Module1.ValidateScenarioList(ScenariosForUpload, MessageBoxButtons.OK);
                 }
             }
-            catch (Exception exc1)
+            catch (Exception exc)
             {
-                MessageBox.Show(string.Format("btnEditScenariosForUpload_Click throws exception: {0}", exc1.Message), "SimScope");
+                MessageBox.Show(string.Format("btnEditScenariosForUpload_Click throws exception: {0}", exc.Message), "SimScope");
             }
         }
 
