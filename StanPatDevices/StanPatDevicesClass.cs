@@ -298,7 +298,7 @@ namespace StanPatDevices
                             // throws and ends the whole import in the outer catch.
                             i = 1;
 
-                            for (int j1 = 0; j1 < stethoscopeCount; j1++)  // loop through stethoscopes
+                            for (int j = 0; j < stethoscopeCount; j++)  // loop through stethoscopes
                             {
                                 StethoscopeSelection stethoscopeSelection = new StethoscopeSelection();
                                 stethoscopeSelection.stanPatSelection = new StanPatSelection();
@@ -453,12 +453,12 @@ namespace StanPatDevices
                                     }
                                     else
                                     {
-                                        Set set2 = new Set();
-                                        set2.Name = foundSet.Name;
-                                        set2.Sites.Add(siteSound);
+                                        Set newSet = new Set();
+                                        newSet.Name = foundSet.Name;
+                                        newSet.Sites.Add(siteSound);
                                         GroupSet groupSet = new GroupSet();
                                         groupSet.Name = foundGroup.Name;
-                                        groupSet.SoundSet = set2;
+                                        groupSet.SoundSet = newSet;
                                         stethoscopeSelection.stanPatSelection.GroupSets.Add(groupSet);
                                     }
                                 }
