@@ -128,10 +128,10 @@ internal partial class Module1
     /// </summary>
     internal static string ValidateSimScopeLungLibrary(StanPatDevice.StethoscopeLibrary simScopeLibrary)
     {
-        string str2;
+        string problem;
         StanPatDevice.Set set;
         string str = null;
-        str2 = null;
+        problem = null;
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
         try
         {
@@ -153,10 +153,10 @@ internal partial class Module1
                             continue;
                         }
                         str = System.IO.Path.Combine(new string[] { t1.StanPatUserConfigSection.AppUserConfigSection.appDocumentsPath, "Devices", "SimScope_" + "Bionic Hybrid Simulator", "Source Files", sound.LongFileName });
-                        str2 = ValidateSimScopeLungSound(sound);
-                        if ((str2 != null) && (str2.Length != 0))
+                        problem = ValidateSimScopeLungSound(sound);
+                        if ((problem != null) && (problem.Length != 0))
                         {
-                            builder.AppendLine(str2);
+                            builder.AppendLine(problem);
                             builder.AppendFormat("Condition: {0} @ {1} Site\r\n\r\n", set.Name, sound.Site.Name);
                         }
                     }
@@ -245,20 +245,17 @@ internal partial class Module1
             System.Management.ManagementBaseObject propertyValue = (System.Management.ManagementBaseObject)e.NewEvent.GetPropertyValue("TargetInstance");
             if (propertyValue.GetPropertyValue("DeviceID").ToString().Contains("DISK&VEN_MICROCHP&PROD_MASS_STORAGE"))
             {
-                System.TimeSpan timeOfDay = System.DateTime.Now.TimeOfDay;
-                t1.Form1.AppendText(string.Format("{0} : Creation Event\r", timeOfDay));
+                t1.Form1.AppendText(string.Format("{0} : Creation Event\r", System.DateTime.Now.TimeOfDay));
                 StanPatDevice.StanPatDeviceClass spd = FindNewStanPatDevice();
                 if (spd == null)
                 {
-                    System.TimeSpan span2 = System.DateTime.Now.TimeOfDay;
-                    t1.Form1.AppendText(string.Format("{1} : No {0} found after a Creation Event\r", "SimScope", span2));
+                    t1.Form1.AppendText(string.Format("{1} : No {0} found after a Creation Event\r", "SimScope", System.DateTime.Now.TimeOfDay));
                 }
             }
         }
         else if ((e.NewEvent.ClassPath.ClassName == "__InstanceDeletionEvent") && ((System.Management.ManagementBaseObject)e.NewEvent.GetPropertyValue("TargetInstance")).GetPropertyValue("DeviceID").ToString().Contains("VID_04D8&PID_0057\\"))
         {
-            System.TimeSpan span3 = System.DateTime.Now.TimeOfDay;
-            t1.Form1.AppendText(string.Format("{0} : Deletion Event for a StanPat\r", span3));
+            t1.Form1.AppendText(string.Format("{0} : Deletion Event for a StanPat\r", System.DateTime.Now.TimeOfDay));
             foreach (StanPatDevice.StanPatDeviceClass spd in StanPatDevices.StanPatDevicesClass.Device)
             {
                 if (spd.DeviceIDCompositeDevice == ((System.Management.ManagementBaseObject)e.NewEvent.GetPropertyValue("TargetInstance")).GetPropertyValue("DeviceID").ToString())
@@ -277,8 +274,7 @@ internal partial class Module1
                     return;
                 }
             }
-            System.TimeSpan span = System.DateTime.Now.TimeOfDay;
-            t1.Form1.AppendText(string.Format("{1} : {0} not found in the list after a Deletion Event\r", "SimScope", span));
+            t1.Form1.AppendText(string.Format("{1} : {0} not found in the list after a Deletion Event\r", "SimScope", System.DateTime.Now.TimeOfDay));
         }
     }
 
@@ -342,7 +338,6 @@ internal partial class Module1
     /// </summary>
     internal static System.Text.StringBuilder GetSiteID(StanPatDevice.StanPatSelection ss, string name, System.Collections.ObjectModel.Collection<StanPatDevice.DeviceID> devIDs, string hwID)
     {
-        bool flag = true;
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
         string prefix = null;
         foreach (StanPatDevice.DeviceID d in devIDs)
@@ -404,7 +399,7 @@ internal partial class Module1
                 int volumeCode = 0;
                 // Maps volume 0 to 100 onto 0 to 62 with rounding, and reserves 63 for mute. For
                 // example, volume 50 gives (50*62+50)/100 = 31 and volume 100 gives 62.
-                if (sound.Mute == flag)
+                if (sound.Mute)
                 {
                     volumeCode = 0x3f;
                 }
@@ -429,7 +424,6 @@ internal partial class Module1
     /// </summary>
     internal static bool FindLungSounds(StanPatDevice.StanPatSelection selection)
     {
-        bool flag = true;
         bool site5Found = false;
         bool site6Found = false;
         bool site7Found = false;
@@ -456,11 +450,11 @@ internal partial class Module1
                 }
                 // The check runs after every sound, so the sites can appear in any order and
                 // across different group sets.
-                if (site5Found != flag)
+                if (!site5Found)
                 {
                     continue;
                 }
-                if ((site6Found == flag) && (site7Found == flag) && (site8Found == flag))
+                if (site6Found && site7Found && site8Found)
                 {
                     return true;
                 }
@@ -474,7 +468,6 @@ internal partial class Module1
     /// </summary>
     internal static bool FindLungSounds(System.Collections.ObjectModel.Collection<StanPatDevice.StethoscopeSelection> other)
     {
-        bool flag = true;
         bool site5Found = false;
         bool site6Found = false;
         bool site7Found = false;
@@ -501,11 +494,11 @@ internal partial class Module1
                     {
                         site8Found = true;
                     }
-                    if (site5Found != flag)
+                    if (!site5Found)
                     {
                         continue;
                     }
-                    if ((site6Found == flag) && (site7Found == flag) && (site8Found == flag))
+                    if (site6Found && site7Found && site8Found)
                     {
                         return true;
                     }
@@ -522,22 +515,17 @@ internal partial class Module1
     /// </summary>
     internal static void CreateCueFile()
     {
-        System.Collections.ObjectModel.Collection<StanPatDevice.CueSound> o = new System.Collections.ObjectModel.Collection<StanPatDevice.CueSound>();
-        StanPatDevice.CueSound item = new StanPatDevice.CueSound("File Could Not Be Open.wav", "FCNBO.wav");
-        o.Add(item);
-        StanPatDevice.CueSound sound2 = new StanPatDevice.CueSound("File Not Found.wav", "FNF.wav");
-        o.Add(sound2);
-        StanPatDevice.CueSound sound3 = new StanPatDevice.CueSound("Mode 1.wav", "MODE1.wav");
-        o.Add(sound3);
-        StanPatDevice.CueSound sound4 = new StanPatDevice.CueSound("Mode 2.wav", "MODE2.wav");
-        o.Add(sound4);
-        StanPatDevice.CueSound sound5 = new StanPatDevice.CueSound("Verification Mode.wav", "VERMODE.wav");
-        o.Add(sound5);
+        System.Collections.ObjectModel.Collection<StanPatDevice.CueSound> cueSounds = new System.Collections.ObjectModel.Collection<StanPatDevice.CueSound>();
+        cueSounds.Add(new StanPatDevice.CueSound("File Could Not Be Open.wav", "FCNBO.wav"));
+        cueSounds.Add(new StanPatDevice.CueSound("File Not Found.wav", "FNF.wav"));
+        cueSounds.Add(new StanPatDevice.CueSound("Mode 1.wav", "MODE1.wav"));
+        cueSounds.Add(new StanPatDevice.CueSound("Mode 2.wav", "MODE2.wav"));
+        cueSounds.Add(new StanPatDevice.CueSound("Verification Mode.wav", "VERMODE.wav"));
         System.IO.FileStream stream = new System.IO.FileStream("cue.xml", System.IO.FileMode.Create);
         System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(System.Collections.ObjectModel.Collection<StanPatDevice.CueSound>));
         try
         {
-            serializer.Serialize(stream, o);
+            serializer.Serialize(stream, cueSounds);
         }
         catch (System.Exception exception)
         {
@@ -810,7 +798,7 @@ internal partial class Module1
     internal static bool DeleteFileType(string path, string ext, ref string report)
     {
         System.Text.StringBuilder builder;
-        bool flag = true;
+        bool deleted = true;
         builder = new System.Text.StringBuilder();
         try
         {
@@ -826,13 +814,13 @@ internal partial class Module1
         }
         catch (System.Exception exception)
         {
-            string str2 = string.Format("'DeleteFileType()' in 'Form1' throws exception: {0}\r\n", exception.Message);
-            builder.Append(str2);
-            System.Windows.Forms.MessageBox.Show(str2, "SimScope");
-            flag = false;
+            string message = string.Format("'DeleteFileType()' in 'Form1' throws exception: {0}\r\n", exception.Message);
+            builder.Append(message);
+            System.Windows.Forms.MessageBox.Show(message, "SimScope");
+            deleted = false;
         }
         report += builder;
-        return flag;
+        return deleted;
     }
 
     /// <summary>
@@ -844,7 +832,7 @@ internal partial class Module1
     {
         StanPatDevice.SiteSound item;
         StanPatDevice.SiteSound[] soundArray;
-        int num4;
+        int i;
         int minPeriod = 0;
         int index = 0;
         string heartFileName = null;
@@ -915,13 +903,13 @@ internal partial class Module1
             do
             {
                 swapped = false;
-                for (num4 = 0; num4 < (soundArray.Length - 1); num4++)
+                for (i = 0; i < (soundArray.Length - 1); i++)
                 {
-                    if (soundArray[num4].ECGFileLength < soundArray[num4 + 1].ECGFileLength)
+                    if (soundArray[i].ECGFileLength < soundArray[i + 1].ECGFileLength)
                     {
-                        item = soundArray[num4];
-                        soundArray[num4] = soundArray[num4 + 1];
-                        soundArray[num4 + 1] = item;
+                        item = soundArray[i];
+                        soundArray[i] = soundArray[i + 1];
+                        soundArray[i + 1] = item;
                         swapped = true;
                     }
                 }

@@ -103,19 +103,19 @@ namespace t1
                     // therefore leaves no stale copy in the cache after the copy pass below.
                     foreach (var fName in StanPatDeviceClass.newWiFiFilesToLoad)
                     {
-                        var path1 = Path.Combine(downLoadDevicePath, fName);
-                        if (File.Exists(path1))
+                        var cachedFile = Path.Combine(downLoadDevicePath, fName);
+                        if (File.Exists(cachedFile))
                         {
-                            File.Delete(path1);
+                            File.Delete(cachedFile);
                         }
                     }
 
                     foreach (var fName in StanPatDeviceClass.newWiFiFilesToLoad)
                     {
-                        var path1 = Path.Combine(StanPatDevicesClass.SelectedStanPat.DevicePath, fName);
-                        if (File.Exists(path1))
+                        var deviceFile = Path.Combine(StanPatDevicesClass.SelectedStanPat.DevicePath, fName);
+                        if (File.Exists(deviceFile))
                         {
-                            File.Copy(path1, Path.Combine(downLoadDevicePath, fName), true);
+                            File.Copy(deviceFile, Path.Combine(downLoadDevicePath, fName), true);
                         }
                     }
                 }
@@ -413,9 +413,9 @@ namespace t1
                 StanPatDevicesClass.FindStanPatDevices();
                 AppendText(string.Format("{0} : End finding USB devices\r\n", DateTime.Now.TimeOfDay));
             }
-            catch (Exception e1)
+            catch (Exception e)
             {
-                MessageBox.Show(string.Format("'USBDevicesThreadProc()' in 'Form1' throws exception: {0}", e1.Message), "SimScope");
+                MessageBox.Show(string.Format("'USBDevicesThreadProc()' in 'Form1' throws exception: {0}", e.Message), "SimScope");
             }
         }
 
@@ -467,8 +467,7 @@ namespace t1
             TimeSpan finishProcess;
             TimeSpan elapsedProcess = new TimeSpan(0);
 
-            DateTime startProcessFull = DateTime.Now;
-            startProcess = startProcessFull.TimeOfDay;
+            startProcess = DateTime.Now.TimeOfDay;
             try
             {
                 // The file list is taken once, before anything is deleted, and it includes
@@ -517,12 +516,11 @@ namespace t1
                     }
                 }
             }
-            catch (Exception e1)
+            catch (Exception e)
             {
-                MessageBox.Show(string.Format("'CleanUpCurrentStanPatFolder()' in 'Form1' throws exception: {0}", e1.Message), "SimScope");
+                MessageBox.Show(string.Format("'CleanUpCurrentStanPatFolder()' in 'Form1' throws exception: {0}", e.Message), "SimScope");
             }
-            DateTime finishProcessFull2 = DateTime.Now;
-            finishProcess = finishProcessFull2.TimeOfDay;
+            finishProcess = DateTime.Now.TimeOfDay;
             // Durations come from TimeOfDay values, so a run that crosses midnight produces a
             // negative elapsed time.
             elapsedProcess = finishProcess - startProcess;
@@ -743,8 +741,7 @@ namespace t1
                             if (PrepareFiles(new XTEAEncryption(8, spd.RAMConfig.PrivateKey, spd.RAMConfig.PublicKey),
                                         spd.RAMConfig.SerialNumber, spd, spd.GetHardwareID()) == keepPrivateKey)
                             {
-                                DateTime finishFull = DateTime.Now;
-                                StanPatDevicesClass.SelectedStanPat.endInitialization = finishFull.TimeOfDay;
+                                StanPatDevicesClass.SelectedStanPat.endInitialization = DateTime.Now.TimeOfDay;
                                 TimeSpan elapsed = StanPatDevicesClass.SelectedStanPat.endInitialization - StanPatDevicesClass.SelectedStanPat.startInitialization;
                                 AppendText(string.Format("{0} : Initialization Done Successfully ({1})\r", StanPatDevicesClass.SelectedStanPat.endInitialization, elapsed));
                                 ts = StanPatDevicesClass.SelectedStanPat.endInitialization - StanPatDevicesClass.SelectedStanPat.startInitialization;

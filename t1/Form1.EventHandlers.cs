@@ -299,21 +299,17 @@ namespace t1
                                         cbxItemText = ((StanPatDeviceClass) (cbxSelectedStanPat.ComboBox.Items[e.Index])).ComboBoxName;
                                 }
 
-                                var rectangle1 = e.Bounds;
-                                var rectangle2 = e.Bounds;
-                                var rectangle3 = e.Bounds;
-                                var rectangle4 = e.Bounds;
-                                var rectangle5 = e.Bounds;
+                                var bounds = e.Bounds;
 
-                                var height = (float)(rectangle4.Height);
+                                var height = (float)(bounds.Height);
                                 // Centers the text vertically in the item. With an item height of
                                 // 20 and a font size of 8.25 the offset is 5.875.
                                 var offset = (height - this.Font.Size) * 0.5;
 
-                                var rectf = new RectangleF((float)(rectangle5.X),
-                                        (float)(rectangle3.Y + offset), // y relative position
-                                        (float)(rectangle2.Width), // width remaining on the line
-                                        (float)(rectangle1.Height));
+                                var rectf = new RectangleF(bounds.X,
+                                        (float)(bounds.Y + offset), // y relative position
+                                        bounds.Width, // width remaining on the line
+                                        bounds.Height);
 
                                 e.Graphics.DrawString(cbxItemText, font, Brushes.Black, rectf);
 
@@ -332,21 +328,16 @@ namespace t1
                         if ((e.State & DrawItemState.Selected) != 0)
                         {
                                 // Highlight the selected item.
-                                var rectangle1 = e.Bounds;
-                                e.Graphics.FillRectangle(System.Drawing.Brushes.CornflowerBlue, rectangle1);
+                                e.Graphics.FillRectangle(System.Drawing.Brushes.CornflowerBlue, e.Bounds);
                         }
                         else
                         {
                                 // Other items get the default control background.
-                                var rectangle1 = e.Bounds;
-                               Color c1 = Control.DefaultBackColor;
-                                using SolidBrush brush = new SolidBrush(c1);
-                                e.Graphics.FillRectangle(brush, rectangle1);
+                                using SolidBrush brush = new SolidBrush(Control.DefaultBackColor);
+                                e.Graphics.FillRectangle(brush, e.Bounds);
                         }
 
                         // Draw the current item text
-                        var rectangle2 = e.Bounds;
-
                         var height = (float)(((ListBox)sender).ItemHeight);
                         // Centers the text using the font's line height. With ItemHeight 20 and a
                         // line height of 13, the text starts 3.5 pixels down.
@@ -355,8 +346,8 @@ namespace t1
                         e.Graphics.DrawString(lbScenarios.Items[e.Index].ToString(),
                                                                         this.Font,
                                                                         System.Drawing.Brushes.Black,
-                                                                        (float)rectangle2.X,
-                                                                        (float)(rectangle2.Y + offset));
+                                                                        e.Bounds.X,
+                                                                        (float)(e.Bounds.Y + offset));
 
                         // Draw the focus rectangle
                         e.DrawFocusRectangle();
@@ -437,22 +428,14 @@ namespace t1
                         lbScenarios.SelectedIndex = -1;
                 }
 
-                /// <summary>
-                /// The success flag is marshaled as a one-byte value, matching the native callback
-                /// that calls it.
-                /// </summary>
                 private void OnConnectedComplete(bool success)
                 {
-                        bool successBool = true;
-                        TimeSpan rt, rt1;
-                        rt = DateTime.Now.TimeOfDay;
-                        AppendText(String.Format("\n{0} : OnConnectedComplete success: {1}", rt, success));
+                        AppendText(String.Format("\n{0} : OnConnectedComplete success: {1}", DateTime.Now.TimeOfDay, success));
                         // The flag is set only on success; a failed connect leaves multicast as it
                         // was.
-                        if (success == successBool)
+                        if (success)
                         {
-                                rt1 = DateTime.Now.TimeOfDay;
-                                AppendText(String.Format("\n{0} : Connected to AP", rt1));
+                                AppendText(String.Format("\n{0} : Connected to AP", DateTime.Now.TimeOfDay));
                                 form1.restartMulticast = true;
                         }
                 }
@@ -469,11 +452,9 @@ namespace t1
                                 {
                                         AppendText(String.Format("\n{0} : IPUptime2 : {1}", DateTime.Now.TimeOfDay, form1.selectedAccessPoint.GetIPUptime()));
                                         AppendText(String.Format("\n{0} : InterfaceState: {1}", DateTime.Now.TimeOfDay, ((WlanInterfaceState) (form1.selectedAccessPoint.InterfaceState)).ToString()));
-                                        if (form1.selectedAccessPoint.IsConnected == true)
+                                        if (form1.selectedAccessPoint.IsConnected)
                                         {
-                                                TimeSpan ut1;
-                                                ut1 = DateTime.Now.TimeOfDay;
-                                                AppendText(String.Format("\n{0} : First connection. Already connected to AP", ut1));
+                                                AppendText(String.Format("\n{0} : First connection. Already connected to AP", DateTime.Now.TimeOfDay));
                                                 form1.restartMulticast = true;
                                         }
                                         else
@@ -574,7 +555,7 @@ namespace t1
                                 // ignored.
                                 treeView1.SelectedNode = null;
                         }
-                        catch (Exception exc)
+                        catch (Exception)
                         {
                         }
                 }
@@ -587,7 +568,7 @@ namespace t1
                                 // exception, such as having no selected device, is ignored.
                                 StanPatDevicesClass.SelectedStanPat.SelectedGroupName = null;
                         }
-                        catch (Exception exc)
+                        catch (Exception)
                         {
                         }
                 }
@@ -605,22 +586,17 @@ namespace t1
                         if ((e.State & DrawItemState.Selected) != 0)
                         {
                                 // Highlight the selected item.
-                                var rectangle1 = e.Bounds;
-                                e.Graphics.FillRectangle(System.Drawing.Brushes.CornflowerBlue, rectangle1);
+                                e.Graphics.FillRectangle(System.Drawing.Brushes.CornflowerBlue, e.Bounds);
                         }
                         else
                         {
                                 // Other items get the default control background.
-                                var rectangle1 = e.Bounds;
-                                 Color c1 = Control.DefaultBackColor;
-                                using SolidBrush brush = new SolidBrush(c1);
-                                e.Graphics.FillRectangle(brush, rectangle1);
+                                using SolidBrush brush = new SolidBrush(Control.DefaultBackColor);
+                                e.Graphics.FillRectangle(brush, e.Bounds);
                         }
 
                         // Items are CueSound objects, shown as LongFileName without its extension.
                         str = Path.GetFileNameWithoutExtension(((CueSound) (lbVoicePrompts.Items[e.Index])).LongFileName);
-
-                        var rectangle2 = e.Bounds;
 
                         var height = (float)(((ListBox)sender).ItemHeight);
                         var offset = (height - this.Font.GetHeight()) * 0.5;
@@ -628,8 +604,8 @@ namespace t1
                         e.Graphics.DrawString(str,
                                                                         this.Font,
                                                                         System.Drawing.Brushes.Black,
-                                                                        (float)rectangle2.X,
-                                                                        (float)(rectangle2.Y + offset));
+                                                                        e.Bounds.X,
+                                                                        (float)(e.Bounds.Y + offset));
                         e.DrawFocusRectangle();
 
                         SizeF stringSize = new SizeF();
@@ -646,9 +622,9 @@ namespace t1
 
                 private void pnlScenarioSounds_Layout(object sender, LayoutEventArgs e)
                 {
-                        int I;
-                        Control[] arr;
-                        Control[] arr1;
+                        int panelIndex;
+                        Control[] siteUICtls;
+                        Control[] panels;
 
                         // Find with true also searches nested children, so every matching control
                         // at any depth is resized.
@@ -657,14 +633,12 @@ namespace t1
                         if (0 < groupSetUICtls.Length) {
                                 do {
                                         Control groupSetUICtl = groupSetUICtls[ind];
-                                        Size size = pnlScenarioSounds.Size;
                                         // Equal minimum and maximum widths fix the width to the
                                         // panel width less a margin. A height of 0 leaves height
                                         // unconstrained. A 500-pixel panel gives 460 here, 455 for
                                         // panel1 and 440 for SiteUIControl.
-                                        groupSetUICtl.MaximumSize = new Size(size.Width - 40, 0);
-                                        Size size1 = pnlScenarioSounds.Size;
-                                        groupSetUICtl.MinimumSize = new Size(size1.Width - 40, 0);
+                                        groupSetUICtl.MaximumSize = new Size(pnlScenarioSounds.Size.Width - 40, 0);
+                                        groupSetUICtl.MinimumSize = new Size(pnlScenarioSounds.Size.Width - 40, 0);
                                         ind = ind + 1;
                                 } while (ind < groupSetUICtls.Length);
                         }
@@ -673,42 +647,36 @@ namespace t1
                         if (0 < gbGroupSets.Length) {
                                 do {
                                         Control gbGroupSet = gbGroupSets[index];
-                                        Size size = pnlScenarioSounds.Size;
-                                        gbGroupSet.MaximumSize = new Size(size.Width - 40, 0);
-                                        Size size1 = pnlScenarioSounds.Size;
-                                        gbGroupSet.MinimumSize = new Size(size1.Width - 40, 0);
+                                        gbGroupSet.MaximumSize = new Size(pnlScenarioSounds.Size.Width - 40, 0);
+                                        gbGroupSet.MinimumSize = new Size(pnlScenarioSounds.Size.Width - 40, 0);
                                         index = index + 1;
                                 } while (index < gbGroupSets.Length);
                         }
 
-                        arr1 = pnlScenarioSounds.Controls.Find("panel1", true);
-                        I = 0;
-                        if (0 < arr1.Length)
+                        panels = pnlScenarioSounds.Controls.Find("panel1", true);
+                        panelIndex = 0;
+                        if (0 < panels.Length)
                         {
                                 do
                                 {
-                                        var instance1 = arr1[I];
-                                        Size size = pnlScenarioSounds.Size;
-                                        instance1.MaximumSize = new Size(size.Width - 45, 0);
-                                        Size size1 = pnlScenarioSounds.Size;
-                                        instance1.MinimumSize = new Size(size1.Width - 45, 0);
-                                        I = I + 1;
-                                } while (I < arr1.Length);
+                                        var panel = panels[panelIndex];
+                                        panel.MaximumSize = new Size(pnlScenarioSounds.Size.Width - 45, 0);
+                                        panel.MinimumSize = new Size(pnlScenarioSounds.Size.Width - 45, 0);
+                                        panelIndex = panelIndex + 1;
+                                } while (panelIndex < panels.Length);
                         }
 
-                        arr = pnlScenarioSounds.Controls.Find("SiteUIControl", true);
-                        var I1 = 0;
-                        if (0 < arr.Length)
+                        siteUICtls = pnlScenarioSounds.Controls.Find("SiteUIControl", true);
+                        var siteIndex = 0;
+                        if (0 < siteUICtls.Length)
                         {
                                 do
                                 {
-                                        var instance3 = arr[I1];
-                                        Size size = pnlScenarioSounds.Size;
-                                        instance3.MaximumSize = new Size(size.Width - 60, 0);
-                                        Size size1 = pnlScenarioSounds.Size;
-                                        instance3.MinimumSize = new Size(size1.Width - 60, 0);
-                                        I1 = I1 + 1;
-                                } while (I1 < arr.Length);
+                                        var siteUICtl = siteUICtls[siteIndex];
+                                        siteUICtl.MaximumSize = new Size(pnlScenarioSounds.Size.Width - 60, 0);
+                                        siteUICtl.MinimumSize = new Size(pnlScenarioSounds.Size.Width - 60, 0);
+                                        siteIndex = siteIndex + 1;
+                                } while (siteIndex < siteUICtls.Length);
                         }
                 }
 
@@ -748,7 +716,7 @@ namespace t1
                 {
                         System.Collections.Generic.List<SimpleWifi.AccessPoint> aps = null;
                         List<AccessPoint> apsFiltered = null;
-                        SimpleWifi.AccessPoint ap = null, lastap, srcAp = null, primap;
+                        SimpleWifi.AccessPoint lastap, srcAp = null, primap;
                         primap = null;
                         lastap = null;
                         srcAp = null;
